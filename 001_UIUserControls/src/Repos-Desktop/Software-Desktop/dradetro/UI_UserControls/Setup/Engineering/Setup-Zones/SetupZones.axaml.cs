@@ -1,0 +1,331 @@
+using Avalonia.Controls;
+using Avalonia.Input;
+using Avalonia.Interactivity;
+using Avalonia.Markup.Xaml;
+using Avalonia.Media;
+using Avalonia.Threading;
+using Core;
+
+namespace dradetro.UI_UserControls.Setup.Engineering.Zones
+{
+
+    public class Setup : UserControl
+    {
+        private bool ParmChanged;
+        private bool ParmScheduleChanged;
+        private bool init;
+        private int BlockLen = 8;
+        private int BlockIdx;
+        private Button[] Block;
+
+        private TextBlock[] Id;
+        private TextBlock[] Label;
+        private CheckBox[] Active;
+        private ComboBox[] Type;
+        private ComboBox[] LS_Sched;
+        private ComboBox[] SourceType;
+        private ComboBox[] ZnRef;
+        private ComboBox[] IORef;
+        private ComboBox[] IOPortRef;
+        private CheckBox[] EnRh;
+        private CheckBox[] EnDP;
+        private ComboBox[] RHSP;
+
+        public Setup()
+        {
+            InitializeComponent();
+        }
+
+        private void Exit_Click(object sender, RoutedEventArgs e)
+        {
+            if (ParmChanged)
+            {
+                ModbusMaster.devices[2].Build();
+                Zone.module.IsfileWriteReq = true;
+                Env.module.IsfileWriteReq = true;
+            }
+
+            ZoneSchedule.module.IsfileWriteReq = ParmScheduleChanged;
+            ((Grid)Tag).Children.Remove(this);
+        }
+
+        private void ZoneDeactivate_Tapped(object sender, RoutedEventArgs e)
+        {
+            if (init)
+            {
+                CheckBox z = (CheckBox)sender;
+                int Idx = GetZnIdx((int)(z.Tag));
+                if ((bool)z.IsChecked != Zone.ZonePf[Idx].IsDeActivate)
+                {
+                    Zone.ZonePf[Idx].IsDeActivate = (bool)z.IsChecked;
+                    ParmChanged = true;
+                    ZnBlock_ZoneBlockIdx(BlockIdx, 0);
+                }
+            }
+        }
+        private void EnRh_Tapped(object sender, RoutedEventArgs e)
+        {
+            if (init)
+            {
+                CheckBox z = (CheckBox)sender;
+                int Idx = GetZnIdx((int)(z.Tag));
+                if ((bool)z.IsChecked != RhDewPt.Dat.rh[Idx].IsRHEnable)
+                {
+                    RhDewPt.Dat.rh[Idx].IsRHEnable = (bool)z.IsChecked;
+                    ParmChanged = true;
+                    ZnBlock_ZoneBlockIdx(BlockIdx, 0);
+                }
+            }
+        }
+        private void EnDp_Tapped(object sender, RoutedEventArgs e)
+        {
+            if (init)
+            {
+                CheckBox z = (CheckBox)sender;
+                int Idx = GetZnIdx((int)(z.Tag));
+                if ((bool)z.IsChecked != RhDewPt.Dat.rh[Idx].IsDewPtEnable)
+                {
+                    RhDewPt.Dat.rh[Idx].IsDewPtEnable = (bool)z.IsChecked;
+                    ParmChanged = true;
+                    ZnBlock_ZoneBlockIdx(BlockIdx, 0);
+                }
+            }
+        }
+
+        private void RHSP_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (init)
+            {
+                ComboBox z = (ComboBox)sender;
+                int Idx = GetZnIdx((int)(z.Tag));
+                if (z.SelectedIndex != RhDewPt.Dat.rh[Idx].SP)
+                {
+                    RhDewPt.Dat.rh[Idx].SP = z.SelectedIndex;
+                    ParmChanged = true;
+                    ZnBlock_ZoneBlockIdx(BlockIdx, 0);
+                }
+            }
+        }
+
+        private void Type_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (init)
+            {
+                ComboBox z = (ComboBox)sender;
+                int Idx = GetZnIdx((int)(z.Tag));
+                if (z.SelectedIndex != (byte)Zone.ZonePf[Idx].Type)
+                {
+                    Zone.ZonePf[Idx].Type = (Zone.ZnTypeDef)(byte)z.SelectedIndex;
+                    ParmScheduleChanged = true;
+                    ParmChanged = true;
+                    ZnBlock_ZoneBlockIdx(BlockIdx, 0);
+                }
+            }
+        }
+
+        private void SourceType_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (init)
+            {
+                ComboBox z = (ComboBox)sender;
+                int Idx = GetZnIdx((int)(z.Tag));
+                if (z.SelectedIndex != (int)Zone.ZonePf[Idx].SrcType)
+                {
+                    Zone.ZonePf[Idx].SrcType = (Zone.ZnSensorTypeDef)(byte)z.SelectedIndex;
+                    ParmScheduleChanged = true;
+                    ParmChanged = true;
+                    ZnBlock_ZoneBlockIdx(BlockIdx, 0);
+                }
+            }
+        }
+
+        private void Schedule_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (init)
+            {
+                ComboBox z = (ComboBox)sender;
+                int Idx = GetZnIdx((int)(z.Tag));
+                if (z.SelectedIndex != (int)Zone.ZonePf[Idx].LvSl)
+                {
+                    Zone.ZonePf[Idx].LvSl = (Zone.ZnLvSlDef)(byte)z.SelectedIndex;
+                    ZoneSchedule.DefaultInit(Idx);
+                    ParmScheduleChanged = true;
+                    ParmChanged = true;
+                    ZnBlock_ZoneBlockIdx(BlockIdx, 0);
+                }
+            }
+        }
+        private void ZoneRef_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (init)
+            {
+                ComboBox z = (ComboBox)sender;
+                int Idx = GetZnIdx((int)(z.Tag));
+                if (z.SelectedIndex != (int)Zone.ZonePf[Idx].SrcZnRef)
+                {
+                    Zone.ZonePf[Idx].SrcZnRef = (byte)z.SelectedIndex;
+                    ParmChanged = true;
+                    ZnBlock_ZoneBlockIdx(BlockIdx, 0);
+                }
+            }
+        }
+
+        private void IO_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (init)
+            {
+                ComboBox z = (ComboBox)sender;
+                int Idx = GetZnIdx((int)(z.Tag));
+                if (z.SelectedIndex != (int)Zone.ZonePf[Idx].SrcZnIORef)
+                {
+                    Zone.ZonePf[Idx].SrcZnIORef = (byte)z.SelectedIndex;
+                    ParmChanged = true;
+                    ZnBlock_ZoneBlockIdx(BlockIdx, 0);
+                }
+            }
+        }
+
+        private void IOP_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (init)
+            {
+                ComboBox z = (ComboBox)sender;
+                int Idx = GetZnIdx((int)(z.Tag));
+                if (z.SelectedIndex != (int)Zone.ZonePf[Idx].SrcZnIOPortRef)
+                {
+                    Zone.ZonePf[Idx].SrcZnIOPortRef = (byte)z.SelectedIndex;
+                    ParmChanged = true;
+                    ZnBlock_ZoneBlockIdx(BlockIdx, 0);
+                }
+            }
+        }
+
+        private int GetZnIdx(int Idx)
+        {
+            return ((BlockIdx * BlockLen) + Idx);
+        }
+
+        private void ZnBlock_ZoneBlockIdx(int Idx, int BlockItems)
+        {
+            BlockIdx = Idx;
+            PageRefresh();
+        }
+
+        private void Help_Click(object sender, RoutedEventArgs e)
+        {
+
+        }
+
+        private void PageRefresh()
+        {
+
+            Dispatcher.UIThread.InvokeAsync(() =>
+            {
+                init = false;
+
+                for (int i = 0; i < BlockLen; i++)
+                {
+                    int Idx = (BlockIdx * BlockLen) + i;
+
+                    Active[i].IsChecked = Zone.ZonePf[Idx].IsDeActivate;
+                    Id[i].Text = (Idx + 1).ToString();
+                    Type[i].SelectedIndex = (int)Zone.ZonePf[Idx].Type;
+                    if ((byte)Zone.ZonePf[Idx].Type != 0)
+                    {
+                        if (Zone.ZonePf[Idx].SrcType == Zone.ZnSensorTypeDef.NotAvailable)
+                            Zone.ZonePf[Idx].SrcType = Zone.ZnSensorTypeDef.ZigBee;
+                    }
+                    if (Zone.ZonePf[Idx].Type == Zone.ZnTypeDef.ZoneTemp || Zone.ZonePf[Idx].Type == Zone.ZnTypeDef.Setback)
+                    {
+                        if (Zone.ZonePf[Idx].SrcType != Zone.ZnSensorTypeDef.Web && Zone.ZonePf[Idx].SrcType != Zone.ZnSensorTypeDef.ZigBee)
+                            Zone.ZonePf[Idx].SrcType = Zone.ZnSensorTypeDef.Web;
+                    }
+                    SourceType[i].SelectedIndex = (int)Zone.ZonePf[Idx].SrcType;
+                    LS_Sched[i].SelectedIndex = (int)Zone.ZonePf[Idx].LvSl;
+                    ZnRef[i].SelectedIndex = (int)Zone.ZonePf[Idx].SrcZnRef;
+                    IORef[i].SelectedIndex = (int)Zone.ZonePf[Idx].SrcZnIORef;
+                    IOPortRef[i].SelectedIndex = (int)Zone.ZonePf[Idx].SrcZnIOPortRef;
+                    EnRh[i].IsChecked = RhDewPt.Dat.rh[Idx].IsRHEnable;
+                    EnDP[i].IsChecked = RhDewPt.Dat.rh[Idx].IsDewPtEnable;
+                    RHSP[i].SelectedIndex = RhDewPt.Dat.rh[Idx].SP;
+                    if (Zone.ZonePf[Idx].SrcType == Zone.ZnSensorTypeDef.Web && Relay.cfg.IOModuleType[(int)Zone.ZonePf[Idx].SrcZnIORef] == Device.Id_IO.NotAvailable)
+                        SourceType[i].Foreground = new SolidColorBrush(Colors.Red, 1);
+                    else
+                        SourceType[i].Foreground = new SolidColorBrush(Colors.Black, 1);
+                    Type[i].IsVisible = true;
+                    if (Zone.ZonePf[Idx].Type == Zone.ZnTypeDef.NotInUse)
+                    {
+                        Label[i].Text = "Zone Not in Use";
+                        Active[i].IsVisible = false;
+                        LS_Sched[i].IsVisible = false;
+                        SourceType[i].IsVisible = false;
+                        ZnRef[i].IsVisible = false;
+                        IORef[i].IsVisible = false;
+                        IOPortRef[i].IsVisible = false;
+                        EnRh[i].IsVisible = false;
+                        EnDP[i].IsVisible = false;
+                        RHSP[i].IsVisible = false;
+                    }
+                    else
+                    {
+                        Active[i].IsVisible = true;
+                        
+                        if (Zone.ZonePf[Idx].IsDeActivate)
+                        {
+                            Label[i].Text = "Zone Deactivated";
+                            LS_Sched[i].IsVisible = false;
+                            SourceType[i].IsVisible = false;
+                            ZnRef[i].IsVisible = false;
+                            IORef[i].IsVisible = false;
+                            IOPortRef[i].IsVisible = false;
+                        }
+                        else if (Zone.ZonePf[Idx].Type == Zone.ZnTypeDef.Bypass)
+                        {
+                            Label[i].Text = Zone.ZonePf[Idx].label;
+                            SourceType[i].IsVisible = false;
+                            LS_Sched[i].IsVisible = false;
+                            ZnRef[i].IsVisible = false;
+                            IORef[i].IsVisible = false;
+                            IOPortRef[i].IsVisible = false;
+                            EnRh[i].IsVisible = false;
+                            EnDP[i].IsVisible = false;
+                            RHSP[i].IsVisible = false;
+                        }
+                        else
+                        {
+                            Label[i].Text = Zone.ZonePf[Idx].label;
+                            SourceType[i].IsVisible = true;
+                            ZnRef[i].IsVisible = true;
+                            EnRh[i].IsVisible = RhDewPt.module.IsProductEnabled;
+                            EnDP[i].IsVisible = RhDewPt.module.IsProductEnabled;
+                            RHSP[i].IsVisible = RhDewPt.module.IsProductEnabled;
+                            if (Zone.ZonePf[Idx].Type == Zone.ZnTypeDef.Reset || Zone.ZonePf[Idx].Type == Zone.ZnTypeDef.Setback ||
+                                    Zone.ZonePf[Idx].Type == Zone.ZnTypeDef.Setpoint || Zone.ZonePf[Idx].Type == Zone.ZnTypeDef.Supply)
+                            {
+                                LS_Sched[i].IsVisible = true;
+                            }
+                            else
+                                LS_Sched[i].IsVisible = false;
+                            if (Zone.ZonePf[Idx].SrcType == Zone.ZnSensorTypeDef.Web || Zone.ZonePf[Idx].SrcType == Zone.ZnSensorTypeDef.Wired)
+                            {
+                                IORef[i].IsVisible = true;
+                                IOPortRef[i].IsVisible = true;
+                            }
+                            else
+                            {
+                                IORef[i].IsVisible = false;
+                                IOPortRef[i].IsVisible = false;
+                            }
+                        }
+                    }
+                }
+                init = true;
+            });
+
+        }
+        private void InitializeComponent()
+        {
+            AvaloniaXamlLoader.Load(this);
+        }
+    }
+}

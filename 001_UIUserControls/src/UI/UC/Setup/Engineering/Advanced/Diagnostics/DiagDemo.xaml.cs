@@ -1,0 +1,120 @@
+using Avalonia.Controls;
+using Avalonia.Input;
+using Avalonia.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Zigbee_IEEE802_15_4.Datalink_Layer;
+using Avalonia.Interactivity;
+using Avalonia;
+using Avalonia.Media;
+using Core;
+
+namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Diagnostics;
+
+public partial class DiagDemo : UserControl
+{
+    int MaxDays = 7; // not MaxArchiveDay because user can only see 7 days
+    CheckBox[] cbDay;
+    TextBlock StatusMsg;
+    ParmComboBox ComboBoxZone;
+    ParmComboBox ComboBoxT;             // Temp
+    ParmComboBox ComboBoxSP;            // sp_eff
+    ParmComboBox ComboBoxVariance;      // Magnitude - +/-
+    ParmComboBox ComboBoxVarianceTransition;
+    ZoneSelect zoneSelect;
+    CheckBox CheckBoxAppltoAllZones;
+    CheckBox CheckBoxAddVariance;
+
+    private enum DayofWk
+    {
+        Sunday,
+        Monday,
+        Tuesday,
+        Wednesday,
+        Thursday,
+        Friday,
+        Saturday
+    }
+    public DiagDemo()
+    {
+        this.InitializeComponent();
+    }
+
+    private void Demo_Click(object? sender, RoutedEventArgs e)
+    {
+        CreateArchive_Click(null, null);             // semi-randomized demo data
+        Zone.Default();
+        Relay.Default();
+        StatusMsg.Text = Env.Dat.init.Build();
+        Zone.ZonePf[0].label = "Living Room";
+        Zone.ZonePf[1].label = "Dining Room";
+        Zone.ZonePf[3].label = "Office";
+        Zone.ZonePf[2].label = "Master Bedroom";
+        Zone.ZonePf[4].label = "Kids Bedroom";
+        Zone.ZonePf[5].label = "Visitor Bedroom";
+        Zone.ZonePf[6].label = "Bathroom";
+        Zone.ZonePf[7].label = "Utility Room";
+    }
+    private void CreateArchive_Click(object? sender, RoutedEventArgs e)
+    {
+        int magX = 0;
+        for (int z=0; z<Env.Dat.max_zones; z++) {
+            int varianceMag = this.ComboBoxVariance.SelectedIndex;                  // Magnitude - +/-
+            int tempRateChange = this.ComboBoxVarianceTransition.SelectedIndex;     // Points for the same temp
+            int rateChange = 0;
+            int eff = ComboBoxSP.SelectedIndex+16;
+            int temp = ComboBoxT.SelectedIndex+16;
+            int spValid = 0;
+
+            // Make copy to all zones or the selected zone
+            if (this.CheckBoxAppltoAllZones.IsChecked==true || z==zoneSelect.SelectedIndex) {
+                for (int day=0; day<Zone.MaxArchiveDay; day++) {                // Use all days to avoid NULL reference
+                    if (this.cbDay[day].IsChecked==true) {
+                        for (int tic=0; tic<Zone.MaxArchiveTicsInDay; tic++) {
+                            Zone.Archive[day].Point[z, tic].sp_eff = (sbyte)eff;            // SetPoint
+                            if (this.CheckBoxAddVariance.IsChecked==true)                   // add variance
+                            {
+                                Zone.Archive[day].Point[z, tic].t_ch1 = (sbyte)(temp+magX);
+                                Zone.Archive[day].Point[z, tic].t_ch2 = (sbyte)(temp+magX-6);
+                            } else {
+                                Zone.Archive[day].Point[z, tic].t_ch1 = (sbyte)temp;
+                                Zone.Archive[day].Point[z, tic].t_ch2 = (sbyte)(temp-6);
+                            }
+                            if (Zone.Archive[day].Point[z, tic].t_ch1 < Zone.Archive[day].Point[z, tic].sp_eff) {
+                                Zone.Archive[day].Point[z, tic].Ht = true;
+                                ++spValid;
+                            } else
+                                Zone.Archive[day].Point[z, tic].Ht = false;
+                            // Only set Cooling if configured cooling
+                            if (Zone.IsCoolingValid(z)) {
+                                if (Zone.Archive[day].Point[z, tic].t_ch1 > Zone.Archive[day].Point[z, tic].sp_eff + Zone.ZonePf[z].db)
+                                    Zone.Archive[day].Point[z, tic].Cl = true;
+                                else
+                                    Zone.Archive[day].Point[z, tic].Cl = false;
+                            }
+                            if (rateChange==tempRateChange) {
+                                rateChange = 0;
+                                magX++;
+                                if (magX>varianceMag)
+                                    magX = 0;
+                            } else {
+                                rateChange++;
+                            }
+                        }
+                    }
+                }
+            }
+        }
+        StatusMsg.Text = "Archive Created";
+    }
+    private void ClearArchive_Click(object? sender, RoutedEventArgs e)
+    {
+        Zone.ArchiveInit();
+        StatusMsg.Text = "Archive Cleared";
+    }
+    private void Exit_Click(object? sender, RoutedEventArgs e)
+    {
+        (Tag as Grid)!.Children.Remove(this);
+    }
+
+}

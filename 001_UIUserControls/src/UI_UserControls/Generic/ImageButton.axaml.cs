@@ -1,0 +1,39 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Interactivity;
+using Avalonia.Markup.Xaml;
+using Avalonia.Media;
+using Avalonia.VisualTree;
+using dradetro.Resources;
+
+namespace dradetro.UI_UserControls.Generic
+{
+    public class ImageButton : UserControl
+    {
+        private TextBlock line1;
+        private Button btn;
+        private TextBlock line2;
+
+        public delegate void ClickDef(int Idx);
+        public event ClickDef? EvClick;
+
+        public string Label1 { get { return line1.Text!; } set { line1.Text = value; } }
+        public string Label2 { get { return line2.Text!; } set { line2.Text = value; } }
+
+        public bool IsImageButtonVisible { get { return btn.IsVisible; } set { btn.IsVisible = value; } }
+
+        public ImageButton()
+        {
+        }
+
+        private void Btn_Click(object sender, RoutedEventArgs e)
+        {
+            EvClick?.Invoke((int)((Button)sender).Tag!);
+        }
+
+        private void InitializeComponent()
+        {
+            AvaloniaXamlLoader.Load(this);
+       }
+    }
+}

@@ -1,0 +1,81 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Interactivity;
+using static Error.ErrLog;
+
+namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Alarms
+    {
+    public partial class AlarmsSetupSMS : UserControl
+        {
+        KeyPad kp;
+        TextBox AccountSid;
+        TextBox AuthToken;
+        TextBox FromNumber;
+        TextBox PhoneNumber1;
+        TextBox PhoneNumber2;
+        TextBox PhoneNumber3;
+        TextBlock Status;
+
+        public AlarmsSetupSMS()
+            {
+            InitializeComponent();
+            }
+
+        enum SMSparm
+            {	// The location of items within the List
+            AccountSid,
+            AuthToken,
+            FromNumber,
+            PhoneNumber1,
+            PhoneNumber2,
+            PhoneNumber3,
+            };
+
+        void Kp_Changed(string txt, int Idx)
+            {
+            try
+                {
+                switch ((SMSparm)Idx)
+                    {
+                    case SMSparm.AccountSid: AccountSid.Text = txt; break;
+                    case SMSparm.AuthToken: AuthToken.Text = txt; break;
+                    case SMSparm.PhoneNumber1: PhoneNumber1.Text = txt; break;
+                    case SMSparm.PhoneNumber2: PhoneNumber2.Text = txt; break;
+                    case SMSparm.PhoneNumber3: PhoneNumber3.Text = txt; break;
+                    }
+                }
+            catch { }
+            }
+        void Initialize_Click(object sender, RoutedEventArgs e)
+            {
+            Utils.SMS.Init(AccountSid.Text, AuthToken.Text);
+            }
+        void TestPh_Click(object sender, RoutedEventArgs e)
+            {
+            TextBox TestPh = (TextBox)sender;
+            bool ok = Utils.SMS.Xmit("This is a Test", FromNumber.Text, TestPh.Text);
+            if (ok == false)
+                Status.Text = "Unable able to send SMS. Check if the numbers is valid and registered.";
+            }
+        void Exit_Click(object sender, RoutedEventArgs e)
+            {
+            if ((Core.Alarms.SMSAccountSid != AccountSid.Text) ||
+                (Core.Alarms.SMSAuthToken != AuthToken.Text) ||
+                (Core.Alarms.SMSFromNumber != FromNumber.Text) ||
+                (Core.Alarms.SMSPhoneNumber1 != PhoneNumber1.Text) ||
+                (Core.Alarms.SMSPhoneNumber2 != PhoneNumber2.Text) ||
+                (Core.Alarms.SMSPhoneNumber3 != PhoneNumber3.Text))
+                {
+                Core.Alarms.SMSAccountSid = AccountSid.Text;
+                Core.Alarms.SMSAuthToken = AuthToken.Text;
+                Core.Alarms.SMSFromNumber = FromNumber.Text;
+                Core.Alarms.SMSPhoneNumber1 = PhoneNumber1.Text;
+                Core.Alarms.SMSPhoneNumber2 = PhoneNumber2.Text;
+                Core.Alarms.SMSPhoneNumber3 = PhoneNumber3.Text;
+                Core.Alarms.module.IsfileWriteReq = true;
+                }
+            Grid parent = Tag as Grid;
+            parent.Children.Remove(this);
+            }
+        }
+    }

@@ -1,0 +1,67 @@
+using Avalonia.Interactivity;
+using Avalonia.Controls;
+using Microsoft.Win32;
+using System.Collections.Generic;
+using Avalonia.Media;
+using Core;
+using Avalonia;
+using dradetro;
+using Core;
+using Avalonia.Threading;
+using App = Core.App;
+
+namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.DHWPriority;
+
+public partial class Config : UserControl
+{
+    #region Local Data Declarations  
+    private CheckBox DHWPriorityEnable;
+    private CheckBox DHWSourceZone;
+    private CheckBox DHWSourceInput;
+    private ComboBox InputModule;
+    private ComboBox InputPort;
+    private CheckBox DHWZoneTypeUFH;
+    private CheckBox DHWZoneTypeUProbe;
+    private CheckBox DHWZoneTypeRAD;
+    private CheckBox DHWZoneTypeProbe;
+    private CheckBox DHWZoneTypeE_UFH;
+    #endregion
+    public Config()
+    {
+        InitializeComponent();
+    }
+
+    private void Exit_Click(object sender, RoutedEventArgs e)
+    {
+        if (
+              (Core.DHWPriority.Dat.Enable != DHWPriorityEnable.IsChecked) ||
+              (Core.DHWPriority.Dat.Src_Zone_Enable != DHWSourceZone.IsChecked) ||
+              (Core.DHWPriority.Dat.Src_Input_Enable != DHWSourceInput.IsChecked) ||
+              (Core.DHWPriority.Dat.OverrideUFH != DHWZoneTypeUFH.IsChecked) ||
+              (Core.DHWPriority.Dat.OverrideUProbe != DHWZoneTypeUProbe.IsChecked) ||
+              (Core.DHWPriority.Dat.OverrideRAD != DHWZoneTypeRAD.IsChecked) ||
+              (Core.DHWPriority.Dat.OverrideProbe != DHWZoneTypeProbe.IsChecked) ||
+              (Core.DHWPriority.Dat.OverrideE_UFH != DHWZoneTypeE_UFH.IsChecked) ||
+              (Core.DHWPriority.Dat.Src_Input_Module_Idx != InputModule.SelectedIndex) ||
+              (Core.DHWPriority.Dat.Src_Input_Module_Input_Idx != InputPort.SelectedIndex)
+           )
+        {
+            Core.DHWPriority.Dat.Enable = (bool)DHWPriorityEnable.IsChecked;
+            Core.DHWPriority.Dat.Src_Zone_Enable = (bool)DHWSourceZone.IsChecked;
+            Core.DHWPriority.Dat.Src_Input_Enable = (bool)DHWSourceInput.IsChecked;
+            Core.DHWPriority.Dat.OverrideUFH = (bool)DHWZoneTypeUFH.IsChecked;
+            Core.DHWPriority.Dat.OverrideUProbe = (bool)DHWZoneTypeUProbe.IsChecked;
+            Core.DHWPriority.Dat.OverrideRAD = (bool)DHWZoneTypeRAD.IsChecked;
+            Core.DHWPriority.Dat.OverrideProbe = (bool)DHWZoneTypeProbe.IsChecked;
+            Core.DHWPriority.Dat.OverrideE_UFH = (bool)DHWZoneTypeE_UFH.IsChecked;
+            Core.DHWPriority.Dat.Src_Input_Module_Idx = InputModule.SelectedIndex;
+            Core.DHWPriority.Dat.Src_Input_Module_Input_Idx = InputPort.SelectedIndex;
+            Core.DHWPriority.module.IsfileWriteReq = true;
+        }
+        (Tag as Grid).Children.Remove((IControl)this);
+    }
+
+    private void Help_Click(object sender, RoutedEventArgs e)
+    {
+    }
+}

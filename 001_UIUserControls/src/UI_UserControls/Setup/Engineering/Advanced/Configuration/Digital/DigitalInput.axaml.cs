@@ -1,0 +1,90 @@
+using Avalonia.Interactivity;
+using Avalonia.Controls;
+using Microsoft.Win32;
+using System.Collections.Generic;
+using Avalonia.Media;
+using Core;
+using Avalonia;
+using Avalonia.Threading;
+using App = Core.App;
+
+namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.DigitalInput;
+
+public partial class Config : UserControl
+{
+    #region Local Data Declarations  
+    private bool ParmChanged = false;
+    private int IOIdx = 0;
+    private bool init = false;
+    private TextBlock[] Id;
+    private ComboBox[] Function;
+    #endregion
+    //--------------------------------
+    public Config()
+    {
+        InitializeComponent();
+    }
+    //--------------------------------    
+    private void Exit_Click(object sender, RoutedEventArgs e)
+    {
+        if (ParmChanged)
+        {
+            DigIn.module.IsfileWriteReq = true;
+        }
+        (Tag as Grid).Children.Remove((IControl)this);
+    }
+    //--------------------------------
+    #region Event Handlers 
+    //--------------------------------
+    //--------------------------------
+    private void DigitalInput_SelectionChanged(object sender, SelectionChangedEventArgs e)
+    {
+        if (init)
+        {
+            ComboBox n = (ComboBox)sender;
+            int p = int.Parse(n.Tag.ToString());
+            if (p < DigIn.MaxInput)
+            {
+                if (IOIdx < IO.MaxModule)
+                {
+                    if (DigIn.IOInpFn[IOIdx, p] != (DigIn.IOInpFnDef)n.SelectedIndex)
+                    {
+                        DigIn.IOInpFn[IOIdx, p] = (DigIn.IOInpFnDef)n.SelectedIndex;
+                        ParmChanged = true;
+                    }
+                }
+            }
+        }
+    }
+    //--------------------------------
+    #endregion
+    //--------------------------------
+    #region Control Change Events
+    //-------------------------------
+    private void IO_BlockIdxIdxChanged(int Idx, int BlockItems)
+    {
+        IOIdx = Idx;
+        PageRefresh();
+    }
+    //--------------------------------
+    #endregion
+    //--------------------------------
+    #region Support Functions and Procedures
+    //--------------------------------
+    private void PageRefresh()
+    {
+        init = false;
+        for (int i = 0; i < DigIn.MaxInput; i++)
+        {
+            Function[i].SelectedIndex = (int)DigIn.IOInpFn[IOIdx, i];
+        }
+        init = true;
+    }
+    //-------------------------------- 
+    private void Help_Click(object sender, RoutedEventArgs e)
+    {
+    }
+    //--------------------------------
+    #endregion
+    //--------------------------------
+}

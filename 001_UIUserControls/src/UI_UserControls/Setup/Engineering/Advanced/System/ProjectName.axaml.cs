@@ -1,0 +1,42 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Input;
+using Avalonia.Interactivity;
+using Avalonia.Markup.Xaml;
+using System;
+using System.Collections.Generic;
+
+namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Environment
+{
+    public partial class ProjectName : UserControl
+    {
+        private KeyPad keypad;
+        private TextBlock projectName;
+        private bool init = false;
+        public ProjectName()
+        {
+            this.InitializeComponent();
+        }
+        private void Exit_Click(object sender, RoutedEventArgs e)
+        {
+            Panel p = (Panel)base.Tag;
+            p.Children.Remove((IControl)this);
+        }
+        private void Keypad_Changed(string txt, int tag)
+        {
+            if (init)
+            {
+                try
+                {
+                    projectName.Text = txt;
+                    Core.SysEnv.Dat.ProjectName = txt;
+                    Core.SysEnv.module.IsfileWriteReq = true;
+                }
+                catch { }
+            }
+        }
+        private void Help_Click(object sender, RoutedEventArgs e) 
+        {
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using Avalonia.Controls;
+using Avalonia.Interactivity;
+using Avalonia.Markup.Xaml;
+
+namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.System
+{
+    public partial class WifiAdapter : UserControl
+    {
+        public WifiAdapter()
+        {
+            InitializeComponent();
+        }
+    }
+}

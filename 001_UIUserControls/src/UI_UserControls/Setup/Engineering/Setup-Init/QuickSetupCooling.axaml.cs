@@ -1,0 +1,40 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Input;
+using Avalonia.Interactivity;
+using Avalonia.Markup.Xaml;
+using Utils.UI;
+using Core;
+
+namespace dradetro.UI_UserControls.Setup.Engineering.Quick;
+public class QuickSetupCooling : UserControl
+{
+    TextBlock Req_IOs;
+    TextBlock Req_SensorPlate;
+    TextBlock Req_SensorDigital;
+
+    void Refresh()
+    {
+        var numZones = 0;
+        if (numZones == 0)
+        {
+            Req_IOs.Text = "IO Module (cc763): ?";
+            Req_SensorPlate.Text = "Plate Sensors (cc767): ?";
+            Req_SensorDigital.Text = "Digital Sensors (cc764): ?";
+        }
+        else
+        {
+
+        }
+    }
+
+    public QuickSetupCooling()
+    {
+        InitializeComponent();
+    }  
+
+    private void InitializeComponent()
+    {
+        AvaloniaXamlLoader.Load(this);
+    }
+}   

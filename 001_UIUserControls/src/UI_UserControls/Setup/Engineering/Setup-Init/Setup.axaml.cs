@@ -1,0 +1,203 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Input;
+using Avalonia.Interactivity;
+using Avalonia.Markup.Xaml;
+using Utils.UI;
+using Core;
+using static Core.Zone;
+using static Core.IO;
+
+namespace dradetro.UI_UserControls.Setup.Engineering.Init;
+public partial class Setup : UserControl
+{
+
+    comboBox Manifolds;
+    TextBlock[] ManifoldIdx;
+    comboBox[] ManifoldZoneNumber;
+    CheckBox[] IsManifoldPump;
+    CheckBox[] IsSystemFlag;
+    comboBox[] SystemFlag;
+    ParmRadioButton ZoneType;
+    ParmRadioButton SensorType;
+    ParmRadioButton VRF;
+    CheckBox IsDHW;
+    TextBlock Message;
+    Button Config;
+    Button Next;
+    CheckBox ConfigEnable;
+    Button ModbusRegisters;
+    CheckBox cooling;
+    CheckBox coolingPVStd;
+    CheckBox coolingPVAdv;
+    CheckBox coolingVRF;
+
+    public Setup()
+    {
+        InitializeComponent();
+    }
+        
+
+    void CoolingVRF_Tapped(object sender, RoutedEventArgs e)
+    {
+        Refresh();
+    }    
+    void ZoneType_SelectionChanged()
+    {
+        Env.Dat.init.ZoneType =  (ZnTypeDef)(byte)ZoneType.SelectedIndex;
+    }
+    
+    void SensorType_SelectionChanged()
+    {
+        Env.Dat.init.ZoneSensorType =  (ZnSensorTypeDef)(byte)SensorType.SelectedIndex;
+    }
+    
+    void IsDHW_Tapped(object sender, RoutedEventArgs e)
+    {     
+        var c = (CheckBox)sender;     
+        Env.Dat.init.IsDHW = c.IsChecked.Value;
+    }    
+
+    void IsManifoldPump_Tapped(object sender, RoutedEventArgs e)
+    {
+        var c = (CheckBox)sender;
+        var s = (int)c.Tag;
+        Env.Dat.init.IsManifoldPump[s] = c.IsChecked.Value;
+        Refresh();
+    }
+    
+    void IsSystemFlag_Tapped(object sender, RoutedEventArgs e)
+    {
+        var c = (CheckBox)sender;
+        var s = (int)c.Tag;
+        Env.Dat.init.IsSystemFlag[s] = c.IsChecked.Value;
+        Refresh();
+    }
+
+    void Manifolds_selectionChanged(ComboBox sender, int Idx, string item) 
+    {
+        Env.Dat.init.Manifolds = Idx;
+        Refresh();
+    }
+
+    void ManifoldZoneNumber_selectionChanged(ComboBox cb, int Idx, string item) 
+    {
+        var s = (int)cb.Tag;
+        Env.Dat.init.ManifoldZones[s] = Idx;
+        Refresh();
+    }    
+
+    void SystemFlag_selectionChanged(ComboBox cb, int Idx, string item) 
+    {
+        var s = (int)cb.Tag;
+        Env.Dat.init.SystemFlag[s] = (Relay.RelayTypeSystemDef) (byte)Idx;
+    }
+
+    void CoolingType_Tapped(object sender, RoutedEventArgs e)
+    {
+        Refresh();
+    }
+    
+    void ConfigEnable_Checked(object sender, RoutedEventArgs e)
+    {
+        Config.IsEnabled = true;
+    }
+
+    void Config_Click(object sender, RoutedEventArgs e)
+    {
+        var err = Refresh();
+        if (err == false)
+        {
+            Cooling.module.IsProductEnabled = cooling.IsChecked.Value;
+            PV_Std.module.IsProductEnabled = coolingPVStd.IsChecked.Value;
+            PV_Adv.module.IsProductEnabled = coolingPVAdv.IsChecked.Value;
+            Core.VRF.module.IsProductEnabled = coolingVRF.IsChecked.Value;
+            Env.Dat.init.CoolingVRFType = (Core.VRF.VRFTypeDef) VRF.SelectedIndex;
+            Message.Text = Env.Dat.init.Build();
+        }
+    }
+
+    bool Refresh()
+    {
+        bool err = false;
+        Message.Text = "";
+        ConfigEnable.IsVisible = true;
+        ConfigEnable.IsChecked = false;
+        Config.IsEnabled = false;
+        var totalZones = 0;
+
+        for (int i=0; i<MaxManifold; ++i) 
+        {
+            if (i < Manifolds.SelectedIndex)
+            {
+                ManifoldIdx[i].IsVisible = true;
+                ManifoldZoneNumber[i].IsVisible = true;
+
+                IsManifoldPump[i].IsVisible = true;
+                IsManifoldPump[i].IsChecked = Env.Dat.init.IsManifoldPump[i];
+
+                IsSystemFlag[i].IsVisible = true;
+                IsSystemFlag[i].IsChecked = Env.Dat.init.IsSystemFlag[i];
+                SystemFlag[i].IsVisible = IsSystemFlag[i].IsChecked.Value;
+                SystemFlag[i].SelectedIndex = (int)Env.Dat.init.SystemFlag[i];
+
+                var maxManifoldZones = 10;
+                if (Env.Dat.init.IsManifoldPump[i])
+                    maxManifoldZones--;
+            
+                if (Env.Dat.init.IsSystemFlag[i])
+                    maxManifoldZones--;
+
+                if (Env.Dat.init.ManifoldZones[i] > maxManifoldZones)
+                {
+                    Message.Text = "Maximum number of zones permitted for Manifold #"+(i+1).ToString()+" is "+ maxManifoldZones.ToString();
+                    err = true;
+                }
+                totalZones += Env.Dat.init.ManifoldZones[i];
+            }
+            else
+            {
+                ManifoldIdx[i].IsVisible = false;
+
+                ManifoldZoneNumber[i].IsVisible = false;
+                ManifoldZoneNumber[i].IsVisible = false;
+                IsManifoldPump[i].IsVisible = false;
+                IsSystemFlag[i].IsVisible = false;
+                SystemFlag[i].IsVisible = false;
+            }
+        }
+
+        if (Env.Dat.init.Manifolds == 0)
+        {
+            Message.Text = "System is unconfigured.";
+            ConfigEnable.IsVisible = false;
+            ConfigEnable.IsChecked = false;
+            Config.IsEnabled = true;
+            err = true;
+        }
+        else if (totalZones >= MaxZones)
+        {
+            Message.Text = "Maximum number of zones permitted for the system is: " + MaxZones.ToString();
+            err = true;
+        }
+        else if (Message.Text.Length == 0)
+        {
+            Message.Text = "System is configured. 'Enable Config' must be checked to re-configure the system. Re-Configuring the system will erase previous setting.";
+        }
+
+        VRF.IsVisible = coolingVRF.IsChecked.Value;
+        return err;
+    }
+    
+    bool IsSystemAlreadySetup()
+    {
+        var Err = false;
+        return Err;
+    }    
+    
+    void Exit_Click(object sender, RoutedEventArgs e)
+    {
+        var p = (Panel)((Grid)Tag)!;
+        p.Children.Remove(this);
+    }
+}   

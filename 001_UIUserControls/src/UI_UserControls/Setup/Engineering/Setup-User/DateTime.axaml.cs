@@ -1,0 +1,46 @@
+using Utils;
+using Avalonia.Controls;
+using System;
+using Avalonia.Interactivity;
+using Utils.UI;
+
+namespace dradetro.UI_UserControls.User.Setup
+{
+    public delegate void ScreenClosing();
+
+    public partial class DateTime : UserControl
+    {
+
+        TextBlock LabelDate;
+        TextBlock LabelTime;
+
+        comboBox ComboBoxTimeHr;
+        comboBox ComboBoxTimeMin;
+
+        DatePicker PresentDatePicker;
+
+        public event ScreenClosing ScreenClosing;
+
+        System.DateTime Current_dt;
+
+        public DateTime()
+        {
+            InitializeComponent();
+        }
+        private void Exit_Click(object sender, RoutedEventArgs e)
+        {
+            System.DateTime newtime = new System.DateTime(PresentDatePicker.SelectedDate.Value.Year,PresentDatePicker.SelectedDate.Value.Month,
+                PresentDatePicker.SelectedDate.Value.Day,ComboBoxTimeHr.SelectedIndex,ComboBoxTimeMin.SelectedIndex,0);
+
+            if (Current_dt.Year != newtime.Year || Current_dt.Month != newtime.Month || Current_dt.Day != newtime.Day ||  Current_dt.TimeOfDay.Hours != newtime.TimeOfDay.Hours 
+                || Current_dt.TimeOfDay.Minutes != newtime.TimeOfDay.Minutes) 
+            {
+                Core.ZoneSchedule.ScheduleRefreshAll = true;
+                RTC.Now = newtime;
+            }
+            Grid g = (Grid)Tag;
+            g.Children.Remove(this);
+            
+        }
+    }
+}

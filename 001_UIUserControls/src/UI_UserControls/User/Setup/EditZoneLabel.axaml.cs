@@ -1,0 +1,73 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Markup.Xaml;
+using Avalonia.Interactivity;
+using Core;
+using Avalonia.Input;
+using Avalonia.Threading;
+using dradetro.Desktop;
+using Utils;
+
+namespace dradetro.UI_UserControls.User.Setup;
+
+public partial class EditZoneLabel : UserControl
+{
+    TextBox ZnName;
+    KeyPad keypad;
+
+    bool parmChanged=false;
+
+    public EditZoneLabel()
+    {
+        InitializeComponent();
+    }
+
+    private void ZnName_Tapped(object sender, RoutedEventArgs e)
+    {
+        Zone.ZonePf[Zone.ZnIdx].label = ZnName.Text;
+        parmChanged = true;
+
+    }
+    private void ZnName_KeyUp(object sender, KeyEventArgs e)
+    {
+        TextBox txt = (TextBox)sender;
+        Zone.ZonePf[Zone.ZnIdx].label = txt.Text;
+        parmChanged = true;
+    }
+
+    private void Kp_Changed(string txt, int tag)
+    {
+
+        ZnName.Text = txt;
+        Zone.ZonePf[Zone.ZnIdx].label = txt;
+        parmChanged = true;
+
+    }
+    private void ZoneSelect_ZoneSelectionChanged(int ZnIdx)
+    {
+        Dispatcher.UIThread.InvokeAsync(() =>
+        {
+            Zone.ZnIdx = ZnIdx;
+            keypad.Text = Zone.ZonePf[Zone.ZnIdx].label;
+            ZnName.Text = Zone.ZonePf[Zone.ZnIdx].label;
+        }, DispatcherPriority.Normal);
+    }
+
+
+    private void Exit_Click(object sender, RoutedEventArgs e)
+    {
+        if (Zone.ZonePf[Zone.ZnIdx].label != ZnName.Text)
+        {
+            Zone.ZonePf[Zone.ZnIdx].label = ZnName.Text;
+
+            parmChanged = true;
+        }
+
+        if (parmChanged) 
+        {
+            Zone.module.IsfileWriteReq = true;
+        }
+        Grid g = (Grid)Tag;
+        g.Children.Remove(this);
+    }
+}

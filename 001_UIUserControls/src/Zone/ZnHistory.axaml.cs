@@ -1,0 +1,120 @@
+using System;
+using Avalonia.Controls;
+using Avalonia.Threading;
+using Avalonia.Interactivity;
+using System.Collections.Generic;
+using Core;
+using Utils;
+
+namespace dradetro.UI_UserControls.Zone
+{
+    public partial class ZnHistory : UserControl
+    {
+        public ZnHistory()
+        {
+            InitializeComponent();
+        }
+
+        Utils.UI.comboBox StartDay, Duration;
+        ParmRadioButton ChartType, Zone, Format, State;
+        bool isStartDateChanged = false;
+        int MaxDays = 7;
+
+        private void ZoneControls_EvHelp()
+        {
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new dradetro.UI_UserControls.User.Zone.ZnHistoryHelp(), 0, 0);
+        }
+
+        private void IconPlot_Click(object sender, RoutedEventArgs e)
+        {
+            DateTime Now = RTC.Now;
+            DateTime date = new DateTime(Now.Year, Now.Month, Now.Day);
+            date = date.AddDays(-StartDay.SelectedIndex);
+            int DaysToPlot = Duration.SelectedIndex + 1;
+
+            if (ChartType.SelectedIndex == 0)
+            {
+                if(Zone.SelectedIndex == 0)
+                {
+                    UI.ScreenBuild(MainWindow.BaseGrid, new dradetro.UI_UserControls.User.Zone.ZnHistoryPlotPieZone((Core.Zone.ArchivePieZoneStateDef)State.SelectedIndex, (Core.Zone.ArchiveUnitTypeDef)Format.SelectedIndex, date, DaysToPlot), 0, 0);
+                }
+                else
+                {
+                    UI.ScreenBuild(MainWindow.BaseGrid, new dradetro.UI_UserControls.User.Zone.ZnHistoryPlotPieZones((Core.Zone.ArchivePieZoneStateDef)State.SelectedIndex, (Core.Zone.ArchiveUnitTypeDef)Format.SelectedIndex, date, DaysToPlot), 0, 0);
+                }
+            }
+            else
+            {
+                UI.ScreenBuild(MainWindow.BaseGrid, new dradetro.UI_UserControls.User.Zone.ZnHistoryPlotGraph(date, DaysToPlot), 0, 0);
+            }
+        }
+        private void Duration_SelectionChanged(ComboBox ctrl,int Idx,string item)
+        {
+            PageRefresh();
+        }
+
+        private void StartDay_SelectionChanged(ComboBox ctrl,int Idx,string item)
+        {
+            isStartDateChanged = true;
+            PageRefresh();
+        }
+
+        private void SelectionChanged()
+        {
+            PageRefresh();
+        }
+
+        private void ZoneSelect_ZoneSelectionChanged(int ZnIdx)
+        {
+            Core.Zone.ZnIdx = ZnIdx;
+            PageRefresh();
+        }
+
+        private void ZoneControls_EvClosing()
+        {
+            MainWindow.BaseGrid.Children.Remove(this);
+        }
+
+        private void PageRefresh()
+        {
+            Dispatcher.UIThread.InvokeAsync(new Action(() =>
+            {
+                TextBlock thdr = this.FindControl<TextBlock>("ZnHeader");
+                thdr.Text = "Zn" + (Core.Zone.ZnIdx + 1).ToString() + " " + Core.Zone.ZonePf[Core.Zone.ZnIdx].label;
+                if (isStartDateChanged)
+                {
+                    int DaysAvailable = MaxDays - StartDay.SelectedIndex;
+                    List<string> items = new List<string>();
+                    for (int i = 0; i < DaysAvailable; i++)
+                    {
+                        items.Add("Duration : " + (i + 1).ToString() + " days");
+                    }
+                    Duration.Items    = items;
+                    Duration.SelectedIndex = 0;
+                    isStartDateChanged = false;
+                }
+
+                if (ChartType.SelectedIndex == 0)
+                {
+                    Zone.IsVisible = true;
+                    Format.IsVisible = true;
+                    if (Zone.SelectedIndex == 1)
+                    {
+                        State.IsVisible = true;
+                    }
+                    else
+                    {
+                        State.IsVisible = false;
+                    }
+                }
+                else
+                {
+                    Zone.IsVisible = false;
+                    Format.IsVisible = false;
+                    State.IsVisible = false;
+                }
+
+            }), DispatcherPriority.Normal);
+        }
+    }
+}

@@ -1,0 +1,166 @@
+using System.Runtime.CompilerServices;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Markup.Xaml;
+using Core;
+using dradetro.UI_UserControls.Setup;
+using Avalonia.Interactivity;
+using Avalonia.Threading;
+using System;
+using System.Collections.Generic;
+using Avalonia.Media;
+
+namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.ScreedHtUp
+{
+    public partial class Config : UserControl
+    {
+        private ComboBox PVInitialDays;
+        private ComboBox PVFinalDays;
+        private ComboBox PVTotalDays;
+        private ComboBox PVInitialT;
+        private ComboBox PVFinalT;
+        private Avalonia.Controls.Button InitButton;
+        private TextBlock Label_error;
+        private TextBlock Label_status_Init_Date;
+        private TextBlock Label_status_Days_Running;
+        private TextBlock Label_status_Current_T;
+        private TextBlock Label_status_Target_T;
+        private TextBlock Label_Gradual_t;
+
+        private bool initialized = false;
+        private bool ParameterChanged = false;
+        public Config()
+        {
+            InitializeComponent();
+        }
+        private void Exit_Click(object sender, RoutedEventArgs e)
+        {
+            if (ParameterChanged)
+            {
+                Dispatcher.UIThread.InvokeAsync(() => 
+                {
+                    PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].InitialDays = PVInitialDays.SelectedIndex;
+                    PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].InitialT = PVInitialT.SelectedIndex;
+                    PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].FinalDays = PVFinalDays.SelectedIndex;
+                    PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].FinalT = PVFinalT.SelectedIndex;
+                    PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].TotalDays = PVTotalDays.SelectedIndex;
+                    PV.module.IsfileWriteReq = true;
+
+
+                }, DispatcherPriority.Normal);
+            }
+            var parent = (Grid)this.Tag;
+            parent.Children.Remove(this);
+        }
+        private void InitButton_Click(object sender, RoutedEventArgs e)
+        {
+            var date = Utils.RTC.Now;
+
+            if (PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].Enable == false)
+            {
+                PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].Year = date.Year;
+                PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].Month = date.Month;
+                PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].Day = date.Day;
+                PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].Enable = true;
+          
+            }
+            else
+            {
+                PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].Enable = false;
+            }
+            ParameterChanged = true;
+            RefreshPage();
+        }
+
+        private void SelectionChanged(object sender, Avalonia.Controls.SelectionChangedEventArgs e)
+        {
+            ParameterChanged = true;
+            RefreshPage();
+        }
+
+        private void RefreshPage()
+        {
+            int currentT = 0, targetT = 0, days = 0;
+            if (initialized == true)
+            {
+                PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].InitialDays = PVInitialDays.SelectedIndex;
+                PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].InitialT = PVInitialT.SelectedIndex;
+                PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].FinalDays = PVFinalDays.SelectedIndex;
+                PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].FinalT = PVFinalT.SelectedIndex;
+                PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].TotalDays = PVTotalDays.SelectedIndex;
+               
+
+                if (PV.cfg.LL[PV.PVModuleIdxHt, PV.PVChannelIdxHt, 0].OutputRef != 0)
+                {
+                    Label_error.Text = $"Invalid Reference Configuration. Reference must be set to 'Aux Sensor.";
+                    InitButton.IsVisible = false;
+                    Label_status_Init_Date.Text = "";
+                    Label_status_Days_Running.Text = "";
+                    Label_status_Current_T.Text = "";
+                    Label_status_Target_T.Text = "";
+                    Label_Gradual_t.Text = "";
+                }
+                else
+                {
+                    Label_error.Text = "";
+                    InitButton.IsVisible = true;
+                    if (PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].Enable == false)
+                    {
+                        InitButton.Content = "Initialize";
+                        PVInitialDays.IsEnabled = true;
+                        PVFinalDays.IsEnabled = true;
+                        PVTotalDays.IsEnabled = true;
+                        PVInitialT.IsEnabled = true;
+                        PVFinalT.IsEnabled = true;
+                        Label_status_Init_Date.Text = "";
+                        Label_status_Days_Running.Text = "";
+                        Label_status_Current_T.Text = "";
+                        Label_status_Target_T.Text = "";
+                        Label_Gradual_t.Text = "";
+
+                        if (PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].InitialDays + PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].FinalDays >= PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].TotalDays)
+                            Label_error.Text = $"Total Days must be greather than the sum of the Initial and Final Days";
+                        else
+                            Label_error.Text = $"";
+                    }
+                    else
+                    {
+                        InitButton.Content = "Cancel";
+                        PVInitialDays.IsEnabled = false;
+                        PVFinalDays.IsEnabled = false;
+                        PVTotalDays.IsEnabled = false;
+                        PVInitialT.IsEnabled = false;
+                        PVFinalT.IsEnabled = false;
+
+                        Label_status_Init_Date.Text = $"Heatup initialized: {PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].Day}/{PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].Month}/{PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].Year}";
+
+                        PV.ErrDef err = PV.initHtCtrl(PV.PVModuleIdxHt, PV.PVChannelIdxHt, ref currentT, ref targetT, ref days);
+
+                        Label_status_Days_Running.Text = $"Days Running: {days}";
+                        Label_status_Current_T.Text = $"Current T: {currentT}°C";
+                        Label_status_Target_T.Text = $"Target T: {targetT}°C";
+
+
+                        string msg1 = $"Temperature will increase gradually after the initial heatup period of {PVInitialDays.SelectedIndex} days at {PVInitialT.SelectedIndex}°C";
+                        string msg2 = $" to the Maximum Temperature of {PVFinalT.SelectedIndex}°C and will remain on for an additional {PVFinalDays.SelectedIndex} days.";
+                        Label_Gradual_t.Text = msg1 + msg2;
+
+                        if (err == PV.ErrDef.MISSING_PARAMETER)
+                            Label_error.Text = $"Invalid Sensor Index.";
+                        else if (err == PV.ErrDef.PV_COMM_ERR)
+                            Label_error.Text = $"Sensor error. Check comms to sensor";
+                        else
+                            Label_error.Text = $"";
+                    }
+                }
+            }
+            initialized = true;
+        }
+
+        private void Help_Click(object sender, RoutedEventArgs e)
+        {
+
+        }
+    }
+
+}

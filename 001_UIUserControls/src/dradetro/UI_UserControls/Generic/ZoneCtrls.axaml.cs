@@ -1,0 +1,102 @@
+using Avalonia.Controls;
+using Avalonia.Interactivity;
+using Avalonia.Markup.Xaml;
+
+using Utils;
+
+namespace dradetro.UI_UserControls {
+
+    public class ZoneCtrls : UserControl
+    {
+        public Button ZnSetpoint;
+        public Button ZnSchedule;
+
+        public Button ZnHistory;
+        public Button ZnAdv;
+        private Button ZnHelp;
+
+        private Button ZnExit;
+
+        /*
+        This panel's goal is to handle the button selected events.
+        */
+        public enum Ctrls
+        {
+            SetPoint, Schedule, History, Adv,
+        }
+
+        private Ctrls thisCtrl;
+
+
+        public delegate void Click ();
+        public delegate void Help ();
+        public delegate void Refresh ();
+
+        public event ScreenClosing EvClosing;
+        public event Help          EvHelp;
+
+        public ZoneCtrls()
+        {
+        }
+
+        private void ZnAdv_Click(object sender, RoutedEventArgs e)
+        {
+            // only act upon navigations
+            if (thisCtrl == Ctrls.Adv)
+                return;
+            Zone.ZnAdv q = new ();
+            UI.ScreenBuild(MainWindow.BaseGrid, q);
+
+            EvClosing?.Invoke();
+        }
+
+        private void ZnHistory_Click(object sender, RoutedEventArgs e)
+        {
+            // only act upon navigations
+            if (thisCtrl == Ctrls.History)
+                return;
+            Zone.ZnHistory q = new ();
+            UI.ScreenBuild(MainWindow.BaseGrid, q);
+
+            EvClosing?.Invoke();
+        }
+
+        private void ZnSchedule_Click(object sender, RoutedEventArgs e)
+        {
+            // only act upon navigations
+            if (thisCtrl == Ctrls.Schedule)
+                return;
+            Zone.ZnSchedule q = new ((int) Core.ZoneSchedule.Season, OutOfSeason: false);
+            UI.ScreenBuild(MainWindow.BaseGrid, q);
+
+            EvClosing?.Invoke();
+        }
+
+        private void ZnSetpoint_Click(object sender, RoutedEventArgs e)
+        {
+            if (thisCtrl == Ctrls.SetPoint) // only act upon navigations
+                return;
+            Zone.ZnSetpoint q = new ();
+            UI.ScreenBuild(MainWindow.BaseGrid, q);
+
+            EvClosing?.Invoke();
+        }
+
+        private void InitializeComponent()
+        {
+            AvaloniaXamlLoader.Load(this);
+        }
+
+        private void ZnExit_Click(object sender, RoutedEventArgs e)
+        {
+            Core.Modules.IsDisableWrite = false;
+
+            EvClosing?.Invoke();
+        }
+
+        private void ZnHelp_Click(object sender, RoutedEventArgs e)
+        {
+            EvHelp?.Invoke();
+        }
+    }
+}

@@ -1,0 +1,80 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Templates;
+using Avalonia.Interactivity;
+using Avalonia.Media;
+using Avalonia.Media.Imaging;
+using Avalonia.Styling;
+using Core;
+using Utils.UI;
+using UI_Standard;
+using System;
+using Avalonia.Markup.Xaml;
+
+namespace dradetro.UI_UserControls
+{
+    /// <summary>
+    /// Interaction logic for ZoneSelect.xaml
+    /// </summary>
+    public class ZoneSelect : UserControl
+    {
+        private Button ZnLeft;
+        private Button ZnRight;
+        private comboBox ZnSelection;
+        private TextBlock ZnSelectionType;
+
+        public event ZoneSelectionChangedDelegate ZoneSelectionChanged;
+
+        public int SelectedIndex { get { return ZnSelection.SelectedIndex; } set { ZnSelection.SelectedIndex = value; } }
+        
+        public ZoneSelect()
+        {
+            AvaloniaXamlLoader.Load(this);
+            ZnLeft = this.FindControl<Button>("ZnLeft");
+            ZnRight = this.FindControl<Button>("ZnRight");
+            ZnSelection = this.FindControl<comboBox>("ZnSelection");
+            ZnSelectionType = this.FindControl<TextBlock>("ZnSelectionType");
+            ZoneSelectionChanged += new ZoneSelectionChangedDelegate(this.ZoneSelect_ZoneSelectionChanged);
+            ZnSelection.selectionChanged += ZnSelection_selectionChanged;
+        }
+
+        void ZoneSelect_ZoneSelectionChanged(int ZnIdx)
+        {
+            if (ZnIdx != ZnSelection.SelectedIndex)
+                ZnSelection.SelectedIndex = ZnIdx;
+        }
+        void ZnSelection_selectionChanged(ComboBox sender, int Idx, string item)
+        {
+            int c = ZnSelection.SelectedIndex;
+
+            ZnSelectionTypeTextSet(c);
+
+            if (ZoneSelectionChanged != null) ZoneSelectionChanged(c);
+        }
+        private void ZnSelectionTypeTextSet(int ZnIdx)
+        {
+            if (Zone.ZonePf[ZnIdx].Type != Zone.ZnTypeDef.Generic_Z && Zone.ZonePf[ZnIdx].Type != Zone.ZnTypeDef.Generic_ZN)
+            {
+                ZnSelectionType.Text = (Zone.ZonePf[ZnIdx].Type) + "/" + Zone.ZonePf[ZnIdx].SrcType + "/" + Zone.ZonePf[ZnIdx].LvSl;
+            }
+            else ZnSelectionType.Text = Zone.ZonePf[ZnIdx].Type.ToString();
+        }
+        void ZnIdx_Click(object sender, RoutedEventArgs e)
+        {
+            int  c = ZnSelection.SelectedIndex;
+            string s = ((Button)sender).Name;
+
+            switch (s)
+            {
+                case "ZnRight":
+                    if (c < Env.Dat.max_zones-1) c++; else c = 0;
+                break;
+                default:
+                    if (c > 0) c--; else c = Env.Dat.max_zones - 1;
+                break;
+            }
+
+            if (ZoneSelectionChanged != null) ZoneSelectionChanged(c);
+        }
+    }
+}

@@ -1,0 +1,113 @@
+using Avalonia.Controls;
+using Avalonia.Interactivity;
+using System.Collections.Generic;
+using Core;
+using static Core.ZoneSchedule;
+using Avalonia.Media;
+
+namespace dradetro.UI_UserControls.Master
+{
+    public partial class Schedule : UserControl
+    {
+        public event ScreenClosing ScreenClosing;
+
+        // UI Section ********************************************| Prototype
+
+        // Screen nodes - need to be allocated for each screen:
+        Button Exit, Help;
+
+        Button IconSchedSummer, IconSchedWinter, IconSchedVacation, IconSchedParty, IconSchedWinterEconomy, IconSchedCustom;
+        Button IconSchedSummerGo, IconSchedWinterGo, IconSchedVacationGo, IconSchedPartyGo, 
+                                IconSchedWinterEconomyGo, IconSchedCustomGo;
+        CheckBox IconSchedSummerCB, IconSchedWinterCB, IconSchedVacationCB, IconSchedPartyCB, 
+                                        IconSchedWinterEconomyCB, IconSchedCustomCB;
+
+        // Methods
+        public Schedule()
+        {
+             InitializeComponent();  //   Required method
+        }
+
+        // Private Methods ***************************************| Distinguish from
+
+        bool parmChanged;
+
+        private void Icon_Click(object sender, RoutedEventArgs e)
+        {
+            SeasonDef seas = (SeasonDef)(byte)(int)((Button)sender).Tag;
+            parmChanged = true;
+
+            season = seas;
+            RefreshUI();
+        }
+
+        private void IconSched_Click(object sender, RoutedEventArgs e)
+        {
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Zone.ZnSchedule((int)((Button)sender).Tag, true), 0, 0);
+        }
+       
+        private void CheckBoxSched_Tapped(object sender, RoutedEventArgs e)
+        {
+            parmChanged = true;
+        }
+ 
+        Core.ZoneSchedule.SeasonDef season;
+        private void RefreshUI()
+        {
+            // Summer
+            if(season == SeasonDef.Summer)
+                IconSchedSummer.BorderBrush = new SolidColorBrush(Colors.White, 1);
+            else
+                IconSchedSummer.BorderBrush = new SolidColorBrush(Colors.Transparent, 1);
+            // Winter
+            if (season == SeasonDef.Winter)
+                IconSchedWinter.BorderBrush = new SolidColorBrush(Colors.White, 1);
+            else
+                IconSchedWinter.BorderBrush = new SolidColorBrush(Colors.Transparent, 1);
+            // Vacation
+            if (season == SeasonDef.Vacation)
+                IconSchedVacation.BorderBrush = new SolidColorBrush(Colors.White, 1);
+            else
+                IconSchedVacation.BorderBrush = new SolidColorBrush(Colors.Transparent, 1);
+            // Party
+            if (season == SeasonDef.Party)
+                IconSchedParty.BorderBrush = new SolidColorBrush(Colors.White, 1);
+            else
+                IconSchedParty.BorderBrush = new SolidColorBrush(Colors.Transparent, 1);
+            // WinterEco
+            if (season == SeasonDef.WinterEco)
+                IconSchedWinterEconomy.BorderBrush = new SolidColorBrush(Colors.White, 1);
+            else
+                IconSchedWinterEconomy.BorderBrush = new SolidColorBrush(Colors.Transparent, 1);
+            // Custom
+            if (season == SeasonDef.Custom)
+                IconSchedCustom.BorderBrush = new SolidColorBrush(Colors.White, 1);
+            else
+                IconSchedCustom.BorderBrush = new SolidColorBrush(Colors.Transparent, 1);
+       }
+
+        private void Exit_Click(object sender, RoutedEventArgs e)
+        {
+            if (parmChanged)
+            {
+                ZoneSchedule.Season = season;
+
+                ZoneSchedule.Boost[(int)BoostDef.Custom]     = (bool)IconSchedCustomCB.IsChecked;
+                ZoneSchedule.Boost[(int)BoostDef.WinterEco]  = (bool)IconSchedWinterEconomyCB.IsChecked;
+                ZoneSchedule.Boost[(int)BoostDef.Party]      = (bool)IconSchedPartyCB.IsChecked;
+                ZoneSchedule.Boost[(int)BoostDef.Summer]     = (bool)IconSchedSummerCB.IsChecked;
+                ZoneSchedule.Boost[(int)BoostDef.Vacation] = (bool)IconSchedVacationCB.IsChecked;
+                ZoneSchedule.Boost[(int)BoostDef.Winter] = (bool)IconSchedWinterCB.IsChecked;
+                ZoneSchedule.module.IsfileWriteReq = true;
+            }
+            Core.Modules.IsDisableWrite = false;
+            ((Grid)this.Tag).Children.Remove(this);//    Close/Dispose of current screen after saving selections, etc.
+
+        }
+
+        private void Help_Click(object sender, RoutedEventArgs e)
+        {
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new User.Master.MasterScheduleHelp(), 0, 0);
+        }
+    }
+}

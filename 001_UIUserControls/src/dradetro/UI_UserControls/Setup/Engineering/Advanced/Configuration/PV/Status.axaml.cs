@@ -1,0 +1,87 @@
+namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV
+{
+    using Avalonia.Controls;
+    using Avalonia.Interactivity;
+    using Avalonia.Threading;
+    using Core;
+    using Avalonia.Markup.Xaml;
+    using Avalonia.Data;
+    using Avalonia;
+    using Avalonia.Media;
+    using Avalonia.Styling;
+    using Avalonia.Controls.Templates;
+
+    public partial class Status : UserControl
+    {
+        private TextBlock[] PVId;
+        private TextBlock[] PVDAC;
+        private TextBlock[] PVTmr;
+        private TextBlock[] PVEnabel;
+        private Block PVModule;
+        private int PVModuleIdx = 0;
+
+        public Status()
+        {
+            this.InitializeComponent();
+        }
+        private void PVModule_BlockIdxIdxChanged(int Idx, int BlockItems)
+        {
+            PVModuleIdx = Idx;
+        }
+        private void Exit_Click(object? sender, RoutedEventArgs e)
+        {
+            Modules.EvHeartbeat -= App_Heartbeat;
+            (Tag as Grid)!.Children.Remove(this);
+        }
+        private void App_Heartbeat()
+        {
+            Dispatcher.UIThread.InvokeAsync(() =>
+            {
+                for (int i = 0; i < PV.MaxPvChPerModule; i++)
+                {
+                    PVDAC[i].Text = PV.cfg.PortStatus[PVModuleIdx, i].dac.ToString();
+                    PVTmr[i].Text = PV.cfg.PortStatus[PVModuleIdx, i].Tmr.ToString();
+                    if (PV.cfg.Pv[PVModuleIdx, i].Enable) PVEnabel[i].Text = "√"; else PVEnabel[i].Text = "x";
+                }
+                for (int i = 0; i < ModbusMaster.devices[(int)ModbusMaster.device.PV].monitor.Max; i++)
+                {
+                    string s = "PV #" + (i + 1).ToString();
+                    if (ModbusMaster.devices[(int)ModbusMaster.device.PV].monitor.IsComms(i))
+                    {
+                        s += " √/";
+                    }
+                    else
+                    {
+                        s += " x/";
+                    }
+                    if (i < ModbusMaster.devices[(int)ModbusMaster.device.DI].monitor.Max)
+                    {
+                        if (ModbusMaster.devices[(int)ModbusMaster.device.DI].monitor.IsComms(i))
+                        {
+                            s += "√";
+                        }
+                        else
+                        {
+                            s += "x";
+                        }
+                    }
+                    else
+                    {
+                        s += "na";
+                    }
+                    PVModule.BlockContent(i, s);
+                }
+            }, 
+            DispatcherPriority.Normal);
+        }
+
+        private void Help_Click(object? sender, RoutedEventArgs e)
+        {
+        }
+
+        private void InitializeComponent()
+        {
+            AvaloniaXamlLoader.Load(this);
+        }
+    }
+}

@@ -1,0 +1,129 @@
+using System.Collections.Generic;
+using Avalonia.Controls;
+using Avalonia.Interactivity;
+using Core;
+
+namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Zone.ScheduleDefaults;
+
+public partial class Config : UserControl
+{
+    private int MaxBlock;
+    private bool ParmChanged;
+    private bool init;
+    private int BlockIdx = 0;
+
+    private int BlockLen = 8;
+
+    // Axaml Defs
+    #region INIT
+    private Grid BaseGrid = null!;
+
+    private Image DivLine = null!;
+
+    private ComboBox Ts = null!;
+
+    private ParmComboBox[] Sp = null!;
+
+    private ComboBox[] EndHour = null!;
+
+    private ComboBox[] StartHour = null!;
+
+    private ComboBox TimeSlots = null!;
+    #endregion
+
+    private int SnIdx = 0;
+    private int LSD_TypeIdx = 0;
+
+    public Config()
+    {
+        InitializeComponent();
+    }
+
+    // Block has changed
+    private void SnBlk_Changed(int Idx, int BlockItems)
+    {
+        if (init)
+        {
+            SaveParameters();
+            SnIdx = Idx;
+            PageRefresh();
+        }
+    }
+
+    // Block has changed
+    private void LSD_TypeBlk_BlockIdxIdxChanged(int Idx, int BlockItems)
+    {
+        if (init)
+        {
+            SaveParameters();
+            LSD_TypeIdx = Idx;
+            PageRefresh();
+        }
+    }
+    private void Config_SelectionChanged()
+    {
+        ParmChanged_SelectionChanged(null!, null!);
+    }
+    private void ParmChanged_SelectionChanged(object sender, SelectionChangedEventArgs e)
+    {
+        if (init)
+        {
+            SaveParameters();
+            ParmChanged = true;
+        }
+    }
+
+    // Exit, Save, Cancel buttons
+    private void Exit_Click(object sender, RoutedEventArgs e)
+    {
+        Core.ZoneSchedule.module.IsfileWriteReq = ParmChanged;
+        ((Grid)Tag!).Children.Remove(this);
+    }
+
+    private void SaveParameters()
+    {
+        // Step 5. Save Parameters
+        Core.ZoneSchedule.SchedPtsDefault[SnIdx, LSD_TypeIdx] = (byte)TimeSlots.SelectedIndex;
+
+        for (var c = 0; c < Core.ZoneSchedule.MaxTmSlots; c++)
+        {
+            Core.ZoneSchedule.SchedDefault[SnIdx, LSD_TypeIdx, c].sp= (sbyte)Sp[c].SelectedItem;
+            Core.ZoneSchedule.SchedDefault[SnIdx, LSD_TypeIdx, c].hr_str= (byte)StartHour[c].SelectedIndex;
+            Core.ZoneSchedule.SchedDefault[SnIdx, LSD_TypeIdx, c].hr_end = (byte)EndHour[c].SelectedIndex;
+        }
+
+        Core.ZoneSchedule.module.IsfileWriteReq = true;
+    }
+
+    private void PageRefresh()
+    {
+        init = false;
+
+        int Min = 0, Max = 0;
+        if (LSD_TypeIdx == 2)
+        {
+            Min = Core.Zone.SpMin(Core.Zone.ZnTypeDef.Anhydrite); Max = Core.Zone.SpMax(Core.Zone.ZnTypeDef.Anhydrite);
+        }
+        else
+        {
+            Min = Core.Zone.SpMin(Core.Zone.ZnTypeDef.Slab); Max = Core.Zone.SpMax(Core.Zone.ZnTypeDef.Slab);
+        }
+        // Step 2. Time Slots
+        TimeSlots.SelectedIndex = Core.ZoneSchedule.SchedPtsDefault[SnIdx, LSD_TypeIdx];
+
+        // Step 3. Setpoints and hours
+        for (var c = 0; c < Core.ZoneSchedule.MaxTmSlots; c++)
+        {
+            Sp[c].Refresh(Max, Min, Core.ZoneSchedule.SchedDefault[SnIdx, LSD_TypeIdx, c].sp);
+            EndHour[c].SelectedIndex = Core.ZoneSchedule.SchedDefault[SnIdx, LSD_TypeIdx, c].hr_end;
+            StartHour[c].SelectedIndex = Core.ZoneSchedule.SchedDefault[SnIdx, LSD_TypeIdx, c].hr_str;
+        }
+
+        init = true;
+
+    }
+    private void Help_Click(object sender, RoutedEventArgs e)
+    {
+    }
+
+}

@@ -1,0 +1,48 @@
+using System;
+using System.IO;
+using System.Xml.Serialization;
+using Utils;
+using static Utils.File;
+using static Utils.Logger;
+
+namespace Core
+{
+  public class PV_Std
+  {
+    public static Module module;
+
+    public PV_Std()
+    {
+      module = new Module(Module.Id.PVStd, Default, DataIO, null, true, true, true, "PV - Standard (DRADETRO-M-PV-Std)");
+
+      Default();
+    }
+
+    public static bool Default()
+    {
+      return true;
+    }
+
+    public static byte[] DataIO(byte[] buf, DatIODirDef dir)
+    {
+      int len = 0;
+      byte[] compactArray;
+
+      if (dir == DatIODirDef.Export)
+      {
+        int bufLen = 10;
+
+        buf = new byte[bufLen];
+      }
+      compactArray = new byte[len + 1];
+      System.Array.Copy(buf, compactArray, compactArray.Length);
+
+      return compactArray;
+    }
+
+    public static Module.StatusDef Exec(DateTime dt)
+    {
+      return module.status;
+    }
+  }
+}
