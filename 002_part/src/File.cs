@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using Twilio.TwiML.Voice;
 
 namespace Utils
 {
@@ -248,7 +246,7 @@ namespace Utils
             string path = "";
             try
             {
-                path = cc100folderProjectFolder + "\\Config\\";
+                path = System.IO.Path.Combine(cc100folderProjectFolder, "Config") + System.IO.Path.DirectorySeparatorChar;
                 if (!Directory.Exists(path))
                 {
                     Directory.CreateDirectory(path);

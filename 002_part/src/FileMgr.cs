@@ -1,6 +1,4 @@
-using System.Drawing.Printing;
 using System.IO;
-using Twilio.TwiML.Voice;
 
 namespace Utils
 {
