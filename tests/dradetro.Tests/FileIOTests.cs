@@ -3,6 +3,9 @@ using System.IO;
 using Utils;
 using Xunit;
 
+// the engine and its data folder are static: tests run one at a time
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace dradetro.Tests
 {
     // Utils.File.IOAsync with a DataIO written the way the modules write theirs

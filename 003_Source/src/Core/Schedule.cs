@@ -58,6 +58,7 @@ namespace Core
             AllHeatingON,
             AllHeatingOff,
             AllHeatingDHWOff,
+            AllWithSchedule = Schedule,
         }
 
         public struct InitSchDef

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Runtime.Versioning;
-using static Core.ZnCtrlSeq;
 
 namespace Core
 {
@@ -77,7 +76,8 @@ namespace Core
             Relay, 
             Input, 
             AuxSr,
-            Alarms  // Up to User.
+            Alarms,  // Up to User.
+            Unused = Undef,
         };
 
         public enum RelayTypeZoneDef : byte 
@@ -501,7 +501,7 @@ namespace Core
                             case RelayTypeZoneDef.Sch:  if (Zone.ZonePf[Idx].zSch) { Result = true; } break;
                             case RelayTypeZoneDef.RH:   if (RhDewPt.Dat.rh[Idx].zRh) { Result = true; } break;
                             case RelayTypeZoneDef.Ch1:  if (Zone.ZonePf[Idx].zSPCh1) { Result = true; } break;
-                            case RelayTypeZoneDef.Ch2:  if (Zone.ZonePf[Idx].zSPCh1) { Result = true; } break;
+                            case RelayTypeZoneDef.Ch2:  if (Zone.ZonePf[Idx].zSPCh2) { Result = true; } break;
                             case RelayTypeZoneDef.Diff: if (Zone.ZonePf[Idx].zDiff) { Result = true; } break;
                         }
                     }

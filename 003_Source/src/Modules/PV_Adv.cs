@@ -3,7 +3,6 @@ using System.IO;
 using System.Xml.Serialization;
 using Utils;
 using static Utils.File;
-using static Utils.Logger;
 
 namespace Core
 {
@@ -13,7 +12,7 @@ namespace Core
 
     public PV_Adv()
     {
-      module = new Module(Module.Id.PV, Default, DataIO, null, true, true, true, "PV - Advanced (DRADETRO-M-PV-Adv)");
+      module = new Module(Module.Id.PVAdv, Default, DataIO, null, true, true, true, "PV - Advanced (DRADETRO-M-PV-Adv)");
 
       Default();
     }

@@ -3,7 +3,6 @@ using System.IO;
 using System.Xml.Serialization;
 using Utils;
 using static Utils.File;
-using static Utils.Logger;
 
 namespace Core
 {

@@ -1,4 +1,3 @@
-using Core.Bms;
 using System;
 using Utils;
 

@@ -153,7 +153,7 @@ namespace Core
 
             if (dir == DatIODirDef.SerialiseOut)
             {
-                int size = (MaxSeasons * (3 + SchedDefaultTypes) * 64) + (Zone.MaxZones * MaxSeasons * MaxSpDays * MaxTmSlots * 2 + 1) + 128;
+                int size = (MaxSeasons * (3 + SchedDefaultTypes) * 64) + (Zone.MaxZones * MaxSeasons * MaxSpDays * (MaxTmSlots * 5 + 1)) + 128;
                 buf = new byte[size];
             }
 

@@ -38,7 +38,7 @@ namespace Core
 
             // Serialise
             //
-            File.BufIO(ref buf, ref bc, dir, ref DHWPriority.Dat.Enable);
+            File.BufIO(ref buf, ref bc, dir, ref Dat.Enable);
 
             bufResult = new byte[bc + 1];
             Array.Copy(buf, bufResult, bufResult.Length);

@@ -3,7 +3,6 @@ using Avalonia.Controls.Shapes;
 using Avalonia.Media.Imaging;
 using Avalonia.Threading;
 using MQTTnet;
-using MQTTnet.Client;
 using Newtonsoft.Json;
 using Utils;
 using SystemIO.Zigbee;
@@ -1163,7 +1162,7 @@ namespace Core
         #region Method to dataexchange with file
         public static byte[] DataIO(byte[] buf, DatIODirDef dir)
         {
-            if (dir == DatIODirDef.Read)
+            if (dir == DatIODirDef.Write)
             {
                 int BufLen = 10000; // Default size
                 buf = new byte[BufLen];
@@ -1171,26 +1170,27 @@ namespace Core
 
             int idx = 0;
 
-            if (dir == DatIODirDef.Write)
+            if (dir == DatIODirDef.Read)
             {
+                devices.database.Clear();
                 File.BufIO(ref buf, ref idx, dir, ref Dat.DevicesInSystem);
                 // Write
                 for (int devIdx = 0; devIdx < Dat.DevicesInSystem; devIdx++)
                 {
-                    IDevice.DeviceType deviceType = (IDevice.DeviceType)File.BufIO(ref buf, ref idx, DatIODirDef.Write, 0);
-                    int znIdx = File.BufIO(ref buf, ref idx, DatIODirDef.Write, 0);
+                    IDevice.DeviceType deviceType = (IDevice.DeviceType)File.BufIO(ref buf, ref idx, DatIODirDef.Read, 0);
+                    int znIdx = File.BufIO(ref buf, ref idx, DatIODirDef.Read, 0);
                     string FriendlyName = "";
-                    File.BufIO(ref buf, ref idx, DatIODirDef.Write, ref FriendlyName);
+                    File.BufIO(ref buf, ref idx, DatIODirDef.Read, ref FriendlyName);
                     string Name = FriendlyName;
                     FriendlyName = "";
-                    File.BufIO(ref buf, ref idx, DatIODirDef.Write, ref FriendlyName);
+                    File.BufIO(ref buf, ref idx, DatIODirDef.Read, ref FriendlyName);
                     string ClientId = FriendlyName;
                     FriendlyName = "";
-                    File.BufIO(ref buf, ref idx, DatIODirDef.Write, ref FriendlyName);
+                    File.BufIO(ref buf, ref idx, DatIODirDef.Read, ref FriendlyName);
                     string ManuCert = FriendlyName;
 
                     bool IsCalibrated = false;
-                    IsCalibrated = File.BufIO(ref buf, ref idx, DatIODirDef.Write, IsCalibrated);
+                    IsCalibrated = File.BufIO(ref buf, ref idx, DatIODirDef.Read, IsCalibrated);
                     devices.AddDevice(deviceType, znIdx, Name, ClientId, ManuCert, IsCalibrated);
                 }
             }
@@ -1201,16 +1201,16 @@ namespace Core
                 // Read
                 for (int DatIdx = 0; DatIdx < Dat.DevicesInSystem; DatIdx++)
                 {
-                    File.BufIO(ref buf, ref idx, DatIODirDef.Read, (int)devices.database[DatIdx].device.deviceType);
-                    File.BufIO(ref buf, ref idx, DatIODirDef.Read, devices.database[DatIdx].device.znIdx);
+                    File.BufIO(ref buf, ref idx, DatIODirDef.Write, (int)devices.database[DatIdx].device.deviceType);
+                    File.BufIO(ref buf, ref idx, DatIODirDef.Write, devices.database[DatIdx].device.znIdx);
                     string str = devices.database[DatIdx].device.FriendlyName;
-                    File.BufIO(ref buf, ref idx, DatIODirDef.Read, ref str);
+                    File.BufIO(ref buf, ref idx, DatIODirDef.Write, ref str);
                     str = devices.database[DatIdx].device.Name;
-                    File.BufIO(ref buf, ref idx, DatIODirDef.Read, ref str);
+                    File.BufIO(ref buf, ref idx, DatIODirDef.Write, ref str);
                     str = devices.database[DatIdx].device.ClientId;
-                    File.BufIO(ref buf, ref idx, DatIODirDef.Read, ref str);
+                    File.BufIO(ref buf, ref idx, DatIODirDef.Write, ref str);
                     bool IsCalib = devices.database[DatIdx].device.IsCalibrated;
-                    File.BufIO(ref buf, ref idx, DatIODirDef.Read, ref IsCalib);
+                    File.BufIO(ref buf, ref idx, DatIODirDef.Write, ref IsCalib);
                 }
             }
             byte[] TrimBuf = new byte[idx + 1];

@@ -1706,6 +1706,30 @@ namespace Core
             VRF_Dakin = 10
         }
 
+        // devices[] indexes under the names the engine's other modules use
+        public enum DeviceDef : int
+        {
+            Modbus1 = (int)RegDeviceDef.i_IO_R16_R10i8,
+            Modbus2 = (int)RegDeviceDef.i_ZnSr_cc764_cc765,
+            FloorSensorPV = (int)RegDeviceDef.i_PV8,
+            VRFOptions = (int)RegDeviceDef.VRF_Dakin,
+            VRFFujitsu = (int)RegDeviceDef.VRF_IntersisBox_FJ_RC_MBS_1,
+            VRFMelco = (int)RegDeviceDef.VRF_Procon_MelcoBEMS_Mini_A1M,
+            VRFModIP50 = (int)RegDeviceDef.VRF_Procon_Mod_IP50,
+        }
+
+        public enum DevIdxDef : int
+        {
+            ZControl = (int)RegDeviceDef.i_ZnSr_cc764_cc765,
+            IOControl = (int)RegDeviceDef.i_IO_R16_R10i8,
+        }
+
+        public enum Dev : int
+        {
+            ExSensor = (int)RegDeviceDef.i_AuxSr_cc764,
+            AnaIn = (int)RegDeviceDef.i_IO_R16_R10i8,
+        }
+
         public enum RegDeviceDesignatorDef : int
         {
             U = 0,

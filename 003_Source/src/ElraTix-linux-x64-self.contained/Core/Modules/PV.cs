@@ -1,4 +1,3 @@
-using Modbus.Device;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;

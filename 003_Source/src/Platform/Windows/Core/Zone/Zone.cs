@@ -2231,7 +2231,8 @@ namespace Core
             Probe,
             Dial,
             Digital,
-            Zigbee
+            Zigbee,
+            None = undef,
         };
 
         public enum ZnOptDef :byte

@@ -726,7 +726,7 @@ namespace Core
                                     SysSeason = ZoneSchedule.Season;
                                 }
 
-                                if (SysSeasonSet)
+                                if (RemoteAccessSet)
                                 {
                                     RemoteAccessSet = false;
                                     Env.Dat.RemoteAccessDisable = RemoteAccess;
@@ -864,7 +864,7 @@ namespace Core
                         }
 
 
-                        if (Err == ErrDef.SUCCESS)
+                        if (Err == SerialTransport.ErrDef.SUCCESS)
                         {
                             ModbusSlaveStatus.state = new Status<SerialTransport.ErrDef>.State(Status<SerialTransport.ErrDef>.ErrLevelDef.COMM_OK, Err);
                         }
