@@ -14,7 +14,6 @@ using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 using Utils;
-using static Core.AlarmEvents.AlarmEventDef;
 using static Utils.UI;
 using static Core.IBase;
 

@@ -10,6 +10,15 @@ namespace Core
     {
         public enum Id_IO : byte { IO_CC773_R10_I8_D2, R16, CC771, CC773, NotAvailable }
         public enum Id_PV : byte { PV_CC780_PV8, PV_CC780_PV8_12V, PV_CC780_PV8_24V }
+
+        // the drawing symbols' device types (LannevioControls:<Type>_...): the order is the import list's
+        public enum Type { ZND, TSD, IOD, PVD, ZNP, SSD, SSP, FC, CT, BL, HIU, BMS, RHD, VRD }
+    }
+
+    // ModbusMaster.devices[] indexes the IO setup rebuilds
+    public static class Defines
+    {
+        public enum DevInst { Relay = ModbusMaster.RegDeviceDef.i_IO_R16_R10i8, Env1 = ModbusMaster.RegDeviceDef.i_ZnSr_cc764_cc765 }
     }
 
     ///////////////////////////////////////////////////////////////////////////////////////////////////////

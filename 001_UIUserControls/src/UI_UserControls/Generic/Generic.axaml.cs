@@ -3,7 +3,6 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using Avalonia.Markup.Xaml.MarkupExtensions;
-using ScottPlot.Palettes;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Reflection.Emit;

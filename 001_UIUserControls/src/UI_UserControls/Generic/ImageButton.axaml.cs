@@ -4,11 +4,10 @@ using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.VisualTree;
-using dradetro.Resources;
 
 namespace dradetro.UI_UserControls.Generic
 {
-    public class ImageButton : UserControl
+    public partial class ImageButton : UserControl
     {
         private TextBlock line1;
         private Button btn;

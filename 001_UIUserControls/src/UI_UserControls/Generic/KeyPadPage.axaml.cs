@@ -5,7 +5,7 @@ using Avalonia.Media.Imaging;
 
 namespace dradetro.UI_UserControls.Generic
 {
-    public class KeyPadPage : UserControl
+    public partial class KeyPadPage : UserControl
     {
         private KeyPad keypad;
         private TextBox keypadText;

@@ -7,7 +7,7 @@ using Grid = Avalonia.Controls.Grid;
 
 namespace dradetro.UI_UserControls
 {
-    public class ParmComboBox : UserControl
+    public partial class ParmComboBox : UserControl
     {
         public delegate void selectionChanged();
         public event selectionChanged? SelectionChanged;

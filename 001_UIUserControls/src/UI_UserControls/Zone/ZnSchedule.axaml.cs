@@ -29,18 +29,9 @@ namespace dradetro.UI_UserControls.Zone
         private comboBox[] TS_SP;
 
 
-        private Grid BaseGrid;
 
 
-        private TextBlock Label_TS;
-        private TextBlock Label_Sp;
-        private TextBlock Label_StartTime;
-        private TextBlock Label_EndTime;
 
-        private Button IconTimeSlotInc;
-        private Button IconTimeSlotDec;
-        private Button IconCopyZnToZn;
-        private Button IconSchDefault;
 
         private StackPanel SP_ScheduleWeek;
         private StackPanel SP_Schedule5Day2Day;

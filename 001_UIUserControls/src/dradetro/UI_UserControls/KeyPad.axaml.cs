@@ -7,7 +7,7 @@ using Avalonia.Markup.Xaml;
 namespace dradetro.UI_UserControls;
 
 
-public class KeyPad : UserControl
+public partial class KeyPad : UserControl
 {
 	// delegate with handling the change in view 
 	public delegate void ChangedDelegate(string text, int idx);
@@ -50,7 +50,6 @@ public class KeyPad : UserControl
 	private Button[,] num;  // num pad at the right side
 	private Button[] ctrls; // Back, Clr, Caps, Enter
 	private Button Spacebar, numZero; // below "ZXCVBNM" + 10 key,  numpad 0
-	private Grid BasePageGrid;
 
 	private bool IsEnterKey = false;
 	private int thisIdx = 0;

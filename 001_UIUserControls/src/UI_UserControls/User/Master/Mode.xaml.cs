@@ -13,17 +13,11 @@ namespace dradetro.UI_UserControls.User.Master
     {
         private Button Exit;
         private Button Help;
-        private Button IconMasterSchedule;
-        private Button IconMasterAllHtDHWOff;
-        private Button IconMasterAllHtOFF;
-        private Button IconMasterAllHtOn;
         private Border IconMasterScheduleBorder;
         private Border IconMasterAllHtDHWOffBorder;
         private Border IconMasterAllHtOFFBorder;
         private Border IconMasterAllHtOnBorder;
-        private StackPanel FloorTempPanel;
         private StackPanel CoolingMax;
-        private Slider sliderFloorTemp;
 
 
         ZoneSchedule.ModeDef Currentmode;

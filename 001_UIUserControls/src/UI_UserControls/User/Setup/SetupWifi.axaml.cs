@@ -6,7 +6,6 @@ using Core;
 using System.Collections.Generic;
 using dradetro.Desktop;
 using Avalonia.Threading;
-using Hal = Core.Hal;
 using System.Net.NetworkInformation;
 
 namespace dradetro.UI_UserControls.User.Setup;

@@ -1,6 +1,5 @@
 using System;
 using Avalonia;
-using dradetro.UI_UserControls.Global;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
@@ -19,12 +18,8 @@ public partial class ZnScheduleCopy : UserControl
     CheckBox[] Day;
 
     private int DayMax;
-    private Grid BaseGrid;
-    private Button Paste;
     private Button Exit;
     private CheckBox[] Zone;
-    private TextBlock WinHeader1, WinHeader2, LabelPaste;
-    private Button SelectAllDays, DeSelectALLDays, SelectAll, DeSelectAll, SelectLiving, SelectSleeping;
     
     private enum SelectionType
     {

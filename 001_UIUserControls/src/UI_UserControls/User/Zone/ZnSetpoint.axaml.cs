@@ -1,7 +1,6 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Threading;
 using dradetro.UI_UserControls.Zone;
@@ -10,37 +9,15 @@ using System.Collections.Generic;
 
 namespace dradetro.UI_UserControls.Zone
 {
-	public class ZnSetpoint : UserControl
+	public partial class ZnSetpoint : UserControl
 	{
 		private int PageTimer;
 		private bool init;
 		private Utils.UI.comboBox ZnMode;
-		private TextBlock ZnT;
-		private TextBlock ZnTDegC;
-		private TextBlock ZnSP;
-		private TextBlock ZnSPDegC;
-		private Button SpInc;
-		private Button SpDec;
-		private TextBlock TypeZoneMessage;
-		private TextBlock TxtHeating;
-		private TextBlock TxtCooling;
-		private TextBlock TxtOpt;
-		private TextBlock TxtGeo;
-		private TextBlock TxtErr;
-		private TextBlock Screed;
-		private TextBlock AuxTemp;
-		private TextBlock LabelRH;
 		private TextBlock HrdSP;
-		private Image IconZnSym;
 		private bool ZnHtClSymFlash = true;
-		private Button Override;
-		private TextBlock OverrideMsg;
-		private TextBlock LabelButtonOverride;
-		private TextBlock ZoneState;
-		private TextBlock ZnHeader;
 		private ComboBox BoostDuration;
 		private List<string> ModeSelections = new List<string>();
-		private StackPanel ZnSPStackPanel;
 		private List<dradetro.UI_UserControls.Generic.ImageButton> Lights;
 		public ZnSetpoint()
 		{
@@ -88,7 +65,7 @@ namespace dradetro.UI_UserControls.Zone
 			this.init = false;
 			int itmSelIdx;
 			this.ModeSelectionsGet(out this.ModeSelections, out itmSelIdx);
-			this.ZnMode.Items = this.ModeSelections;
+			this.ZnMode.ItemsSource = this.ModeSelections;
 			this.ZnMode.SelectedIndex = itmSelIdx;
 			this.PageRefresh();
 		}
@@ -142,7 +119,7 @@ namespace dradetro.UI_UserControls.Zone
 					this.SpInc.IsVisible = true;
 					this.SpDec.IsVisible = true;
 				}
-				bool zoneBits = Core.Zone.GetEffectiveSp(Core.Zone.ZnIdx, Utils.RTC.Now, ref text, ref text2, ref text3, ref text4, ref text5, ref text6);
+				bool zoneBits = Core.Zone.GetEffectiveSp(Core.Zone.ZnIdx, Utils.RTC.Now, out text, out text2, out text3, out text4, out text5, out text6);
 				this.ZoneState.Text = text;
 				this.TxtHeating.Text = text2;
 				this.TxtCooling.Text = text3;
@@ -170,7 +147,7 @@ namespace dradetro.UI_UserControls.Zone
 					this.Screed.IsVisible = true;
 					string text10 = "";
 					string text8 = "";
-					Core.Zone.FormatTempStr(Core.Zone.T.Ch.T[Core.Zone.ZnIdx, 1], ref text8);
+					Core.Zone.FormatTempStr(Core.Zone.T.Ch.T[Core.Zone.ZnIdx, 1], out text8);
 					text10 = string.Concat(new string[] { text10, "Screed T ", text8, " [" });
 					if (Core.Zone.ZonePf[Core.Zone.ZnIdx].sec_max > 0)
 					{
@@ -230,7 +207,7 @@ namespace dradetro.UI_UserControls.Zone
 				{
 					this.Override.IsVisible = true;
 					bool flag = false;
-					Core.Zone.ZnModeStrGet(Core.Zone.ZnIdx, ref flag);
+					Core.Zone.ZnModeStrGet(Core.Zone.ZnIdx, out flag);
 					if (flag)
 					{
 						this.LabelButtonOverride.Text = "Remove Override";
@@ -405,10 +382,6 @@ namespace dradetro.UI_UserControls.Zone
 		private void ZoneControls_EvHelp()
 		{
 			Utils.UI.ScreenBuild(MainWindow.BaseGrid, new dradetro.UI_UserControls.User.Zone.ZoneSetPointHelp(), 0, 0);
-		}
-		private void InitializeComponent()
-		{
-			AvaloniaXamlLoader.Load(this);
 		}
 	}
 }

@@ -5,11 +5,6 @@ using Avalonia.Controls;
 using Avalonia.Controls.Shapes;
 using Newtonsoft.Json;
 using Core;
-using Core.DeviceFactory;
-using Core.StorageSettings.ZoneSettings;
-using Core.StorageSettings.IOSettings;
-using ScottPlot;
-using Utils.Logs;
 
 namespace dradetro.UI_UserControls.User.Zone;
 

@@ -34,7 +34,7 @@ public class SheetZone : Window
     private CheckBox?[]               EnDP;
     private ComboBox?[]               RHSP;
     private bool                      ParmChanged     = false;
-    private UI.Sheet                  sheet;
+    private Utils.UI.Sheet                  sheet;
 
 
 public SheetZone(bool IsPdf = false, int BankIdx = 0)
@@ -46,7 +46,7 @@ public SheetZone(bool IsPdf = false, int BankIdx = 0)
  */
    BlockIdx = BankIdx;
    
-   sheet = new UI.Sheet(new UI.Info("Zone", Core.SysEnv.Dat.ProjectName, Core.Project.Dat.Reference), 20, 20, 46, false);
+   sheet = new Utils.UI.Sheet(new Utils.UI.Info("Zone", Core.SysEnv.Dat.ProjectName, Core.Project.Dat.Reference), 20, 20, 46, false);
 
    Id          = new TextBlock?[BlockLen];
    Label       = new TextBox? [BlockLen];
@@ -72,55 +72,55 @@ public SheetZone(bool IsPdf = false, int BankIdx = 0)
    int _c1 = 4;
    int _r1 = 2;
 
-   TextBlock _TxtHdr1  = UI.TextBlock(_c1    , _r1     , sheet.grid, _styles, "Zn");
-   TextBlock _TxtHdr2  = UI.TextBlock(_c1    , _r1 += 1, sheet.grid, _styles, "Label");
-   TextBlock _TxtHdr3  = UI.TextBlock(_c1 - 1, _r1 += 9, sheet.grid, _styles, "Deactivate");
-   TextBlock _TxtHdr4  = UI.TextBlock(_c1    , _r1     , sheet.grid, _styles, "|");
-   TextBlock _TxtHdr5  = UI.TextBlock(_c1    , _r1 += 1, sheet.grid, _styles, "Type");
-   TextBlock _TxtHdr7  = UI.TextBlock(_c1    , _r1 += 7, sheet.grid, _styles, "Schedule");
-   TextBlock _TxtHdr8  = UI.TextBlock(_c1    , _r1 += 5, sheet.grid, _styles, "Source");
-             UI.TextBlock(_c1 - 1, _r1 += 6, sheet.grid, _styles, "Reference ....");
-   TextBlock _TxtHdr9  = UI.TextBlock(_c1    , _r1     , sheet.grid, _styles, "Zone");
-   TextBlock _TxtHdr10 = UI.TextBlock(_c1    , _r1 += 4, sheet.grid, _styles, "IO");
-   TextBlock _TxtHdr11 = UI.TextBlock(_c1    , _r1 += 5, sheet.grid, _styles, "Port");
-             UI.TextBlock(_c1 - 1, _r1 += 3, sheet.grid, _styles, "Cooling ....");
-   TextBlock _TxtHdr12 = UI.TextBlock(_c1    , _r1     , sheet.grid, _styles, "DB");
-   TextBlock _TxtHdr13 = UI.TextBlock(_c1    , _r1 += 3, sheet.grid, _styles, "F1");
-   TextBlock _TxtHdr14 = UI.TextBlock(_c1    , _r1 += 3, sheet.grid, _styles, "F2");
-   TextBlock _TxtHdr15 = UI.TextBlock(_c1    , _r1 += 3, sheet.grid, _styles, "F3");
-             UI.TextBlock(_c1 - 1, _r1 += 3, sheet.grid, _styles, "Screed ....");
-   TextBlock _TxtHdr16 = UI.TextBlock(_c1    , _r1     , sheet.grid, _styles, "Max");
-   TextBlock _TxtHdr17 = UI.TextBlock(_c1    , _r1 += 3, sheet.grid, _styles, "Min");
-             UI.TextBlock(_c1 - 1, _r1 += 3, sheet.grid, _styles, "Rel Humidity ....");
-   TextBlock _TxtHdr18 = UI.TextBlock(_c1    , _r1     , sheet.grid, _styles, "SP");
-   TextBlock _TxtHdr19 = UI.TextBlock(_c1    , _r1 += 3, sheet.grid, _styles, "En");
-   TextBlock _TxtHdr20 = UI.TextBlock(_c1    , _r1 += 2, sheet.grid, _styles, "EnDewPt");
+   TextBlock _TxtHdr1  = Utils.UI.TextBlock(_c1    , _r1     , sheet.grid, _styles, "Zn");
+   TextBlock _TxtHdr2  = Utils.UI.TextBlock(_c1    , _r1 += 1, sheet.grid, _styles, "Label");
+   TextBlock _TxtHdr3  = Utils.UI.TextBlock(_c1 - 1, _r1 += 9, sheet.grid, _styles, "Deactivate");
+   TextBlock _TxtHdr4  = Utils.UI.TextBlock(_c1    , _r1     , sheet.grid, _styles, "|");
+   TextBlock _TxtHdr5  = Utils.UI.TextBlock(_c1    , _r1 += 1, sheet.grid, _styles, "Type");
+   TextBlock _TxtHdr7  = Utils.UI.TextBlock(_c1    , _r1 += 7, sheet.grid, _styles, "Schedule");
+   TextBlock _TxtHdr8  = Utils.UI.TextBlock(_c1    , _r1 += 5, sheet.grid, _styles, "Source");
+             Utils.UI.TextBlock(_c1 - 1, _r1 += 6, sheet.grid, _styles, "Reference ....");
+   TextBlock _TxtHdr9  = Utils.UI.TextBlock(_c1    , _r1     , sheet.grid, _styles, "Zone");
+   TextBlock _TxtHdr10 = Utils.UI.TextBlock(_c1    , _r1 += 4, sheet.grid, _styles, "IO");
+   TextBlock _TxtHdr11 = Utils.UI.TextBlock(_c1    , _r1 += 5, sheet.grid, _styles, "Port");
+             Utils.UI.TextBlock(_c1 - 1, _r1 += 3, sheet.grid, _styles, "Cooling ....");
+   TextBlock _TxtHdr12 = Utils.UI.TextBlock(_c1    , _r1     , sheet.grid, _styles, "DB");
+   TextBlock _TxtHdr13 = Utils.UI.TextBlock(_c1    , _r1 += 3, sheet.grid, _styles, "F1");
+   TextBlock _TxtHdr14 = Utils.UI.TextBlock(_c1    , _r1 += 3, sheet.grid, _styles, "F2");
+   TextBlock _TxtHdr15 = Utils.UI.TextBlock(_c1    , _r1 += 3, sheet.grid, _styles, "F3");
+             Utils.UI.TextBlock(_c1 - 1, _r1 += 3, sheet.grid, _styles, "Screed ....");
+   TextBlock _TxtHdr16 = Utils.UI.TextBlock(_c1    , _r1     , sheet.grid, _styles, "Max");
+   TextBlock _TxtHdr17 = Utils.UI.TextBlock(_c1    , _r1 += 3, sheet.grid, _styles, "Min");
+             Utils.UI.TextBlock(_c1 - 1, _r1 += 3, sheet.grid, _styles, "Rel Humidity ....");
+   TextBlock _TxtHdr18 = Utils.UI.TextBlock(_c1    , _r1     , sheet.grid, _styles, "SP");
+   TextBlock _TxtHdr19 = Utils.UI.TextBlock(_c1    , _r1 += 3, sheet.grid, _styles, "En");
+   TextBlock _TxtHdr20 = Utils.UI.TextBlock(_c1    , _r1 += 2, sheet.grid, _styles, "EnDewPt");
 
    for (int _zn = 0; _zn < BlockLen; _zn++)
    {
       int _row0 = Grid.GetRow(_TxtHdr1) + 2 + _zn * 2;
 
-      Id[_zn] = UI.TextBlock(_row0, Grid.GetColumn(_TxtHdr1), sheet.grid, new[] { "IBase", "ISetup", "IStd" }, "");
+      Id[_zn] = Utils.UI.TextBlock(_row0, Grid.GetColumn(_TxtHdr1), sheet.grid, new[] { "IBase", "ISetup", "IStd" }, "");
      
-      Label[_zn] = UI.TextBox(_row0, Grid.GetColumn(_TxtHdr2), sheet.grid, new[] { "IBase", "ISetup", "IStd" }, "");
+      Label[_zn] = Utils.UI.TextBox(_row0, Grid.GetColumn(_TxtHdr2), sheet.grid, new[] { "IBase", "ISetup", "IStd" }, "");
       Label[_zn]!.Width  = 170;
       Label[_zn]!.KeyUp += SheetZone_KeyUp;
       Label[_zn]!.Tag    = _zn;
 
-      Active[_zn]       = UI.CheckBox(_row0, Grid.GetColumn(_TxtHdr3), sheet.grid, UI.GridType.Col, " ", _zn, 0, 0, null, Core.Zone.ZonePf[_zn].IsDeActivate);
+      Active[_zn]       = Utils.UI.CheckBox(_row0, Grid.GetColumn(_TxtHdr3), sheet.grid, Utils.UI.GridType.Col, " ", _zn, 0, 0, null, Core.Zone.ZonePf[_zn].IsDeActivate);
       Active[_zn]!.Margin = new Thickness(-5,0);
       Active[_zn]!.Tapped += ZoneDeactivate_Tapped;
 
-      Type[_zn]   = UI.ComboBox(_row0, Grid.GetColumn(_TxtHdr5), sheet.grid, Enumeration.GetEnumList<Core.Zone.ZnTypeDef>(), new[] { "IBase", "ISetup", "IStd" },
-                                  (int)Core.Zone.ZonePf[_zn].Type, UI.GridType.Col, UI.CtrlWidth.small, 0, 125, _zn);
+      Type[_zn]   = Utils.UI.ComboBox(_row0, Grid.GetColumn(_TxtHdr5), sheet.grid, Enumeration.GetEnumList<Core.Zone.ZnTypeDef>(), new[] { "IBase", "ISetup", "IStd" },
+                                  (int)Core.Zone.ZonePf[_zn].Type, Utils.UI.GridType.Col, Utils.UI.CtrlWidth.small, 0, 125, _zn);
       Type[_zn]!.SelectionChanged += Type_SelectionChanged;
 
-      LS_Sched[_zn] = UI.ComboBox(_row0, Grid.GetColumn(_TxtHdr7), sheet.grid, Enumeration.GetEnumList<Core.Zone.ZnLvSlDef>(), new[] { "IBase", "ISetup", "IStd" },
-                                  (int)Core.Zone.ZonePf[_zn].LvSl, UI.GridType.Col, UI.CtrlWidth.small, 0, 90, _zn);
+      LS_Sched[_zn] = Utils.UI.ComboBox(_row0, Grid.GetColumn(_TxtHdr7), sheet.grid, Enumeration.GetEnumList<Core.Zone.ZnLvSlDef>(), new[] { "IBase", "ISetup", "IStd" },
+                                  (int)Core.Zone.ZonePf[_zn].LvSl, Utils.UI.GridType.Col, Utils.UI.CtrlWidth.small, 0, 90, _zn);
       LS_Sched[_zn]!.SelectionChanged += Schedule_SelectionChanged;
 
-      SourceType[_zn] = UI.ComboBox(_row0, Grid.GetColumn(_TxtHdr8), sheet.grid, Enumeration.GetEnumList<Core.Zone.ZnSensorTypeDef>(), new[] { "IBase", "ISetup", "IStd" },
-                                  (int)Core.Zone.ZonePf[_zn].SrcType, UI.GridType.Col, UI.CtrlWidth.small, 0, 100, _zn);
+      SourceType[_zn] = Utils.UI.ComboBox(_row0, Grid.GetColumn(_TxtHdr8), sheet.grid, Enumeration.GetEnumList<Core.Zone.ZnSensorTypeDef>(), new[] { "IBase", "ISetup", "IStd" },
+                                  (int)Core.Zone.ZonePf[_zn].SrcType, Utils.UI.GridType.Col, Utils.UI.CtrlWidth.small, 0, 100, _zn);
       SourceType[_zn]!.SelectionChanged += SourceType_SelectionChanged;    
 
       List<string> x0 = new List<string>();
@@ -129,8 +129,8 @@ public SheetZone(bool IsPdf = false, int BankIdx = 0)
           x0.Add((z1 + 1).ToString());
       }
 
-      ZnRef[_zn] = UI.ComboBox(_row0, Grid.GetColumn(_TxtHdr9), sheet.grid, x0, new[] { "IBase", "ISetup", "INum" }, Core.Zone.ZonePf[_zn].SrcZnRef,
-                               UI.GridType.Col, UI.CtrlWidth.small, 0, 0, _zn);
+      ZnRef[_zn] = Utils.UI.ComboBox(_row0, Grid.GetColumn(_TxtHdr9), sheet.grid, x0, new[] { "IBase", "ISetup", "INum" }, Core.Zone.ZonePf[_zn].SrcZnRef,
+                               Utils.UI.GridType.Col, Utils.UI.CtrlWidth.small, 0, 0, _zn);
       ZnRef[_zn]!.SelectionChanged += ZoneRef_SelectionChanged;
  
       List<string> x1 = new List<string>();
@@ -142,8 +142,8 @@ public SheetZone(bool IsPdf = false, int BankIdx = 0)
            x1.Add((iox +1).ToString()+"(R10i8)");
       }
       
-      IORef[_zn] = UI.ComboBox(_row0, Grid.GetColumn(_TxtHdr10), sheet.grid, x1, new[] { "IBase", "ISetup", "INum" }, Core.Zone.ZonePf[_zn].SrcZnIORef,
-                               UI.GridType.Col, UI.CtrlWidth.small, 0, 90, _zn);
+      IORef[_zn] = Utils.UI.ComboBox(_row0, Grid.GetColumn(_TxtHdr10), sheet.grid, x1, new[] { "IBase", "ISetup", "INum" }, Core.Zone.ZonePf[_zn].SrcZnIORef,
+                               Utils.UI.GridType.Col, Utils.UI.CtrlWidth.small, 0, 90, _zn);
       IORef[_zn]!.SelectionChanged += IO_SelectionChanged;
 
 
@@ -153,44 +153,44 @@ public SheetZone(bool IsPdf = false, int BankIdx = 0)
           x2.Add((p + 1).ToString());
       }
 
-      IOPortRef[_zn] = UI.ComboBox(_row0, Grid.GetColumn(_TxtHdr11), sheet.grid, x2, new[] { "IBase", "ISetup", "INum" }, Core.Zone.ZonePf[_zn].SrcZnIOPortRef,
-                                                 UI.GridType.Col, UI.CtrlWidth.small, 0, 50, _zn);
+      IOPortRef[_zn] = Utils.UI.ComboBox(_row0, Grid.GetColumn(_TxtHdr11), sheet.grid, x2, new[] { "IBase", "ISetup", "INum" }, Core.Zone.ZonePf[_zn].SrcZnIOPortRef,
+                                                 Utils.UI.GridType.Col, Utils.UI.CtrlWidth.small, 0, 50, _zn);
       IOPortRef[_zn]!.SelectionChanged += IOP_SelectionChanged;
 
-      SP_DB[_zn] = UI.ComboBox(_row0, Grid.GetColumn(_TxtHdr12), sheet.grid, UI.ListIdx((int)Core.Zone.MaxSpDB, true,""), new[] { "ISetup", "IBase", "INum" }, Core.Zone.ZonePf[_zn].db,
-                                 UI.GridType.Col, UI.CtrlWidth.small, 0, 50, _zn);
+      SP_DB[_zn] = Utils.UI.ComboBox(_row0, Grid.GetColumn(_TxtHdr12), sheet.grid, Utils.UI.ListIdx((int)Core.Zone.MaxSpDB, true,""), new[] { "ISetup", "IBase", "INum" }, Core.Zone.ZonePf[_zn].db,
+                                 Utils.UI.GridType.Col, Utils.UI.CtrlWidth.small, 0, 50, _zn);
       SP_DB[_zn]!.SelectionChanged += SP_DB_SelectionChanged;
 
-      SP_F1[_zn] = UI.ComboBox(_row0, Grid.GetColumn(_TxtHdr13), sheet.grid, UI.ListIdx((int)Core.Zone.MaxSpF, true, ""), new[] { "ISetup", "IBase", "INum" }, Core.Zone.ZonePf[_zn].f1,
-                                 UI.GridType.Col, UI.CtrlWidth.small, 0, 50, _zn);
+      SP_F1[_zn] = Utils.UI.ComboBox(_row0, Grid.GetColumn(_TxtHdr13), sheet.grid, Utils.UI.ListIdx((int)Core.Zone.MaxSpF, true, ""), new[] { "ISetup", "IBase", "INum" }, Core.Zone.ZonePf[_zn].f1,
+                                 Utils.UI.GridType.Col, Utils.UI.CtrlWidth.small, 0, 50, _zn);
       SP_F1[_zn]!.SelectionChanged += SP_F1_SelectionChanged;
 
-      SP_F2[_zn] = UI.ComboBox(_row0, Grid.GetColumn(_TxtHdr14), sheet.grid, UI.ListIdx((int)Core.Zone.MaxSpF, true, ""), new[] { "ISetup", "IBase", "INum" }, Core.Zone.ZonePf[_zn].f2,
-                                 UI.GridType.Col, UI.CtrlWidth.small, 0, 50, _zn);
+      SP_F2[_zn] = Utils.UI.ComboBox(_row0, Grid.GetColumn(_TxtHdr14), sheet.grid, Utils.UI.ListIdx((int)Core.Zone.MaxSpF, true, ""), new[] { "ISetup", "IBase", "INum" }, Core.Zone.ZonePf[_zn].f2,
+                                 Utils.UI.GridType.Col, Utils.UI.CtrlWidth.small, 0, 50, _zn);
       SP_F2[_zn]!.SelectionChanged += SP_F2_SelectionChanged;
 
-      SP_F3[_zn] = UI.ComboBox(_row0, Grid.GetColumn(_TxtHdr15), sheet.grid, UI.ListIdx((int)Core.Zone.MaxSpF, true, ""), new[] { "ISetup", "IBase", "INum" }, Core.Zone.ZonePf[_zn].f3,
-                                 UI.GridType.Col, UI.CtrlWidth.small, 0, 50, _zn);
+      SP_F3[_zn] = Utils.UI.ComboBox(_row0, Grid.GetColumn(_TxtHdr15), sheet.grid, Utils.UI.ListIdx((int)Core.Zone.MaxSpF, true, ""), new[] { "ISetup", "IBase", "INum" }, Core.Zone.ZonePf[_zn].f3,
+                                 Utils.UI.GridType.Col, Utils.UI.CtrlWidth.small, 0, 50, _zn);
       SP_F3[_zn]!.SelectionChanged += SP_F3_SelectionChanged;
 
-      SP_ScreedMax[_zn] = UI.ComboBox(_row0, Grid.GetColumn(_TxtHdr16), sheet.grid, UI.ListIdx((int)Core.Zone.MaxSpScreedMax, true,""), new[] { "ISetup", "IBase", "INum" }, Core.Zone.ZonePf[_zn].sec_max,
-                               UI.GridType.Col, UI.CtrlWidth.small, 0, 50, _zn);
+      SP_ScreedMax[_zn] = Utils.UI.ComboBox(_row0, Grid.GetColumn(_TxtHdr16), sheet.grid, Utils.UI.ListIdx((int)Core.Zone.MaxSpScreedMax, true,""), new[] { "ISetup", "IBase", "INum" }, Core.Zone.ZonePf[_zn].sec_max,
+                               Utils.UI.GridType.Col, Utils.UI.CtrlWidth.small, 0, 50, _zn);
       SP_ScreedMax[_zn]!.SelectionChanged += SP_ScreedMax_SelectionChanged;
 
-      SP_ScreedMin[_zn] = UI.ComboBox(_row0, Grid.GetColumn(_TxtHdr17), sheet.grid, UI.ListIdx((int)Core.Zone.MaxSpScreedMin,true,""), new[] { "ISetup", "IBase", "INum" }, Core.Zone.ZonePf[_zn].sec_min,
-                                UI.GridType.Col, UI.CtrlWidth.small, 0, 50, _zn);
+      SP_ScreedMin[_zn] = Utils.UI.ComboBox(_row0, Grid.GetColumn(_TxtHdr17), sheet.grid, Utils.UI.ListIdx((int)Core.Zone.MaxSpScreedMin,true,""), new[] { "ISetup", "IBase", "INum" }, Core.Zone.ZonePf[_zn].sec_min,
+                                Utils.UI.GridType.Col, Utils.UI.CtrlWidth.small, 0, 50, _zn);
       SP_ScreedMin[_zn]!.SelectionChanged += SP_ScreedMin_SelectionChanged;
 
 
-      EnRh[_zn] = UI.CheckBox(_row0, Grid.GetColumn(_TxtHdr19), sheet.grid, UI.GridType.Col, " ", _zn, 0, 0, null, Core.RhDewPt.Dat.rh[_zn].IsRHEnable);
+      EnRh[_zn] = Utils.UI.CheckBox(_row0, Grid.GetColumn(_TxtHdr19), sheet.grid, Utils.UI.GridType.Col, " ", _zn, 0, 0, null, Core.RhDewPt.Dat.rh[_zn].IsRHEnable);
       EnRh[_zn]!.Tapped += EnRh_Tapped;
 
 
-      EnDP[_zn] = UI.CheckBox(_row0,  Grid.GetColumn(_TxtHdr20), sheet.grid, UI.GridType.Col, " ", _zn, 0, 0, null, Core.RhDewPt.Dat.rh[_zn].IsDewPtEnable);
+      EnDP[_zn] = Utils.UI.CheckBox(_row0,  Grid.GetColumn(_TxtHdr20), sheet.grid, Utils.UI.GridType.Col, " ", _zn, 0, 0, null, Core.RhDewPt.Dat.rh[_zn].IsDewPtEnable);
       EnDP[_zn]!.Tapped += EnDp_Tapped;
 
-      RHSP[_zn] = UI.ComboBox(_row0, Grid.GetColumn(_TxtHdr18), sheet.grid, UI.ListIdx(Core.Env.BoundarySP.MaxRHSp, true, ""), new[] { "ISetup", "IBase", "INum" }, Core.RhDewPt.Dat.rh[_zn].SP,
-                      UI.GridType.Col, UI.CtrlWidth.small, 0, 50, _zn);
+      RHSP[_zn] = Utils.UI.ComboBox(_row0, Grid.GetColumn(_TxtHdr18), sheet.grid, Utils.UI.ListIdx(Core.Env.BoundarySP.MaxRHSp, true, ""), new[] { "ISetup", "IBase", "INum" }, Core.RhDewPt.Dat.rh[_zn].SP,
+                      Utils.UI.GridType.Col, Utils.UI.CtrlWidth.small, 0, 50, _zn);
       RHSP[_zn]!.SelectionChanged += RHSP_SelectionChanged;
 
 
@@ -202,7 +202,7 @@ public SheetZone(bool IsPdf = false, int BankIdx = 0)
 
    Block blk = new Block(ZoneBlk, false, false,550,0,8, (!IsPdf));
               
-   UI.Block(blk, 40, sheet.grid);
+   Utils.UI.Block(blk, 40, sheet.grid);
 
    blk.BlockIdxIdxChanged += ZnBlock_ZoneBlockIdx;
 

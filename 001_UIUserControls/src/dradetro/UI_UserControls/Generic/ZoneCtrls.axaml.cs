@@ -6,16 +6,10 @@ using Utils;
 
 namespace dradetro.UI_UserControls {
 
-    public class ZoneCtrls : UserControl
+    public partial class ZoneCtrls : UserControl
     {
-        public Button ZnSetpoint;
-        public Button ZnSchedule;
 
-        public Button ZnHistory;
-        public Button ZnAdv;
-        private Button ZnHelp;
 
-        private Button ZnExit;
 
         /*
         This panel's goal is to handle the button selected events.

@@ -6,8 +6,7 @@ using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Styling;
 using Core;
-using Utils.UI;
-using UI_Standard;
+using static Utils.UI;
 using System;
 using Avalonia.Markup.Xaml;
 
@@ -16,12 +15,9 @@ namespace dradetro.UI_UserControls
     /// <summary>
     /// Interaction logic for ZoneSelect.xaml
     /// </summary>
-    public class ZoneSelect : UserControl
+    public partial class ZoneSelect : UserControl
     {
-        private Button ZnLeft;
-        private Button ZnRight;
         private comboBox ZnSelection;
-        private TextBlock ZnSelectionType;
 
         public event ZoneSelectionChangedDelegate ZoneSelectionChanged;
 

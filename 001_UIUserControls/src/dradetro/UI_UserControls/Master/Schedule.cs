@@ -16,11 +16,6 @@ namespace dradetro.UI_UserControls.Master
         // Screen nodes - need to be allocated for each screen:
         Button Exit, Help;
 
-        Button IconSchedSummer, IconSchedWinter, IconSchedVacation, IconSchedParty, IconSchedWinterEconomy, IconSchedCustom;
-        Button IconSchedSummerGo, IconSchedWinterGo, IconSchedVacationGo, IconSchedPartyGo, 
-                                IconSchedWinterEconomyGo, IconSchedCustomGo;
-        CheckBox IconSchedSummerCB, IconSchedWinterCB, IconSchedVacationCB, IconSchedPartyCB, 
-                                        IconSchedWinterEconomyCB, IconSchedCustomCB;
 
         // Methods
         public Schedule()

@@ -3,11 +3,11 @@ using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
-using Utils.UI;
+using static Utils.UI;
 using Core;
 
 namespace dradetro.UI_UserControls.Setup.Engineering.Quick;
-public class QuickSetupCooling : UserControl
+public partial class QuickSetupCooling : UserControl
 {
     TextBlock Req_IOs;
     TextBlock Req_SensorPlate;

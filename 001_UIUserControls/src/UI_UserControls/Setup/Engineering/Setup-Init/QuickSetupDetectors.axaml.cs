@@ -4,7 +4,7 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using Utils;
-using Utils.UI;
+using static Utils.UI;
 using Core;
 using static Core.Zone;
 

@@ -3,7 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
-using Utils.UI;
+using static Utils.UI;
 using Core;
 using static Core.Zone;
 using static Core.IO;

@@ -12,7 +12,7 @@ using Avalonia.Threading;
 using Avalonia.Input;
 using System.Diagnostics;
 using Avalonia.Data;
-using Utils.UI;
+using static Utils.UI;
 using Utils;
 using System.Linq;
 using System.IO.Ports;

@@ -4,7 +4,7 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Interactivity;
 using System;
 using Core;
-using Utils.UI;
+using static Utils.UI;
 using System.IO;
 using Utils;
 using System.Collections.Generic;
@@ -21,7 +21,6 @@ public partial class ServiceRecord : UserControl
 {
     String ServiceHistoryFolder;
 
-    TextBox RecordText;
     TextBlock RecordName;
     TextBlock Status;
     Button SaveRecord;

@@ -2,11 +2,10 @@ using Utils;
 using Avalonia.Controls;
 using System;
 using Avalonia.Interactivity;
-using Utils.UI;
+using static Utils.UI;
 
 namespace dradetro.UI_UserControls.User.Setup
 {
-    public delegate void ScreenClosing();
 
     public partial class DateTime : UserControl
     {
@@ -17,7 +16,6 @@ namespace dradetro.UI_UserControls.User.Setup
         comboBox ComboBoxTimeHr;
         comboBox ComboBoxTimeMin;
 
-        DatePicker PresentDatePicker;
 
         public event ScreenClosing ScreenClosing;
 

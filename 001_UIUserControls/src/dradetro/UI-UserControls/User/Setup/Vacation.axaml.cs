@@ -16,13 +16,8 @@ public partial class Vacation : UserControl
     // Vacation Mode
     //==================================================================
     
-    private Grid BaseGrid;
     private Button Exit;
     private Button Help;
-    private CheckBox VacationCheckbox;
-    private DatePicker VacationStart;
-    private DatePicker VacationEnd;
-    private TextBlock Msg;
     private bool init;
     
     private bool prameterChanged = false;

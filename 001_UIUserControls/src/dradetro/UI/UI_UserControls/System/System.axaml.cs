@@ -3,10 +3,8 @@ using Avalonia.Interactivity;
 using Avalonia.Threading;
 using System.Collections.Generic;
 using static Core.Zone;
-using static Core.Application;
 using Avalonia.Layout;
 using Avalonia.Media;
-using static Core.Application.Printing;
 using static Utils.UI;
 
 namespace dradetro.UI_UserControls.Home

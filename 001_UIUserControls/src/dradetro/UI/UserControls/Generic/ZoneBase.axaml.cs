@@ -9,17 +9,6 @@ namespace dradetro.UI
     public partial class ZoneBase : UserControl
     {
         private Window _thisZnWin;
-        public Button ZnSetpoint;
-        public Button ZnSchedule;
-        public Button ZnHistory;
-        public Button ZnAdv;
-        private Button ZnHelp;
-        private Button ZnExit;
-        public TextBlock WinHeader;
-        private TextBlock ZnHeader;
-        private Button ZnLeft;
-        private Button ZnRight;
-        private ComboBox ZnSelection;
         private int MaxZn;
 
         public Window thisWindow

@@ -12,10 +12,6 @@ namespace dradetro.UI_UserControls.User.Setup;
 public delegate void ScreenClosing();
 public partial class Setup : UserControl
 {
-    TextBlock LabelPwUser;
-    CheckBox CheckBoxPwUserActive;
-    TextBlock PWMsg;
-    TextBlock ProjectName;
 
     public event ScreenClosing? EvScreenClosing;
 

@@ -5,14 +5,8 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Metadata;
 using Avalonia.Styling;
-using dradetro.Config;
-using dradetro.Infrastructure;
-using dradetro.UI_UserControls.Common;
-using dradetro.UI_UserControls.Common.Chart;
 using dradetro.UI_UserControls.Setup;
-using dradetro.Utilities;
 using Core;
-using ScottPlot;
 using System.Collections.Generic;
 
 namespace dradetro.UI_UserControls.User.Zone;

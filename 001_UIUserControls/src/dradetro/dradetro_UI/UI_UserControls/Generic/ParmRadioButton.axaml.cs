@@ -12,7 +12,7 @@ using Avalonia.Markup.Xaml;
 
 namespace dradetro.UI_UserControls
 {
-    public class ParmRadioButton : UserControl
+    public partial class ParmRadioButton : UserControl
     {
         int Row;
         int Col;

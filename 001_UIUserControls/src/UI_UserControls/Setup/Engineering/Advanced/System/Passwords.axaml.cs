@@ -28,7 +28,6 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Environment
             Dec = 12
         };
 
-        private Grid BaseGrid;
         private ComboBox[] PwEng;
         private ComboBox[] PwInstaller;
         private ComboBox[] PwPayment;

@@ -61,7 +61,6 @@ namespace dradetro.UI_UserControls.Setup.Engineering.IO
 		TextBlock Label_FlushStartHr;
 		TextBlock Label_FlushStartMin;
 		TextBlock Label_FlushDuration;
-		Grid BaseGrid;
 		#endregion
 		#region
 		int BlockIdx = 0;

@@ -4,8 +4,6 @@ using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using Avalonia.Threading;
 using System;
-using dradetro.Utils;
-using dradetro.Core;
 
 namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Alarms {
 

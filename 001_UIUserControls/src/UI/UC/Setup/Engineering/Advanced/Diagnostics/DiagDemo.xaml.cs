@@ -3,7 +3,6 @@ using Avalonia.Input;
 using Avalonia.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Zigbee_IEEE802_15_4.Datalink_Layer;
 using Avalonia.Interactivity;
 using Avalonia;
 using Avalonia.Media;

@@ -1,7 +1,6 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using static Error.ErrLog;
 
 namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Alarms
     {
@@ -14,7 +13,6 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Alar
         TextBox PhoneNumber1;
         TextBox PhoneNumber2;
         TextBox PhoneNumber3;
-        TextBlock Status;
 
         public AlarmsSetupSMS()
             {

@@ -6,7 +6,6 @@ using Avalonia.Media;
 using Core;
 using Avalonia;
 using Avalonia.Threading;
-using App = Core.App;
 
 namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.AuxSensor;
 

@@ -8,7 +8,6 @@ using Avalonia;
 using dradetro;
 using Core;
 using Avalonia.Threading;
-using App = Core.App;
 
 namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.DHWPriority;
 

@@ -21,7 +21,6 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Rela
         private int CtrlMax = 7;
         private CheckBox? Virtual;
         private int WidthCol = 120;
-        private Image DivLine;
 
         private enum ActionDef { Hide, Process, Ignore };
         private enum RelayTypeIdxDef { Activate_1_7, Activate_8_13, Enable, Override };
@@ -35,7 +34,6 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Rela
         ComboBox[,] RelayFlag;
         ComboBox[,] RelayIdx;
         ComboBox[,] RelayIdxP;
-        Button? Exit;
         bool ParmChanged = false;
         bool init = false;
 

@@ -1,6 +1,5 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using dradetro.UI_UserControls.Setup.Communication;
 
 
 namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.RelayTimerCycling

@@ -21,10 +21,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Zone
         Button Help;
         bool ParmChanged, init;
         int BlockIdx;
-        Grid BaseGrid;
         Image DivLine;
-        TextBlock labelZn, labelLabel, LabelDiffSrcType, LabelDiffSrcRef, LabelDiffSrcPortRef;
-        TextBlock LabelDiffHigh, LabelDiffLow, LabelDiffAlgorithm;
         TextBlock[] Id, Label;
         ComboBox[] DiffSrcType, DiffSrcRef, DiffSrcPortRef, DiffHi, DiffLo, DiffAlgorithm;
 

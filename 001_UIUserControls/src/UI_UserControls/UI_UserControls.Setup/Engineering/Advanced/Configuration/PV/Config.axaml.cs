@@ -1,9 +1,5 @@
 using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Interactivity;
-using Avalonia.Media.Imaging;
-using Avalonia.Markup.Xaml;
-using Avalonia.Platform;
 using Core;
 using Utils;
 
@@ -94,22 +90,22 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV
                 {
                     ComboBox_Switch_Idx.IsVisible = true;
                     ComboBox_Switch_IdxIdx.IsVisible = true;
-                    UI.ComboBoxRefresh(ref ComboBox_Switch_Idx, Zone.ListZones(false, false), ref Core.PV.cfg.Pv[PVModuleIdx, PVChannelIdx].SwitchIdx); //Zones
-                    UI.ComboBoxRefresh(ref ComboBox_Switch_IdxIdx, Enumeration.GetEnumList<Core.PV.SwitchZoneDef>(), ref Core.PV.cfg.Pv[PVModuleIdx, PVChannelIdx].SwitchIdxIdx);
+                    Utils.UI.ComboBoxRefresh(ref ComboBox_Switch_Idx, Core.Zone.ListZones(false, false), ref Core.PV.cfg.Pv[PVModuleIdx, PVChannelIdx].SwitchIdx); //Zones
+                    Utils.UI.ComboBoxRefresh(ref ComboBox_Switch_IdxIdx, Enumeration.GetEnumList<Core.PV.SwitchZoneDef>(), ref Core.PV.cfg.Pv[PVModuleIdx, PVChannelIdx].SwitchIdxIdx);
                 }
 
                 else if (ComboBox_PV_Switch.SelectedIndex == (byte)Core.PV.SwitchDef.HiLimit || ComboBox_PV_Switch.SelectedIndex == (byte)Core.PV.SwitchDef.LoLimit)
                 {
                     ComboBox_Switch_Idx.IsVisible = true;
                     ComboBox_Switch_IdxIdx.IsVisible = true;
-                    UI.ComboBoxRefresh(ref ComboBox_Switch_Idx, IO.ListIO(), ref Core.PV.cfg.Pv[PVModuleIdx, PVChannelIdx].SwitchIdx);
+                    Utils.UI.ComboBoxRefresh(ref ComboBox_Switch_Idx, Core.IO.ListIO(), ref Core.PV.cfg.Pv[PVModuleIdx, PVChannelIdx].SwitchIdx);
                     if (ComboBox_PV_Switch.SelectedIndex == (byte)Core.PV.SwitchDef.HiLimit)
                     {
-                        UI.ComboBoxRefresh(ref ComboBox_Switch_IdxIdx, Relay.ListRelay(), ref Core.PV.cfg.Pv[PVModuleIdx, PVChannelIdx].SwitchIdxIdx);
+                        Utils.UI.ComboBoxRefresh(ref ComboBox_Switch_IdxIdx, Core.Relay.ListRelay(), ref Core.PV.cfg.Pv[PVModuleIdx, PVChannelIdx].SwitchIdxIdx);
                     }
                     else
                     {
-                        UI.ComboBoxRefresh(ref ComboBox_Switch_IdxIdx, AnaIn.ListAnaInput(), ref Core.PV.cfg.Pv[PVModuleIdx, PVChannelIdx].SwitchIdxIdx);
+                        Utils.UI.ComboBoxRefresh(ref ComboBox_Switch_IdxIdx, AnaIn.ListAnaInput(), ref Core.PV.cfg.Pv[PVModuleIdx, PVChannelIdx].SwitchIdxIdx);
                     }
                 }
 
@@ -121,33 +117,33 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV
             }
 
             if (Core.PV.cfg.LL[PVModuleIdx, PVChannelIdx, PvLLIdx].GraphType == Core.PV.GraphTypeDef.Forward)
-                Graph.Source = UI.AssetSource("PV_LL_Forward.bmp");
+                Graph.Source = Utils.UI.AssetSource("PV_LL_Forward.bmp");
             else
-                Graph.Source = UI.AssetSource("PV_LL_Inverted.bmp");
+                Graph.Source = Utils.UI.AssetSource("PV_LL_Inverted.bmp");
 
             ComboBox_RefSource.SelectedIndex = (byte)Core.PV.cfg.LL[PVModuleIdx, PVChannelIdx, PvLLIdx].Ref;
 
             if (Core.PV.cfg.LL[PVModuleIdx, PVChannelIdx, PvLLIdx].Ref == Core.PV.IOPvRefDef.Remote_ExSensor)
             {
                 ComboBox_RefSourceIdx.IsVisible = true;
-                UI.ComboBoxRefresh(ref ComboBox_RefSourceIdx, ExSensor.ListAuxSr(), ref Core.PV.cfg.LL[PVModuleIdx, PVChannelIdx, PvLLIdx].RefIdx);
+                Utils.UI.ComboBoxRefresh(ref ComboBox_RefSourceIdx, ExSensor.ListAuxSr(), ref Core.PV.cfg.LL[PVModuleIdx, PVChannelIdx, PvLLIdx].RefIdx);
                 ComboBox_RefSourcePort.IsVisible = true;
-                UI.ComboBoxRefresh(ref ComboBox_RefSourcePort, ExSensor.ListAuxSrCh(), ref Core.PV.cfg.LL[PVModuleIdx, PVChannelIdx, PvLLIdx].RefIdxPort);
+                Utils.UI.ComboBoxRefresh(ref ComboBox_RefSourcePort, ExSensor.ListAuxSrCh(), ref Core.PV.cfg.LL[PVModuleIdx, PVChannelIdx, PvLLIdx].RefIdxPort);
             }
 
             else if (Core.PV.cfg.LL[PVModuleIdx, PVChannelIdx, PvLLIdx].Ref == Core.PV.IOPvRefDef.Console_Zone) //zone
             {
                 ComboBox_RefSourceIdx.IsVisible = true;
-                UI.ComboBoxRefresh(ref ComboBox_RefSourceIdx, Zone.ListZones(false, false), ref Core.PV.cfg.LL[PVModuleIdx, PVChannelIdx, PvLLIdx].RefIdx);
+                Utils.UI.ComboBoxRefresh(ref ComboBox_RefSourceIdx, Core.Zone.ListZones(false, false), ref Core.PV.cfg.LL[PVModuleIdx, PVChannelIdx, PvLLIdx].RefIdx);
                 ComboBox_RefSourcePort.IsVisible = false;
             }
 
             else if (Core.PV.cfg.LL[PVModuleIdx, PVChannelIdx, PvLLIdx].Ref == Core.PV.IOPvRefDef.Local_AI) //Analog in
             {
                 ComboBox_RefSourceIdx.IsVisible = true;
-                UI.ComboBoxRefresh(ref ComboBox_RefSourceIdx, IO.ListIO(), ref Core.PV.cfg.LL[PVModuleIdx, PVChannelIdx, PvLLIdx].RefIdx);
+                Utils.UI.ComboBoxRefresh(ref ComboBox_RefSourceIdx, Core.IO.ListIO(), ref Core.PV.cfg.LL[PVModuleIdx, PVChannelIdx, PvLLIdx].RefIdx);
                 ComboBox_RefSourcePort.IsVisible = true;
-                UI.ComboBoxRefresh(ref ComboBox_RefSourcePort, ExSensor.ListAuxSrCh(), ref Core.PV.cfg.LL[PVModuleIdx, PVChannelIdx, PvLLIdx].RefIdxPort);
+                Utils.UI.ComboBoxRefresh(ref ComboBox_RefSourcePort, ExSensor.ListAuxSrCh(), ref Core.PV.cfg.LL[PVModuleIdx, PVChannelIdx, PvLLIdx].RefIdxPort);
             }
 
             else
@@ -285,14 +281,14 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV
                         ErrMsg.Text = "The system has not been configured with external sensors";
                     }
 
-                    UI.ComboBoxRefresh(ref ComboBox_FlowSourceIdx, ExSensor.ListAuxSr(), ref Core.PV.cfg.LL[PVModuleIdx, PVChannelIdx, PvLLIdx].OutputRefIdx);
-                    UI.ComboBoxRefresh(ref ComboBox_FlowSourcePort, ExSensor.ListAuxSrCh(), ref Core.PV.cfg.LL[PVModuleIdx, PVChannelIdx, PvLLIdx].OutputRefIOPort);
+                    Utils.UI.ComboBoxRefresh(ref ComboBox_FlowSourceIdx, ExSensor.ListAuxSr(), ref Core.PV.cfg.LL[PVModuleIdx, PVChannelIdx, PvLLIdx].OutputRefIdx);
+                    Utils.UI.ComboBoxRefresh(ref ComboBox_FlowSourcePort, ExSensor.ListAuxSrCh(), ref Core.PV.cfg.LL[PVModuleIdx, PVChannelIdx, PvLLIdx].OutputRefIOPort);
                 }
 
                 else if (Core.PV.cfg.LL[PVModuleIdx, PVChannelIdx, PvLLIdx].OutputRef == Core.PV.IOPvOutputDef.Local_AI) //Analog in
                 {
-                    UI.ComboBoxRefresh(ref ComboBox_FlowSourceIdx, IO.ListIO(), ref Core.PV.cfg.LL[PVModuleIdx, PVChannelIdx, PvLLIdx].OutputRefIdx);
-                    UI.ComboBoxRefresh(ref ComboBox_FlowSourcePort, AnaIn.ListAnaInput(), ref Core.PV.cfg.LL[PVModuleIdx, PVChannelIdx, PvLLIdx].OutputRefIOPort);
+                    Utils.UI.ComboBoxRefresh(ref ComboBox_FlowSourceIdx, Core.IO.ListIO(), ref Core.PV.cfg.LL[PVModuleIdx, PVChannelIdx, PvLLIdx].OutputRefIdx);
+                    Utils.UI.ComboBoxRefresh(ref ComboBox_FlowSourcePort, AnaIn.ListAnaInput(), ref Core.PV.cfg.LL[PVModuleIdx, PVChannelIdx, PvLLIdx].OutputRefIOPort);
                 }
             }
 

@@ -8,7 +8,7 @@ using System.IO.Ports;
 
 namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Diagnostics;
 
-public class ComPorts : UserControl
+public partial class ComPorts : UserControl
 {
     private ComboBox BaudRate;
     private ComboBox Parity;

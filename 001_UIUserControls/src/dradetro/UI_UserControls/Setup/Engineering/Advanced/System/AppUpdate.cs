@@ -4,7 +4,6 @@ using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform;
 using Avalonia.Threading;
-using dradetro.UI_Boxes;
 
 namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Diagnostics
 {

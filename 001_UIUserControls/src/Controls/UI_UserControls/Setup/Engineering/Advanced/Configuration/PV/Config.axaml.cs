@@ -7,7 +7,6 @@ using Avalonia.Controls;
 using Avalonia.Threading;
 using Avalonia.Controls.Primitives;
 
-using dradetro.UI_Windows;
 
 
 namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV

@@ -1,7 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
-using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Threading;
 using Core;
@@ -9,7 +8,7 @@ using Core;
 namespace dradetro.UI_UserControls.Setup.Engineering.Zones
 {
 
-    public class Setup : UserControl
+    public partial class Setup : UserControl
     {
         private bool ParmChanged;
         private bool ParmScheduleChanged;
@@ -41,7 +40,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Zones
             if (ParmChanged)
             {
                 ModbusMaster.devices[2].Build();
-                Zone.module.IsfileWriteReq = true;
+                Core.Zone.module.IsfileWriteReq = true;
                 Env.module.IsfileWriteReq = true;
             }
 
@@ -55,9 +54,9 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Zones
             {
                 CheckBox z = (CheckBox)sender;
                 int Idx = GetZnIdx((int)(z.Tag));
-                if ((bool)z.IsChecked != Zone.ZonePf[Idx].IsDeActivate)
+                if ((bool)z.IsChecked != Core.Zone.ZonePf[Idx].IsDeActivate)
                 {
-                    Zone.ZonePf[Idx].IsDeActivate = (bool)z.IsChecked;
+                    Core.Zone.ZonePf[Idx].IsDeActivate = (bool)z.IsChecked;
                     ParmChanged = true;
                     ZnBlock_ZoneBlockIdx(BlockIdx, 0);
                 }
@@ -113,9 +112,9 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Zones
             {
                 ComboBox z = (ComboBox)sender;
                 int Idx = GetZnIdx((int)(z.Tag));
-                if (z.SelectedIndex != (byte)Zone.ZonePf[Idx].Type)
+                if (z.SelectedIndex != (byte)Core.Zone.ZonePf[Idx].Type)
                 {
-                    Zone.ZonePf[Idx].Type = (Zone.ZnTypeDef)(byte)z.SelectedIndex;
+                    Core.Zone.ZonePf[Idx].Type = (Core.Zone.ZnTypeDef)(byte)z.SelectedIndex;
                     ParmScheduleChanged = true;
                     ParmChanged = true;
                     ZnBlock_ZoneBlockIdx(BlockIdx, 0);
@@ -129,9 +128,9 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Zones
             {
                 ComboBox z = (ComboBox)sender;
                 int Idx = GetZnIdx((int)(z.Tag));
-                if (z.SelectedIndex != (int)Zone.ZonePf[Idx].SrcType)
+                if (z.SelectedIndex != (int)Core.Zone.ZonePf[Idx].SrcType)
                 {
-                    Zone.ZonePf[Idx].SrcType = (Zone.ZnSensorTypeDef)(byte)z.SelectedIndex;
+                    Core.Zone.ZonePf[Idx].SrcType = (Core.Zone.ZnSensorTypeDef)(byte)z.SelectedIndex;
                     ParmScheduleChanged = true;
                     ParmChanged = true;
                     ZnBlock_ZoneBlockIdx(BlockIdx, 0);
@@ -145,9 +144,9 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Zones
             {
                 ComboBox z = (ComboBox)sender;
                 int Idx = GetZnIdx((int)(z.Tag));
-                if (z.SelectedIndex != (int)Zone.ZonePf[Idx].LvSl)
+                if (z.SelectedIndex != (int)Core.Zone.ZonePf[Idx].LvSl)
                 {
-                    Zone.ZonePf[Idx].LvSl = (Zone.ZnLvSlDef)(byte)z.SelectedIndex;
+                    Core.Zone.ZonePf[Idx].LvSl = (Core.Zone.ZnLvSlDef)(byte)z.SelectedIndex;
                     ZoneSchedule.DefaultInit(Idx);
                     ParmScheduleChanged = true;
                     ParmChanged = true;
@@ -161,9 +160,9 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Zones
             {
                 ComboBox z = (ComboBox)sender;
                 int Idx = GetZnIdx((int)(z.Tag));
-                if (z.SelectedIndex != (int)Zone.ZonePf[Idx].SrcZnRef)
+                if (z.SelectedIndex != (int)Core.Zone.ZonePf[Idx].SrcZnRef)
                 {
-                    Zone.ZonePf[Idx].SrcZnRef = (byte)z.SelectedIndex;
+                    Core.Zone.ZonePf[Idx].SrcZnRef = (byte)z.SelectedIndex;
                     ParmChanged = true;
                     ZnBlock_ZoneBlockIdx(BlockIdx, 0);
                 }
@@ -176,9 +175,9 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Zones
             {
                 ComboBox z = (ComboBox)sender;
                 int Idx = GetZnIdx((int)(z.Tag));
-                if (z.SelectedIndex != (int)Zone.ZonePf[Idx].SrcZnIORef)
+                if (z.SelectedIndex != (int)Core.Zone.ZonePf[Idx].SrcZnIORef)
                 {
-                    Zone.ZonePf[Idx].SrcZnIORef = (byte)z.SelectedIndex;
+                    Core.Zone.ZonePf[Idx].SrcZnIORef = (byte)z.SelectedIndex;
                     ParmChanged = true;
                     ZnBlock_ZoneBlockIdx(BlockIdx, 0);
                 }
@@ -191,9 +190,9 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Zones
             {
                 ComboBox z = (ComboBox)sender;
                 int Idx = GetZnIdx((int)(z.Tag));
-                if (z.SelectedIndex != (int)Zone.ZonePf[Idx].SrcZnIOPortRef)
+                if (z.SelectedIndex != (int)Core.Zone.ZonePf[Idx].SrcZnIOPortRef)
                 {
-                    Zone.ZonePf[Idx].SrcZnIOPortRef = (byte)z.SelectedIndex;
+                    Core.Zone.ZonePf[Idx].SrcZnIOPortRef = (byte)z.SelectedIndex;
                     ParmChanged = true;
                     ZnBlock_ZoneBlockIdx(BlockIdx, 0);
                 }
@@ -227,33 +226,33 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Zones
                 {
                     int Idx = (BlockIdx * BlockLen) + i;
 
-                    Active[i].IsChecked = Zone.ZonePf[Idx].IsDeActivate;
+                    Active[i].IsChecked = Core.Zone.ZonePf[Idx].IsDeActivate;
                     Id[i].Text = (Idx + 1).ToString();
-                    Type[i].SelectedIndex = (int)Zone.ZonePf[Idx].Type;
-                    if ((byte)Zone.ZonePf[Idx].Type != 0)
+                    Type[i].SelectedIndex = (int)Core.Zone.ZonePf[Idx].Type;
+                    if ((byte)Core.Zone.ZonePf[Idx].Type != 0)
                     {
-                        if (Zone.ZonePf[Idx].SrcType == Zone.ZnSensorTypeDef.NotAvailable)
-                            Zone.ZonePf[Idx].SrcType = Zone.ZnSensorTypeDef.ZigBee;
+                        if (Core.Zone.ZonePf[Idx].SrcType == Core.Zone.ZnSensorTypeDef.NotAvailable)
+                            Core.Zone.ZonePf[Idx].SrcType = Core.Zone.ZnSensorTypeDef.ZigBee;
                     }
-                    if (Zone.ZonePf[Idx].Type == Zone.ZnTypeDef.ZoneTemp || Zone.ZonePf[Idx].Type == Zone.ZnTypeDef.Setback)
+                    if (Core.Zone.ZonePf[Idx].Type == Core.Zone.ZnTypeDef.ZoneTemp || Core.Zone.ZonePf[Idx].Type == Core.Zone.ZnTypeDef.Setback)
                     {
-                        if (Zone.ZonePf[Idx].SrcType != Zone.ZnSensorTypeDef.Web && Zone.ZonePf[Idx].SrcType != Zone.ZnSensorTypeDef.ZigBee)
-                            Zone.ZonePf[Idx].SrcType = Zone.ZnSensorTypeDef.Web;
+                        if (Core.Zone.ZonePf[Idx].SrcType != Core.Zone.ZnSensorTypeDef.Web && Core.Zone.ZonePf[Idx].SrcType != Core.Zone.ZnSensorTypeDef.ZigBee)
+                            Core.Zone.ZonePf[Idx].SrcType = Core.Zone.ZnSensorTypeDef.Web;
                     }
-                    SourceType[i].SelectedIndex = (int)Zone.ZonePf[Idx].SrcType;
-                    LS_Sched[i].SelectedIndex = (int)Zone.ZonePf[Idx].LvSl;
-                    ZnRef[i].SelectedIndex = (int)Zone.ZonePf[Idx].SrcZnRef;
-                    IORef[i].SelectedIndex = (int)Zone.ZonePf[Idx].SrcZnIORef;
-                    IOPortRef[i].SelectedIndex = (int)Zone.ZonePf[Idx].SrcZnIOPortRef;
+                    SourceType[i].SelectedIndex = (int)Core.Zone.ZonePf[Idx].SrcType;
+                    LS_Sched[i].SelectedIndex = (int)Core.Zone.ZonePf[Idx].LvSl;
+                    ZnRef[i].SelectedIndex = (int)Core.Zone.ZonePf[Idx].SrcZnRef;
+                    IORef[i].SelectedIndex = (int)Core.Zone.ZonePf[Idx].SrcZnIORef;
+                    IOPortRef[i].SelectedIndex = (int)Core.Zone.ZonePf[Idx].SrcZnIOPortRef;
                     EnRh[i].IsChecked = RhDewPt.Dat.rh[Idx].IsRHEnable;
                     EnDP[i].IsChecked = RhDewPt.Dat.rh[Idx].IsDewPtEnable;
                     RHSP[i].SelectedIndex = RhDewPt.Dat.rh[Idx].SP;
-                    if (Zone.ZonePf[Idx].SrcType == Zone.ZnSensorTypeDef.Web && Relay.cfg.IOModuleType[(int)Zone.ZonePf[Idx].SrcZnIORef] == Device.Id_IO.NotAvailable)
+                    if (Core.Zone.ZonePf[Idx].SrcType == Core.Zone.ZnSensorTypeDef.Web && Relay.cfg.IOModuleType[(int)Core.Zone.ZonePf[Idx].SrcZnIORef] == Device.Id_IO.NotAvailable)
                         SourceType[i].Foreground = new SolidColorBrush(Colors.Red, 1);
                     else
                         SourceType[i].Foreground = new SolidColorBrush(Colors.Black, 1);
                     Type[i].IsVisible = true;
-                    if (Zone.ZonePf[Idx].Type == Zone.ZnTypeDef.NotInUse)
+                    if (Core.Zone.ZonePf[Idx].Type == Core.Zone.ZnTypeDef.NotInUse)
                     {
                         Label[i].Text = "Zone Not in Use";
                         Active[i].IsVisible = false;
@@ -270,7 +269,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Zones
                     {
                         Active[i].IsVisible = true;
                         
-                        if (Zone.ZonePf[Idx].IsDeActivate)
+                        if (Core.Zone.ZonePf[Idx].IsDeActivate)
                         {
                             Label[i].Text = "Zone Deactivated";
                             LS_Sched[i].IsVisible = false;
@@ -279,9 +278,9 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Zones
                             IORef[i].IsVisible = false;
                             IOPortRef[i].IsVisible = false;
                         }
-                        else if (Zone.ZonePf[Idx].Type == Zone.ZnTypeDef.Bypass)
+                        else if (Core.Zone.ZonePf[Idx].Type == Core.Zone.ZnTypeDef.Bypass)
                         {
-                            Label[i].Text = Zone.ZonePf[Idx].label;
+                            Label[i].Text = Core.Zone.ZonePf[Idx].label;
                             SourceType[i].IsVisible = false;
                             LS_Sched[i].IsVisible = false;
                             ZnRef[i].IsVisible = false;
@@ -293,20 +292,20 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Zones
                         }
                         else
                         {
-                            Label[i].Text = Zone.ZonePf[Idx].label;
+                            Label[i].Text = Core.Zone.ZonePf[Idx].label;
                             SourceType[i].IsVisible = true;
                             ZnRef[i].IsVisible = true;
                             EnRh[i].IsVisible = RhDewPt.module.IsProductEnabled;
                             EnDP[i].IsVisible = RhDewPt.module.IsProductEnabled;
                             RHSP[i].IsVisible = RhDewPt.module.IsProductEnabled;
-                            if (Zone.ZonePf[Idx].Type == Zone.ZnTypeDef.Reset || Zone.ZonePf[Idx].Type == Zone.ZnTypeDef.Setback ||
-                                    Zone.ZonePf[Idx].Type == Zone.ZnTypeDef.Setpoint || Zone.ZonePf[Idx].Type == Zone.ZnTypeDef.Supply)
+                            if (Core.Zone.ZonePf[Idx].Type == Core.Zone.ZnTypeDef.Reset || Core.Zone.ZonePf[Idx].Type == Core.Zone.ZnTypeDef.Setback ||
+                                    Core.Zone.ZonePf[Idx].Type == Core.Zone.ZnTypeDef.Setpoint || Core.Zone.ZonePf[Idx].Type == Core.Zone.ZnTypeDef.Supply)
                             {
                                 LS_Sched[i].IsVisible = true;
                             }
                             else
                                 LS_Sched[i].IsVisible = false;
-                            if (Zone.ZonePf[Idx].SrcType == Zone.ZnSensorTypeDef.Web || Zone.ZonePf[Idx].SrcType == Zone.ZnSensorTypeDef.Wired)
+                            if (Core.Zone.ZonePf[Idx].SrcType == Core.Zone.ZnSensorTypeDef.Web || Core.Zone.ZonePf[Idx].SrcType == Core.Zone.ZnSensorTypeDef.Wired)
                             {
                                 IORef[i].IsVisible = true;
                                 IOPortRef[i].IsVisible = true;
@@ -322,10 +321,6 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Zones
                 init = true;
             });
 
-        }
-        private void InitializeComponent()
-        {
-            AvaloniaXamlLoader.Load(this);
         }
     }
 }

@@ -1,7 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
-using static Core.System;
 using static Core.Device;
 using Avalonia.Media;
 using static Core.PV;

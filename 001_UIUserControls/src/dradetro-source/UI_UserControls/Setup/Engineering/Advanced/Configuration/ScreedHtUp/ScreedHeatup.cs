@@ -20,12 +20,6 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Scre
         private ComboBox PVInitialT;
         private ComboBox PVFinalT;
         private Avalonia.Controls.Button InitButton;
-        private TextBlock Label_error;
-        private TextBlock Label_status_Init_Date;
-        private TextBlock Label_status_Days_Running;
-        private TextBlock Label_status_Current_T;
-        private TextBlock Label_status_Target_T;
-        private TextBlock Label_Gradual_t;
 
         private bool initialized = false;
         private bool ParameterChanged = false;
@@ -39,12 +33,12 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Scre
             {
                 Dispatcher.UIThread.InvokeAsync(() => 
                 {
-                    PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].InitialDays = PVInitialDays.SelectedIndex;
-                    PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].InitialT = PVInitialT.SelectedIndex;
-                    PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].FinalDays = PVFinalDays.SelectedIndex;
-                    PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].FinalT = PVFinalT.SelectedIndex;
-                    PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].TotalDays = PVTotalDays.SelectedIndex;
-                    PV.module.IsfileWriteReq = true;
+                    Core.PV.cfg.PortInitHt[Core.PV.PVModuleIdxHt, Core.PV.PVChannelIdxHt].InitialDays = PVInitialDays.SelectedIndex;
+                    Core.PV.cfg.PortInitHt[Core.PV.PVModuleIdxHt, Core.PV.PVChannelIdxHt].InitialT = PVInitialT.SelectedIndex;
+                    Core.PV.cfg.PortInitHt[Core.PV.PVModuleIdxHt, Core.PV.PVChannelIdxHt].FinalDays = PVFinalDays.SelectedIndex;
+                    Core.PV.cfg.PortInitHt[Core.PV.PVModuleIdxHt, Core.PV.PVChannelIdxHt].FinalT = PVFinalT.SelectedIndex;
+                    Core.PV.cfg.PortInitHt[Core.PV.PVModuleIdxHt, Core.PV.PVChannelIdxHt].TotalDays = PVTotalDays.SelectedIndex;
+                    Core.PV.module.IsfileWriteReq = true;
 
 
                 }, DispatcherPriority.Normal);
@@ -56,17 +50,17 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Scre
         {
             var date = Utils.RTC.Now;
 
-            if (PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].Enable == false)
+            if (Core.PV.cfg.PortInitHt[Core.PV.PVModuleIdxHt, Core.PV.PVChannelIdxHt].Enable == false)
             {
-                PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].Year = date.Year;
-                PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].Month = date.Month;
-                PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].Day = date.Day;
-                PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].Enable = true;
+                Core.PV.cfg.PortInitHt[Core.PV.PVModuleIdxHt, Core.PV.PVChannelIdxHt].Year = date.Year;
+                Core.PV.cfg.PortInitHt[Core.PV.PVModuleIdxHt, Core.PV.PVChannelIdxHt].Month = date.Month;
+                Core.PV.cfg.PortInitHt[Core.PV.PVModuleIdxHt, Core.PV.PVChannelIdxHt].Day = date.Day;
+                Core.PV.cfg.PortInitHt[Core.PV.PVModuleIdxHt, Core.PV.PVChannelIdxHt].Enable = true;
           
             }
             else
             {
-                PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].Enable = false;
+                Core.PV.cfg.PortInitHt[Core.PV.PVModuleIdxHt, Core.PV.PVChannelIdxHt].Enable = false;
             }
             ParameterChanged = true;
             RefreshPage();
@@ -83,14 +77,14 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Scre
             int currentT = 0, targetT = 0, days = 0;
             if (initialized == true)
             {
-                PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].InitialDays = PVInitialDays.SelectedIndex;
-                PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].InitialT = PVInitialT.SelectedIndex;
-                PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].FinalDays = PVFinalDays.SelectedIndex;
-                PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].FinalT = PVFinalT.SelectedIndex;
-                PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].TotalDays = PVTotalDays.SelectedIndex;
+                Core.PV.cfg.PortInitHt[Core.PV.PVModuleIdxHt, Core.PV.PVChannelIdxHt].InitialDays = PVInitialDays.SelectedIndex;
+                Core.PV.cfg.PortInitHt[Core.PV.PVModuleIdxHt, Core.PV.PVChannelIdxHt].InitialT = PVInitialT.SelectedIndex;
+                Core.PV.cfg.PortInitHt[Core.PV.PVModuleIdxHt, Core.PV.PVChannelIdxHt].FinalDays = PVFinalDays.SelectedIndex;
+                Core.PV.cfg.PortInitHt[Core.PV.PVModuleIdxHt, Core.PV.PVChannelIdxHt].FinalT = PVFinalT.SelectedIndex;
+                Core.PV.cfg.PortInitHt[Core.PV.PVModuleIdxHt, Core.PV.PVChannelIdxHt].TotalDays = PVTotalDays.SelectedIndex;
                
 
-                if (PV.cfg.LL[PV.PVModuleIdxHt, PV.PVChannelIdxHt, 0].OutputRef != 0)
+                if (Core.PV.cfg.LL[Core.PV.PVModuleIdxHt, Core.PV.PVChannelIdxHt, 0].OutputRef != 0)
                 {
                     Label_error.Text = $"Invalid Reference Configuration. Reference must be set to 'Aux Sensor.";
                     InitButton.IsVisible = false;
@@ -104,7 +98,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Scre
                 {
                     Label_error.Text = "";
                     InitButton.IsVisible = true;
-                    if (PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].Enable == false)
+                    if (Core.PV.cfg.PortInitHt[Core.PV.PVModuleIdxHt, Core.PV.PVChannelIdxHt].Enable == false)
                     {
                         InitButton.Content = "Initialize";
                         PVInitialDays.IsEnabled = true;
@@ -118,7 +112,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Scre
                         Label_status_Target_T.Text = "";
                         Label_Gradual_t.Text = "";
 
-                        if (PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].InitialDays + PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].FinalDays >= PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].TotalDays)
+                        if (Core.PV.cfg.PortInitHt[Core.PV.PVModuleIdxHt, Core.PV.PVChannelIdxHt].InitialDays + Core.PV.cfg.PortInitHt[Core.PV.PVModuleIdxHt, Core.PV.PVChannelIdxHt].FinalDays >= Core.PV.cfg.PortInitHt[Core.PV.PVModuleIdxHt, Core.PV.PVChannelIdxHt].TotalDays)
                             Label_error.Text = $"Total Days must be greather than the sum of the Initial and Final Days";
                         else
                             Label_error.Text = $"";
@@ -132,9 +126,9 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Scre
                         PVInitialT.IsEnabled = false;
                         PVFinalT.IsEnabled = false;
 
-                        Label_status_Init_Date.Text = $"Heatup initialized: {PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].Day}/{PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].Month}/{PV.cfg.PortInitHt[PV.PVModuleIdxHt, PV.PVChannelIdxHt].Year}";
+                        Label_status_Init_Date.Text = $"Heatup initialized: {Core.PV.cfg.PortInitHt[Core.PV.PVModuleIdxHt, Core.PV.PVChannelIdxHt].Day}/{Core.PV.cfg.PortInitHt[Core.PV.PVModuleIdxHt, Core.PV.PVChannelIdxHt].Month}/{Core.PV.cfg.PortInitHt[Core.PV.PVModuleIdxHt, Core.PV.PVChannelIdxHt].Year}";
 
-                        PV.ErrDef err = PV.initHtCtrl(PV.PVModuleIdxHt, PV.PVChannelIdxHt, ref currentT, ref targetT, ref days);
+                        Core.PV.ErrDef err = Core.PV.initHtCtrl(Core.PV.PVModuleIdxHt, Core.PV.PVChannelIdxHt, out currentT, out targetT, out days);
 
                         Label_status_Days_Running.Text = $"Days Running: {days}";
                         Label_status_Current_T.Text = $"Current T: {currentT}°C";
@@ -145,9 +139,9 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Scre
                         string msg2 = $" to the Maximum Temperature of {PVFinalT.SelectedIndex}°C and will remain on for an additional {PVFinalDays.SelectedIndex} days.";
                         Label_Gradual_t.Text = msg1 + msg2;
 
-                        if (err == PV.ErrDef.MISSING_PARAMETER)
+                        if (err == Core.PV.ErrDef.MISSING_PARAMETER)
                             Label_error.Text = $"Invalid Sensor Index.";
-                        else if (err == PV.ErrDef.PV_COMM_ERR)
+                        else if (err == Core.PV.ErrDef.PV_COMM_ERR)
                             Label_error.Text = $"Sensor error. Check comms to sensor";
                         else
                             Label_error.Text = $"";

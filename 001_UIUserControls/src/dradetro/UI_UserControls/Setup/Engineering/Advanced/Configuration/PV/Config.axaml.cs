@@ -6,21 +6,9 @@ using Avalonia.Interactivity;
 using Core;
 using Avalonia.Media;
 using Avalonia.Threading;
-using ScottPlot.Plottables;
-using PdfSharp.Pdf;
-using QuestPDF.Fluent;
 using Utils;
-using ScottPlot;
-using ScottPlot.Palettes;
-using QuestPDF.Drawing;
-using Iot.Device.DeviceEnumeration;
-using _ScottPlot;
-using Modbus.Utility;
-using ScottPlot.AxisRules;
-using dradetro.UI_UserControls.Item_Comboboxes;
 using Avalonia.Controls.Primitives;
 using Avalonia.Collections;
-using static ScottPlot.Plottables.Signal;
 
 namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV;
 

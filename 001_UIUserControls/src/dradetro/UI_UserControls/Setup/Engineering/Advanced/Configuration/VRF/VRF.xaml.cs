@@ -1,7 +1,7 @@
 namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Modules
 {
     using Avalonia.Controls;
-    using System.Collections.Generic;
+    using global::System.Collections.Generic;
 
     using Avalonia;
     using Avalonia.Controls;

@@ -3,7 +3,6 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using Core;
 using System.Collections.Generic;
-using System.Reactive.Linq;
 
 namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration;
 

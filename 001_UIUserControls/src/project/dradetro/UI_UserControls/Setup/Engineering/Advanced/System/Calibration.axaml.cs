@@ -32,10 +32,6 @@ public partial class Calibration : UserControl
     private int CalibrateSelectionIdx = 0;
     private int CalibrateSelectionChIdx = 0;
 
-    private Button TenthUP = default!;
-    private Button TenthDown = default!;
-    private Button HalfUP = default!;
-    private Button HalfDown = default!;
 
     public Calibration()
     {
@@ -130,27 +126,27 @@ public partial class Calibration : UserControl
                         {
                             DisplayChannelError(BlkIdx, ChIdx, "##");
                         }
-                        else if (Zone.ZonePf[Idx].SrcType != Zone.ZnSensorTypeDef.CA200)
+                        else if (Core.Zone.ZonePf[Idx].SrcType != Core.Zone.ZnSensorTypeDef.CA200)
                         {
                             DisplayChannelError(BlkIdx, ChIdx, "nD");   // not defined
                         }
-                        else if (Zone.ZonePf[Idx].SrcType == Zone.ZnSensorTypeDef.CA200 && (int)Zone.ZonePf[Idx].cc764_SensorType != 0)
+                        else if (Core.Zone.ZonePf[Idx].SrcType == Core.Zone.ZnSensorTypeDef.CA200 && (int)Core.Zone.ZonePf[Idx].cc764_SensorType != 0)
                         {
                             DisplayChannelError(BlkIdx, ChIdx, "nZ");  // sensor not defined NOT A ZONE DEF
                         }
-                        else if (Zone.T.Ch.IsInvalidHi[Idx, ChIdx])
+                        else if (Core.Zone.T.Ch.IsInvalidHi[Idx, ChIdx])
                         {
                             DisplayChannelError(BlkIdx, ChIdx, ">|");  // over range
                         }
-                        else if (Zone.T.Ch.IsInvalidLo[Idx, ChIdx])
+                        else if (Core.Zone.T.Ch.IsInvalidLo[Idx, ChIdx])
                         {
                             DisplayChannelError(BlkIdx, ChIdx, "|<");  // under range
                         }
                         else // valid
                         {
-                            Tr[BlkIdx, ChIdx].Text = Utils.FormatStr.ConvertToStr(Zone.T.Ch.ChT10Deg[Idx, ChIdx]);
-                            CalOffset[BlkIdx, ChIdx].Text = Utils.FormatStr.ConvertToStr(Zone.T.Ch.ChT10DegTw[Idx, ChIdx]);
-                            T[BlkIdx, ChIdx].Text = ((Zone.T.Ch.ChT10Deg[Idx, ChIdx] + Zone.T.Ch.ChT10DegTw[Idx, ChIdx] + 5) / 10).ToString();
+                            Tr[BlkIdx, ChIdx].Text = Utils.FormatStr.ConvertToStr(Core.Zone.T.Ch.ChT10Deg[Idx, ChIdx]);
+                            CalOffset[BlkIdx, ChIdx].Text = Utils.FormatStr.ConvertToStr(Core.Zone.T.Ch.ChT10DegTw[Idx, ChIdx]);
+                            T[BlkIdx, ChIdx].Text = ((Core.Zone.T.Ch.ChT10Deg[Idx, ChIdx] + Core.Zone.T.Ch.ChT10DegTw[Idx, ChIdx] + 5) / 10).ToString();
                         }
                     }
                 }
@@ -168,7 +164,7 @@ public partial class Calibration : UserControl
                         {
                             DisplayChannelError(BlkIdx, ChIdx, "##");
                         }
-                        else if (Zone.ZonePf[Idx].cc764_SensorType != Zone.cc764_SensorTypeDef.CA200)
+                        else if (Core.Zone.ZonePf[Idx].cc764_SensorType != Core.Zone.cc764_SensorTypeDef.CA200)
                         {
                             DisplayChannelError(BlkIdx, ChIdx, "nA");  // not an ex sensor
                         }
@@ -192,7 +188,7 @@ public partial class Calibration : UserControl
                 {
                     // these probe temperature inputs only have 1 channel maximum
                     // note that IO are all probe temperature inputs on cc-564's or cc-524de's
-                    for (int ChIdx = 0; ChIdx < IO.MaxProbeInput; ChIdx++)
+                    for (int ChIdx = 0; ChIdx < Core.IO.MaxProbeInput; ChIdx++)
                     {
                         int Idx = BlockIdx;
                         if (devices[(int)Device].monitor.Status(Idx) == DeviceStatDef.Crc_Error)
@@ -232,8 +228,8 @@ public partial class Calibration : UserControl
         int Idx = (BlockIdx * BlockLen) + CalibrateSelectionIdx;
         if (Device == RegDeviceDef.ZoneZrDef)  // Zone board type
         {
-            Zone.T.Ch.ChT10DegTw[Idx, CalibrateSelectionChIdx] = (short)(Zone.T.Ch.ChT10DegTw[Idx, CalibrateSelectionChIdx] + s);
-            Zone.module.IsfileWriteReq = true;
+            Core.Zone.T.Ch.ChT10DegTw[Idx, CalibrateSelectionChIdx] = (short)(Core.Zone.T.Ch.ChT10DegTw[Idx, CalibrateSelectionChIdx] + s);
+            Core.Zone.module.IsfileWriteReq = true;
         }
         else if (Device == RegDeviceDef.ExSensorDef)
         {

@@ -12,7 +12,7 @@ using Utils;
 
 namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.ModbusMaster;
 
-public class Registers : UserControl
+public partial class Registers : UserControl
 {
     private int BlockIdx, BlockMax;
     private TextBlock[] Id, SlaAddr, FC, RegAddr, Data, Device, Parm, Idx, Label, En;

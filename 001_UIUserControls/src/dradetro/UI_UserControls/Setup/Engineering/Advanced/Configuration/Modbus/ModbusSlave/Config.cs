@@ -1,6 +1,6 @@
 namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Modbus.ModbusSlave
 {
-    using System.Collections.Generic;
+    using global::System.Collections.Generic;
     using Avalonia;
     using Avalonia.Controls;
     using Avalonia.Interactivity;

@@ -16,7 +16,6 @@ public partial class Config : UserControl
 
     // Axaml Defs
     #region INIT
-    private Grid BaseGrid = null!;
 
     private Image DivLine = null!;
 

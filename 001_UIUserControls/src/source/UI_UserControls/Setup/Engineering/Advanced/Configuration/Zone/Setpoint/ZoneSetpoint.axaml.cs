@@ -14,7 +14,6 @@ public partial class Config : UserControl
     private int BlockIdx = 0;
 
     #region AxamlInitDecl
-    private Grid BaseGrid = null!;
 
     private Image DivLine = null!;
     private TextBlock Message = null!;

@@ -41,30 +41,11 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Envi
         private ComboBox DHWLegionellaDuration;
 
         private ComboBox ServiceDue;
-        private CheckBox CheckBoxIsServiceDueEnable;
-        private CheckBox CheckBoxIsServiceDueUnserviced;
 
-        TextBlock LabelSPMinMax;
-        TextBlock LabelUFHMaxMin;
-        TextBlock LabelProbeSpMaxMin;
         TextBlock LabelCooling;
-        TextBlock LabelFrostProtection;
-        TextBlock LabelDHWSP;
-        TextBlock LabelHys;
-        TextBlock LabelLegionella;
-        CheckBox LabelSchedulesingleSP;
 
-        private RadioButton SensorHCForceOff;
-        private RadioButton SensorHCForceReqState;
-        private RadioButton SensorDHWForceOff;
-        private RadioButton SensorDHWForceReqState;
 
-        private RadioButton Schedule7Day;
-        private RadioButton Schedule52;
-        private RadioButton Schedule24Hr;
         CheckBox LabelScheduleCoolingEnable;
-        CheckBox LabelFloorTempEnable;
-        CheckBox CheckBoxIsDateTimeRemote;
 
         private bool _IsSheet = false;
 

@@ -6,7 +6,6 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform;
-using ScottPlot.Control;
 using System;
 using System.IO.Ports;
 namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV
