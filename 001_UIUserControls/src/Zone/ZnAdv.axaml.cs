@@ -38,7 +38,7 @@ namespace dradetro.UI_UserControls.Zone
         #region UI events...
         private void AddDevices_Click(object sender, RoutedEventArgs e)
         {
-            UI.ScreenBuild(MainWindow.BaseGrid, new dradetro.UI_UserControls.Setup.Engineering.Retrofit.Zone.ZnZigbee(Core.Zone.ZnIdx, UI.GridType.OnBoard, false), 0, 0);
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new dradetro.UI_UserControls.Setup.Engineering.Retrofit.Zone.ZnZigbee(Core.Zone.ZnIdx, Utils.UI.GridType.OnBoard, false), 0, 0);
         }
 
         private void ZoneControls_EvHelp()

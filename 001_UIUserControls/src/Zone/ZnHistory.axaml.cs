@@ -3,7 +3,6 @@ using Avalonia.Controls;
 using Avalonia.Threading;
 using Avalonia.Interactivity;
 using System.Collections.Generic;
-using Core;
 using Utils;
 
 namespace dradetro.UI_UserControls.Zone
@@ -36,16 +35,16 @@ namespace dradetro.UI_UserControls.Zone
             {
                 if(Zone.SelectedIndex == 0)
                 {
-                    UI.ScreenBuild(MainWindow.BaseGrid, new dradetro.UI_UserControls.User.Zone.ZnHistoryPlotPieZone((Core.Zone.ArchivePieZoneStateDef)State.SelectedIndex, (Core.Zone.ArchiveUnitTypeDef)Format.SelectedIndex, date, DaysToPlot), 0, 0);
+                    Utils.UI.ScreenBuild(MainWindow.BaseGrid, new dradetro.UI_UserControls.User.Zone.ZnHistoryPlotPieZone((Core.Zone.ArchivePieZoneStateDef)State.SelectedIndex, (Core.Zone.ArchiveUnitTypeDef)Format.SelectedIndex, date, DaysToPlot), 0, 0);
                 }
                 else
                 {
-                    UI.ScreenBuild(MainWindow.BaseGrid, new dradetro.UI_UserControls.User.Zone.ZnHistoryPlotPieZones((Core.Zone.ArchivePieZoneStateDef)State.SelectedIndex, (Core.Zone.ArchiveUnitTypeDef)Format.SelectedIndex, date, DaysToPlot), 0, 0);
+                    Utils.UI.ScreenBuild(MainWindow.BaseGrid, new dradetro.UI_UserControls.User.Zone.ZnHistoryPlotPieZones((Core.Zone.ArchivePieZoneStateDef)State.SelectedIndex, (Core.Zone.ArchiveUnitTypeDef)Format.SelectedIndex, date, DaysToPlot), 0, 0);
                 }
             }
             else
             {
-                UI.ScreenBuild(MainWindow.BaseGrid, new dradetro.UI_UserControls.User.Zone.ZnHistoryPlotGraph(date, DaysToPlot), 0, 0);
+                Utils.UI.ScreenBuild(MainWindow.BaseGrid, new dradetro.UI_UserControls.User.Zone.ZnHistoryPlotGraph(date, DaysToPlot), 0, 0);
             }
         }
         private void Duration_SelectionChanged(ComboBox ctrl,int Idx,string item)

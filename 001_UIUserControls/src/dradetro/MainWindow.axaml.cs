@@ -17,6 +17,10 @@ namespace dradetro
             InitializeComponent();
             mainWindow = this;
         }
+        private void InitializeComponent()
+        {
+            AvaloniaXamlLoader.Load(this);
+        }
 
 
 
@@ -192,7 +196,7 @@ namespace dradetro
                         LabelDHWBoostT.Foreground = new SolidColorBrush(Colors.Orange);
                         StatusDHW.Text = "DHW: Boost:Active";
                         int zidx = 0;
-                        if (Core.Zone.GetDHWZoneIdx(ref zidx) == true)
+                        if (Core.Zone.GetDHWZoneIdx(out zidx) == true)
                         {
                             int cn = Core.Zone.ZonePf[zidx].AdvanceTimerSecs / 60;
                             LabelDHWBoostT.Text = cn.ToString() + "Mins Remaining";
@@ -358,7 +362,7 @@ namespace dradetro
                 return;
 
             int zidx = 0;
-            if (Core.Zone.GetDHWZoneIdx(ref zidx) == true)
+            if (Core.Zone.GetDHWZoneIdx(out zidx) == true)
             {
                 Core.Zone.ZonePf[zidx].IsModified = true;
 
@@ -401,7 +405,7 @@ namespace dradetro
             {
                 Core.Modules.IsDisableWrite = true;
 
-                var us = new UI_UserControls.Home.Setup();
+                var us = new UI_UserControls.User.Setup.Setup();
                 Utils.UI.ScreenBuild(BaseGrid, us);
                 us.EvScreenClosing += Screen_EvScreenClosing;
             }

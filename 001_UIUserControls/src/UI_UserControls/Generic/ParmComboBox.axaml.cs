@@ -195,18 +195,18 @@ namespace dradetro.UI_UserControls
             {
                 selections.Add(PreTxt + i.ToString() + PostTxt);
             }
-            Numeric1!.Items = selections;
+            Numeric1!.ItemsSource = selections;
             SelectedItem = _Val;
         }
         public void Refresh(List<string> parmSelections, int index, List<string>? parmSelections2 = null, int index2 = 0)
         {
-            Numeric1!.Items = parmSelections;
+            Numeric1!.ItemsSource = parmSelections;
             Max = parmSelections.Count;
             Min = 0;
             SelectedIndex = index;
             if (_IsDualCombobox)
             {
-                Numeric2!.Items = parmSelections2;
+                Numeric2!.ItemsSource = parmSelections2;
                 Max = parmSelections2!.Count;
                 Min = 0;
                 SelectedIndex2 = index2;

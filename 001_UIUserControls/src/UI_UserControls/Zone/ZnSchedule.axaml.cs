@@ -131,11 +131,11 @@ namespace dradetro.UI_UserControls.Zone
                         if (ZoneSchedule.UIDayIdx == day)
                         {
                             SP_ScheduleWeekDays[day].IsChecked = true;
-                            SP_ScheduleWeekDays[day].Classes = new Classes(new string[] { "IBase", "IUserChecked", "IStd" });
+                            SP_ScheduleWeekDays[day].Classes.Replace(new string[] { "IBase", "IUserChecked", "IStd" });
                         }
                         else
                         {
-                            SP_ScheduleWeekDays[day].Classes = new Classes(new string[] { "IBase", "IUser", "IStd" });
+                            SP_ScheduleWeekDays[day].Classes.Replace(new string[] { "IBase", "IUser", "IStd" });
                         }
 
                     }
@@ -150,15 +150,15 @@ namespace dradetro.UI_UserControls.Zone
                     {
                         ZoneSchedule.UIDayIdx = 0;
                         SP_Schedule5Day2DayDays[0].IsChecked = true;
-                        SP_Schedule5Day2DayDays[0].Classes = new Classes(new string[] { "IBase", "IUserChecked", "IStd" });
-                        SP_Schedule5Day2DayDays[1].Classes = new Classes(new string[] { "IBase", "IUser", "IStd" });
+                        SP_Schedule5Day2DayDays[0].Classes.Replace(new string[] { "IBase", "IUserChecked", "IStd" });
+                        SP_Schedule5Day2DayDays[1].Classes.Replace(new string[] { "IBase", "IUser", "IStd" });
                     }
                     else
                     {
                         ZoneSchedule.UIDayIdx = 1;
                         SP_Schedule5Day2DayDays[1].IsChecked = true;
-                        SP_Schedule5Day2DayDays[0].Classes = new Classes(new string[] { "IBase", "IUser", "IStd" });
-                        SP_Schedule5Day2DayDays[1].Classes = new Classes(new string[] { "IBase", "IUserChecked", "IStd" });
+                        SP_Schedule5Day2DayDays[0].Classes.Replace(new string[] { "IBase", "IUser", "IStd" });
+                        SP_Schedule5Day2DayDays[1].Classes.Replace(new string[] { "IBase", "IUserChecked", "IStd" });
                     }
 
                     SP_ScheduleWeek.IsVisible = false;

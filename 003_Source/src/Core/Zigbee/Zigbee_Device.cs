@@ -1261,7 +1261,7 @@ namespace Core
             {
                 devices.database[IdxDev].device.SubscribeStatus = SubscribeStatusDef.Unsubscribed;
                 var result = await devices.mqtt.Subscribe("zigbee2mqtt/" + devices.database[IdxDev].device.FriendlyName);
-                if (result.ReasonString == "Succeess")
+                if (result.Items.Count > 0 && (int)System.Linq.Enumerable.First(result.Items).ResultCode <= (int)MqttClientSubscribeResultCode.GrantedQoS2)
                 {
                     devices.database[IdxDev].device.SubscribeStatus = SubscribeStatusDef.Subscribed;
                 }
@@ -1359,7 +1359,7 @@ namespace Core
                 {
                     for (int i = 0; i < database.Count; i++)
                     {
-                        if (database[i].device.deviceType == deviceType)
+                        if (database[i].device.deviceType == deviceType && database[i].device.znIdx == ZnIdx)
                         {
                             if (database[i].device.IsResponding)
                             {

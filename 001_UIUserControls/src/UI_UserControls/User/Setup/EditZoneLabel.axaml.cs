@@ -24,14 +24,14 @@ public partial class EditZoneLabel : UserControl
 
     private void ZnName_Tapped(object sender, RoutedEventArgs e)
     {
-        Zone.ZonePf[Zone.ZnIdx].label = ZnName.Text;
+        Core.Zone.ZonePf[Core.Zone.ZnIdx].label = ZnName.Text;
         parmChanged = true;
 
     }
     private void ZnName_KeyUp(object sender, KeyEventArgs e)
     {
         TextBox txt = (TextBox)sender;
-        Zone.ZonePf[Zone.ZnIdx].label = txt.Text;
+        Core.Zone.ZonePf[Core.Zone.ZnIdx].label = txt.Text;
         parmChanged = true;
     }
 
@@ -39,7 +39,7 @@ public partial class EditZoneLabel : UserControl
     {
 
         ZnName.Text = txt;
-        Zone.ZonePf[Zone.ZnIdx].label = txt;
+        Core.Zone.ZonePf[Core.Zone.ZnIdx].label = txt;
         parmChanged = true;
 
     }
@@ -47,25 +47,25 @@ public partial class EditZoneLabel : UserControl
     {
         Dispatcher.UIThread.InvokeAsync(() =>
         {
-            Zone.ZnIdx = ZnIdx;
-            keypad.Text = Zone.ZonePf[Zone.ZnIdx].label;
-            ZnName.Text = Zone.ZonePf[Zone.ZnIdx].label;
+            Core.Zone.ZnIdx = ZnIdx;
+            keypad.Text = Core.Zone.ZonePf[Core.Zone.ZnIdx].label;
+            ZnName.Text = Core.Zone.ZonePf[Core.Zone.ZnIdx].label;
         }, DispatcherPriority.Normal);
     }
 
 
     private void Exit_Click(object sender, RoutedEventArgs e)
     {
-        if (Zone.ZonePf[Zone.ZnIdx].label != ZnName.Text)
+        if (Core.Zone.ZonePf[Core.Zone.ZnIdx].label != ZnName.Text)
         {
-            Zone.ZonePf[Zone.ZnIdx].label = ZnName.Text;
+            Core.Zone.ZonePf[Core.Zone.ZnIdx].label = ZnName.Text;
 
             parmChanged = true;
         }
 
         if (parmChanged) 
         {
-            Zone.module.IsfileWriteReq = true;
+            Core.Zone.module.IsfileWriteReq = true;
         }
         Grid g = (Grid)Tag;
         g.Children.Remove(this);

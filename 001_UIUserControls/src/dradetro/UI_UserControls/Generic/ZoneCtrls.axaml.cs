@@ -1,8 +1,5 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using Avalonia.Markup.Xaml;
-
-using Utils;
 
 namespace dradetro.UI_UserControls {
 
@@ -39,7 +36,7 @@ namespace dradetro.UI_UserControls {
             if (thisCtrl == Ctrls.Adv)
                 return;
             Zone.ZnAdv q = new ();
-            UI.ScreenBuild(MainWindow.BaseGrid, q);
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, q);
 
             EvClosing?.Invoke();
         }
@@ -50,7 +47,7 @@ namespace dradetro.UI_UserControls {
             if (thisCtrl == Ctrls.History)
                 return;
             Zone.ZnHistory q = new ();
-            UI.ScreenBuild(MainWindow.BaseGrid, q);
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, q);
 
             EvClosing?.Invoke();
         }
@@ -60,8 +57,8 @@ namespace dradetro.UI_UserControls {
             // only act upon navigations
             if (thisCtrl == Ctrls.Schedule)
                 return;
-            Zone.ZnSchedule q = new ((int) Core.ZoneSchedule.Season, OutOfSeason: false);
-            UI.ScreenBuild(MainWindow.BaseGrid, q);
+            Zone.ZnSchedule q = new ((int) Core.ZoneSchedule.Season, false);
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, q);
 
             EvClosing?.Invoke();
         }
@@ -71,14 +68,9 @@ namespace dradetro.UI_UserControls {
             if (thisCtrl == Ctrls.SetPoint) // only act upon navigations
                 return;
             Zone.ZnSetpoint q = new ();
-            UI.ScreenBuild(MainWindow.BaseGrid, q);
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, q);
 
             EvClosing?.Invoke();
-        }
-
-        private void InitializeComponent()
-        {
-            AvaloniaXamlLoader.Load(this);
         }
 
         private void ZnExit_Click(object sender, RoutedEventArgs e)

@@ -21,79 +21,79 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced
         private void Exit_Click(object sender, RoutedEventArgs e)
         {
             Panel p = (Panel)base.Tag;
-            p.Children.Remove((IControl)this);
+            p.Children.Remove((Control)this);
         }
         private void VNC_Click(object sender, RoutedEventArgs e)
         {
-            UI.ScreenBuild(MainWindow.BaseGrid, new Configuration.Modules.VNC(), 0, 0);
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Configuration.Modules.VNC(), 0, 0);
         }
         private void AuxSr_Click(object sender, RoutedEventArgs e)   
         {
-            UI.ScreenBuild(MainWindow.BaseGrid, new Configuration.AuxSensor.Config(), 0, 0);            
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Configuration.AuxSensor.Config(), 0, 0);            
         }
         private void VRF_Click(object sender, RoutedEventArgs e) 
         {
-            UI.ScreenBuild(MainWindow.BaseGrid, new Configuration.Modules.VRF(), 0, 0);            
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Configuration.Modules.VRF(), 0, 0);            
         }
         private void ModbusMaster_Click(object sender, RoutedEventArgs e) 
         {
-            UI.ScreenBuild(MainWindow.BaseGrid, new Configuration.ModbusMaster.Registers(), 0, 0);            
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Configuration.ModbusMaster.Registers(), 0, 0);            
         }
         private void ZoneScheduleDefault_Click(object sender, RoutedEventArgs e)   
         {
-            UI.ScreenBuild(MainWindow.BaseGrid, new Configuration.Zone.ScheduleDefaults.Config(), 0, 0);            
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Configuration.Zone.ScheduleDefaults.Config(), 0, 0);            
         }
         private void ZoneSetPoint_Click(object sender, RoutedEventArgs e)   
         {
-            UI.ScreenBuild(MainWindow.BaseGrid, new Configuration.Zone.Setpoint.Config(), 0, 0);            
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Configuration.Zone.Setpoint.Config(), 0, 0);            
         }
         private void Zigbee_Click(object sender, RoutedEventArgs e)  
         {
-            UI.ScreenBuild(MainWindow.BaseGrid, new Retrofit.Zone.ZnZigbee(0, UI.GridType.BACNET, true), 0, 0);            
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Retrofit.Zone.ZnZigbee(0, Utils.UI.GridType.BACNET, true), 0, 0);            
         }
         private void ApiClient_Click(object sender, RoutedEventArgs e)  
         {
-            UI.ScreenBuild(MainWindow.BaseGrid, new Configuration.ApiClient(), 0, 0);            
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Configuration.ApiClient(), 0, 0);            
         }
         private void Environment_Click(object sender, RoutedEventArgs e)  
         {
-            UI.ScreenBuild(MainWindow.BaseGrid, new Configuration.Environment.Config(), 0, 0);            
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Configuration.Environment.Config(), 0, 0);            
         }
         private void Calibration_Click(object sender, RoutedEventArgs e)   
         {
-            UI.ScreenBuild(MainWindow.BaseGrid, new System.Calibration(), 0, 0);            
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new System.Calibration(), 0, 0);            
         }
         private void AppUpdate_Click(object sender, RoutedEventArgs e) 
         {
-            UI.ScreenBuild(MainWindow.BaseGrid, new Diagnostics.AppUpdate(), 0, 0);
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Diagnostics.AppUpdate(), 0, 0);
         }
         private void Passwords_Click(object sender, RoutedEventArgs e) 
         {
-            UI.ScreenBuild(MainWindow.BaseGrid, new Environment.Passwords(), 0, 0);
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Environment.Passwords(), 0, 0);
         }
         private void ProjectName_Click(object sender, RoutedEventArgs e) 
         {
-            UI.ScreenBuild(MainWindow.BaseGrid, new Environment.ProjectName(), 0, 0);
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Environment.ProjectName(), 0, 0);
         }
         private void DataFileManagement_Click(object sender, RoutedEventArgs e)
         {
-            UI.ScreenBuild(MainWindow.BaseGrid, new Environment.DatFileMgmt(), 0, 0);
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Environment.DatFileMgmt(), 0, 0);
         }
         private void SystemStatus_Click(object sender, RoutedEventArgs e) 
         {
-            UI.ScreenBuild(MainWindow.BaseGrid, new Diagnostics.SystemStatus(), 0, 0);
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Diagnostics.SystemStatus(), 0, 0);
         }
         private void CommsZones_Click(object sender, RoutedEventArgs e) 
         {
-            UI.ScreenBuild(MainWindow.BaseGrid, new Diagnostics.CommsZones(), 0, 0);
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Diagnostics.CommsZones(), 0, 0);
         }
         private void IO_Click(object sender, RoutedEventArgs e) 
         {
-            UI.ScreenBuild(MainWindow.BaseGrid, new Diagnostics.DiagIO(), 0, 0);
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Diagnostics.DiagIO(), 0, 0);
         }
         private void Demo_Click(object sender, RoutedEventArgs e) 
         {
-            UI.ScreenBuild(MainWindow.BaseGrid, new Diagnostics.DiagDemo(), 0, 0);
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Diagnostics.DiagDemo(), 0, 0);
         }
         int GetConfigutationRow(TextBlock ctrl, int RowIdx)
         {

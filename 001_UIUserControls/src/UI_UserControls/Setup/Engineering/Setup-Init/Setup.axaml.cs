@@ -108,7 +108,7 @@ public partial class Setup : UserControl
         var err = Refresh();
         if (err == false)
         {
-            Cooling.module.IsProductEnabled = cooling.IsChecked.Value;
+            Core.Cooling.module.IsProductEnabled = cooling.IsChecked.Value;
             PV_Std.module.IsProductEnabled = coolingPVStd.IsChecked.Value;
             PV_Adv.module.IsProductEnabled = coolingPVAdv.IsChecked.Value;
             Core.VRF.module.IsProductEnabled = coolingVRF.IsChecked.Value;

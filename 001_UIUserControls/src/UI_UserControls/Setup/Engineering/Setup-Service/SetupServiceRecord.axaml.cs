@@ -115,7 +115,7 @@ public partial class ServiceRecord : UserControl
                 } while ((j > 0) && (RecordHistory[i].Substring(j, 1) != "/"));
                 names.Add((RecordHistory[i].Substring(j + 1)));
             }
-            lst.Items = names;
+            lst.ItemsSource = names;
             lst.SelectionChanged += ListRecords_SelectionChanged;
 
             Status.Text = RecordHistory.Length.ToString() + " records in History";

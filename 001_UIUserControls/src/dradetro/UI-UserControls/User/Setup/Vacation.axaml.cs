@@ -1,10 +1,6 @@
-using System;
-using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using Avalonia.Markup.Xaml;
 using dradetro.UI_UserControls.User.Setup;
-using dradetro.UI_UserControls.Zone;
 using Core;
 using Utils;
 
@@ -44,7 +40,7 @@ public partial class Vacation : UserControl
 
     private void IconSchedule_Click(object sender, RoutedEventArgs e)
     {
-        UI.ScreenBuild(MainWindow.BaseGrid, new Zone.ZnSchedule(4,true), 0, 0);
+        Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Zone.ZnSchedule(4,true), 0, 0);
     }
     
     private void Ctrl_Tapped(object? sender, RoutedEventArgs e)
@@ -79,7 +75,7 @@ public partial class Vacation : UserControl
     private void Help_Click(object? sender, RoutedEventArgs e)
     {
 
-        UI.ScreenBuild(MainWindow.BaseGrid, new VacationHelp(), 0, 0);
+        Utils.UI.ScreenBuild(MainWindow.BaseGrid, new VacationHelp(), 0, 0);
     }
 
     bool IsError()
@@ -88,10 +84,10 @@ public partial class Vacation : UserControl
         try
         {
             
-            DateTime dtyyyymmdd = new DateTime(VacationStart.SelectedDate.Value.Year,VacationStart.SelectedDate.Value.Month,VacationStart.SelectedDate.Value.Day);
-            DateTime dtyyyymmdd2 = new DateTime(VacationEnd.SelectedDate.Value.Year,VacationEnd.SelectedDate.Value.Month,VacationEnd.SelectedDate.Value.Day);
-            DateTime dt = RTC.Now;
-            DateTime Today = new DateTime(dt.Year, dt.Month, dt.Day);
+            global::System.DateTime dtyyyymmdd = new global::System.DateTime(VacationStart.SelectedDate.Value.Year,VacationStart.SelectedDate.Value.Month,VacationStart.SelectedDate.Value.Day);
+            global::System.DateTime dtyyyymmdd2 = new global::System.DateTime(VacationEnd.SelectedDate.Value.Year,VacationEnd.SelectedDate.Value.Month,VacationEnd.SelectedDate.Value.Day);
+            global::System.DateTime dt = RTC.Now;
+            global::System.DateTime Today = new global::System.DateTime(dt.Year, dt.Month, dt.Day);
             if(dtyyyymmdd < Today)
             {
                 Msg.Text = "The Start Date cannot precede Today's Date.";

@@ -1,9 +1,7 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
-using System.Collections.Generic;
 using static Core.Zone;
-using Avalonia.Layout;
 using Avalonia.Media;
 using static Utils.UI;
 
@@ -175,7 +173,7 @@ namespace dradetro.UI_UserControls.Home
                             Status[i].IsVisible = true;
 
                             bool DidUse = false;
-                            Mode[i].Text = Core.Zone.ZnModeStrGet(ZnIdx, ref DidUse);
+                            Mode[i].Text = Core.Zone.ZnModeStrGet(ZnIdx, out DidUse);
 
                             if (DidUse)
                                 Mode[i].Foreground = new SolidColorBrush(Colors.Red, 1.0);

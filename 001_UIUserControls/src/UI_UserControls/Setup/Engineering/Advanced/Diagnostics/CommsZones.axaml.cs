@@ -1,7 +1,6 @@
 using Avalonia.Collections;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using Avalonia.Markup.Xaml;
 using Avalonia.Threading;
 using Core;
 
@@ -42,7 +41,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Diagnostics
             {
                 bool state = true;
 
-                if (Env.Dat.max_zones < Zone.MaxZones / 2)
+                if (Env.Dat.max_zones < Core.Zone.MaxZones / 2)
                 {
                     state = false;
                 }
@@ -53,7 +52,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Diagnostics
                 HdrZnSrcType[1].IsVisible = state;
                 HdrZnStatus[1].IsVisible = state;
 
-                for (int i = 0; i < Zone.MaxZones; i++)
+                for (int i = 0; i < Core.Zone.MaxZones; i++)
                 {
                     bool watt = false;
                     if (i >= Env.Dat.max_zones)
@@ -72,11 +71,11 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Diagnostics
                         ZnSrcType[i].IsVisible = true;
                         ZnStatus[i].IsVisible = true;
                         string Sadr = "";
-                        if (Core.Zone.ZonePf[i].SrcType == Zone.ZnSensorTypeDef.AntaraModbusTcp)
+                        if (Core.Zone.ZonePf[i].SrcType == Core.Zone.ZnSensorTypeDef.AntaraModbusTcp)
                         {
                             watt = ModbusMaster.devices[2].monitor.IsComms(i);
                         }
-                        if (Core.Zone.ZonePf[i].SrcType == Zone.ZnSensorTypeDef.LocalModbus)
+                        if (Core.Zone.ZonePf[i].SrcType == Core.Zone.ZnSensorTypeDef.LocalModbus)
                         {
                             watt = ModbusMaster.devices[(int)ModbusMaster.RegDeviceDef.LocalSensor].monitor.IsComms((int)(Core.Zone.ZonePf[i].SrcZnIORef));
                             Sadr = $"[{(Core.Zone.ZonePf[i].SrcZnIORef + 1).ToString()}/{(Core.Zone.ZonePf[i].SrcZnIOPortRef + 1).ToString()}]";
@@ -99,7 +98,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Diagnostics
         {
             Core.Modules.EvHeartbeat -= App_HeartbeatAsync;
 
-            AvaloniaList<IControl> ContentCollection = ((Grid)(this.Tag)).Children;
+            AvaloniaList<Control> ContentCollection = ((Grid)(this.Tag)).Children;
             ContentCollection.Remove(this);
         }
     }

@@ -356,7 +356,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Diagnostics
             ModbusMaster.SchIdxLock = false;
             ModbusMaster.SchFilter = ModbusMaster.SchFilterDef.noFilter;
 
-            AvaloniaList<IControl> ContentCollection = ((Grid)(this.Tag)).Children;
+            AvaloniaList<Control> ContentCollection = ((Grid)(this.Tag)).Children;
             ContentCollection.Remove(this);
         }
     }

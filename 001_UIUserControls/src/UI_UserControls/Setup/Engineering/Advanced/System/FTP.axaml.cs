@@ -17,7 +17,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Environment
         private void Exit_Click(object sender, RoutedEventArgs e)
         {
             Panel p = (Panel)base.Tag;
-            p.Children.Remove((IControl)this);
+            p.Children.Remove((Control)this);
         }
     }
 }

@@ -74,7 +74,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Environment
                 Core.Env.module.IsfileWriteReq = true;
             }
             Panel p = (Panel)base.Tag;
-            p.Children.Remove((IControl)this);
+            p.Children.Remove((Control)this);
         }
         private void CbTapped(object sender, RoutedEventArgs e)
         {

@@ -390,7 +390,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.IO
 						RelayFlagZone[RlyIdx].SelectedIndex = (int)RelayList.cfg.RelayFlag[IOIdx, RlyIdx, 0];
 
 						RelayIdxP[RlyIdx].IsVisible = true;
-						RelayIdxP[RlyIdx].Items = UI.ListIdx(MaxZones, true, "#", "");
+						RelayIdxP[RlyIdx].Items = Utils.UI.ListIdx(MaxZones, true, "#", "");
 						if (RelayList.cfg.RelayIdxP[IOIdx, RlyIdx, 0] >= MaxZones)
 						{
 							RelayList.cfg.RelayIdxP[IOIdx, RlyIdx, 0] = 0;
@@ -426,7 +426,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.IO
 
 							if (RelayList.cfg.RelayType[IOIdx, RlyIdx, 0] == RelayTypeDef.IO)
 							{
-								RelayIdxP[RlyIdx].Items = UI.ListIdx(16, true, "#", "");
+								RelayIdxP[RlyIdx].Items = Utils.UI.ListIdx(16, true, "#", "");
 								if (RelayList.cfg.RelayIdxP[IOIdx, RlyIdx, 0] >= 16)
 								{
 									RelayList.cfg.RelayIdxP[IOIdx, RlyIdx, 0] = 0;
@@ -435,7 +435,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.IO
 							}
 							else
 							{
-								RelayIdxP[RlyIdx].Items = UI.ListIdx(DigIn.MaxInput, true, "#", "");
+								RelayIdxP[RlyIdx].Items = Utils.UI.ListIdx(DigIn.MaxInput, true, "#", "");
 								if (RelayList.cfg.RelayIdxP[IOIdx, RlyIdx, 0] >= DigIn.MaxInput)
 								{
 									RelayList.cfg.RelayIdxP[IOIdx, RlyIdx, 0] = 0;
@@ -446,7 +446,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.IO
 						else if (RelayList.cfg.RelayType[IOIdx, RlyIdx, 0] == RelayTypeDef.LED)
 						{
 							RelayIdx[RlyIdx].IsVisible = false;
-							RelayIdxP[RlyIdx].Items = UI.ListIdx(8, true, "#", "");
+							RelayIdxP[RlyIdx].Items = Utils.UI.ListIdx(8, true, "#", "");
 							if (RelayList.cfg.RelayIdxP[IOIdx, RlyIdx, 0] >= 8)
 							{
 								RelayList.cfg.RelayIdxP[IOIdx, RlyIdx, 0] = 0;

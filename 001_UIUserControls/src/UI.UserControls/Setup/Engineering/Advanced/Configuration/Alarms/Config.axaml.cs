@@ -32,14 +32,14 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Alar
         }
 
         private void AlarmMessage_KeyUp(object sender, KeyEventArgs e) {
-            dradetro.Core.Alarms.Msg[AlmIdx] = ((TextBox)sender).Text;
+            Core.Alarms.Msg[AlmIdx] = ((TextBox)sender).Text;
         }
 
         private void SetupEmail_Click(object sender, RoutedEventArgs e) {
-            UI.ScreenBuild(MainWindow.BaseGrid, new AlarmsSetupEmail(), 0, 0);
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new AlarmsSetupEmail(), 0, 0);
         }
         private void SetupSMS_Click(object sender, RoutedEventArgs e) {
-            UI.ScreenBuild(MainWindow.BaseGrid, new AlarmsSetupSMS(), 0, 0);
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new AlarmsSetupSMS(), 0, 0);
         }
 
         void Kp_Changed(string txt, int tag) {

@@ -1,11 +1,5 @@
 using Avalonia.Controls;
-using Avalonia.Input;
-using Avalonia.Threading;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using Avalonia.Interactivity;
-using Avalonia;
-using Avalonia.Media;
 using Core;
 
 namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Diagnostics;
@@ -42,17 +36,17 @@ public partial class DiagDemo : UserControl
     private void Demo_Click(object? sender, RoutedEventArgs e)
     {
         CreateArchive_Click(null, null);             // semi-randomized demo data
-        Zone.Default();
+        Core.Zone.Default();
         Relay.Default();
         StatusMsg.Text = Env.Dat.init.Build();
-        Zone.ZonePf[0].label = "Living Room";
-        Zone.ZonePf[1].label = "Dining Room";
-        Zone.ZonePf[3].label = "Office";
-        Zone.ZonePf[2].label = "Master Bedroom";
-        Zone.ZonePf[4].label = "Kids Bedroom";
-        Zone.ZonePf[5].label = "Visitor Bedroom";
-        Zone.ZonePf[6].label = "Bathroom";
-        Zone.ZonePf[7].label = "Utility Room";
+        Core.Zone.ZonePf[0].label = "Living Room";
+        Core.Zone.ZonePf[1].label = "Dining Room";
+        Core.Zone.ZonePf[3].label = "Office";
+        Core.Zone.ZonePf[2].label = "Master Bedroom";
+        Core.Zone.ZonePf[4].label = "Kids Bedroom";
+        Core.Zone.ZonePf[5].label = "Visitor Bedroom";
+        Core.Zone.ZonePf[6].label = "Bathroom";
+        Core.Zone.ZonePf[7].label = "Utility Room";
     }
     private void CreateArchive_Click(object? sender, RoutedEventArgs e)
     {
@@ -67,29 +61,29 @@ public partial class DiagDemo : UserControl
 
             // Make copy to all zones or the selected zone
             if (this.CheckBoxAppltoAllZones.IsChecked==true || z==zoneSelect.SelectedIndex) {
-                for (int day=0; day<Zone.MaxArchiveDay; day++) {                // Use all days to avoid NULL reference
+                for (int day=0; day<Core.Zone.MaxArchiveDay; day++) {                // Use all days to avoid NULL reference
                     if (this.cbDay[day].IsChecked==true) {
-                        for (int tic=0; tic<Zone.MaxArchiveTicsInDay; tic++) {
-                            Zone.Archive[day].Point[z, tic].sp_eff = (sbyte)eff;            // SetPoint
+                        for (int tic=0; tic<Core.Zone.MaxArchiveTicsInDay; tic++) {
+                            Core.Zone.Archive[day].Point[z, tic].sp_eff = (sbyte)eff;            // SetPoint
                             if (this.CheckBoxAddVariance.IsChecked==true)                   // add variance
                             {
-                                Zone.Archive[day].Point[z, tic].t_ch1 = (sbyte)(temp+magX);
-                                Zone.Archive[day].Point[z, tic].t_ch2 = (sbyte)(temp+magX-6);
+                                Core.Zone.Archive[day].Point[z, tic].t_ch1 = (sbyte)(temp+magX);
+                                Core.Zone.Archive[day].Point[z, tic].t_ch2 = (sbyte)(temp+magX-6);
                             } else {
-                                Zone.Archive[day].Point[z, tic].t_ch1 = (sbyte)temp;
-                                Zone.Archive[day].Point[z, tic].t_ch2 = (sbyte)(temp-6);
+                                Core.Zone.Archive[day].Point[z, tic].t_ch1 = (sbyte)temp;
+                                Core.Zone.Archive[day].Point[z, tic].t_ch2 = (sbyte)(temp-6);
                             }
-                            if (Zone.Archive[day].Point[z, tic].t_ch1 < Zone.Archive[day].Point[z, tic].sp_eff) {
-                                Zone.Archive[day].Point[z, tic].Ht = true;
+                            if (Core.Zone.Archive[day].Point[z, tic].t_ch1 < Core.Zone.Archive[day].Point[z, tic].sp_eff) {
+                                Core.Zone.Archive[day].Point[z, tic].Ht = true;
                                 ++spValid;
                             } else
-                                Zone.Archive[day].Point[z, tic].Ht = false;
+                                Core.Zone.Archive[day].Point[z, tic].Ht = false;
                             // Only set Cooling if configured cooling
-                            if (Zone.IsCoolingValid(z)) {
-                                if (Zone.Archive[day].Point[z, tic].t_ch1 > Zone.Archive[day].Point[z, tic].sp_eff + Zone.ZonePf[z].db)
-                                    Zone.Archive[day].Point[z, tic].Cl = true;
+                            if (Core.Zone.IsCoolingValid(z)) {
+                                if (Core.Zone.Archive[day].Point[z, tic].t_ch1 > Core.Zone.Archive[day].Point[z, tic].sp_eff + Core.Zone.ZonePf[z].db)
+                                    Core.Zone.Archive[day].Point[z, tic].Cl = true;
                                 else
-                                    Zone.Archive[day].Point[z, tic].Cl = false;
+                                    Core.Zone.Archive[day].Point[z, tic].Cl = false;
                             }
                             if (rateChange==tempRateChange) {
                                 rateChange = 0;
@@ -108,7 +102,7 @@ public partial class DiagDemo : UserControl
     }
     private void ClearArchive_Click(object? sender, RoutedEventArgs e)
     {
-        Zone.ArchiveInit();
+        Core.Zone.ArchiveInit();
         StatusMsg.Text = "Archive Cleared";
     }
     private void Exit_Click(object? sender, RoutedEventArgs e)

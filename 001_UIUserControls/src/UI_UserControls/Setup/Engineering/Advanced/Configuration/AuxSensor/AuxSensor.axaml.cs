@@ -1,10 +1,6 @@
 using Avalonia.Interactivity;
 using Avalonia.Controls;
-using Microsoft.Win32;
-using System.Collections.Generic;
-using Avalonia.Media;
 using Core;
-using Avalonia;
 using Avalonia.Threading;
 
 namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.AuxSensor;
@@ -27,7 +23,7 @@ public partial class Config : UserControl
     public Config()
     {
         InitializeComponent();
-        Modules.EvHeartbeat += App_Heartbeat;
+        Core.Modules.EvHeartbeat += App_Heartbeat;
     }
     //--------------------------------
     private void App_Heartbeat()
@@ -137,13 +133,13 @@ public partial class Config : UserControl
     //-------------------------------- 
     private void Exit_Click(object sender, RoutedEventArgs e)
     {
-        Modules.EvHeartbeat -= App_Heartbeat;
+        Core.Modules.EvHeartbeat -= App_Heartbeat;
         if (ParmChanged)
         {
-            ModbusMaster.devices[3].Build();
+            Core.ModbusMaster.devices[3].Build();
             ExSensor.module.IsfileWriteReq = true;
         }
-        (Tag as Grid).Children.Remove((IControl)this);
+        (Tag as Grid).Children.Remove((Control)this);
     }
     //--------------------------------
     #endregion

@@ -90,11 +90,11 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Rela
                 int iActIdx;
                 if (IO_ConfigGetRlyActIdx(Tag, out int Rly, out int ActIdx, out iActIdx))
                 {
-                    if (Core.Relay.cfg.RelayType[ModuleIdx, Rly, ActIdx] != (byte)cb.SelectedIndex)
+                    if (Core.Relay.cfg.RelayType[ModuleIdx, Rly, ActIdx] != (Core.Relay.RelayTypeDef)(byte)cb.SelectedIndex)
                     {
                         Core.Relay.cfg.RelayType[ModuleIdx, Rly, ActIdx] = (Core.Relay.RelayTypeDef)(byte)cb.SelectedIndex;
                         int ScrnRly = Rly - ((RelayBlockIdx) * RelayBlockLen);
-                        RefreshCtrl(Rly, ActIdx, ScrnRly, iActIdx);
+                        IO_RefreshProfile(ScrnRly, Rly, ActIdx);
                         ParmChanged = true;
                     }
                 }
@@ -118,7 +118,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Rela
                     {
                         Core.Relay.cfg.RelayFlag[ModuleIdx, Rly, ActIdx] = (byte)cb.SelectedIndex;
                         int ScrnRly = Rly - ((RelayBlockIdx) * RelayBlockLen);
-                        RefreshCtrl(Rly, ActIdx, ScrnRly, iActIdx);
+                        IO_RefreshProfile(ScrnRly, Rly, ActIdx);
                         ParmChanged = true;
                     }
                 }
@@ -356,7 +356,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Rela
                     else
                     {
                         int iAct = Offset + act;
-                        RefreshCtrl(Idx, iAct, ctl, act);
+                        IO_RefreshProfile(ctl, Idx, iAct);
                     }
                 }
             }

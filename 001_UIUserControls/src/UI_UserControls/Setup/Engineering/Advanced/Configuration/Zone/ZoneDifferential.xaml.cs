@@ -100,14 +100,14 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Zone
                             {
                                 for (int s = 0; s < 8; s++)
                                     Ds.Add("Sr" + (s + 1));
-                                DiffSrcRef[i].Items = Ds;
+                                DiffSrcRef[i].ItemsSource = Ds;
                                 if (Zone.ZonePf[Idx].DiffSrcRef < 8)
                                     DiffSrcRef[i].SelectedIndex = Zone.ZonePf[Idx].DiffSrcRef;
                                 else
                                     DiffSrcRef[i].SelectedIndex = 0;
                                 for (int s = 0; s < 2; s++)
                                     Ports.Add("Ch" + (s + 1));
-                                DiffSrcPortRef[i].Items = Ports;
+                                DiffSrcPortRef[i].ItemsSource = Ports;
                                 if (Zone.ZonePf[Idx].DiffSrcPortRef < 2)
                                     DiffSrcPortRef[i].SelectedIndex = Zone.ZonePf[Idx].DiffSrcPortRef;
                                 else
@@ -115,17 +115,17 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Zone
                             }
                             else if (Zone.ZonePf[Idx].DiffSrcType == Zone.ZnDiffSrcTypeDef.IO)
                             {
-                                for (int s = 0; s < IO.MaxModule; s++)
+                                for (int s = 0; s < Core.IO.MaxModule; s++)
                                     Ds.Add("IO" + (s + 1));
-                                DiffSrcRef[i].Items = Ds;
+                                DiffSrcRef[i].ItemsSource = Ds;
                                 if (Zone.ZonePf[Idx].DiffSrcRef < devices[1].monitor.Max)
                                     DiffSrcRef[i].SelectedIndex = Zone.ZonePf[Idx].DiffSrcRef;
                                 else
                                     DiffSrcRef[i].SelectedIndex = 0;
-                                for (int s = 0; s < IO.MaxProbeInput; s++)
+                                for (int s = 0; s < Core.IO.MaxProbeInput; s++)
                                     Ports.Add("P" + (s + 1));
-                                DiffSrcPortRef[i].Items = Ports;
-                                if (Zone.ZonePf[Idx].DiffSrcPortRef < IO.MaxProbeInput)
+                                DiffSrcPortRef[i].ItemsSource = Ports;
+                                if (Zone.ZonePf[Idx].DiffSrcPortRef < Core.IO.MaxProbeInput)
                                     DiffSrcPortRef[i].SelectedIndex = Zone.ZonePf[Idx].DiffSrcPortRef;
                                 else
                                     DiffSrcPortRef[i].SelectedIndex = 0;
@@ -134,14 +134,14 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Zone
                             {
                                 for (int s = 0; s < Zone.MaxZones; s++)
                                     Ds.Add("Zn" + (s + 1));
-                                DiffSrcRef[i].Items = Ds;
+                                DiffSrcRef[i].ItemsSource = Ds;
                                 if (Zone.ZonePf[Idx].DiffSrcRef < Env.Dat.max_zones)
                                     DiffSrcRef[i].SelectedIndex = Zone.ZonePf[Idx].DiffSrcRef;
                                 else
                                     DiffSrcRef[i].SelectedIndex = 0;
                                 for (int s = 0; s < 2; s++)
                                     Ports.Add("Ch" + (s + 1));
-                                DiffSrcPortRef[i].Items = Ports;
+                                DiffSrcPortRef[i].ItemsSource = Ports;
                                 if (Zone.ZonePf[Idx].DiffSrcPortRef < 2)
                                     DiffSrcPortRef[i].SelectedIndex = Zone.ZonePf[Idx].DiffSrcPortRef;
                                 else

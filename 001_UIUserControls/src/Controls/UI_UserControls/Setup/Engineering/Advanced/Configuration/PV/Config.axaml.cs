@@ -1,11 +1,6 @@
-using System.Timers;
-using Avalonia;
 using Avalonia.Interactivity;
-using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Controls;
-using Avalonia.Threading;
-using Avalonia.Controls.Primitives;
 
 
 
@@ -140,7 +135,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV
                 }
                 // measured value.
                 int i1 = 0;
-                Core.PV.ErrDef err = Core.PV.GetRefInput(PVModuleIdx, PVChannelIdx, load_line, ref i1);
+                Core.PV.ErrDef err = Core.PV.GetRefInput(PVModuleIdx, PVChannelIdx, load_line, out i1);
                 if (err == Core.PV.ErrDef.NONE)
                     s += "/T " + i1 + s3 + s4 + s5;
                 else
@@ -158,7 +153,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV
             if (Core.PV.cfg.LL[PVModuleIdx, PVChannelIdx, PvLLIdx].FlowEnable)
             {
                 int i2 = 0;
-                Core.PV.ErrDef err2 = Core.PV.GetOutputRef(PVModuleIdx, PVChannelIdx, PvLLIdx, ref i2);
+                Core.PV.ErrDef err2 = Core.PV.GetOutputRef(PVModuleIdx, PVChannelIdx, PvLLIdx, out i2);
                 if (err2 == Core.PV.ErrDef.NONE)
                 {
                     // Init Flow Output mesasge.

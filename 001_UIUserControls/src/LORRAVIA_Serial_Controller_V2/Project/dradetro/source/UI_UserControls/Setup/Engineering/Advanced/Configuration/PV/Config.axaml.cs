@@ -55,11 +55,11 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV
 			Register(nameScope, "Exit", exit);
 			Grid.SetRow(exit, 31);
 			Grid.SetColumn(exit, 52);
-			exit.Classes = new Classes("IBase", "IIconStdL1");
+			exit.Classes.Replace(new[] { "IBase", "IIconStdL1" });
 			var exitPanel = new StackPanel();
 			exit.Content = exitPanel;
 			exitPanel.Children.Add(new Image { Source = LoadBitmap("resm:dradetro.Assets.IconExit.png"), Width = 55 });
-			exitPanel.Children.Add(new TextBlock { Text = "Exit", Classes = new Classes("IBase", "ISetup", "IIcon", "") });
+			exitPanel.Children.Add(new TextBlock { Text = "Exit", Classes = { "IBase", "ISetup", "IIcon", "" } });
 
 			var flowEmul = new Slider();
 			baseGrid.Children.Add(flowEmul);
@@ -175,14 +175,13 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV
 			textBlock.Text = text;
 			Grid.SetRow(textBlock, row);
 			Grid.SetColumn(textBlock, column);
-			textBlock.Classes = new Classes(classes);
+			textBlock.Classes.Replace(classes);
 			return textBlock;
 		}
 
 		private static Bitmap LoadBitmap(string uri)
 		{
-			var assets = AvaloniaLocator.Current.GetService<IAssetLoader>();
-			return new Bitmap(assets.Open(new Uri(uri)));
+			return new Bitmap(AssetLoader.Open(new Uri(uri)));
 		}
 	}
 }
