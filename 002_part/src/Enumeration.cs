@@ -22,12 +22,18 @@ namespace Utils
             return enumValues;
         }
 
+        // an enum's values, each once: another name of a member (an alias) is not another value
+        static Array Values<E>()
+        {
+            return (System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Distinct(System.Linq.Enumerable.Cast<object>(Enum.GetValues(typeof(E))))));
+        }
+
         ///////////////////////////////////////////////////////////////////////////////////////////////////////
         public static List<string> GetEnumList<E>()
         {
             List<string> enumList = new List<string>();
 
-            foreach (E s in Enum.GetValues(typeof(E)))
+            foreach (E s in Values<E>())
             {
                 enumList.Add(s.ToString());
             }
@@ -53,7 +59,7 @@ namespace Utils
 
             List<string> enumList2 = new List<string>();
 
-            foreach (E s in Enum.GetValues(typeof(E)))
+            foreach (E s in Values<E>())
             {
                 ndx += 1;
             }
@@ -68,7 +74,7 @@ namespace Utils
 
             List<string> enumList2 = new List<string>();
 
-            foreach (E s in Enum.GetValues(typeof(E)))
+            foreach (E s in Values<E>())
             {
                 if (_idx == ndx)
                 {
@@ -84,7 +90,7 @@ namespace Utils
         {
             int idx = 0;
 
-            Array eventStageDefInfo = Enum.GetValues(typeof(E));
+            Array eventStageDefInfo = Values<E>();
             try
             {
                 idx = (int)eventStageDefInfo.GetValue(_idx);
@@ -102,7 +108,7 @@ namespace Utils
         {
             int ndx = 0;
 
-            foreach (E s in Enum.GetValues(typeof(E)))
+            foreach (E s in Values<E>())
             {
                 if (s.ToString().Equals(_e.ToString()))
                 {
@@ -118,7 +124,7 @@ namespace Utils
         {
             int ndx = 0;
 
-            foreach (E s in Enum.GetValues(typeof(E)))
+            foreach (E s in Values<E>())
             {
                 if (s.ToString().Equals(value))
                 {

@@ -48,8 +48,8 @@ namespace Utils
             public const int PageRows = 50;
             public const int TitleRows = 4;
 
-            /// <summary>Resolution of the PDF image (3 = 288 dpi for a 96 dpi page).</summary>
-            private const double PdfScale = 3;
+            /// <summary>Resolution of the PDF image: 2 renders the 96 dpi page at 192 dpi (about 260 dpi on the A4 page).</summary>
+            private const double PdfScale = 2;
 
             public Grid grid;
             public TextBlock Header;
@@ -165,7 +165,7 @@ namespace Utils
                 {
                     TitleRefresh();
                     Size size = new Size(page.Width, page.Height);
-                    if (page.GetVisualRoot() == null)
+                    if (this.GetVisualRoot() == null)
                     {
                         // not on a screen: lay the page out alone (controls without the app's theme draw nothing)
                         page.Measure(size);
@@ -173,6 +173,7 @@ namespace Utils
                     }
                     else
                     {
+                        // on MainWindow.BaseGrid: a layout pass of the window applies the templates and lays the page out
                         UpdateLayout();
                     }
 

@@ -44,11 +44,11 @@ public partial class SheetIO: Window
         );
 
         Block BlockIO = new UI_UserControls.Block(
-            ItemsList: Core.IO.ListIO(),
-            HorizontalOrientation: false, Bounded: false,
-            Width: 700,
-            Idx: 0, BlockLen: 8,
-            Clickable:true, IdxMax: InitIOIdx
+            Core.IO.ListIO(),
+            false, false,
+            700,
+            0, 8,
+            true, InitIOIdx
         );
 
         int indent = 2;
@@ -60,11 +60,11 @@ public partial class SheetIO: Window
         items.Add("Rlys #9-16");
 
         Block BlockRlyBlk = new Block(
-            ItemsList: items,
-            HorizontalOrientation: false, Bounded: false,
-            Width: 550,
-            Idx: 0, BlockLen: 8,
-            Clickable: true, IdxMax: InitBlockIdx
+            items,
+            false, false,
+            550,
+            0, 8,
+            true, InitBlockIdx
         );
         Utils.UI.Block(BlockRlyBlk, HeightSheet, RelayBlockLen*5, this.sheet.grid);
         BlockRlyBlk.BlockIdxIdxChanged += RlyBlk_BlockIdxIdxChanged;

@@ -34,7 +34,7 @@ public class SheetPV: Window
 
         Utils.UI.ScreenBuild(
             grid: this.sheet.grid,
-            user_control: new dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV.Config(ModuleId, doubleChIn:true, displayIdx:false, CurrentPvIdx:PvIdx, CurrentChIdx:PvChIdx, CurrentLLIdx:LLIdx),
+            user_control: new dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV.Config(ModuleId, true, false, PvIdx, PvChIdx, LLIdx),
             indent: 6,
             marginY: 10
         );

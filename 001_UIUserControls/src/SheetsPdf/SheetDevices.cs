@@ -150,7 +150,7 @@ namespace dradetro.SheetsPdf
                 for (int i = 0; i < Files.Length; i++)
                 {
                     CheckBox c = new CheckBox();
-                    c.Classes = new Classes(new List<string> { "IBase", "ISetup", "IStd" });
+                    c.Classes.AddRange(new List<string> { "IBase", "ISetup", "IStd" });
                     c.Content = Files[i].Name;
                     StackPanelSchFile.Children.Add(c);
                 }

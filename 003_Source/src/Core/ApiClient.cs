@@ -1,4 +1,8 @@
 using System;
+using System.Globalization;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using Utils;
 
 namespace Core
@@ -23,6 +27,9 @@ namespace Core
             public string TemperatureStr = "";
             public string HumidityStr = "";
         }
+
+        // the weather provider (Open-Meteo's forecast API)
+        public static string Server = "http://localhost:8027";
 
         public static Module module;
         public static DatDef Dat = new DatDef();
@@ -71,6 +78,33 @@ namespace Core
             Dat = new DatDef();
             Weather = new WeatherDef();
             return (true);
+        }
+
+        // reads the outside temperature and humidity at Dat.Latitude/Longitude; the set point offset is one degree
+        // for every WeatherTempDiff degrees the outside is below WeatherTempRef
+        public static async Task<WeatherDef> WeatherGet()
+        {
+            WeatherDef w = new WeatherDef();
+            try
+            {
+                using HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
+                string json = await client.GetStringAsync(Server + "/v1/forecast?latitude=" + Uri.EscapeDataString(Dat.Latitude) + "&longitude=" + Uri.EscapeDataString(Dat.Longitude) + "&current=temperature_2m,relative_humidity_2m");
+                JToken current = JObject.Parse(json)["current"];
+                double t = (double)current["temperature_2m"];
+                double rh = (double)current["relative_humidity_2m"];
+                w.TemperatureStr = t.ToString("0.0", CultureInfo.InvariantCulture);
+                w.HumidityStr = rh.ToString("0", CultureInfo.InvariantCulture) + "%";
+                if (Dat.WeatherTempDiff > 0 && t < Dat.WeatherTempRef)
+                {
+                    w.Offset = (int)((Dat.WeatherTempRef - t) / Dat.WeatherTempDiff);
+                }
+                w.IsValid = true;
+            }
+            catch
+            {
+                w.IsValid = false;
+            }
+            return (w);
         }
 
         public static byte[] DataIO(byte[] buf, DatIODirDef dir)

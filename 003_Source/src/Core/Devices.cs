@@ -8,8 +8,12 @@ namespace Core
     // the device types the controller drives
     public class Device
     {
-        public enum Id_IO : byte { IO_CC773_R10_I8_D2, R16, CC771, CC773, NotAvailable }
+        public enum Id_IO : byte { IO_CC773_R10_I8_D2, R16, CC771, CC773, NotAvailable, OmniOut = IO_CC773_R10_I8_D2, EvrefDip = R16 }
         public enum Id_PV : byte { PV_CC780_PV8, PV_CC780_PV8_12V, PV_CC780_PV8_24V }
+        public enum Id_ZN_D : byte { ZND_cc764, ZND_cc765 }
+        public enum Id_ZN_P : byte { ZNP_Probe }
+        public enum Id_SR_D : byte { SSD_cc764 }
+        public enum Id_SR_P : byte { SSP_Probe }
 
         // the drawing symbols' device types (LannevioControls:<Type>_...): the order is the import list's
         public enum Type { ZND, TSD, IOD, PVD, ZNP, SSD, SSP, FC, CT, BL, HIU, BMS, RHD, VRD }

@@ -57,6 +57,7 @@ namespace Core
                 new Smoke();
                 new CarbonMonoxide();
                 new SMS();
+                new Alarms();
                 new ApiClient();
                 new ModbusMaster();
                 new ModbusSlave();

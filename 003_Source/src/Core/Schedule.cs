@@ -46,6 +46,9 @@ namespace Core
             Party = 3,
             Vacation = 4,
             Custom = 5,
+            SUMMER = Summer,
+            WINTER_ECO = Economy,
+            WinterEco = Economy,
         }
 
         public static int UIDayIdx;
@@ -59,6 +62,15 @@ namespace Core
             AllHeatingOff,
             AllHeatingDHWOff,
             AllWithSchedule = Schedule,
+            AUTOMATIC = Schedule,
+            MANUAL_ALL_ON = AllHeatingON,
+            MANUAL_ALL_OFF = AllHeatingOff,
+            HtOn = AllHeatingON,
+            HtOFF = AllHeatingOff,
+            HtDHWOff = AllHeatingDHWOff,
+            Event = AllHeatingON,
+            SingleNite = AllHeatingOff,
+            MultipleNite = AllHeatingDHWOff,
         }
 
         public struct InitSchDef

@@ -78,6 +78,10 @@ namespace Core
             AuxSr,
             Alarms,  // Up to User.
             Unused = Undef,
+            None = Undef,
+            IO = Relay,
+            Heat = Input,
+            LED = 7,
         };
 
         public enum RelayTypeZoneDef : byte 
@@ -92,7 +96,12 @@ namespace Core
             RH,
             Ch1,
             Ch2,
-            Diff
+            Diff,
+            Htg = Ht,
+            Clg = Cl,
+            Htg2 = HC,
+            SecPmp = Sch,
+            Chrg1 = Ch1,
         };
 
         public enum RelayTypeSystemDef : byte
@@ -107,8 +116,16 @@ namespace Core
             SysRH,  // Is System Pump Device. 
             SysEHt, // Is System Pump Device. 
             ClOvH,  // Is System Pump Device. 
-            MtDet   // Motion Detected. 
+            MtDet,  // Motion Detected. 
+            BoilerHt = Boiler,
+            MF = P_MF,
+            SysClSrc = SysRH,
+            SysElecHt = SysEHt,
+            Overheat = ClOvH,
         }
+
+        // the system flags the device import gives a relay
+        public enum RelayFlagDef : byte { Master = RelayTypeSystemDef.P_MF, Boiler = RelayTypeSystemDef.Boiler }
 
         public enum RelayStateDef
         {

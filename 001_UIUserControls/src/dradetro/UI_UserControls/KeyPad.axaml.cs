@@ -1,7 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Media;
 using Avalonia.Interactivity;
-using Avalonia.Markup.Xaml;
 
 
 namespace dradetro.UI_UserControls;
@@ -116,7 +115,7 @@ public partial class KeyPad : UserControl
 				pb[j, k] = new Avalonia.Controls.Button();
 				Grid.SetColumn(pb[j, k], k * cd + sc);
 				Grid.SetRow(pb[j, k], j * rd + sr);
-				pb[j, k].Classes = new Classes(keypadClasses);
+				pb[j, k].Classes.Replace(keypadClasses);
 				pb[j, k].Tag = j * 100 + k; // will need it for rebuilding the letters
 				pb[j, k].Tapped += EditZnLabelsLetter_Tapped;
 				this.BasePageGrid.Children.Add(pb[j, k]);
@@ -132,7 +131,7 @@ public partial class KeyPad : UserControl
 				num[j, k] = new Avalonia.Controls.Button();
 				Grid.SetColumn(num[j, k], (k + 1) * cd + Grid.GetColumn(pb[0, 9]));
 				Grid.SetRow(num[j, k], j * rd + sr);
-				num[j, k].Classes = new Classes(keypadClasses);
+				num[j, k].Classes.Replace(keypadClasses);
 				num[j, k].Tag = j * 100 + k;
 				num[j, k].Content = numerics[j, k];
 				num[j, k].Tapped += EditZnLabelsNum_Tapped; ;
@@ -147,7 +146,7 @@ public partial class KeyPad : UserControl
 			ctrls[j] = new Avalonia.Controls.Button();
 			Grid.SetColumn(ctrls[j], cd + Grid.GetColumn(num[0, 2]));
 			Grid.SetRow(ctrls[j], j * rd + sr);
-			ctrls[j].Classes = new Classes(keypadClasses);
+			ctrls[j].Classes.Replace(keypadClasses);
 			Grid.SetColumnSpan(ctrls[j], 8);
 			ctrls[j].Width = 70;
 			ctrls[j].Tag = j;
@@ -167,7 +166,7 @@ public partial class KeyPad : UserControl
 		Spacebar = new Avalonia.Controls.Button();
 		Grid.SetColumn(Spacebar, Grid.GetColumn(pb[0, 0]));
 		Grid.SetRow(Spacebar, rd + Grid.GetRow(pb[2, 0]));
-		Spacebar.Classes = new Classes(keypadClasses);
+		Spacebar.Classes.Replace(keypadClasses);
 		Grid.SetColumnSpan(Spacebar, 40);
 		Spacebar.Width = 500;
 		Spacebar.Tapped += EditZnSpacebarSpacebar_Tapped;
@@ -176,7 +175,7 @@ public partial class KeyPad : UserControl
 		numZero = new Avalonia.Controls.Button();
 		Grid.SetColumn(numZero, Grid.GetColumn(num[0, 0]));
 		Grid.SetRow(numZero, rd + Grid.GetRow(num[2, 0]));
-		numZero.Classes = new Classes(keypadClasses);
+		numZero.Classes.Replace(keypadClasses);
 		numZero.Width = 148;
 		numZero.Content = "0";
 		numZero.Tapped += EditZnSpacebarnumZero_Tapped;
@@ -297,11 +296,6 @@ public partial class KeyPad : UserControl
 			thisText = "0";
 		}
 		Changed?.Invoke(thisText, thisIdx); // check if not null handling
-	}
-
-	private void InitializeComponent()
-	{
-		AvaloniaXamlLoader.Load(this);
 	}
 
 }

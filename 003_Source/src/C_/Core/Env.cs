@@ -233,6 +233,13 @@ public class Env
         _7_day,
         _5_2_day,
         _Week,
+        _7DayWk = _7_day,
+        s7Day = _7_day,
+        _5DayWk2Day = _5_2_day,
+        Weekday5p2 = _5_2_day,
+        s52Day = _5_2_day,
+        Daily = _Week,
+        s24Hr = _Week,
     }
 
     public enum UITouchScreenDef : byte

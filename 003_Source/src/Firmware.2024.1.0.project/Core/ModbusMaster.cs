@@ -1703,7 +1703,21 @@ namespace Core
             VRF_Procon_Mod_IP50 = 7,
             VRF_Procon_MelcoBEMS_Mini_A1M = 8,
             VRF_IntersisBox_FJ_RC_MBS_1 = 9,
-            VRF_Dakin = 10
+            VRF_Dakin = 10,
+            IO_4 = i_IO_R16_R10i8,
+            IO_module = i_IO_R16_R10i8,
+            IoDef = i_IO_R16_R10i8,
+            LocalSensor = i_IO_R16_R10i8,
+            eRelay = i_IO_R16_R10i8,
+            ZoneZrDef = i_ZnSr_cc764_cc765,
+            eZone = i_ZnSr_cc764_cc765,
+            ExSensorDef = i_AuxSr_cc764,
+            eExSensor = i_AuxSr_cc764,
+            PV_module = i_PV8,
+            ePv = i_PV8,
+            STH01RH = RH_STH01,
+            eRHDewPt = RH_STH01,
+            eFusion_Wifi = 11,
         }
 
         // devices[] indexes under the names the engine's other modules use
@@ -1752,6 +1766,11 @@ namespace Core
             None,
             Sla,
             Dev,
+            noFilter = None,
+            Off = None,
+            SchedulerSlaFilter = Sla,
+            DeviceFilter = Dev,
+            All = 3,
         }
 
         public enum RegErrDef : int
@@ -1765,6 +1784,8 @@ namespace Core
             Active,
             NoComms,
             NotinSystem,
+            Timeout_Error = NoComms,
+            Crc_Error = 3,
         }
 
         public enum DeviceSlaAddrBase

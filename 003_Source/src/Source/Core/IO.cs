@@ -30,7 +30,7 @@ namespace Core
         public const int MaxDigInput_cc771 = 5;
         public static int MaxProbeInput = 8;
         public static bool[] CommOK = new bool[MaxModule];
-        public enum ModuleTypeDefRange: byte { Rlys_1_10, Rlys_11_16 }        
+        public enum ModuleTypeDefRange: byte { Rlys_1_10, Rlys_11_16, Lsw = Rlys_1_10 }        
         public static List<string> ListIO()
         {
             List<string> s = new List<string>();

@@ -1,7 +1,5 @@
 using Avalonia.Controls;
-using Avalonia.Markup.Xaml;
 using Avalonia.Interactivity;
-using Avalonia.Media;
 
 
 namespace dradetro.UI_UserControls.User.Home

@@ -2,8 +2,6 @@ using Core;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Input;
-using Avalonia.Markup.Xaml;
-using Avalonia.Controls.Primitives;
 using Avalonia.Media;
 
 

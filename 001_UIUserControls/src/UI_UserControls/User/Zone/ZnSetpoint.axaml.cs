@@ -164,7 +164,7 @@ namespace dradetro.UI_UserControls.Zone
 				{
 					this.Screed.IsVisible = false;
 				}
-				if (Core.Differential.module.isProductEnabled && Core.Zone.ZonePf[Core.Zone.ZnIdx].DiffSrcType != Core.Zone.ZnSensorTypeDef.NoSensor)
+				if (Core.Differential.module.isProductEnabled && Core.Zone.ZonePf[Core.Zone.ZnIdx].DiffSrcType != Core.Zone.ZnDiffSrcTypeDef.None)
 				{
 					this.AuxTemp.IsVisible = true;
 					this.AuxTemp.Text = string.Concat(new string[]

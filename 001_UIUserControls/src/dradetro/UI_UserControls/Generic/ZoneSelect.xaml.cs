@@ -49,11 +49,11 @@ namespace dradetro.UI_UserControls
         }
         private void ZnSelectionTypeTextSet(int ZnIdx)
         {
-            if (Zone.ZonePf[ZnIdx].Type != Zone.ZnTypeDef.Generic_Z && Zone.ZonePf[ZnIdx].Type != Zone.ZnTypeDef.Generic_ZN)
+            if (Core.Zone.ZonePf[ZnIdx].Type != Core.Zone.ZnTypeDef.Generic_Z && Core.Zone.ZonePf[ZnIdx].Type != Core.Zone.ZnTypeDef.Generic_ZN)
             {
-                ZnSelectionType.Text = (Zone.ZonePf[ZnIdx].Type) + "/" + Zone.ZonePf[ZnIdx].SrcType + "/" + Zone.ZonePf[ZnIdx].LvSl;
+                ZnSelectionType.Text = (Core.Zone.ZonePf[ZnIdx].Type) + "/" + Core.Zone.ZonePf[ZnIdx].SrcType + "/" + Core.Zone.ZonePf[ZnIdx].LvSl;
             }
-            else ZnSelectionType.Text = Zone.ZonePf[ZnIdx].Type.ToString();
+            else ZnSelectionType.Text = Core.Zone.ZonePf[ZnIdx].Type.ToString();
         }
         void ZnIdx_Click(object sender, RoutedEventArgs e)
         {

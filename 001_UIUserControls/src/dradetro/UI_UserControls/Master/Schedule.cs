@@ -87,12 +87,12 @@ namespace dradetro.UI_UserControls.Master
             {
                 ZoneSchedule.Season = season;
 
-                ZoneSchedule.Boost[(int)BoostDef.Custom]     = (bool)IconSchedCustomCB.IsChecked;
-                ZoneSchedule.Boost[(int)BoostDef.WinterEco]  = (bool)IconSchedWinterEconomyCB.IsChecked;
-                ZoneSchedule.Boost[(int)BoostDef.Party]      = (bool)IconSchedPartyCB.IsChecked;
-                ZoneSchedule.Boost[(int)BoostDef.Summer]     = (bool)IconSchedSummerCB.IsChecked;
-                ZoneSchedule.Boost[(int)BoostDef.Vacation] = (bool)IconSchedVacationCB.IsChecked;
-                ZoneSchedule.Boost[(int)BoostDef.Winter] = (bool)IconSchedWinterCB.IsChecked;
+                ZoneSchedule.Boost[(int)SeasonDef.Custom]     = (bool)IconSchedCustomCB.IsChecked;
+                ZoneSchedule.Boost[(int)SeasonDef.WinterEco]  = (bool)IconSchedWinterEconomyCB.IsChecked;
+                ZoneSchedule.Boost[(int)SeasonDef.Party]      = (bool)IconSchedPartyCB.IsChecked;
+                ZoneSchedule.Boost[(int)SeasonDef.Summer]     = (bool)IconSchedSummerCB.IsChecked;
+                ZoneSchedule.Boost[(int)SeasonDef.Vacation] = (bool)IconSchedVacationCB.IsChecked;
+                ZoneSchedule.Boost[(int)SeasonDef.Winter] = (bool)IconSchedWinterCB.IsChecked;
                 ZoneSchedule.module.IsfileWriteReq = true;
             }
             Core.Modules.IsDisableWrite = false;

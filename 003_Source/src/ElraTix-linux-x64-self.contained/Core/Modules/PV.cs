@@ -65,6 +65,16 @@ namespace Core
             IO_P = 2,
             HottestZone = 3,
             Manual = 4,
+            AUX_SENSOR = Sensor,
+            Remote_ExSensor = Sensor,
+            ZONE = Zone,
+            Console_Zone = Zone,
+            SrcZnTemp = Zone,
+            IO_ANALOG = IO_P,
+            Local_AI = IO_P,
+            ZONE_HOTTEST = HottestZone,
+            Remote_Node = 5,
+            SrcZnHumidity = 6,
         }
 
         // Refer to the following...
@@ -74,6 +84,8 @@ namespace Core
         {
             Sensor = 0,
             IO_P = 1,
+            Remote_ExSensor = Sensor,
+            Local_AI = IO_P,
         }
 
         // Range or spawn definitions.  Range is good for Min to Max but probably inheritly incorrect for High and Low limit in a non linear graph.
@@ -92,6 +104,10 @@ namespace Core
             ErrBoundaries = 0x04,
             ErrNoZoneCooling = 0x05,     // No zone cooling.
             ErrComms = 0x06,
+            NONE = ErrNone,
+            INPUT_BOUNDARY_SETUP_ERR = ErrBoundaries,
+            MISSING_PARAMETER = ErrIdxReference,
+            PV_COMM_ERR = ErrComms,
         }
 
         // Reference high and low limit selector defines.
@@ -105,7 +121,10 @@ namespace Core
             SP_DB_F3 = 5,
             SP_SB = 6,
             SP_dtH = 7,
-            SP_dtL = 8
+            SP_dtL = 8,
+            ValueFDegC = Val,
+            Fixed = Val,
+            PeakTemp = 9,
         }
 
         public enum RefHLDef
@@ -118,8 +137,11 @@ namespace Core
         public enum GraphTypeDef : byte
         {
             Forward = 0,      // Forward graph type - Reference above Hi > High FlowTemp.
-            Reverse = 1       // Reverse graph type - Reference above Hi > Low FlowTemp.
+            Reverse = 1,      // Reverse graph type - Reference above Hi > Low FlowTemp.
                               // Graph type: reverse = Output high to low (+ve to -ve) with the Set/Ref temp [inverse]; forward = Output low to high (-ve to +ve) with the set/ref temp.          
+            Flow_Valve = Forward,
+            PSI_DAC = Reverse,
+            Linear = 2,
         }
 
         //  Toggle start and enable switch defines.
@@ -130,6 +152,13 @@ namespace Core
             Zone = 2,         // Zone.
             Relay = 3,        // Relay.
             Input = 4,        // Input.
+            None = NoSwitch,
+            NONE = NoSwitch,
+            Undef = NoSwitch,
+            Terminal = Zone,
+            HiLimit = Relay,
+            LoLimit = Input,
+            Switch = 5,
         }
 
         public enum SwitchZoneDef : byte

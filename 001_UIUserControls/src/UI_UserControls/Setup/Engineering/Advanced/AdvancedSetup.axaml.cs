@@ -1,11 +1,5 @@
-using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using Avalonia.Markup.Xaml;
-using Core;
-using System;
-using System.Collections.Generic;
-using Utils;
 
 namespace dradetro.UI_UserControls.Setup.Engineering.Advanced
 {

@@ -79,7 +79,7 @@ namespace dradetro.UI
         {
             MaxZn = zoneLabels.Count;
 
-            ZnSelection.Items = zoneLabels;
+            ZnSelection.ItemsSource = zoneLabels;
 
             if (Core.Zone.ZnIdx >= MaxZn)
             {

@@ -1,11 +1,5 @@
-using System;
-using System.Collections.Generic;
-
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using Avalonia.Media;
-using Avalonia.Media.Imaging;
-using Avalonia.Platform;
 
 namespace dradetro.UI_UserControls.User.Setup;
 
@@ -67,7 +61,7 @@ public partial class Setup : UserControl
         StatusMsg.Text = "";
         var dialog = new OpenFolderDialog();
 
-        dialog.InitialDirectory = Desktop.Cfg.dat.ProjectFolder;
+        dialog.Directory = Desktop.Cfg.dat.ProjectFolder;
 
         string? folder = await dialog.ShowAsync(MainWindow.mainWindow);
 

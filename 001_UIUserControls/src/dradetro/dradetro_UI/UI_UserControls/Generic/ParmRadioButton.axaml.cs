@@ -1,13 +1,8 @@
 using Avalonia.Controls;
-using System;
 using System.Collections.Generic;
 using System.Linq;
-using static Avalonia.Controls.Presenters.TextPresenter;
-using Avalonia.Media;
 using static Utils.UI;
-using System.Security.Cryptography;
 using Avalonia.Interactivity;
-using Avalonia.Markup.Xaml;
 
 
 namespace dradetro.UI_UserControls
@@ -45,17 +40,17 @@ namespace dradetro.UI_UserControls
                         if (i== value)
                         {
                             if (IType == GridType.Setup)
-                                rb[i].Classes = new Classes(new string[] { "IBase", "ISetupChecked" });
+                                rb[i].Classes.Replace(new string[] { "IBase", "ISetupChecked" });
                             else
-                                rb[i].Classes = new Classes(new string[] { "IBase", "IUserChecked" });
+                                rb[i].Classes.Replace(new string[] { "IBase", "IUserChecked" });
                             rb[i].IsChecked = true;
                         }
                         else
                         {
                             if (IType == GridType.Setup)
-                                rb[i].Classes = new Classes(new string[] { "IBase", "ISetupUnChecked" });
+                                rb[i].Classes.Replace(new string[] { "IBase", "ISetupUnChecked" });
                             else
-                                rb[i].Classes = new Classes(new string[] { "IBase", "IUserUnChecked" });
+                                rb[i].Classes.Replace(new string[] { "IBase", "IUserUnChecked" });
                         }
                     }
                 }
@@ -160,10 +155,5 @@ namespace dradetro.UI_UserControls
         }
 
         #endregion
-
-        private void InitializeComponent()
-        {
-            AvaloniaXamlLoader.Load(this);
-        }
     }
 }

@@ -2080,7 +2080,14 @@ namespace Core
             Undef_Zone,
             Deactivated,
             NoComms,
-            Working
+            Working,
+            Uninitialized = Unitialized,
+            HARDWARE_DISABLED = Deactivated,
+            Undefined = Undef_Zone,
+            DialStat = Dial_Stat,
+            SCHED = SCHED_Zone,
+            ERROR_NoComms = NoComms,
+            Running = Working,
         };
 
         public enum ZnHCStateDef :int
@@ -2092,7 +2099,8 @@ namespace Core
             ZnSymClF2,
             ZnSymClF3,
             ZnSymClFoff,
-            ZnSymClL
+            ZnSymClL,
+            Inactive = ZnSymNone,
         };
 
         public static void Status(int ZnIdx)
@@ -2168,7 +2176,9 @@ namespace Core
             undef,
             Zone,
             AuxSensor,
-            IO
+            IO,
+            None = undef,
+            AuxSr = AuxSensor,
         };
 
         public enum DiffAlgorithmDef: byte
@@ -2214,7 +2224,43 @@ namespace Core
             RAD,
             PROBE,
             SCHED,
-            DHW
+            DHW,
+            NotInUse = undef,
+            HeatingCoolingZone = UFH,
+            UFHZone = UFH,
+            HeatingOnlyZone = UFH_PROBE,
+            CoolingOnlyZone = UFH_ELECT,
+            RoomOnlyZone = RAD,
+            VirtualZone = PROBE,
+            ScheduleTypeZone = SCHED,
+            Anhydrite = 8,
+            ComfortZone = 9,
+            DCAHtCool = 10,
+            DirectHt = 11,
+            DumpZone = 12,
+            EcoZone = 13,
+            Emitter = 14,
+            Equalisation = 15,
+            Make_Up = 16,
+            Mixing = 17,
+            Multi = 18,
+            Occ = 19,
+            RSetBackZone = 20,
+            Radiant = 21,
+            Regulating = 22,
+            Screed = 23,
+            Simple = 24,
+            Slab = 25,
+            Text = 26,
+            koof = 27,
+            Bypass = 28,
+            Reset = 29,
+            Setback = 30,
+            Setpoint = 31,
+            Supply = 32,
+            ZoneTemp = 33,
+            Generic_Z = 34,
+            Generic_ZN = 35,
         };
 
         public enum ZnUFHSchedState : byte
@@ -2233,6 +2279,24 @@ namespace Core
             Digital,
             Zigbee,
             None = undef,
+            NoSensor = undef,
+            DigitalInput = Dial,
+            ZnSensor = Digital,
+            PT1000 = Probe,
+            Hub01 = Probe,
+            Zn0_10V1 = 5,
+            ControlOnOTContact = 6,
+            Demand = 7,
+            Relay = 8,
+            RoomTemperature = 9,
+            ScreedTemp_4C = 10,
+            CA200 = Digital,
+            AntaraModbusTcp = Digital,
+            LocalModbus = Probe,
+            ZigBee = Zigbee,
+            NotAvailable = undef,
+            Web = 11,
+            Wired = 12,
         };
 
         public enum ZnOptDef :byte
@@ -2248,7 +2312,9 @@ namespace Core
         {
             Living,
             Sleeping,
-            undef
+            undef,
+            NA = 3,
+            Slave = 4,
         };
 
         public enum ZnNrmlModeDef :byte
@@ -2263,7 +2329,18 @@ namespace Core
             On_for_3Hr,
             Boost,
             Constant_On,
-            Constant_Off
+            Constant_Off,
+            Off = Schedule,
+            Summer = SchHt_AutoCl,
+            Winter = Stop,
+            Demand = Off_for_Today,
+            Advance = On_for_2Hr,
+            Timer = On_for_3Hr,
+            DHW = Boost,
+            DHWBoost = Boost,
+            NiteDef = Disable,
+            Party = Constant_On,
+            Lwnites = Constant_Off,
         };
 
         public enum ZnBoostStateDef : byte
@@ -2278,7 +2355,10 @@ namespace Core
             F1,
             F2,
             F3,
-            Auto
+            Auto,
+            FIXED_F1 = F1,
+            FIXED_F2 = F2,
+            FIXED_F3 = F3,
         };
 
         public enum StateOnOff :byte
@@ -2290,7 +2370,8 @@ namespace Core
         public enum cc764_SensorTypeDef :int
         {
             Zone,
-            AuxSr
+            AuxSr,
+            CA200 = AuxSr,
         };
         public struct ZoneStruct
         {

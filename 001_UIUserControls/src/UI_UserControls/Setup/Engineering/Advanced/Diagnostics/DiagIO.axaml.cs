@@ -1,12 +1,8 @@
-using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Threading;
-using dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Relay;
 using Core;
-using System;
 using static Core.Relay;
 
 namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Diagnostics;
@@ -148,7 +144,7 @@ public partial class DiagIO : UserControl
 
                     string str = "I/O #" + (cnt + 1).ToString();
 
-                    if (Core.ModbusMaster.devices[(int)Core.IO.CmBlk].monitor.IsComms(cnt)) str += "√";
+                    if (Core.ModbusMaster.devices[(int)Core.ModbusMaster.DevIdxDef.IOControl].monitor.IsComms(cnt)) str += "√";
                     else str += "x";
 
                     IO.BlockContent(cnt, str);

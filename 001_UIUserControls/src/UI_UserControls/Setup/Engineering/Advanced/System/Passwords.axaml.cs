@@ -1,9 +1,5 @@
-using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using Avalonia.Markup.Xaml;
-using System;
-using System.Collections.Generic;
 
 namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Environment
 {

@@ -1,10 +1,5 @@
-using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Input;
 using Avalonia.Interactivity;
-using Avalonia.Markup.Xaml;
-using System;
-using System.Collections.Generic;
 
 namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Environment
 {
@@ -20,7 +15,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Environment
         private void Exit_Click(object sender, RoutedEventArgs e)
         {
             Panel p = (Panel)base.Tag;
-            p.Children.Remove((IControl)this);
+            p.Children.Remove((Control)this);
         }
         private void Keypad_Changed(string txt, int tag)
         {

@@ -1,7 +1,5 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using Avalonia.Markup.Xaml;
-using dradetro.UI_UserControls.User.Setup;
 
 namespace dradetro.UI_UserControls.User.Zone;
 

@@ -1,10 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
-using Avalonia.Markup.Xaml;
-using Avalonia.Threading;
-using System;
-using Avalonia.Controls.Primitives;
 
 namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Alarms {
 

@@ -1,13 +1,5 @@
 using Avalonia.Interactivity;
 using Avalonia.Controls;
-using Microsoft.Win32;
-using System.Collections.Generic;
-using Avalonia.Media;
-using Core;
-using Avalonia;
-using dradetro;
-using Core;
-using Avalonia.Threading;
 
 namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.DHWPriority;
 
@@ -57,7 +49,7 @@ public partial class Config : UserControl
             Core.DHWPriority.Dat.Src_Input_Module_Input_Idx = InputPort.SelectedIndex;
             Core.DHWPriority.module.IsfileWriteReq = true;
         }
-        (Tag as Grid).Children.Remove((IControl)this);
+        (Tag as Grid).Children.Remove((Control)this);
     }
 
     private void Help_Click(object sender, RoutedEventArgs e)

@@ -1,11 +1,6 @@
 using Avalonia.Interactivity;
 using Avalonia.Controls;
-using Microsoft.Win32;
-using System.Collections.Generic;
-using Avalonia.Media;
 using Core;
-using Avalonia;
-using Avalonia.Threading;
 
 namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.DigitalInput;
 
@@ -30,7 +25,7 @@ public partial class Config : UserControl
         {
             DigIn.module.IsfileWriteReq = true;
         }
-        (Tag as Grid).Children.Remove((IControl)this);
+        (Tag as Grid).Children.Remove((Control)this);
     }
     //--------------------------------
     #region Event Handlers 
@@ -44,7 +39,7 @@ public partial class Config : UserControl
             int p = int.Parse(n.Tag.ToString());
             if (p < DigIn.MaxInput)
             {
-                if (IOIdx < IO.MaxModule)
+                if (IOIdx < Core.IO.MaxModule)
                 {
                     if (DigIn.IOInpFn[IOIdx, p] != (DigIn.IOInpFnDef)n.SelectedIndex)
                     {

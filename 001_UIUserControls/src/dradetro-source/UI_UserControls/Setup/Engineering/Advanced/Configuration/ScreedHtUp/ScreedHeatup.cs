@@ -1,14 +1,6 @@
-using System.Runtime.CompilerServices;
-using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Markup.Xaml;
-using Core;
-using dradetro.UI_UserControls.Setup;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
-using System;
-using System.Collections.Generic;
-using Avalonia.Media;
 
 namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.ScreedHtUp
 {

@@ -77,10 +77,10 @@ public partial class Config : UserControl
 	}
 	private void Exit_Click(Object sender, RoutedEventArgs e)
 	{
-		Modules.EvHeartbeat -= Heartbeat;
+		Core.Modules.EvHeartbeat -= Heartbeat;
 		if (ParameterChanged)
 		{
-			ModbusMaster.devices[4].Build();
+			Core.ModbusMaster.devices[4].Build();
 			Core.PV.module.IsfileWriteReq = true;
 		}
 		Core.PV.Emulate = false;

@@ -4,12 +4,6 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV
     using Avalonia.Interactivity;
     using Avalonia.Threading;
     using Core;
-    using Avalonia.Markup.Xaml;
-    using Avalonia.Data;
-    using Avalonia;
-    using Avalonia.Media;
-    using Avalonia.Styling;
-    using Avalonia.Controls.Templates;
 
     public partial class Status : UserControl
     {
@@ -43,10 +37,10 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV
                     PVTmr[i].Text = PV.cfg.PortStatus[PVModuleIdx, i].Tmr.ToString();
                     if (PV.cfg.Pv[PVModuleIdx, i].Enable) PVEnabel[i].Text = "√"; else PVEnabel[i].Text = "x";
                 }
-                for (int i = 0; i < ModbusMaster.devices[(int)ModbusMaster.device.PV].monitor.Max; i++)
+                for (int i = 0; i < ModbusMaster.devices[(int)ModbusMaster.RegDeviceDef.i_PV8].monitor.Max; i++)
                 {
                     string s = "PV #" + (i + 1).ToString();
-                    if (ModbusMaster.devices[(int)ModbusMaster.device.PV].monitor.IsComms(i))
+                    if (ModbusMaster.devices[(int)ModbusMaster.RegDeviceDef.i_PV8].monitor.IsComms(i))
                     {
                         s += " √/";
                     }
@@ -54,9 +48,9 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV
                     {
                         s += " x/";
                     }
-                    if (i < ModbusMaster.devices[(int)ModbusMaster.device.DI].monitor.Max)
+                    if (i < ModbusMaster.devices[(int)ModbusMaster.RegDeviceDef.i_IO_R16_R10i8].monitor.Max)
                     {
-                        if (ModbusMaster.devices[(int)ModbusMaster.device.DI].monitor.IsComms(i))
+                        if (ModbusMaster.devices[(int)ModbusMaster.RegDeviceDef.i_IO_R16_R10i8].monitor.IsComms(i))
                         {
                             s += "√";
                         }
@@ -77,11 +71,6 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV
 
         private void Help_Click(object? sender, RoutedEventArgs e)
         {
-        }
-
-        private void InitializeComponent()
-        {
-            AvaloniaXamlLoader.Load(this);
         }
     }
 }

@@ -143,7 +143,7 @@ public partial class ZoneRelativeHumidity : UserControl
 
     private void Exit_Click(object sender, RoutedEventArgs e)
     {
-        Modules.EvHeartbeat -= Heartbeat;
+        Core.Modules.EvHeartbeat -= Heartbeat;
         if (ParmChanged)
         {
             Core.Zone.module.IsfileWriteReq = true;

@@ -1,7 +1,6 @@
 using Avalonia.Collections;
 using Avalonia.Controls;
 using Avalonia.Controls.Shapes;
-using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Interactivity;
 using Avalonia.Data.Converters;
@@ -28,7 +27,7 @@ public partial class Registers : UserControl
         int Idx = (BlockIdx * BlockMax) + (int)((Button)sender).Tag!;
         var ctrl = new RegisterEdit(Idx);
         ctrl.EvCmdChanged += RegEdit_EvCmdChanged;
-        UI.ScreenBuild(MainWindow.BaseGrid, ctrl);
+        Utils.UI.ScreenBuild(MainWindow.BaseGrid, ctrl);
     }
     private void RegEdit_EvCmdChanged()
     {
@@ -37,14 +36,14 @@ public partial class Registers : UserControl
     }
     private void Monitor_Click(object? sender, RoutedEventArgs e)
     {
-        UI.ScreenBuild(MainWindow.BaseGrid, new UI_UserControls.Setup.Engineering.Advanced.Diagnostics.ModbusMonitor(
+        Utils.UI.ScreenBuild(MainWindow.BaseGrid, new UI_UserControls.Setup.Engineering.Advanced.Diagnostics.ModbusMonitor(
             UI_UserControls.Setup.Engineering.Advanced.Diagnostics.ModbusMonitor.ModbusMonitorTypeDef.Master));
     }
     private void PortSetup_Click(object? sender, RoutedEventArgs e)
     {
         var ctrl = new UI_UserControls.Setup.Engineering.Advanced.Diagnostics.ComPorts(
             baudRate, parity, databits, stopbits, portName, DataDirCtrlEnable, Core.ModbusMaster.enable);
-        UI.ScreenBuild(MainWindow.BaseGrid, ctrl);
+        Utils.UI.ScreenBuild(MainWindow.BaseGrid, ctrl);
         ctrl.EvModifyPort += ComPort_EvModifyPort;
     }
     private void ComPort_EvModifyPort(int baudRate, int parity, int databits, int stopbits, string portName, bool enable)
@@ -66,9 +65,8 @@ public partial class Registers : UserControl
 
     private void Comms_Click(object? sender, RoutedEventArgs e) 
     {
-        UI.ScreenBuild(MainWindow.BaseGrid, new DeviceStatus());
+        Utils.UI.ScreenBuild(MainWindow.BaseGrid, new DeviceStatus());
     }
-    private void InitializeComponent() => AvaloniaXamlLoader.Load(this);
 
     private void IO_BlockIdxIdxChanged(int Idx, int BlockItems)
     {
@@ -82,7 +80,7 @@ public partial class Registers : UserControl
             int RegIdx = (BlockMax * BlockIdx) + l;
             Id[l].Text = (RegIdx + 1).ToString(); 
             SlaAddr[l].Text = Core.ModbusMaster.SlaAddr(RegIdx).ToString();
-            FC[l].Text = Utils.Enumeration.GetEnum<System.IO.Modbus.FCDef>((int)Cmd[RegIdx].FC).ToString();
+            FC[l].Text = Utils.Enumeration.GetEnum<global::System.IO.Modbus.FCDef>((int)Cmd[RegIdx].FC).ToString();
             RegAddr[l].Text = Core.ModbusMaster.RegAddr(RegIdx).ToString();
             Parm[l].Text = devices[(int)Cmd[RegIdx].Device].deviceParm.PType(Cmd[RegIdx].ParmIdx);
             Idx[l].Text = (Cmd[RegIdx].Idx + 1).ToString();

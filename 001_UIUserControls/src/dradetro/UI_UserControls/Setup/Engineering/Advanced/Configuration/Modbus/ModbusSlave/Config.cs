@@ -26,7 +26,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Modb
         }
         private void Monitor_Click(object? sender, RoutedEventArgs e)
         {
-            Setup.Engineering.Advanced.Diagnostics.ModbusMonitor x = new Diagnostics.ModbusMonitor(Diagnostics.ModbusMonitor.ModbusMonitorTypeDef.Slave);
+            Diagnostics.ModbusMonitor x = new Diagnostics.ModbusMonitor(Diagnostics.ModbusMonitor.ModbusMonitorTypeDef.Slave);
             UI.ScreenBuild(MainWindow.BaseGrid, x, 0, 0);
         }
         private void PortSetup_Click(object? sender, RoutedEventArgs e)

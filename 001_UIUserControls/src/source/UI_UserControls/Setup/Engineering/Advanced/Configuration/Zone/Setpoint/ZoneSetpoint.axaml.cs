@@ -1,7 +1,5 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using Core;
-using static Utils.UI;
 using Avalonia.Threading;
 
 namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Zone.Setpoint;

@@ -1,12 +1,6 @@
-using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Controls.Primitives;
-
 using Avalonia.Interactivity;
 using Avalonia.Threading;
-using Avalonia.Media.Imaging;
-using Newtonsoft.Json;
-using Core;
 using System.IO.Modbus;
 
 namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.ModbusMaster
@@ -250,7 +244,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Modb
             else
                 RhMessage.IsVisible = false;
 
-            ParmIdx.Items = ModbusMaster.devices[Device.SelectedIndex].deviceParm.Types();
+            ParmIdx.ItemsSource = ModbusMaster.devices[Device.SelectedIndex].deviceParm.Types();
             Utils.UI.ComboBoxRefresh(ref DIdx, ModbusMaster.devices[Device.SelectedIndex].monitor.Max, ref ModbusMaster.Cmd[CmdIdx].Idx);
             if (ModbusMaster.Cmd[CmdIdx].ParmIdx < ParmIdx.ItemCount)
                 ParmIdx.SelectedIndex = ModbusMaster.Cmd[CmdIdx].ParmIdx;
