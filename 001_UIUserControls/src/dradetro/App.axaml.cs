@@ -33,6 +33,10 @@ public partial class App : Application
     // CC100 initialisations
      Desktop.Cfg.Read();
      Utils.File.cc100folderProjectFolder = Desktop.Cfg.dat.ProjectFolder;
+     SystemIO.Zigbee.Mqtt.Server = Desktop.Cfg.dat.MqttServer;
+     SystemIO.Zigbee.Mqtt.Port = Desktop.Cfg.dat.MqttPort;
+     Utils.SMS.Server = Desktop.Cfg.dat.SmsServer;
+     ApiClient.Server = Desktop.Cfg.dat.WeatherServer;
 
      SysEnv.IsReset = true;
      Devices.Initialize();

@@ -13,6 +13,12 @@ namespace dradetro.Desktop
             public string ProjectFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "dradetro", "Project");
             public string KicadFolder = "";
             public string DrawingsFolder = "Undef";
+
+            // the hosts the controller talks to: MQTT broker (Zigbee), SMS provider, weather provider
+            public string MqttServer = "localhost";
+            public int MqttPort = 1883;
+            public string SmsServer = "http://localhost:8026";
+            public string WeatherServer = "http://localhost:8027";
         }
 
         public static Dat dat = new Dat();

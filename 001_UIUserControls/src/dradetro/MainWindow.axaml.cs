@@ -1,7 +1,6 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Threading;
 using Core;
@@ -16,38 +15,13 @@ namespace dradetro
         {
             InitializeComponent();
             mainWindow = this;
-        }
-        private void InitializeComponent()
-        {
-            AvaloniaXamlLoader.Load(this);
+            BaseGrid = RootGrid;
+            Core.Modules.EvHeartbeat += App_Heartbeat;
         }
 
 
 
         public static Avalonia.Controls.Grid? BaseGrid;
-        private Avalonia.Controls.Image LogoImage;
-        private Avalonia.Controls.Image CCHealth_Img;
-        private Avalonia.Controls.Button Logo;
-        private Avalonia.Controls.TextBlock StatusMasterMode;
-        private Avalonia.Controls.TextBlock StatusMasterSeason;
-        private Avalonia.Controls.TextBlock StatusDHW;
-        private Avalonia.Controls.TextBlock StatusMotion;
-        private Avalonia.Controls.Button MasterMotion;
-        private Avalonia.Controls.Button DHW;
-        private Avalonia.Controls.TextBlock StatusAlarm;
-        private Avalonia.Controls.TextBlock StatusMsg;
-        private Avalonia.Controls.TextBlock LabelDate;
-        private Avalonia.Controls.TextBlock LabelTime;
-        private Avalonia.Controls.Button InstallerMsgClr;
-        private Avalonia.Controls.Button IconAlarm;
-        private Avalonia.Controls.Button btnNew;
-        private Avalonia.Controls.TextBlock ErrorMessage;
-        private Avalonia.Controls.TextBlock LabelDHWBoost;
-        private Avalonia.Controls.TextBlock LabelDHWBoostT;
-        private Avalonia.Controls.TextBox RegisterCode;
-        private Avalonia.Controls.TextBlock SerialNumber;
-        private Avalonia.Controls.TextBlock OutsideTemperature;
-        private Avalonia.Controls.TextBlock OutsideHumidity;
         public static bool PageLock = true;
         public static string TstStr = "";
         private static Core.SysEnv.CompanyIdDef CompanyLogoDisplayed = Core.SysEnv.CompanyIdDef.DRADETRO;
