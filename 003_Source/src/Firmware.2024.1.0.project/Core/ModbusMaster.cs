@@ -1073,7 +1073,7 @@ namespace Core
                         {
                             int _T10x = (Dat[0] << 8) + Dat[1] + 50;
                             RhDewPt.Dat.rh[RhIdx].T = (int)(_T10x / 100);
-                            RhDewPt.Dat.rh[RhIdx].IsRhValid = true;
+                            RhDewPt.Dat.rh[RhIdx].IsTValid = true;
                         }
                         else if (ModbusMaster.Cmd[CmdIdx].ParmIdx == 1)
                         {
@@ -2358,7 +2358,7 @@ namespace Core
                 {
                     if (ModbusMaster.Cmd[i].Device == RegDeviceDef.Undef)
                     {
-                        ModbusMaster.Cmd[i] = cmd;
+                        ModbusMaster.Cmd[i] = new CmdDef { Device = cmd.Device, Enable = cmd.Enable, Idx = cmd.Idx, ParmIdx = cmd.ParmIdx, ParmIdxIdx = cmd.ParmIdxIdx, ParmData = cmd.ParmData, FC = cmd.FC, ParmDelay = cmd.ParmDelay, LabelPostFix = cmd.LabelPostFix, Timeout = cmd.Timeout };
                         added = true;
                         rErr = RegErrDef.None;
                     }

@@ -539,12 +539,14 @@ namespace Core
                                                 {
                                                     Zone_01_16_OnOffOverride = dat;
                                                     IsCentralControlActive = true;
+                                                    tmp[0] = dat;
                                                     ResponseFC06(_SA, _RA, tmp);
                                                 }
                                                 else if (_RA == 107)
                                                 {
                                                     Zone_17_32_OnOffOverride = dat;
                                                     IsCentralControlActive = true;
+                                                    tmp[0] = dat;
                                                     ResponseFC06(_SA, _RA, tmp);
                                                 }
                                                 #endregion

@@ -60,7 +60,7 @@ namespace SerialTransport
         public bool DataDirCtrlEnable;      // RS485 driver enable on RTS: high while a frame goes out
         public bool enable = true;          // false keeps the port closed
 
-        public int RcvTimeout_Tms = 10;     // ms of silence that ends a receive frame
+        public int RcvTimeout_Tms = 10;     // longest silence (ms) inside a receive frame
         public int FrameBufferLength = 8;   // a receive frame is complete at this many bytes (0: no limit)
         public int FrameTimeout = 1000;     // ms after its first byte a receive frame is handed over anyway (0: no limit)
         public bool healthEnable;           // reopen the port when nothing was received for HealthTimeout_Tms
@@ -327,7 +327,8 @@ namespace SerialTransport
         {
             get
             {
-                return (RcvTimeout_Tms > 0 ? RcvTimeout_Tms : 1);
+                // a frame ends after a few characters' silence (Modbus RTU: 3.5), or RcvTimeout_Tms if shorter
+                return (RcvTimeout_Tms > 0 ? Math.Min(RcvTimeout_Tms, WireTms(4) + 10) : 1);
             }
         }
         #endregion
