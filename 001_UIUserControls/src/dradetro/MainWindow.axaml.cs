@@ -373,7 +373,9 @@ namespace dradetro
             Core.Modules.EvHeartbeat -= new Core.Modules.HeartbeatEventHandler(App_Heartbeat);
             if (Core.Env.Dat.PwUserEnable == true && Core.Env.Dat.PwUserActive == true && (Core.Env.Dat.UserPasswordTimer == 0))
             {
-                Utils.UI.ScreenBuild(BaseGrid, new UI_UserControls.Home.UserPassword());
+                var us = new UI_UserControls.User.Setup.Setup();
+                us.EvScreenClosing += Screen_EvScreenClosing;
+                Utils.UI.ScreenBuild(BaseGrid, new UI_UserControls.Home.UserPassword(us));
             }
             else
             {

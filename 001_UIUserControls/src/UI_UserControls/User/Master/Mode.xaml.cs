@@ -9,7 +9,6 @@ namespace dradetro.UI_UserControls.User.Master
 {
     public partial class Mode : UserControl
     {
-        private Button Exit;
         private Button Help;
         private Border IconMasterScheduleBorder;
         private Border IconMasterAllHtDHWOffBorder;
@@ -27,6 +26,8 @@ namespace dradetro.UI_UserControls.User.Master
         public Mode()
         {
             InitializeComponent();
+            RefreshUI();
+            init = true;
         }
 
         private void ComboBoxLimiter_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -16,12 +16,26 @@ public partial class UserPassword : UserControl
     public UserPassword()
     {
         this.InitializeComponent();
+        PwUserBuild();
     }
 
     public UserPassword(Control _Screen)
     {
         Screen = _Screen;
         this.InitializeComponent();
+        PwUserBuild();
+    }
+
+    // the four digit pickers (0-9), PwUser[0] to PwUser[3] from left to right
+    private void PwUserBuild()
+    {
+        PwUser = new Avalonia.Controls.ComboBox[4];
+        for (int i = 0; i < 4; i++)
+        {
+            PwUser[i] = Utils.UI.ComboBox(11, 14 + (i * 5), BaseGrid, Utils.UI.ListIdx(10, false), new string[] { "IBase", "IUser" }, 0, Utils.UI.GridType.IUser, Utils.UI.CtrlWidth.small, 0, 0, i);
+            PwUser[i].SelectionChanged += UserPassword_SelectionChanged;
+        }
+        init = true;
     }
 
    
@@ -56,6 +70,7 @@ public partial class UserPassword : UserControl
     }
     private void Exit_Click(object? sender, RoutedEventArgs e)
     {
+        Core.Modules.IsDisableWrite = false;
         ( (Grid)Tag).Children.Remove(this);
     }
 }

@@ -14,13 +14,21 @@ namespace dradetro.UI_UserControls.Master
         // UI Section ********************************************| Prototype
 
         // Screen nodes - need to be allocated for each screen:
-        Button Exit, Help;
 
 
         // Methods
         public Schedule()
         {
              InitializeComponent();  //   Required method
+
+             season = ZoneSchedule.Season;
+             IconSchedCustomCB.IsChecked = ZoneSchedule.Boost[(int)SeasonDef.Custom];
+             IconSchedWinterEconomyCB.IsChecked = ZoneSchedule.Boost[(int)SeasonDef.WinterEco];
+             IconSchedPartyCB.IsChecked = ZoneSchedule.Boost[(int)SeasonDef.Party];
+             IconSchedSummerCB.IsChecked = ZoneSchedule.Boost[(int)SeasonDef.Summer];
+             IconSchedVacationCB.IsChecked = ZoneSchedule.Boost[(int)SeasonDef.Vacation];
+             IconSchedWinterCB.IsChecked = ZoneSchedule.Boost[(int)SeasonDef.Winter];
+             RefreshUI();
         }
 
         // Private Methods ***************************************| Distinguish from
@@ -29,7 +37,7 @@ namespace dradetro.UI_UserControls.Master
 
         private void Icon_Click(object sender, RoutedEventArgs e)
         {
-            SeasonDef seas = (SeasonDef)(byte)(int)((Button)sender).Tag;
+            SeasonDef seas = (SeasonDef)(byte)int.Parse(((Button)sender).Tag.ToString());
             parmChanged = true;
 
             season = seas;
@@ -38,7 +46,7 @@ namespace dradetro.UI_UserControls.Master
 
         private void IconSched_Click(object sender, RoutedEventArgs e)
         {
-            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Zone.ZnSchedule((int)((Button)sender).Tag, true), 0, 0);
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Zone.ZnSchedule(int.Parse(((Button)sender).Tag.ToString()), true), 0, 0);
         }
        
         private void CheckBoxSched_Tapped(object sender, RoutedEventArgs e)

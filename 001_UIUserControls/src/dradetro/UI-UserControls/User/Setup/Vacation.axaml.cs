@@ -12,8 +12,6 @@ public partial class Vacation : UserControl
     // Vacation Mode
     //==================================================================
     
-    private Button Exit;
-    private Button Help;
     private bool init;
     
     private bool prameterChanged = false;
@@ -24,6 +22,11 @@ public partial class Vacation : UserControl
     public Vacation()
     {
         InitializeComponent();
+
+        VacationStart.SelectedDate = new global::System.DateTimeOffset(new global::System.DateTime(ZoneSchedule.VacationStartYear, ZoneSchedule.VacationStartMonth, ZoneSchedule.VacationStartDay));
+        VacationEnd.SelectedDate = new global::System.DateTimeOffset(new global::System.DateTime(ZoneSchedule.VacationEndYear, ZoneSchedule.VacationEndMonth, ZoneSchedule.VacationEndDay));
+        VacationCheckbox.IsChecked = ZoneSchedule.vacationEnable;
+        prameterChanged = false;
     }
     
     //=======================================================

@@ -42,6 +42,69 @@ namespace dradetro.UI_UserControls.Home
         public System()
         {
             InitializeComponent();
+            RowsBuild();
+            PageRefresh();
+            Core.Modules.EvHeartbeat += App_Heartbeat;
+        }
+
+        //*****************************************************
+        //* RowsBuild(): the header, one row per zone of a block (Label opens the zone, Tag = row), a button per block of zones
+        //*****************************************************
+        private void RowsBuild()
+        {
+            Utils.UI.GridType g = Utils.UI.GridType.IUser;
+            Utils.UI.TxtType p = Utils.UI.TxtType.paragraph;
+            Utils.UI.TxtType h = Utils.UI.TxtType.header;
+            int RowHdr = RowStart - 2;
+            Label_Id = Utils.UI.TextBlock(RowHdr, 1, BaseGrid, g, h, "ZN", 1, 2, 30);
+            Label_Label = Utils.UI.TextBlock(RowHdr, 3, BaseGrid, g, h, "Name", 1, 6, 120);
+            Label_Mode = Utils.UI.TextBlock(RowHdr, 9, BaseGrid, g, h, "Mode", 1, 6, 120);
+            Label_T = Utils.UI.TextBlock(RowHdr, 15, BaseGrid, g, h, "T", 1, 3, 60);
+            Label_Sp = Utils.UI.TextBlock(RowHdr, 18, BaseGrid, g, h, "SP", 1, 3, 60);
+            Label_RH = Utils.UI.TextBlock(RowHdr, 21, BaseGrid, g, h, "RH", 1, 3, 60);
+            Label_DP = Utils.UI.TextBlock(RowHdr, 24, BaseGrid, g, h, "DP", 1, 3, 60);
+            Label_ScheduleState = Utils.UI.TextBlock(RowHdr, 27, BaseGrid, g, h, "Sched", 1, 3, 60);
+            Label_StHtCl = Utils.UI.TextBlock(RowHdr, 30, BaseGrid, g, h, "State", 1, 4, 80);
+            Label_Status = Utils.UI.TextBlock(RowHdr, 34, BaseGrid, g, h, "Comms", 1, 6, 120);
+
+            Id = new TextBlock[BlockLen];
+            Label = new Button[BlockLen];
+            Mode = new TextBlock[BlockLen];
+            T = new TextBlock[BlockLen];
+            SP = new TextBlock[BlockLen];
+            RH = new TextBlock[BlockLen];
+            DP = new TextBlock[BlockLen];
+            StHtSched = new TextBlock[BlockLen];
+            StHtCl = new TextBlock[BlockLen];
+            Status = new TextBlock[BlockLen];
+            for (int i = 0; i < BlockLen; i++)
+            {
+                int row = RowStart + (i * 2);
+                Id[i] = Utils.UI.TextBlock(row, 1, BaseGrid, g, p, "", 1, 2, 30);
+                Label[i] = Utils.UI.Button(row, 3, BaseGrid, g, Utils.UI.CtrlWidth.small, "", i);
+                Label[i].Width = 120;
+                Label[i].HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Left;
+                Grid.SetColumnSpan(Label[i], 6);
+                Label[i].Click += Zone_Click;
+                Mode[i] = Utils.UI.TextBlock(row, 9, BaseGrid, g, p, "", 1, 6, 120);
+                T[i] = Utils.UI.TextBlock(row, 15, BaseGrid, g, p, "", 1, 3, 60);
+                SP[i] = Utils.UI.TextBlock(row, 18, BaseGrid, g, p, "", 1, 3, 60);
+                RH[i] = Utils.UI.TextBlock(row, 21, BaseGrid, g, p, "", 1, 3, 60);
+                DP[i] = Utils.UI.TextBlock(row, 24, BaseGrid, g, p, "", 1, 3, 60);
+                StHtSched[i] = Utils.UI.TextBlock(row, 27, BaseGrid, g, p, "", 1, 3, 60);
+                StHtCl[i] = Utils.UI.TextBlock(row, 30, BaseGrid, g, p, "", 1, 4, 80);
+                Status[i] = Utils.UI.TextBlock(row, 34, BaseGrid, g, p, "", 1, 6, 120);
+            }
+
+            int Blocks = (Core.Env.Dat.max_zones + BlockLen - 1) / BlockLen;
+            for (int b = 0; Blocks > 1 && b < Blocks; b++)
+            {
+                int ZnEnd = global::System.Math.Min((b + 1) * BlockLen, Core.Env.Dat.max_zones);
+                Button Blk = Utils.UI.Button(RowStart + (BlockLen * 2) + 1, 1 + (b * 5), BaseGrid, g, Utils.UI.CtrlWidth.small, "Zones " + ((b * BlockLen) + 1).ToString() + "-" + ZnEnd.ToString(), b);
+                Grid.SetColumnSpan(Blk, 4);
+                Blk.Click += Blk_Click;
+            }
+            initialized = true;
         }
 
         //*****************************************************
