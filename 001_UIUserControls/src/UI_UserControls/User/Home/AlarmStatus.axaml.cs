@@ -30,7 +30,7 @@ namespace dradetro.UI_UserControls.User.Home
             Clr = new Button[n];
             for (int k = 0; k < n; k++)
             {
-                int row = 6 + (k * 2);
+                int row = 8 + (k * 2);
                 bool IsTrig = Core.Alarms.TrigDateTime[k].Length > 0;
                 Id[k] = Utils.UI.TextBlock(row, 1, BaseGrid, Utils.UI.GridType.IUser, Utils.UI.TxtType.paragraph, (k + 1).ToString(), 1, 2, 30);
                 Activaton[k] = Utils.UI.TextBlock(row, 3, BaseGrid, Utils.UI.GridType.IUser, Utils.UI.TxtType.paragraph, Core.Alarms.TrigDateTime[k], 1, 8, 150);
@@ -39,7 +39,7 @@ namespace dradetro.UI_UserControls.User.Home
                 Email[k] = Utils.UI.TextBlock(row, 26, BaseGrid, Utils.UI.GridType.IUser, Utils.UI.TxtType.paragraph, Core.Alarms.EnableEmail[k] ? "On" : "Off", 1, 3, 50);
                 SMS[k] = Utils.UI.TextBlock(row, 29, BaseGrid, Utils.UI.GridType.IUser, Utils.UI.TxtType.paragraph, Core.Alarms.EnableSMS[k] ? "On" : "Off", 1, 3, 50);
                 Enable[k] = Utils.UI.TextBlock(row, 32, BaseGrid, Utils.UI.GridType.IUser, Utils.UI.TxtType.paragraph, Core.Alarms.Enable[k] ? "On" : "Off", 1, 4, 60);
-                Clr[k] = Utils.UI.Button(row, 36, BaseGrid, Utils.UI.GridType.IUser, Utils.UI.CtrlWidth.small, "Clear", k);
+                Clr[k] = Utils.UI.Button(row, 35, BaseGrid, Utils.UI.GridType.IUser, Utils.UI.CtrlWidth.small, "Clear", k);
                 Grid.SetColumnSpan(Clr[k], 4);
                 Clr[k].Click += AlarmStatus_Click;
             }
