@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using Utils;
 
 namespace Core
@@ -24,6 +25,7 @@ namespace Core
         public static byte[] Module;
         public static byte[] Idx;
         public static string[] TrigDateTime;
+        static bool[] Prev;     // the watched input or relay was on at the last Exec (an alarm is raised when it turns on)
 
         public static StatusDef Status = StatusDef.INACTIVE;
         public static string AlarmMsg = "";
@@ -60,10 +62,12 @@ namespace Core
             Module = new byte[MaxAlarms];
             Idx = new byte[MaxAlarms];
             TrigDateTime = new string[MaxAlarms];
+            Prev = new bool[MaxAlarms];
             for (int i = 0; i < MaxAlarms; i++)
             {
                 Msg[i] = "";
                 TrigDateTime[i] = "";
+                Prev[i] = true;
             }
 
             Default_SMTP();
@@ -126,13 +130,27 @@ namespace Core
             return (result);
         }
 
-        // the alarm state the home screen shows: active while any enabled alarm stands triggered
+        // raises an enabled alarm when the input or relay it watches turns on (time recorded, message sent by email
+        // and SMS as enabled), clears it when auto-clear is set and the input or relay is off again; the home
+        // screen's state: active while any enabled alarm stands triggered
         public static Core.Module.StatusDef Exec(DateTime dt)
         {
             Status = StatusDef.INACTIVE;
             AlarmMsg = "";
             for (int i = 0; i < MaxAlarms; i++)
             {
+                bool on = IsOn(i);
+                if (Enable[i] && on && !Prev[i] && TrigDateTime[i].Length == 0)
+                {
+                    TrigDateTime[i] = dt.ToString("yyyy-MM-dd HH:mm:ss");
+                    Send(i);
+                }
+                else if (AutoClr[i] && !on && TrigDateTime[i].Length > 0)
+                {
+                    TrigDateTime[i] = "";
+                }
+                Prev[i] = on;
+
                 if (Enable[i] && TrigDateTime[i].Length > 0)
                 {
                     Status = StatusDef.ACTIVE;
@@ -140,6 +158,50 @@ namespace Core
                 }
             }
             return (Core.Module.StatusDef.Running);
+        }
+
+        // the state of the digital input or relay (IO module Module[i], index Idx[i]) alarm i watches
+        static bool IsOn(int i)
+        {
+            if (Module[i] >= IO.MaxModule)
+            {
+                return (false);
+            }
+            if (Type[i] == Typedef.Input0 && Idx[i] < DigIn.MaxInput)
+            {
+                return (DigIn.InputActive[Module[i], Idx[i]]);
+            }
+            if (Type[i] == Typedef.Relay0 && Idx[i] < Relay.MaxRelay)
+            {
+                return (Relay.RelayState[Module[i], Idx[i]].OutputPTState);
+            }
+            return (false);
+        }
+
+        // sends alarm i's message to the alarm email (SMTP settings) and to the three SMS numbers, as enabled
+        static void Send(int i)
+        {
+            string text = Msg[i] + " " + TrigDateTime[i];
+            if (EnableEmail[i])
+            {
+                dradetro.SMTP.Xmit(SMTPserver, SMTPport, SMTPssl, SMTPusername, SMTPpassword, SMTPemail, SMTPemailCC, "Alarm: " + Msg[i], text);
+            }
+            if (EnableSMS[i])
+            {
+                string sid = SMSAccountSid, token = SMSAuthToken, from = SMSFromNumber;
+                string[] to = { SMSPhoneNumber1, SMSPhoneNumber2, SMSPhoneNumber3 };
+                Task.Run(() =>
+                {
+                    Utils.SMS.Init(sid, token);
+                    foreach (string n in to)
+                    {
+                        if (n.Length > 0)
+                        {
+                            Utils.SMS.Xmit(text, from, n);
+                        }
+                    }
+                });
+            }
         }
     }
 }

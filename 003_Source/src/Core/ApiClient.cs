@@ -35,6 +35,8 @@ namespace Core
         public static DatDef Dat = new DatDef();
         public static WeatherDef Weather = new WeatherDef();
 
+        static DateTime NextGet = DateTime.MinValue;
+
         public static bool IsOutsideTemperatureValid
         {
             get
@@ -69,7 +71,7 @@ namespace Core
 
         public ApiClient()
         {
-            module = new Module(Module.Id.ApiClient, Default, DataIO);
+            module = new Module(Module.Id.ApiClient, Default, DataIO, Exec);
             Default();
         }
 
@@ -77,6 +79,7 @@ namespace Core
         {
             Dat = new DatDef();
             Weather = new WeatherDef();
+            NextGet = DateTime.MinValue;
             return (true);
         }
 
@@ -105,6 +108,29 @@ namespace Core
                 w.IsValid = false;
             }
             return (w);
+        }
+
+        // while the client is enabled, reads the weather every 10 minutes (zone control adds its offset to the set
+        // points); disabled, there is no outside reading
+        public static Module.StatusDef Exec(DateTime dt)
+        {
+            if (Dat.WeatherApiEnable)
+            {
+                if (dt >= NextGet || NextGet - dt > TimeSpan.FromMinutes(10))     // due, or the clock was set back
+                {
+                    NextGet = dt.AddMinutes(10);
+                    WeatherGet().ContinueWith(t => Weather = t.Result);
+                }
+            }
+            else
+            {
+                NextGet = DateTime.MinValue;
+                if (Weather.IsValid)
+                {
+                    Weather = new WeatherDef();
+                }
+            }
+            return (Module.StatusDef.Running);
         }
 
         public static byte[] DataIO(byte[] buf, DatIODirDef dir)

@@ -11,18 +11,32 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Alar
 
         KeyPad kp;
 
-        TextBox Server;
-        TextBox Username;
-        TextBox Password;
-        TextBox Port;
-        TextBox Email;
-        TextBox CC;
-        CheckBox ssl;
-
         enum SMPTparm { Server, Username, Password, Port, Email, CC }
 
         public AlarmsSetupEmail() {
             InitializeComponent();
+            Server.Text = Core.Alarms.SMTPserver;
+            Username.Text = Core.Alarms.SMTPusername;
+            Password.Text = Core.Alarms.SMTPpassword;
+            Port.Text = Core.Alarms.SMTPport.ToString();
+            Email.Text = Core.Alarms.SMTPemail;
+            CC.Text = Core.Alarms.SMTPemailCC;
+            ssl.IsChecked = Core.Alarms.SMTPssl;
+            kp = new KeyPad("", 0, false, false, BaseGrid, 15, 0);
+            kp.HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Left;
+            kp.Changed += Kp_Changed;
+            TextBox[] parm = { Server, Username, Password, Port, Email, CC };
+            for(int i = 0; i < parm.Length; i++) {
+                parm[i].Tag = i;
+                parm[i].GotFocus += Parm_GotFocus;
+            }
+            SMTP.EvSMPT += Smpt_EvSMPT;
+        }
+
+        // the keypad types into the field last touched (Tag = SMPTparm)
+        void Parm_GotFocus(object sender, GotFocusEventArgs e) {
+            kp.Idx = (int)((TextBox)sender).Tag;
+            kp.Text = ((TextBox)sender).Text;
         }
 
         async void Smpt_EvSMPT(SMTP.StatusDef err) {

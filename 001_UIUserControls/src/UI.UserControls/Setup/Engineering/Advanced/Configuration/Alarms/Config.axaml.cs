@@ -9,22 +9,21 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Alar
         KeyPad kp;
 
         int AlmIdx;
-        ComboBox IO;
-        ComboBox AlarmType;
-        ComboBox IdxInput;
-        ComboBox IdxRelay;
-        TextBox AlarmMessage;
-        CheckBox AlarmEnable;
-        CheckBox AlarmEnableEmail;
-        CheckBox AlarmEnableSMS;
-        CheckBox AlarmAutoClr;
-        TextBlock Status;
 
         bool init = false;
         bool ParameterChanged = false;
 
         public Config() {
             InitializeComponent();
+            AlarmIdx.ItemsSource = Utils.UI.ListIdx(Core.Alarms.MaxAlarms, true, "Alarm #");
+            AlarmIdx.SelectedIndex = 0;
+            IO.ItemsSource = Core.IO.ListIO();
+            IdxInput.ItemsSource = Core.DigIn.ListDigialInput();
+            IdxRelay.ItemsSource = Core.Relay.ListRelay();
+            kp = new KeyPad(Core.Alarms.Msg[AlmIdx], AlmIdx, false, false, BaseGrid, 15, 0);
+            kp.HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Left;
+            kp.Changed += Kp_Changed;
+            Refresh();
         }
 
         private void AlarmMessage_KeyUp(object sender, KeyEventArgs e) {
@@ -126,6 +125,9 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Alar
             AlarmEnable.IsChecked = Core.Alarms.Enable[AlmIdx];
             AlarmAutoClr.IsChecked = Core.Alarms.AutoClr[AlmIdx];
             AlarmType.SelectedIndex = (byte)Core.Alarms.Type[AlmIdx];
+            IO.SelectedIndex = Core.Alarms.Module[AlmIdx];
+            IdxInput.SelectedIndex = Core.Alarms.Idx[AlmIdx];
+            IdxRelay.SelectedIndex = Core.Alarms.Idx[AlmIdx];
             if((Core.Alarms.Type[AlmIdx] == Core.Alarms.Typedef.Input0) || (Core.Alarms.Type[AlmIdx] == Core.Alarms.Typedef.Relay0)) {
                 IO.IsVisible = true;
                 if(Core.Alarms.Type[AlmIdx] == Core.Alarms.Typedef.Input0) {

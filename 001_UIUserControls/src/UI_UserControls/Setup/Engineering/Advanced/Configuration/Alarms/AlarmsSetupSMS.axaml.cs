@@ -1,4 +1,5 @@
 using Avalonia.Controls;
+using Avalonia.Input;
 using Avalonia.Interactivity;
 
 namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Alarms
@@ -6,16 +7,32 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Alar
     public partial class AlarmsSetupSMS : UserControl
         {
         KeyPad kp;
-        TextBox AccountSid;
-        TextBox AuthToken;
-        TextBox FromNumber;
-        TextBox PhoneNumber1;
-        TextBox PhoneNumber2;
-        TextBox PhoneNumber3;
 
         public AlarmsSetupSMS()
             {
             InitializeComponent();
+            AccountSid.Text = Core.Alarms.SMSAccountSid;
+            AuthToken.Text = Core.Alarms.SMSAuthToken;
+            FromNumber.Text = Core.Alarms.SMSFromNumber;
+            PhoneNumber1.Text = Core.Alarms.SMSPhoneNumber1;
+            PhoneNumber2.Text = Core.Alarms.SMSPhoneNumber2;
+            PhoneNumber3.Text = Core.Alarms.SMSPhoneNumber3;
+            kp = new KeyPad("", 0, false, false, BaseGrid, 15, 0);
+            kp.HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Left;
+            kp.Changed += Kp_Changed;
+            TextBox[] parm = { AccountSid, AuthToken, FromNumber, PhoneNumber1, PhoneNumber2, PhoneNumber3 };
+            for (int i = 0; i < parm.Length; i++)
+                {
+                parm[i].Tag = i;
+                parm[i].GotFocus += Parm_GotFocus;
+                }
+            }
+
+        // the keypad types into the field last touched (Tag = SMSparm)
+        void Parm_GotFocus(object sender, GotFocusEventArgs e)
+            {
+            kp.Idx = (int)((TextBox)sender).Tag;
+            kp.Text = ((TextBox)sender).Text;
             }
 
         enum SMSparm
@@ -36,6 +53,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Alar
                     {
                     case SMSparm.AccountSid: AccountSid.Text = txt; break;
                     case SMSparm.AuthToken: AuthToken.Text = txt; break;
+                    case SMSparm.FromNumber: FromNumber.Text = txt; break;
                     case SMSparm.PhoneNumber1: PhoneNumber1.Text = txt; break;
                     case SMSparm.PhoneNumber2: PhoneNumber2.Text = txt; break;
                     case SMSparm.PhoneNumber3: PhoneNumber3.Text = txt; break;
@@ -49,7 +67,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Alar
             }
         void TestPh_Click(object sender, RoutedEventArgs e)
             {
-            TextBox TestPh = (TextBox)sender;
+            TextBox TestPh = (TextBox)((Button)sender).Tag;
             bool ok = Utils.SMS.Xmit("This is a Test", FromNumber.Text, TestPh.Text);
             if (ok == false)
                 Status.Text = "Unable able to send SMS. Check if the numbers is valid and registered.";

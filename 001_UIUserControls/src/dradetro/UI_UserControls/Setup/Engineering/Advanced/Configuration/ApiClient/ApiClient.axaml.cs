@@ -11,13 +11,6 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration;
 public partial class ApiClient : UserControl
 {
     private KeyPad kp;
-    private TextBox Longitude;
-    private TextBox Latitude;
-
-    private CheckBox EnableWeather;
-    private TextBlock Temperature;
-    private TextBlock Humidity;
-    private TextBlock Offset;
 
     private ParmComboBox ComboBoxTempRef;
 
@@ -26,10 +19,18 @@ public partial class ApiClient : UserControl
 
     private ParmComboBox ComboBoxTempDiff;
     private bool parmChanged;
-    private Button Test;
     public ApiClient()
     {
         InitializeComponent();
+        Latitude.Text = Core.ApiClient.Dat.Latitude;
+        Longitude.Text = Core.ApiClient.Dat.Longitude;
+        EnableWeather.IsChecked = Core.ApiClient.Dat.WeatherApiEnable;
+        ComboBoxTempRef = new ParmComboBox("Reference", 12, 12, BaseGrid, "", "°C", Utils.UI.GridType.Setup, 100);
+        ComboBoxTempRef.SelectionChanged += ComboBoxTempRef_SelectionChanged;
+        ComboBoxTempRef.Refresh(BaseTempRef + 14, BaseTempRef, Core.ApiClient.Dat.WeatherTempRef);
+        ComboBoxTempDiff = new ParmComboBox("Difference", 15, 12, BaseGrid, "", "°C", Utils.UI.GridType.Setup, 100);
+        ComboBoxTempDiff.SelectionChanged += ComboBoxTempDiff_SelectionChanged;
+        ComboBoxTempDiff.Refresh(BaseTempDiff + 9, BaseTempDiff, Core.ApiClient.Dat.WeatherTempDiff);
     }
     
     private void ComboBoxTempDiff_SelectionChanged()
