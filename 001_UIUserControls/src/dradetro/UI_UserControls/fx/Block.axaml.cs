@@ -79,6 +79,22 @@ namespace dradetro.UI_UserControls
             if (!IsVisible || ItemsLen > 0 && ItemsLen <= ItemsLenBlock)
                 this.IsVisible = false;
             InitializeComponent();
+            // one button per item, Tag = item index; a second line holds the second half when IsTwoLines
+            int perLine = IsTwoLines ? (MaxIdx + 1) / 2 : MaxIdx;
+            for (int i = 0; i < MaxIdx; i++)
+            {
+                BlkIdx[i] = new Button();
+                BlkIdx[i].Classes.AddRange(new[] { "IBase", "ISetup" });
+                BlkIdx[i].Content = list[i];
+                BlkIdx[i].Tag = i;
+                BlkIdx[i].Width = BlockWidth;
+                BlkIdx[i].Click += IO_Click;
+                Grid.SetRow(BlkIdx[i], i < perLine ? 0 : 3);
+                Grid.SetRowSpan(BlkIdx[i], 3);
+                Grid.SetColumn(BlkIdx[i], (i < perLine ? i : i - perLine) * 5);
+                Grid.SetColumnSpan(BlkIdx[i], 5);
+                BaseGrid.Children.Add(BlkIdx[i]);
+            }
             ButtonHighlightSelection(SelIdx);           
         }
         // Implementation of the Button Click Event

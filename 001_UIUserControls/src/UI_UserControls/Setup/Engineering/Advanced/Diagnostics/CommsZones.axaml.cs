@@ -25,6 +25,42 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Diagnostics
         public CommsZones()
         {
             InitializeComponent();
+
+            // MaxCol columns of zones under their headers; the heartbeat refreshes each zone's sensor comms
+            string[] hdr = new string[] { "IBase", "ISetup", "IHdr" };
+            string[] theme = new string[] { "IBase", "ISetup", "IStd" };
+            int rows = Core.Zone.MaxZones / MaxCol;
+            HdrId = new TextBlock[MaxCol];
+            HdrZnLabel = new TextBlock[MaxCol];
+            HdrZnType = new TextBlock[MaxCol];
+            HdrZnSrcType = new TextBlock[MaxCol];
+            HdrZnStatus = new TextBlock[MaxCol];
+            for (int c = 0; c < MaxCol; c++)
+            {
+                int col = 1 + c * 24;
+                HdrId[c] = Utils.UI.TextBlock(7, col, BaseGrid, hdr, "Zn", 1, 2, 40);
+                HdrZnLabel[c] = Utils.UI.TextBlock(7, col + 2, BaseGrid, hdr, "Label", 1, 7, 140);
+                HdrZnType[c] = Utils.UI.TextBlock(7, col + 9, BaseGrid, hdr, "Type", 1, 5, 100);
+                HdrZnSrcType[c] = Utils.UI.TextBlock(7, col + 14, BaseGrid, hdr, "Sensor", 1, 5, 100);
+                HdrZnStatus[c] = Utils.UI.TextBlock(7, col + 19, BaseGrid, hdr, "Comms", 1, 5, 100);
+            }
+            Id = new TextBlock[Core.Zone.MaxZones];
+            ZnLabel = new TextBlock[Core.Zone.MaxZones];
+            ZnType = new TextBlock[Core.Zone.MaxZones];
+            ZnSrcType = new TextBlock[Core.Zone.MaxZones];
+            ZnStatus = new TextBlock[Core.Zone.MaxZones];
+            for (int i = 0; i < Core.Zone.MaxZones; i++)
+            {
+                int col = 1 + (i / rows) * 24;
+                int row = 9 + i % rows;
+                Id[i] = Utils.UI.TextBlock(row, col, BaseGrid, theme, (i + 1).ToString(), 1, 2, 40);
+                ZnLabel[i] = Utils.UI.TextBlock(row, col + 2, BaseGrid, theme, Core.Zone.ZonePf[i].label, 1, 7, 140);
+                ZnType[i] = Utils.UI.TextBlock(row, col + 9, BaseGrid, theme, Core.Zone.ZonePf[i].Type.ToString(), 1, 5, 100);
+                ZnSrcType[i] = Utils.UI.TextBlock(row, col + 14, BaseGrid, theme, Core.Zone.ZonePf[i].SrcType.ToString(), 1, 5, 100);
+                ZnStatus[i] = Utils.UI.TextBlock(row, col + 19, BaseGrid, theme, "", 1, 5, 100);
+            }
+            Refresh();
+            Core.Modules.EvHeartbeat += App_HeartbeatAsync;
         }
 
         private async void App_HeartbeatAsync()

@@ -24,6 +24,37 @@ public partial class DiagIO : UserControl
 
         InitializeComponent();
 
+        // module pick, relay outputs (buttons force them), probe and digital inputs; the heartbeat fills them
+        string[] theme = new string[] { "IBase", "ISetup", "IStd" };
+        IO = new Block(Utils.UI.ListIdx(Core.IO.MaxModule, true, "I/O #"), false, false, 700);
+        IO.BlockIdxIdxChanged += IO_BlockIdxIdxChanged;
+        Utils.UI.Block(IO, 5, 2, BaseGrid);
+        ModuleType = Utils.UI.TextBlock(2, 30, BaseGrid, theme, "", 2, 20, 300);
+        Utils.UI.TextBlock(9, 2, BaseGrid, theme, "Relays", 1, 10, 200);
+        Utils.UI.TextBlock(9, 32, BaseGrid, theme, "Probes", 1, 6, 100);
+        Utils.UI.TextBlock(9, 42, BaseGrid, theme, "Inputs", 1, 6, 100);
+        IO_RelayIdx = new Avalonia.Controls.TextBlock[16];
+        IO_RelayOuput = new Avalonia.Controls.Button[16];
+        for (int r = 0; r < 16; r++) {
+            IO_RelayIdx[r] = Utils.UI.TextBlock(11 + (r % 8) * 2, 2 + (r / 8) * 14, BaseGrid, theme, "R" + (r + 1).ToString(), 2, 2, 40);
+            IO_RelayOuput[r] = Utils.UI.Button(11 + (r % 8) * 2, 4 + (r / 8) * 14, BaseGrid, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, "", r);
+            IO_RelayOuput[r].Width = 170;
+            IO_RelayOuput[r].Click += DiagIO_Click;
+        }
+        IO_ProbeInput = new Avalonia.Controls.TextBlock[Core.IO.MaxProbeInput];
+        for (int p = 0; p < Core.IO.MaxProbeInput; p++) {
+            IO_ProbeInput[p] = Utils.UI.TextBlock(11 + p * 2, 32, BaseGrid, theme, "", 2, 6, 100);
+        }
+        IO_DigialInput = new Avalonia.Controls.Button[Core.DigIn.MaxInput];
+        for (int d = 0; d < Core.DigIn.MaxInput; d++) {
+            IO_DigialInput[d] = Utils.UI.Button(11 + d * 2, 42, BaseGrid, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, "D" + (d + 1).ToString(), d);
+        }
+        RelayControlExcludingTimers = Utils.UI.CheckBox(30, 2, BaseGrid, Utils.UI.GridType.Setup, "Force relays (no timers)", 0, 0, 0, null, Core.Relay.DiagRelayControlExcludingTimers);
+        RelayControlExcludingTimers.Click += RelayControlExcludingTimers_Tapped;
+        RelayControlIncludingTimers = Utils.UI.CheckBox(32, 2, BaseGrid, Utils.UI.GridType.Setup, "Force relays (with timers)", 0, 0, 0, null, Core.Relay.DiagRelayControlIncludingTimers);
+        RelayControlIncludingTimers.Click += RelayControlIncludingTimers_Tapped;
+        init = true;
+
         Modules.EvHeartbeat += App_Heartbeat;
 
     }//DiagIO

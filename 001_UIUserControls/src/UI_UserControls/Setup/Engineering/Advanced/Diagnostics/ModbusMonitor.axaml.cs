@@ -5,6 +5,7 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Threading;
 using Core;
 using System;
+using System.Collections.Generic;
 using System.IO.Modbus;
 
 namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Diagnostics
@@ -54,6 +55,58 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Diagnostics
         {
             ModbusMonitorType = _ModbusMonitorType;
             InitializeComponent();
+
+            // display options and scheduler filters above the frame list; the frames come decoded from the master's or the slave's events
+            RawTxtLines = new string[MaxLines];
+            Pause = Utils.UI.CheckBox(1, 2, BaseGrid, Utils.UI.GridType.Setup, "Pause");
+            TimeStamp = Utils.UI.CheckBox(1, 8, BaseGrid, Utils.UI.GridType.Setup, "Time");
+            RawData = Utils.UI.CheckBox(1, 14, BaseGrid, Utils.UI.GridType.Setup, "Raw");
+            _Hex = Utils.UI.CheckBox(1, 20, BaseGrid, Utils.UI.GridType.Setup, "Hex");
+            _CRC = Utils.UI.CheckBox(1, 26, BaseGrid, Utils.UI.GridType.Setup, "CRC");
+            _FC = Utils.UI.CheckBox(3, 2, BaseGrid, Utils.UI.GridType.Setup, "FC");
+            _Dta = Utils.UI.CheckBox(3, 8, BaseGrid, Utils.UI.GridType.Setup, "Data");
+            _DParm = Utils.UI.CheckBox(3, 14, BaseGrid, Utils.UI.GridType.Setup, "Parm");
+            _DeviceIdx = Utils.UI.CheckBox(3, 20, BaseGrid, Utils.UI.GridType.Setup, "Dev Idx");
+            _Label = Utils.UI.CheckBox(3, 26, BaseGrid, Utils.UI.GridType.Setup, "Label");
+            SingleStep = Utils.UI.Button(1, 34, BaseGrid, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, "Step");
+            SingleStep.IsVisible = false;
+
+            string[] theme = new string[] { "IBase", "ISetup", "IStd" };
+            string[] cbTheme = new string[] { "IBase", "ISetup" };
+            List<string> sla = Utils.UI.ListIdx(247, true);
+            sla.Insert(0, "All");
+            List<string> devs = new List<string>();
+            devs.Add("All");
+            for (int i = 1; i < ModbusMaster.devices.Length; i++)
+            {
+                devs.Add(((ModbusMaster.RegDeviceDef)i).ToString());
+            }
+            List<string> devIdx = Utils.UI.ListIdx(Core.Zone.MaxZones, true);
+            devIdx.Insert(0, "All");
+            Utils.UI.TextBlock(6, 2, BaseGrid, theme, "Sla", 1, 3, 60);
+            FilterSlaAddr = Utils.UI.ComboBox(5, 5, BaseGrid, sla, cbTheme);
+            Utils.UI.TextBlock(6, 11, BaseGrid, theme, "Device", 1, 4, 80);
+            FilterDevSelections = Utils.UI.ComboBox(5, 15, BaseGrid, devs, cbTheme, 0, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, 0, 220);
+            FilterDevIdx = Utils.UI.ComboBox(5, 27, BaseGrid, devIdx, cbTheme);
+            FilterDevIdx.IsVisible = false;
+            MonitorData = Utils.UI.TextBlock(9, 2, BaseGrid, new string[] { "IBase", "ISetup", "IMin" }, "", 21, 46, 920);
+
+            RawData.Click += RawData_Tapped;
+            Pause.Click += Pause_Checked;
+            SingleStep.Click += SingleStep_Click;
+            FilterSlaAddr.SelectionChanged += FilterSlaAddr_SelectionChanged;
+            FilterDevSelections.SelectionChanged += FilterDevSelections_SelectionChanged;
+            FilterDevIdx.SelectionChanged += FilterDevIdx_SelectionChanged;
+            if (ModbusMonitorType == ModbusMonitorTypeDef.Master)
+            {
+                ModbusMaster.MasterXmitEv += ModbusMaster_MasterXmitEv;
+                ModbusMaster.MasterRcvdEv += ModbusMaster_MasterRcvdEv;
+            }
+            else
+            {
+                ModbusSlave.SlaveXmitEv += ModbusSlave_SlaveXmitEv;
+                ModbusSlave.SlaveRcvdEv += ModbusSlave_SlaveRcvdEv;
+            }
         }
 
         private void RawData_Tapped(object sender, RoutedEventArgs e)
@@ -352,6 +405,21 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Diagnostics
 
         private void Exit_Click(object sender, RoutedEventArgs e)
         {
+            ModbusMaster.MasterXmitEv -= ModbusMaster_MasterXmitEv;
+            ModbusMaster.MasterRcvdEv -= ModbusMaster_MasterRcvdEv;
+            ModbusSlave.SlaveXmitEv -= ModbusSlave_SlaveXmitEv;
+            ModbusSlave.SlaveRcvdEv -= ModbusSlave_SlaveRcvdEv;
+            if (ModbusMaster.serialTransport != null)
+            {
+                ModbusMaster.serialTransport.RcvEv -= ModbusMaster_MasterRcvdRawEv;
+                ModbusMaster.serialTransport.XmtEv -= ModbusMaster_MasterXmitRawEv;
+            }
+            if (ModbusSlave.serialTransport != null)
+            {
+                ModbusSlave.serialTransport.RcvEv -= ModbusSlave_SlaveRcvdRawEv;
+                ModbusSlave.serialTransport.XmtEv -= ModbusSlave_SlaveXmitRawEv;
+            }
+
             // Restore some stuff 
             ModbusMaster.SchIdxLock = false;
             ModbusMaster.SchFilter = ModbusMaster.SchFilterDef.noFilter;

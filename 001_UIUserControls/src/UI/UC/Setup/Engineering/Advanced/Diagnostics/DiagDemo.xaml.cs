@@ -31,6 +31,31 @@ public partial class DiagDemo : UserControl
     public DiagDemo()
     {
         this.InitializeComponent();
+
+        // the days, temperatures and zones the demo archive is made of
+        string[] theme = new string[] { "IBase", "ISetup", "IStd" };
+        cbDay = new CheckBox[Core.Zone.MaxArchiveDay];
+        for (int d = 0; d < Core.Zone.MaxArchiveDay; d++)
+        {
+            cbDay[d] = Utils.UI.CheckBox(8, 2 + d * 6, BaseGrid, Utils.UI.GridType.Setup, ((DayofWk)d).ToString(), d, 0, 0, null, true);
+        }
+        ComboBoxT = new ParmComboBox("Temperature", 11, 2, BaseGrid, "", "°C", Utils.UI.GridType.Setup);
+        ComboBoxT.Refresh(30, 16, 20);
+        ComboBoxSP = new ParmComboBox("Set Point", 11, 26, BaseGrid, "", "°C", Utils.UI.GridType.Setup);
+        ComboBoxSP.Refresh(30, 16, 21);
+        ComboBoxVariance = new ParmComboBox("Variance", 15, 2, BaseGrid, "±", "°C", Utils.UI.GridType.Setup);
+        ComboBoxVariance.Refresh(5, 0, 0);
+        ComboBoxVarianceTransition = new ParmComboBox("Variance Points", 15, 26, BaseGrid, "", "", Utils.UI.GridType.Setup);
+        ComboBoxVarianceTransition.Refresh(20, 0, 0);
+        CheckBoxAddVariance = Utils.UI.CheckBox(19, 2, BaseGrid, Utils.UI.GridType.Setup, "Add Variance");
+        CheckBoxAppltoAllZones = Utils.UI.CheckBox(21, 2, BaseGrid, Utils.UI.GridType.Setup, "All Zones", 0, 0, 0, null, true);
+        zoneSelect = new ZoneSelect();
+        Grid.SetRow(zoneSelect, 19);
+        Grid.SetColumn(zoneSelect, 20);
+        Grid.SetRowSpan(zoneSelect, 10);
+        Grid.SetColumnSpan(zoneSelect, 26);
+        BaseGrid.Children.Add(zoneSelect);
+        StatusMsg = Utils.UI.TextBlock(28, 2, BaseGrid, theme, "", 1, 30, 600);
     }
 
     private void Demo_Click(object? sender, RoutedEventArgs e)

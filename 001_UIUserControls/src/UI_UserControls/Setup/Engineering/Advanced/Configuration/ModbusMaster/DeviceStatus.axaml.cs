@@ -26,6 +26,65 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Modb
 		public DeviceStatus()
 		{
 			InitializeComponent();
+
+			// a button per device (picks the device shown), then MaxCol columns of command rows under two-line headers
+			DeviceList = new List<string>();
+			for (int i = (int)Core.ModbusMaster.RegDeviceDef.i_IO_R16_R10i8; i < Core.ModbusMaster.devices.Length; i++)
+			{
+				DeviceList.Add(((Core.ModbusMaster.RegDeviceDef)i).ToString());
+			}
+			Device = new Button[DeviceList.Count];
+			for (int i = 0; i < DeviceList.Count; i++)
+			{
+				Device[i] = Utils.UI.Button(1 + (i / 5) * 2, 2 + (i % 5) * 9, BaseGrid, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, DeviceList[i], i);
+				Device[i].Width = 170;
+				Device[i].Click += Device_Click;
+			}
+
+			string[] hdr = new string[] { "IBase", "ISetup", "IHdr" };
+			string[] theme = new string[] { "IBase", "ISetup", "IStd" };
+			HdrRegId = new TextBlock[MaxCol];
+			HdrRegIdL2 = new TextBlock[MaxCol];
+			HdrSlaAddr = new TextBlock[MaxCol];
+			HdrSlaAddrL2 = new TextBlock[MaxCol];
+			HdrDevIdx = new TextBlock[MaxCol];
+			HdrDevIdxL2 = new TextBlock[MaxCol];
+			HdrStatus = new TextBlock[MaxCol];
+			HdrErrCnt = new TextBlock[MaxCol];
+			HdrErrCntL2 = new TextBlock[MaxCol];
+			for (int c = 0; c < MaxCol; c++)
+			{
+				int col = 2 + c * 22;
+				HdrRegId[c] = Utils.UI.TextBlock(6, col, BaseGrid, hdr, "Reg", 1, 3, 60);
+				HdrRegIdL2[c] = Utils.UI.TextBlock(7, col, BaseGrid, hdr, "Idx", 1, 3, 60);
+				HdrSlaAddr[c] = Utils.UI.TextBlock(6, col + 3, BaseGrid, hdr, "Sla", 1, 3, 60);
+				HdrSlaAddrL2[c] = Utils.UI.TextBlock(7, col + 3, BaseGrid, hdr, "Addr", 1, 3, 60);
+				HdrDevIdx[c] = Utils.UI.TextBlock(6, col + 6, BaseGrid, hdr, "Dev", 1, 4, 80);
+				HdrDevIdxL2[c] = Utils.UI.TextBlock(7, col + 6, BaseGrid, hdr, "Idx", 1, 4, 80);
+				HdrStatus[c] = Utils.UI.TextBlock(6, col + 10, BaseGrid, hdr, "Status", 1, 4, 80);
+				HdrErrCnt[c] = Utils.UI.TextBlock(6, col + 14, BaseGrid, hdr, "Err", 1, 3, 60);
+				HdrErrCntL2[c] = Utils.UI.TextBlock(7, col + 14, BaseGrid, hdr, "Cnt", 1, 3, 60);
+			}
+
+			RegId = new TextBlock[MaxDevice];
+			SlaAddr = new TextBlock[MaxDevice];
+			DevIdx = new TextBlock[MaxDevice];
+			Status = new TextBlock[MaxDevice];
+			ErrCnt = new TextBlock[MaxDevice];
+			for (int i = 0; i < MaxDevice; i++)
+			{
+				int col = 2 + (i / (MaxDevice / MaxCol)) * 22;
+				int row = 8 + i % (MaxDevice / MaxCol);
+				RegId[i] = Utils.UI.TextBlock(row, col, BaseGrid, theme, "..", 1, 3, 60);
+				SlaAddr[i] = Utils.UI.TextBlock(row, col + 3, BaseGrid, theme, "", 1, 3, 60);
+				DevIdx[i] = Utils.UI.TextBlock(row, col + 6, BaseGrid, theme, "", 1, 4, 80);
+				Status[i] = Utils.UI.TextBlock(row, col + 10, BaseGrid, theme, "", 1, 4, 80);
+				ErrCnt[i] = Utils.UI.TextBlock(row, col + 14, BaseGrid, theme, "", 1, 3, 60);
+			}
+
+			this.selectedDevice = Core.ModbusMaster.GetDevice(DeviceList[this.DeviceIdx]);
+			Load(this.selectedDevice);
+			Core.ModbusMaster.MasterXmitEv += ModbusMaster_MasterXmitEv;
 		}
 
 		private void ResetErrs_Click(object sender, RoutedEventArgs e)
@@ -77,7 +136,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Modb
 								Status[i].Foreground = new Avalonia.Media.SolidColorBrush(Avalonia.Media.Colors.Black);
 							}
 
-							if (Core.ModbusMaster.devices[(int)this.selectedDevice].monitor.IsComms(i))
+							if (Core.ModbusMaster.devices[(int)this.selectedDevice].monitor.IsComms(Core.ModbusMaster.Cmd[j].Idx))
 							{
 								Status[i].Text = "√";
 							}
@@ -85,7 +144,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Modb
 							{
 								Status[i].Text = "x";
 							}
-							ErrCnt[i].Text = Core.ModbusMaster.devices[(int)this.selectedDevice].monitor.ErrCnt(i).ToString();
+							ErrCnt[i].Text = Core.ModbusMaster.devices[(int)this.selectedDevice].monitor.ErrCnt(Core.ModbusMaster.Cmd[j].Idx).ToString();
 						}
 					}
 					catch

@@ -31,30 +31,28 @@ public partial class ComPorts : UserControl
     {
     }
 
-    // the port settings of the Modbus master or slave, in the codes SerialTransport uses
+    // the port settings of the Modbus master or slave, in the codes SerialTransport uses (Rs): the list positions
     public ComPorts(int baudRate, int parity, int databits, int stopbits, string portName, bool dataDirCtrlEnable, bool enable)
     {
         InitializeComponent();
-        Grid g = this.FindControl<Grid>("BaseGrid");
+        Grid g = BaseGrid;
         string[] theme = new string[] { "IBase", "ISetup", "IStd" };
-        Utils.UI.TextBlock(0, 0, g, theme, "Baud Rate");
-        BaudRate = Utils.UI.ComboBox(0, 1, g, new List<string> { "9600", "19200", "57600", "115200" }, theme, baudRate);
-        Utils.UI.TextBlock(1, 0, g, theme, "Parity");
-        Parity = Utils.UI.ComboBox(1, 1, g, new List<string> { "None", "Odd", "Even" }, theme, parity);
-        Utils.UI.TextBlock(2, 0, g, theme, "Data Bits");
-        DataBits = Utils.UI.ComboBox(2, 1, g, new List<string> { "7", "8" }, theme, databits);
-        Utils.UI.TextBlock(3, 0, g, theme, "Stop Bits");
-        StopBits = Utils.UI.ComboBox(3, 1, g, new List<string> { "1", "2" }, theme, stopbits);
-        Utils.UI.TextBlock(4, 0, g, theme, "Port");
-        Port = Utils.UI.TextBlock(4, 1, g, theme, portName);
-        PortSelections = Utils.UI.ComboBox(4, 1, g, new List<string>(SerialPort.GetPortNames()), theme, 0);
-        PortSelectionsErr = Utils.UI.TextBlock(4, 2, g, theme, SerialPort.GetPortNames().Length == 0 ? "No serial port" : "");
-        PortAttachDetach = Utils.UI.Button(5, 1, g, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, "Detach");
+        Utils.UI.TextBlock(7, 2, g, theme, "Baud Rate");
+        BaudRate = Utils.UI.ComboBox(6, 10, g, new List<string> { "9600", "19200", "57600", "115200" }, theme, baudRate);
+        Utils.UI.TextBlock(10, 2, g, theme, "Parity");
+        Parity = Utils.UI.ComboBox(9, 10, g, new List<string> { "None", "Odd", "Even" }, theme, parity);
+        Utils.UI.TextBlock(13, 2, g, theme, "Data Bits");
+        DataBits = Utils.UI.ComboBox(12, 10, g, new List<string> { "7", "8" }, theme, databits);
+        Utils.UI.TextBlock(16, 2, g, theme, "Stop Bits");
+        StopBits = Utils.UI.ComboBox(15, 10, g, new List<string> { "1", "2" }, theme, stopbits);
+        Utils.UI.TextBlock(19, 2, g, theme, "Port");
+        Port = Utils.UI.TextBlock(19, 10, g, theme, portName);
+        PortSelections = Utils.UI.ComboBox(18, 10, g, new List<string>(SerialPort.GetPortNames()), theme, 0);
+        PortSelectionsErr = Utils.UI.TextBlock(19, 22, g, theme, SerialPort.GetPortNames().Length == 0 ? "No serial port" : "");
+        PortAttachDetach = Utils.UI.Button(18, 17, g, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, "Detach");
         PortAttachDetach.Click += PortAttachDetach_Click;
-        DataDir = Utils.UI.CheckBox(6, 1, g, Utils.UI.GridType.Setup, "Data Direction Control", 0, 0, 0, null, dataDirCtrlEnable);
-        Enable = Utils.UI.CheckBox(7, 1, g, Utils.UI.GridType.Setup, "Enable", 0, 0, 0, null, enable);
-        Button exit = Utils.UI.Button(8, 1, g, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, "Exit");
-        exit.Click += Exit_Click;
+        DataDir = Utils.UI.CheckBox(22, 10, g, Utils.UI.GridType.Setup, "Data Direction Control", 0, 0, 0, null, dataDirCtrlEnable);
+        Enable = Utils.UI.CheckBox(24, 10, g, Utils.UI.GridType.Setup, "Enable", 0, 0, 0, null, enable);
         action = portName.Length > 0 ? Action.Detach : Action.Attach;
         Refresh();
     }

@@ -19,6 +19,53 @@ public partial class Registers : UserControl
     private ComboBox By_Type;
     private enum By_TypeDef { By_Register, By_Device }
 
+    // the master's command list, BlockMax commands a page; the Block below the list picks the page
+    public Registers()
+    {
+        InitializeComponent();
+        BlockMax = 16;
+        Id = new TextBlock[BlockMax];
+        SlaAddr = new TextBlock[BlockMax];
+        FC = new TextBlock[BlockMax];
+        RegAddr = new TextBlock[BlockMax];
+        Data = new TextBlock[BlockMax];
+        Device = new TextBlock[BlockMax];
+        Parm = new TextBlock[BlockMax];
+        Idx = new TextBlock[BlockMax];
+        Label = new TextBlock[BlockMax];
+        En = new TextBlock[BlockMax];
+        Edit = new Button[BlockMax];
+        string[] theme = new string[] { "IBase", "ISetup", "IStd" };
+        for (int l = 0; l < BlockMax; l++)
+        {
+            int row = 5 + l;
+            Id[l] = Utils.UI.TextBlock(row, 2, BaseGrid, theme, "", 1, 2, 40);
+            SlaAddr[l] = Utils.UI.TextBlock(row, 4, BaseGrid, theme, "", 1, 2, 40);
+            FC[l] = Utils.UI.TextBlock(row, 6, BaseGrid, theme, "", 1, 2, 40);
+            RegAddr[l] = Utils.UI.TextBlock(row, 8, BaseGrid, theme, "", 1, 2, 40);
+            Data[l] = Utils.UI.TextBlock(row, 10, BaseGrid, theme, "", 1, 2, 40);
+            Device[l] = Utils.UI.TextBlock(row, 12, BaseGrid, theme, "", 1, 10, 200);
+            Parm[l] = Utils.UI.TextBlock(row, 22, BaseGrid, theme, "", 1, 4, 80);
+            Idx[l] = Utils.UI.TextBlock(row, 26, BaseGrid, theme, "", 1, 2, 40);
+            Label[l] = Utils.UI.TextBlock(row, 28, BaseGrid, theme, "", 1, 12, 240);
+            En[l] = Utils.UI.TextBlock(row, 40, BaseGrid, theme, "", 1, 2, 40);
+            Edit[l] = Utils.UI.Button(row, 42, BaseGrid, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, "Edit", l);
+            Edit[l].Height = 17;
+            Edit[l].Click += Edit_Click;
+        }
+        By_Type = Utils.UI.ComboBox(1, 2, BaseGrid, Utils.Enumeration.GetEnumList<By_TypeDef>(), new string[] { "IBase", "ISetup" }, 0, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, 0, 160);
+        By_Type.SelectionChanged += By_Type_SelectionChanged;
+        List<string> pages = new List<string>();
+        for (int p = 0; p < RegsMax / BlockMax; p++)
+        {
+            pages.Add((p * BlockMax + 1).ToString() + "-" + ((p + 1) * BlockMax).ToString());
+        }
+        Block pageBlock = new Block(pages, true, false, 450);
+        pageBlock.BlockIdxIdxChanged += IO_BlockIdxIdxChanged;
+        Utils.UI.Block(pageBlock, 22, 2, BaseGrid);
+        Refresh();
+    }
+
     private void By_Type_SelectionChanged(object? sender, SelectionChangedEventArgs e)
     {
     }

@@ -18,6 +18,10 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Modb
         public Config()
         {
             this.InitializeComponent();
+            // the slave address (list position = address) and the CRC check
+            SlaAddr = Utils.UI.ComboBox(7, 10, BaseGrid, Utils.UI.ListIdx(248, false), new string[] { "IBase", "ISetup" }, ModbusSlave.SlaAddr);
+            CRC = Utils.UI.CheckBox(10, 10, BaseGrid, Utils.UI.GridType.Setup, "CRC", 0, 0, 0, null, ModbusSlave.EnableCRC);
+            SlaAddr.SelectionChanged += SlaAddr_SelectionChanged;
         }
 
         private void SlaAddr_SelectionChanged(object? sender, SelectionChangedEventArgs e)

@@ -1,6 +1,7 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
+using System.Collections.Generic;
 using System.IO.Modbus;
 
 namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.ModbusMaster
@@ -60,6 +61,63 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Modb
         public void _RegisterEdit()
         {
             InitializeComponent();
+
+            // the command's fields, shown before their handlers are attached; the scheduler is held while the screen is open
+            WinHeader.Text = "Register " + (CmdIdx + 1).ToString();
+            string[] theme = new string[] { "IBase", "ISetup", "IStd" };
+            string[] cbTheme = new string[] { "IBase", "ISetup" };
+            List<string> devs = new List<string>();
+            for (int i = 0; i < ModbusMaster.devices.Length; i++)
+            {
+                devs.Add(((ModbusMaster.RegDeviceDef)i).ToString());
+            }
+            Utils.UI.TextBlock(7, 2, BaseGrid, theme, "Device");
+            Device = Utils.UI.ComboBox(6, 7, BaseGrid, devs, cbTheme, (int)ModbusMaster.Cmd[CmdIdx].Device, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, 0, 240);
+            Utils.UI.TextBlock(7, 24, BaseGrid, theme, "Idx");
+            DIdx = Utils.UI.ComboBox(6, 30, BaseGrid, new List<string>(), cbTheme);
+            Utils.UI.TextBlock(10, 2, BaseGrid, theme, "Parm");
+            ParmIdx = Utils.UI.ComboBox(9, 7, BaseGrid, new List<string>(), cbTheme, 0, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, 0, 240);
+            Label_ParmIdxIdx = Utils.UI.TextBlock(10, 24, BaseGrid, theme, "Parm Idx");
+            ParmIdxIdx = Utils.UI.ComboBox(9, 30, BaseGrid, Utils.UI.ListIdx(40, false), cbTheme, ModbusMaster.Cmd[CmdIdx].ParmIdxIdx);
+            Utils.UI.TextBlock(13, 2, BaseGrid, theme, "FC");
+            FC = Utils.UI.ComboBox(12, 7, BaseGrid, Utils.Enumeration.GetEnumList<FC_CmdDef>(), cbTheme, (int)ModbusMaster.Cmd[CmdIdx].FC, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, 0, 240);
+            Label_DataIdx = Utils.UI.TextBlock(13, 24, BaseGrid, theme, "Data");
+            ParmData = Utils.UI.ComboBox(12, 30, BaseGrid, Utils.UI.ListIdx(256, false), cbTheme, ModbusMaster.Cmd[CmdIdx].ParmData);
+            Utils.UI.TextBlock(16, 2, BaseGrid, theme, "Sla Addr");
+            SlaAddr = Utils.UI.TextBlock(16, 7, BaseGrid, theme, "", 1, 4, 60);
+            Utils.UI.TextBlock(16, 12, BaseGrid, theme, "Reg Addr");
+            RegAddr = Utils.UI.TextBlock(16, 17, BaseGrid, theme, "", 1, 4, 60);
+            Label_Delay = Utils.UI.TextBlock(16, 24, BaseGrid, theme, "Delay (min)");
+            ParmDelay = Utils.UI.ComboBox(15, 30, BaseGrid, Utils.UI.ListIdx(61, false), cbTheme, ModbusMaster.Cmd[CmdIdx].ParmDelay);
+            Label = Utils.UI.TextBlock(19, 2, BaseGrid, theme, "", 1, 20, 400);
+            Enable = Utils.UI.CheckBox(19, 24, BaseGrid, Utils.UI.GridType.Setup, "Enable", 0, 0, 0, null, ModbusMaster.Cmd[CmdIdx].Enable);
+            Xmt = Utils.UI.TextBlock(23, 2, BaseGrid, theme, "", 1, 44, 880);
+            Rcv = Utils.UI.TextBlock(24, 2, BaseGrid, theme, "", 1, 44, 880);
+            Message = Utils.UI.TextBlock(25, 2, BaseGrid, theme, "", 1, 20, 400);
+            RhMessage = Utils.UI.TextBlock(25, 24, BaseGrid, theme, "STH01: retrieve / assign its address", 1, 20, 400);
+            RetrievedRHSlaAddr = Utils.UI.TextBlock(21, 12, BaseGrid, theme, "", 1, 4, 60);
+            TestSlaAddr = Utils.UI.Button(21, 2, BaseGrid, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, "Test");
+            RetrieveNewRHSlaAddr = Utils.UI.Button(21, 7, BaseGrid, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, "Retrieve");
+            AssignNewRHSlaAddr = Utils.UI.Button(21, 16, BaseGrid, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, "Assign");
+            keypad = new KeyPad(ModbusMaster.Cmd[CmdIdx].LabelPostFix, 0, false, false, BaseGrid, 27, 1);
+
+            RefreshParms();
+            RefreshRegandData();
+
+            Device.SelectionChanged += Device_SelectionChanged;
+            DIdx.SelectionChanged += DIdx_SelectionChanged;
+            ParmIdx.SelectionChanged += ParmIdx_SelectionChanged;
+            ParmIdxIdx.SelectionChanged += ParmIdxIdx_SelectionChanged;
+            FC.SelectionChanged += FC_SelectionChanged;
+            ParmData.SelectionChanged += ParmData_SelectionChanged;
+            TestSlaAddr.Click += TestSlaAddr_Click;
+            RetrieveNewRHSlaAddr.Click += RetrieveNewRHSlaAddr_Click;
+            AssignNewRHSlaAddr.Click += AssignNewRHSlaAddr_Click;
+            keypad.Changed += Keypad_Changed;
+            ModbusMaster.MasterXmitEv += ModbusMaster_MasterXmitEv;
+            ModbusMaster.MasterRcvdEv += ModbusMaster_MasterRcvdEv;
+            ModbusMaster.serialTransport.RcvEv += SerialTransport_RcvEv;
+            ModbusMaster.SchIdxLock = true;
         }
 
         private async void SerialTransport_RcvEv(byte[] buf)
@@ -69,6 +127,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Modb
                 if (XmitCmd == XmitCmdDef.RetrieveAddr)
                 {
                     Message.Text = "Salve Address " + buf[0].ToString();
+                    RetrievedRHSlaAddr.Text = buf[0].ToString();
                 } else if (XmitCmd == XmitCmdDef.AssignAddr)
                 {
                     Message.Text = "Salve Address Assigned";
@@ -216,7 +275,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Modb
             else if (ModbusMaster.devices[Device.SelectedIndex].deviceParm.rw(ModbusMaster.Cmd[CmdIdx].ParmIdx) == ModbusMaster.RW.R)
             {
                 FC.IsEnabled = false;
-                FC.SelectedIndex = 1; //read
+                FC.SelectedIndex = ModbusMaster.devices[Device.SelectedIndex].deviceParm.rFC(ModbusMaster.Cmd[CmdIdx].ParmIdx) == FC_CmdDef.FC23_WRITE_READ ? (int)FC_CmdDef.FC23_WRITE_READ : 1; //read (IO, sensor and PV modules read by FC23)
             }
             else if (ModbusMaster.devices[Device.SelectedIndex].deviceParm.rw(ModbusMaster.Cmd[CmdIdx].ParmIdx) == ModbusMaster.RW.W)
             {
