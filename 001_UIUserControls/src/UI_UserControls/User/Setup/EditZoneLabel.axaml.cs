@@ -12,7 +12,6 @@ namespace dradetro.UI_UserControls.User.Setup;
 
 public partial class EditZoneLabel : UserControl
 {
-    TextBox ZnName;
     KeyPad keypad;
 
     bool parmChanged=false;
@@ -20,6 +19,14 @@ public partial class EditZoneLabel : UserControl
     public EditZoneLabel()
     {
         InitializeComponent();
+
+        ZnName.Text = Core.Zone.ZonePf[Core.Zone.ZnIdx].label;
+        keypad = new KeyPad(ZnName.Text, 0, false, false, BaseGrid, 14, 0);
+        keypad.HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Left;
+        keypad.Changed += Kp_Changed;
+
+        ZoneSelect.SelectedIndex = Core.Zone.ZnIdx;
+        ZoneSelect.ZoneSelectionChanged += ZoneSelect_ZoneSelectionChanged;
     }
 
     private void ZnName_Tapped(object sender, RoutedEventArgs e)

@@ -21,13 +21,12 @@ namespace dradetro.UI_UserControls.User.Setup;
 
 public partial class Schematics : UserControl
 {
-    TextBlock KicadFolder;
-    TextBlock Status;
     KeyPad keypad;
 
     public Schematics()
     {
         InitializeComponent();
+        KicadFolder.Text = "Kicad Executable Folder: " + Cfg.dat.KicadFolder;
     }
 
     private void ButtonKiCadSchematic_Click(object sender, RoutedEventArgs e)
@@ -41,13 +40,10 @@ public partial class Schematics : UserControl
         {
             ProcessStartInfo _procStartInfo = new ProcessStartInfo();
             _procStartInfo.Arguments = "";
-            _procStartInfo.FileName = Cfg.dat.KicadFolder + "/Kicad.exe";
+            _procStartInfo.FileName = Cfg.dat.KicadFolder + (OperatingSystem.IsWindows() ? "/Kicad.exe" : "/kicad");
             _procStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             _procStartInfo.CreateNoWindow = true;
-            using (var process = Process.Start(_procStartInfo))
-            {
-                process.WaitForExit();
-            }
+            Process.Start(_procStartInfo);      // KiCad runs on its own: the screen does not wait for it
         }
         catch
         {

@@ -21,12 +21,6 @@ public partial class ServiceRecord : UserControl
 {
     String ServiceHistoryFolder;
 
-    TextBlock RecordName;
-    TextBlock Status;
-    Button SaveRecord;
-    Button CreateRecord;
-    TextBlock CommissionDate;
-
     String[] RecordHistory;
 
     KeyPad keypad;
@@ -34,6 +28,20 @@ public partial class ServiceRecord : UserControl
     public ServiceRecord()
     {
         InitializeComponent();
+
+        // the records are text files in the project folder
+        ServiceHistoryFolder = Path.Combine(Utils.File.cc100folderProjectFolder, "ServiceRecords") + Path.DirectorySeparatorChar;
+        Directory.CreateDirectory(ServiceHistoryFolder);
+
+        keypad = new KeyPad("", 0, false, true, BaseGrid, 18, 0);
+        keypad.HorizontalAlignment = HorizontalAlignment.Left;
+        keypad.Changed += Kp_Changed;
+
+        // not commissioned yet: commission first, then records
+        Commission.IsVisible = string.IsNullOrEmpty(SysEnv.Dat.CommissionDate);
+        CreateRecord.IsEnabled = !Commission.IsVisible;
+
+        RefreshRecords();
     }
 
     private void Commission_Click(object sender, RoutedEventArgs e)
@@ -112,11 +120,10 @@ public partial class ServiceRecord : UserControl
                 do
                 {
                     j--;
-                } while ((j > 0) && (RecordHistory[i].Substring(j, 1) != "/"));
+                } while ((j > 0) && (RecordHistory[i][j] != Path.DirectorySeparatorChar));
                 names.Add((RecordHistory[i].Substring(j + 1)));
             }
             lst.ItemsSource = names;
-            lst.SelectionChanged += ListRecords_SelectionChanged;
 
             Status.Text = RecordHistory.Length.ToString() + " records in History";
         }
@@ -128,6 +135,10 @@ public partial class ServiceRecord : UserControl
     private void ListRecords_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
         ListBox lb = (ListBox)sender;
+        if (lb.SelectedItem == null)
+        {
+            return;
+        }
         RecordName.Text = (String)lb.SelectedItem;
         try
         {

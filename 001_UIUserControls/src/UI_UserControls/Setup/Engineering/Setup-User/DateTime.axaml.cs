@@ -10,9 +10,6 @@ namespace dradetro.UI_UserControls.User.Setup
     public partial class DateTime : UserControl
     {
 
-        TextBlock LabelDate;
-        TextBlock LabelTime;
-
         comboBox ComboBoxTimeHr;
         comboBox ComboBoxTimeMin;
 
@@ -24,6 +21,13 @@ namespace dradetro.UI_UserControls.User.Setup
         public DateTime()
         {
             InitializeComponent();
+
+            // the clock as it is when the screen opens: Exit sets the clock only if the user changed it
+            System.DateTime now = RTC.Now;
+            Current_dt = new System.DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, 0);
+            PresentDatePicker.SelectedDate = new System.DateTimeOffset(Current_dt);
+            ComboBoxTimeHr = new comboBox(BaseGrid, 16, 8, new System.Collections.Generic.List<string>(time), Current_dt.Hour, GridType.IUser);
+            ComboBoxTimeMin = new comboBox(BaseGrid, 16, 15, ListIdx(60, false), Current_dt.Minute, GridType.IUser);
         }
         private void Exit_Click(object sender, RoutedEventArgs e)
         {

@@ -22,7 +22,27 @@ public partial class Setup : UserControl
     {
         this.InitializeComponent();
 
-        
+        // the digit pickers of the user pass code (shown) and of the engineer pass code (entered)
+        int[] pwUser = { Core.Env.Dat.UserPasswordId1, Core.Env.Dat.UserPasswordId2, Core.Env.Dat.UserPasswordId3, Core.Env.Dat.UserPasswordId4 };
+        for (int i = 0; i < 4; i++)
+        {
+            PwUser[i] = new Utils.UI.comboBox(BaseGrid, 11, 23 + i * 4, Utils.UI.ListIdx(10, false), pwUser[i], Utils.UI.GridType.IUser);
+            PwUser[i].Width = 65;
+            PwUser[i].Tag = i;
+            PwUser[i].selectionChanged += Setup_selectionChanged;
+
+            PwEng[i] = new Utils.UI.comboBox(BaseGrid, 24, 23 + i * 4, Utils.UI.ListIdx(10, false), 0, Utils.UI.GridType.IUser);
+            PwEng[i].Width = 65;
+            PwEng[i].Tag = i;
+        }
+        Utils.UI.TextBlock(ref ProjectFolder, 5, 20, BaseGrid, new string[] { "IBase", "IUser", "IStd" });
+        ProjectFolder.Width = 380;
+        Utils.UI.TextBlock(ref StatusMsg, 26, 3, BaseGrid, new string[] { "IBase", "IUser", "IStd" });
+        StatusMsg.Width = 400;
+
+        CheckBoxPwUserActive.IsChecked = Core.Env.Dat.PwUserActive;
+        PageRefresh();
+        init = true;
     }
 
 
@@ -50,6 +70,10 @@ public partial class Setup : UserControl
     private void Click_DateTime(object? sender, RoutedEventArgs e)
     {
         Utils.UI.ScreenBuild(MainWindow.BaseGrid, new DateTime(), 0, 0);
+    }
+    private void IconSetupWifi_Click(object? sender, RoutedEventArgs e)
+    {
+        Utils.UI.ScreenBuild(MainWindow.BaseGrid, new SetupWifi(), 0, 0);
     }
     private void IconSetupServiceRecord_Click(object? sender, RoutedEventArgs e)
     {
