@@ -29,12 +29,13 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Environment
             {
                 Core.Module m = Products[i];
                 // two columns, three rows each: the product's check box, its licence below
-                int row = 8 + (i / 2) * 3;
+                int row = 7 + (i / 2) * 3;
                 int col = (i % 2 == 0) ? 2 : 21;
                 Enable[i] = Utils.UI.CheckBox(row, col, BaseGrid, Utils.UI.GridType.Setup, m.label, i, 0, 0, null, m.IsProductEnabled, m.IsProductLicienced);
+                Grid.SetColumnSpan(Enable[i], 19);
                 Enable[i].IsEnabled = m.IsProductLicienced;
                 Enable[i].IsCheckedChanged += Enable_Changed;
-                Licence[i] = Utils.UI.TextBlock(row + 1, col + 1, BaseGrid, Utils.UI.GridType.Setup, Utils.UI.TxtType.Small, m.IsProductLicienced ? "Licensed" : "Not licensed");
+                Licence[i] = Utils.UI.TextBlock(row + 1, col + 1, BaseGrid, Utils.UI.GridType.Setup, Utils.UI.TxtType.Small, m.IsProductLicienced ? "Licensed" : "Not licensed", 1, 10);
                 Licence[i].Margin = new Avalonia.Thickness(10, 5, 0, 0);
             }
         }
