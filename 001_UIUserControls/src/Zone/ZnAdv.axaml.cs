@@ -2,6 +2,7 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Core;
 using Utils;
+using System.Collections.Generic;
 
 namespace dradetro.UI_UserControls.Zone
 {
@@ -10,6 +11,68 @@ namespace dradetro.UI_UserControls.Zone
         public ZnAdv()
         {
             InitializeComponent();
+
+            // set points (left), the zone's other settings (right); PageRefresh shows those of the zone's type
+            Utils.UI.TextBlock(ref LabelHrdSp, 4, 2, BaseGrid, new string[] { "IBase", "IUser", "IHdr" });
+            LabelHrdSp.Text = "Set-Point";
+            SPDefaultOn = ComboBoxAdd(6, 10, "Default", new List<string>());
+            SB = ComboBoxAdd(9, 10, "SetBack", new List<string>());
+            SB.ItemsBuild(Core.Zone.MaxSpSB, Core.Zone.MinSpSB, "", "°C", Core.Zone.ZonePf[Core.Zone.ZnIdx].sb);
+            SPOff = ComboBoxAdd(9, 10, "Off", new List<string>());
+            SPOff.ItemsBuild(Core.Zone.MaxSpOFF, Core.Zone.MinSpOFF, "", "°C", Core.Zone.ZonePf[Core.Zone.ZnIdx].sp_off);
+            UFHBoostHt = ComboBoxAdd(12, 10, "Boost Heat", new List<string>());
+            UFHBoostHt.ItemsBuild(Core.Zone.MaxSpBH, Core.Zone.MinSpBH, "+", "°C", Core.Zone.ZonePf[Core.Zone.ZnIdx].bh);
+            DHWT = ComboBoxAdd(12, 10, "DHW Boost", Utils.UI.ListIdx(6, true, "", "0 min"));
+            UFHBoostStart = ComboBoxAdd(15, 10, "Boost Start", new List<string>(Utils.UI.time));
+            UFHBoostStop = ComboBoxAdd(18, 10, "Boost End", new List<string>(Utils.UI.time));
+
+            List<string> OffOn = new List<string> { "Off", "On" };
+            SensorLockout = RadioButtonAdd(4, "Sensor Lockout", OffOn);
+            Optimization = RadioButtonAdd(6, "Optimization", new List<string> { "Off", "Curve 1", "Curve 2", "Curve 3", "Auto" });
+            FanSpeed = RadioButtonAdd(8, "Fan Speed", new List<string> { "Off", "F1", "F2", "F3", "Auto" });
+            CoolingSchedule = RadioButtonAdd(10, "Cooling Schedule", OffOn);
+            NtCoolingLimiter = RadioButtonAdd(12, "Night Cooling", OffOn);
+            NtCoolingLimit = ComboBoxAdd(14, 27, "Night Limit", new List<string>());
+            NtCoolingLimit.ItemsBuild(10, 0, "", "", Core.Zone.ZonePf[Core.Zone.ZnIdx].NightCoolingLimit);
+            List<string> mins = new List<string>();
+            for (int m = 0; m < 60; m++)
+            {
+                mins.Add(m.ToString("00"));
+            }
+            NtCoolingLimiterStartTime = new Utils.UI.comboBox(BaseGrid, 17, 27, new List<string>(Utils.UI.time), 0, Utils.UI.GridType.IUser, mins);
+            NtCoolingLimiterStartTime.selectionChanged += selectionChanged;
+            LabelAdd(NtCoolingLimiterStartTime, 19, "Night Start");
+            NtCoolingLimiterDuration = new Utils.UI.comboBox(BaseGrid, 20, 27, Utils.UI.ListIdx(24, false, "", "h"), 0, Utils.UI.GridType.IUser, mins);
+            NtCoolingLimiterDuration.selectionChanged += selectionChanged;
+            LabelAdd(NtCoolingLimiterDuration, 19, "Night Duration");
+
+            ZoneSelect.ZoneSelectionChanged += ZoneSelect_ZoneSelectionChanged;
+            ZoneControls.EvClosing += ZoneControls_EvClosing;
+            ZoneControls.EvHelp += ZoneControls_EvHelp;
+            PageRefresh();
+        }
+
+        // a comboBox at (row, col) with its label, shown with it
+        private Utils.UI.comboBox ComboBoxAdd(int row, int col, string label, List<string> items)
+        {
+            Utils.UI.comboBox c = new Utils.UI.comboBox(BaseGrid, row, col, items, 0, Utils.UI.GridType.IUser);
+            c.selectionChanged += selectionChanged;
+            LabelAdd(c, col - 8, label);
+            return c;
+        }
+
+        private void LabelAdd(Control c, int col, string label)
+        {
+            TextBlock tb = Utils.UI.TextBlock(Grid.GetRow(c), col, BaseGrid, new string[] { "IBase", "IUser", "IStd" }, label);
+            tb[!IsVisibleProperty] = c[!IsVisibleProperty];
+        }
+
+        // Off/On ... choices in a row at (row, right half)
+        private ParmRadioButton RadioButtonAdd(int row, string label, List<string> list)
+        {
+            ParmRadioButton p = new ParmRadioButton(label, row, 19, BaseGrid, list, Utils.UI.GridType.User, 0, 0, 30, 130, Avalonia.Layout.Orientation.Horizontal, 62);
+            p.SelectionChanged += SelectionChanged;
+            return p;
         }
 
         private bool init, parmchanged;
@@ -70,6 +133,7 @@ namespace dradetro.UI_UserControls.Zone
         private void PageRefresh()
         {
             init = false;
+            ValuesSet();
 
             TextBlock thdr = this.FindControl<TextBlock>("ZnHeader");
             thdr.Text = "Zn" + (Core.Zone.ZnIdx + 1).ToString() + " " + Core.Zone.ZonePf[Core.Zone.ZnIdx].label;
@@ -94,7 +158,7 @@ namespace dradetro.UI_UserControls.Zone
                 if ((Core.Zone.ZonePf[Core.Zone.ZnIdx].Type == Core.Zone.ZnTypeDef.ComfortZone) || (Core.Zone.ZonePf[Core.Zone.ZnIdx].Type == Core.Zone.ZnTypeDef.UFHZone))
                 {
                     SPOff.IsVisible = false;
-                    SB.ItemsBuild(Core.Zone.SpMax(Core.Zone.ZnIdx), Core.Zone.SpMin(Core.Zone.ZnIdx), "", "°C", Core.Zone.ZonePf[Core.Zone.ZnIdx].sb);
+                    SB.ItemsBuild(Core.Zone.MaxSpSB, Core.Zone.MinSpSB, "", "°C", Core.Zone.ZonePf[Core.Zone.ZnIdx].sb);
                     SB.IsVisible = true;
                     UFHBoostHt.IsVisible = ZoneSchedule.Boost[(int)ZoneSchedule.Season];
                     UFHBoostHt.SelectedIndex = Core.Zone.ZonePf[Core.Zone.ZnIdx].bh;
@@ -208,6 +272,20 @@ namespace dradetro.UI_UserControls.Zone
                 CoolingSchedule.SelectedIndex = 1;
 
             init = true;
+        }
+
+        // every control shows the zone's value, shown or not (UpdateRecord writes them all back)
+        private void ValuesSet()
+        {
+            SPDefaultOn.ItemsBuild(Core.Zone.SpMax(Core.Zone.ZnIdx), Core.Zone.SpMin(Core.Zone.ZnIdx), "", "°C", Core.Zone.ZonePf[Core.Zone.ZnIdx].sp_default);
+            SB.SelectedIndex = Core.Zone.ZonePf[Core.Zone.ZnIdx].sb;
+            SPOff.SelectedIndex = Core.Zone.ZonePf[Core.Zone.ZnIdx].sp_off;
+            UFHBoostHt.SelectedIndex = Core.Zone.ZonePf[Core.Zone.ZnIdx].bh;
+            UFHBoostStart.SelectedIndex = Core.Zone.ZonePf[Core.Zone.ZnIdx].BoostStart;
+            UFHBoostStop.SelectedIndex = Core.Zone.ZonePf[Core.Zone.ZnIdx].BoostStop;
+            DHWT.SelectedIndex = Core.Zone.ZonePf[Core.Zone.ZnIdx].DHWBoostTSelIdx;
+            SensorLockout.SelectedIndex = Core.Zone.ZonePf[Core.Zone.ZnIdx].LkOut ? 1 : 0;
+            Optimization.SelectedIndex = (int)Core.Zone.ZonePf[Core.Zone.ZnIdx].Opt;
         }
 
         private void UpdateRecord()

@@ -23,16 +23,16 @@ namespace dradetro.UI_UserControls.Generic
 
         public ImageButton()
         {
+            InitializeComponent();
+            line1 = Utils.UI.TextBlock(0, 0, BaseGrid, new string[] { "IBase", "IUser", "IStd" });
+            btn = Utils.UI.Button(2, 0, BaseGrid, Utils.UI.GridType.IUser, Utils.UI.CtrlWidth.small, "");
+            btn.Click += Btn_Click;
+            line2 = Utils.UI.TextBlock(5, 0, BaseGrid, new string[] { "IBase", "IUser", "IStd" });
         }
 
         private void Btn_Click(object sender, RoutedEventArgs e)
         {
             EvClick?.Invoke((int)((Button)sender).Tag!);
         }
-
-        private void InitializeComponent()
-        {
-            AvaloniaXamlLoader.Load(this);
-       }
     }
 }

@@ -30,7 +30,7 @@ namespace dradetro.UI_UserControls
             get { return Numeric1!.SelectedIndex + Min; }
             set
             {
-                if ((value >= Min) && (value < Max))
+                if ((value >= Min) && (value <= Max))
                 {
                     Numeric1!.SelectedIndex = value - Min;
                 }
@@ -60,7 +60,7 @@ namespace dradetro.UI_UserControls
             {
                 if (_IsDualCombobox)
                 {
-                    if ((value >= Min) && (value < Max))
+                    if ((value >= Min) && (value <= Max))
                     {
                         Numeric2!.SelectedIndex = value - Min;
                     }

@@ -56,6 +56,70 @@ namespace dradetro.UI_UserControls.Zone
             IsScheulingException = _IsScheulingException;
             if (IsScheulingException) Core.Zone.ZnIdx = 0;
             InitializeComponent();
+
+            // the day pickers (the 7 days, or the 5+2 groups), Tag = day
+            SP_ScheduleWeek = Utils.UI.StackPanel(600, 30, BaseGrid, Avalonia.Layout.Orientation.Horizontal, 4, 6);
+            for (int day = 0; day < 7; day++)
+            {
+                SP_ScheduleWeekDays[day] = Utils.UI.RadioButton(day, SP_ScheduleWeek, new string[] { "IBase", "IUser", "IStd" }, _Day[day]);
+                SP_ScheduleWeekDays[day].Width = 80;
+                SP_ScheduleWeekDays[day].Tapped += DayOfWeek_Tapped;
+            }
+            SP_Schedule5Day2Day = Utils.UI.StackPanel(600, 30, BaseGrid, Avalonia.Layout.Orientation.Horizontal, 4, 6);
+            for (int day = 0; day < 2; day++)
+            {
+                SP_Schedule5Day2DayDays[day] = Utils.UI.RadioButton(day, SP_Schedule5Day2Day, new string[] { "IBase", "IUser", "IStd" }, _5Day_2Dat[day]);
+                SP_Schedule5Day2DayDays[day].Width = 120;
+                SP_Schedule5Day2DayDays[day].Tapped += DayOfWeek_Tapped;
+            }
+            // 5+2: today's group first
+            if (Env.Dat.Schedule == Env.ScheduleDef._5DayWk2Day)
+            {
+                ZoneSchedule.UIDayIdx = (RTC.Now.DayOfWeek == DayOfWeek.Sunday || RTC.Now.DayOfWeek == DayOfWeek.Saturday) ? 0 : 1;
+            }
+
+            // one row per time slot: number, set point, start and end hour and minute, Tag = slot
+            List<string> mins = new List<string>();
+            for (int m = 0; m < 60; m++)
+            {
+                mins.Add(m.ToString("00"));
+            }
+            TS_Id = new TextBlock[ZoneSchedule.MaxTmSlots];
+            TS_SP = new comboBox[ZoneSchedule.MaxTmSlots];
+            TS_StartTimeHr = new comboBox[ZoneSchedule.MaxTmSlots];
+            TS_StartTimeMin = new comboBox[ZoneSchedule.MaxTmSlots];
+            TS_EndTimeHr = new comboBox[ZoneSchedule.MaxTmSlots];
+            TS_EndTimeMin = new comboBox[ZoneSchedule.MaxTmSlots];
+            for (int i = 0; i < ZoneSchedule.MaxTmSlots; i++)
+            {
+                int row = 9 + 3 * i;
+                TS_Id[i] = Utils.UI.TextBlock(row, 6, BaseGrid, new string[] { "IBase", "IUser", "IHdr" }, (i + 1).ToString());
+                TS_SP[i] = new comboBox(BaseGrid, row, 9, new List<string>(), 0, GridType.IUser);
+                TS_SP[i].Width = 80;
+                TS_SP[i].Tag = i;
+                TS_SP[i].selectionChanged += TS_SP_SelectionChanged;
+                TS_StartTimeHr[i] = new comboBox(BaseGrid, row, 14, new List<string>(Utils.UI.time), 0, GridType.IUser);
+                TS_StartTimeHr[i].Width = 80;
+                TS_StartTimeHr[i].Tag = i;
+                TS_StartTimeHr[i].selectionChanged += TS_StartTimeHr_SelectionChanged;
+                TS_StartTimeMin[i] = new comboBox(BaseGrid, row, 18, mins, 0, GridType.IUser);
+                TS_StartTimeMin[i].Width = 65;
+                TS_StartTimeMin[i].Tag = i;
+                TS_StartTimeMin[i].selectionChanged += TS_StartTimeMin_SelectionChanged;
+                TS_EndTimeHr[i] = new comboBox(BaseGrid, row, 25, new List<string>(Utils.UI.time), 0, GridType.IUser);
+                TS_EndTimeHr[i].Width = 80;
+                TS_EndTimeHr[i].Tag = i;
+                TS_EndTimeHr[i].selectionChanged += TS_EndTimeHr_SelectionChanged;
+                TS_EndTimeMin[i] = new comboBox(BaseGrid, row, 29, mins, 0, GridType.IUser);
+                TS_EndTimeMin[i].Width = 65;
+                TS_EndTimeMin[i].Tag = i;
+                TS_EndTimeMin[i].selectionChanged += TS_EndTimeMin_SelectionChanged;
+            }
+
+            ZoneSelect.ZoneSelectionChanged += ZoneSelect_ZoneSelectionChanged;
+            ZoneControls.EvClosing += ZoneControls_EvClosing;
+            ZoneControls.EvHelp += ZoneControls_EvHelp;
+            PageRefresh();
         }
 
         private void ZoneControls_EvHelp()
@@ -146,7 +210,7 @@ namespace dradetro.UI_UserControls.Zone
                 }
                 else if (Env.Dat.Schedule == Env.ScheduleDef._5DayWk2Day)
                 {
-                    if ((int)dt.DayOfWeek == 0 || dt.DayOfWeek == DayOfWeek.Saturday)
+                    if (ZoneSchedule.UIDayIdx == 0)
                     {
                         ZoneSchedule.UIDayIdx = 0;
                         SP_Schedule5Day2DayDays[0].IsChecked = true;
@@ -293,6 +357,18 @@ namespace dradetro.UI_UserControls.Zone
             {
                 ZoneSchedule.SchdOnTime[Core.Zone.ZnIdx, ZoneSchedule.UISnIdx, ZoneSchedule.UIDayIdx].Pts++;
                 int p = ZoneSchedule.SchdOnTime[Core.Zone.ZnIdx, ZoneSchedule.UISnIdx, ZoneSchedule.UIDayIdx].Pts - 1;
+                // the new slot starts where the one before ends, for an hour, at its set point (the first at the zone's default set point)
+                ZoneSchedule.SchedDef ts = new ZoneSchedule.SchedDef();
+                ts.sp = (sbyte)Core.Zone.ZonePf[Core.Zone.ZnIdx].sp_default;
+                if (p > 0)
+                {
+                    ts = ZoneSchedule.SchdOnTime[Core.Zone.ZnIdx, ZoneSchedule.UISnIdx, ZoneSchedule.UIDayIdx].OnTime[p - 1];
+                    ts.hr_start = ts.hr_end;
+                    ts.min_start = ts.min_end;
+                }
+                ts.hr_end = (byte)Math.Min(23, ts.hr_start + 1);
+                ts.min_end = ts.min_start;
+                ZoneSchedule.SchdOnTime[Core.Zone.ZnIdx, ZoneSchedule.UISnIdx, ZoneSchedule.UIDayIdx].OnTime[p] = ts;
 
                 SignalChange(Core.Zone.ZnIdx);
             }

@@ -11,7 +11,7 @@ namespace dradetro.UI_UserControls.Zone;
 public partial class ZnScheduleCopy : UserControl
 {
     private String[] _Day = { "Sun", "Mon", "Tue", "Wed", "Thur", "Fri", "Sat" };
-    private String[] _Day5_2 = {"Mon-Fri", "Sat-Sun"};
+    private String[] _Day5_2 = {"Sat-Sun", "Mon-Fri"};
     bool WrReq = false;
     public bool IsFactorDefaults;
     
@@ -35,6 +35,27 @@ public partial class ZnScheduleCopy : UserControl
     {
         IsFactorDefaults = _IsFactorDefaults;
         InitializeComponent();
+
+        WinHeader1.Text = IsFactorDefaults ? "Restore Default Schedule" : "Copy Zone Schedule";
+        WinHeader2.Text = Core.Zone.LabelGet(Core.Zone.ZnIdx);
+        LabelPaste.Text = IsFactorDefaults ? "Restore" : "Paste";
+
+        // the days to paste to (the 7 days, the 5+2 groups, none for one daily schedule), Tag = day
+        string[] days = Env.Dat.Schedule == Env.ScheduleDef._7DayWk ? _Day : Env.Dat.Schedule == Env.ScheduleDef._5DayWk2Day ? _Day5_2 : new string[0];
+        DayMax = days.Length;
+        Day = new CheckBox[DayMax];
+        for (int dc = 0; dc < DayMax; dc++)
+        {
+            Day[dc] = Utils.UI.CheckBox(9 + 2 * dc, 2, BaseGrid, Utils.UI.GridType.IUser, days[dc], dc);
+        }
+        // the zones to paste to, 8 a column, Tag = zone
+        Zone = new CheckBox[Env.Dat.max_zones];
+        for (int zc = 0; zc < Env.Dat.max_zones; zc++)
+        {
+            Zone[zc] = Utils.UI.CheckBox(9 + 2 * (zc % 8), 7 + 7 * (zc / 8), BaseGrid, Utils.UI.GridType.IUser, Core.Zone.LabelGet(zc), zc);
+        }
+        Exit = Utils.UI.Button(26, 42, BaseGrid, Utils.UI.GridType.IUser, Utils.UI.CtrlWidth.small, "Exit");
+        Exit.Click += Exit_Click;
     }
 
     public ZnScheduleCopy()
@@ -186,7 +207,7 @@ public partial class ZnScheduleCopy : UserControl
             EvClosing.Invoke();
         }
 
-        ZoneSchedule.module.IsfileWriteReq = WrReq;
+        ZoneSchedule.module.IsfileWriteReq |= WrReq;
         
         ((Grid)Tag).Children.Remove(this);
     }

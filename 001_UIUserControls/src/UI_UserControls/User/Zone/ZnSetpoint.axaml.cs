@@ -22,6 +22,18 @@ namespace dradetro.UI_UserControls.Zone
 		public ZnSetpoint()
 		{
 			this.InitializeComponent();
+			int itmSelIdx;
+			this.ModeSelectionsGet(out this.ModeSelections, out itmSelIdx);
+			this.ZnMode = new Utils.UI.comboBox(this.BaseGrid, 7, 3, this.ModeSelections, itmSelIdx, Utils.UI.GridType.IUser);
+			this.ZnMode.selectionChanged += this.ZnMode_SelectionChanged;
+			this.BoostDuration = Utils.UI.ComboBox(7, 10, this.BaseGrid, Utils.UI.ListIdx(6, true, "", "0 min"), new string[] { "IBase", "IUser", "IStd" }, Core.Zone.ZonePf[Core.Zone.ZnIdx].DHWBoostTSelIdx);
+			this.BoostDuration.SelectionChanged += this.Duration_SelectionChanged;
+			this.ZoneSelect.ZoneSelectionChanged += this.ZoneSelect_ZoneSelectionChanged;
+			this.ZoneControls.EvClosing += this.ZoneControls_EvClosing;
+			this.ZoneControls.EvHelp += this.ZoneControls_EvHelp;
+			Core.Modules.EvHeartbeat += new Core.Modules.HeartbeatEventHandler(this.App_Heartbeat);
+			this.ResetPageTimer();
+			this.PageRefresh();
 		}
 		private async void Light_EvClick(int devIdx)
 		{

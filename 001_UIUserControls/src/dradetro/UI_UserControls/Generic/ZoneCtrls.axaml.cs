@@ -16,7 +16,7 @@ namespace dradetro.UI_UserControls {
             SetPoint, Schedule, History, Adv,
         }
 
-        private Ctrls thisCtrl;
+        public Ctrls thisCtrl { get; set; }
 
 
         public delegate void Click ();
@@ -28,6 +28,7 @@ namespace dradetro.UI_UserControls {
 
         public ZoneCtrls()
         {
+            InitializeComponent();
         }
 
         private void ZnAdv_Click(object sender, RoutedEventArgs e)
