@@ -70,7 +70,7 @@ namespace dradetro.UI_UserControls.Zone
         // Off/On ... choices in a row at (row, right half)
         private ParmRadioButton RadioButtonAdd(int row, string label, List<string> list)
         {
-            ParmRadioButton p = new ParmRadioButton(label, row, 19, BaseGrid, list, Utils.UI.GridType.User, 0, 0, 30, 130, Avalonia.Layout.Orientation.Horizontal, 62);
+            ParmRadioButton p = new ParmRadioButton(label, row, 19, BaseGrid, list, Utils.UI.GridType.User, 0, 0, 30, 145, Avalonia.Layout.Orientation.Horizontal, 70);
             p.SelectionChanged += SelectionChanged;
             return p;
         }

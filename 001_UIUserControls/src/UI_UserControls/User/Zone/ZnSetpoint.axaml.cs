@@ -25,8 +25,9 @@ namespace dradetro.UI_UserControls.Zone
 			int itmSelIdx;
 			this.ModeSelectionsGet(out this.ModeSelections, out itmSelIdx);
 			this.ZnMode = new Utils.UI.comboBox(this.BaseGrid, 7, 3, this.ModeSelections, itmSelIdx, Utils.UI.GridType.IUser);
+			this.ZnMode.Width = 180;
 			this.ZnMode.selectionChanged += this.ZnMode_SelectionChanged;
-			this.BoostDuration = Utils.UI.ComboBox(7, 10, this.BaseGrid, Utils.UI.ListIdx(6, true, "", "0 min"), new string[] { "IBase", "IUser", "IStd" }, Core.Zone.ZonePf[Core.Zone.ZnIdx].DHWBoostTSelIdx);
+			this.BoostDuration = Utils.UI.ComboBox(7, 13, this.BaseGrid, Utils.UI.ListIdx(6, true, "", "0 min"), new string[] { "IBase", "IUser", "IStd" }, Core.Zone.ZonePf[Core.Zone.ZnIdx].DHWBoostTSelIdx);
 			this.BoostDuration.SelectionChanged += this.Duration_SelectionChanged;
 			this.ZoneSelect.ZoneSelectionChanged += this.ZoneSelect_ZoneSelectionChanged;
 			this.ZoneControls.EvClosing += this.ZoneControls_EvClosing;

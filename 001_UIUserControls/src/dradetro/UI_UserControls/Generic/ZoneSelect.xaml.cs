@@ -29,9 +29,11 @@ namespace dradetro.UI_UserControls
             ZnLeft = this.FindControl<Button>("ZnLeft");
             ZnRight = this.FindControl<Button>("ZnRight");
             ZnSelection = new comboBox(this.FindControl<Grid>("BaseGrid"), 1, 5, Core.Zone.GetLabels(), Core.Zone.ZnIdx, GridType.IUser);
+            ZnSelection.Width = 225;
             ZnSelectionType = this.FindControl<TextBlock>("ZnSelectionType");
             ZoneSelectionChanged += new ZoneSelectionChangedDelegate(this.ZoneSelect_ZoneSelectionChanged);
             ZnSelection.selectionChanged += ZnSelection_selectionChanged;
+            ZnSelectionTypeTextSet(Core.Zone.ZnIdx);
         }
 
         void ZoneSelect_ZoneSelectionChanged(int ZnIdx)
