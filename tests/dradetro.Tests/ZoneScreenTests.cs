@@ -55,6 +55,14 @@ namespace dradetro.Tests
             return (Top<T>());
         }
 
+        // the zone controls' Exit: back to the home screen, saves allowed again
+        static void Exit(Control screen)
+        {
+            Click(screen.FindControl<ZoneCtrls>("ZoneControls"), "ZnExit");
+            Assert.DoesNotContain(screen, MainWindow.BaseGrid.Children);
+            Assert.False(Modules.IsDisableWrite);
+        }
+
         // the comboBox a screen placed at (row, col)
         static ComboBox ComboAt(Control screen, int row, int col)
         {
@@ -77,6 +85,7 @@ namespace dradetro.Tests
             Assert.Equal(max.ToString(), sp.FindControl<TextBlock>("ZnSP").Text);
             Click(sp, "SpInc");
             Assert.Equal(max, Zone.ZonePf[0].sp);
+            Exit(sp);
             w.Close();
         }
 
@@ -92,6 +101,7 @@ namespace dradetro.Tests
             Dispatcher.UIThread.RunJobs();
             Assert.Equal(hr, ZoneSchedule.SchdOnTime[0, ZoneSchedule.UISnIdx, ZoneSchedule.UIDayIdx].OnTime[0].hr_start);
             Assert.True(ZoneSchedule.module.IsfileWriteReq);
+            Exit(sch);
             w.Close();
         }
 
@@ -111,12 +121,14 @@ namespace dradetro.Tests
             Grid grid = copy.FindControl<Grid>("BaseGrid");
             grid.Children.OfType<CheckBox>().First(c => (string)c.Content == new[] { "Sun", "Mon", "Tue", "Wed", "Thur", "Fri", "Sat" }[day]).IsChecked = true;
             grid.Children.OfType<CheckBox>().First(c => (string)c.Content == Zone.LabelGet(1)).IsChecked = true;
+            ZoneSchedule.module.IsfileWriteReq = false;
             Click(copy, "Paste");
 
             Assert.DoesNotContain(copy, MainWindow.BaseGrid.Children);
             Assert.Equal(1, ZoneSchedule.SchdOnTime[1, sn, day].Pts);
             Assert.Equal(ZoneSchedule.SchdOnTime[0, sn, day].OnTime, ZoneSchedule.SchdOnTime[1, sn, day].OnTime);
             Assert.True(ZoneSchedule.module.IsfileWriteReq);
+            Exit(sch);
             w.Close();
         }
 
@@ -128,12 +140,10 @@ namespace dradetro.Tests
             Zone.module.IsfileWriteReq = false;
 
             ComboAt(adv, 6, 10).SelectedIndex = 3;      // default set point: the 4th from the type's minimum
-            Click(adv.FindControl<ZoneCtrls>("ZoneControls"), "ZnExit");
+            Exit(adv);
 
-            Assert.DoesNotContain(adv, MainWindow.BaseGrid.Children);
             Assert.Equal(Zone.SpMin(Zone.ZnTypeDef.RAD) + 3, Zone.ZonePf[0].sp_default);
             Assert.True(Zone.module.IsfileWriteReq);
-            Assert.False(Modules.IsDisableWrite);
             w.Close();
         }
 
@@ -149,6 +159,7 @@ namespace dradetro.Tests
             Dispatcher.UIThread.RunJobs();
             Assert.Equal(1, Zone.ZnIdx);
             Assert.Equal("Zn2 " + Zone.ZonePf[1].label, sp.FindControl<TextBlock>("ZnHeader").Text);
+            Exit(sp);
             w.Close();
         }
     }
