@@ -15,6 +15,7 @@ namespace dradetro.Tests
             folder = Path.Combine(Path.GetTempPath(), "dradetro-eng-" + Guid.NewGuid().ToString("N"));
             Utils.File.cc100folderProjectFolder = folder;
             Utils.RTC.Now = DateTime.Now;
+            Modules.IsDisableWrite = false;
             new Modules();
             Modules.Load(false);
         }

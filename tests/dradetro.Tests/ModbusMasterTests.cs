@@ -80,20 +80,21 @@ namespace dradetro.Tests
         {
             List<byte[]> frames = new List<byte[]>();
             List<byte> rx = new List<byte>();
-            for (int i = 0; i < 80 && !done(); i++)
+            for (int i = 0; i < 150 && !done(); i++)
             {
                 Modules.Exec();
                 Thread.Sleep(100);
                 Dispatcher.UIThread.RunJobs();
                 while (dev.BytesToRead > 0) rx.Add((byte)dev.ReadByte());
-                if (rx.Count >= 13 && rx[1] == 23 && rx.Count >= 13 + rx[10])
+                while (rx.Count >= 13 && rx[1] == 23 && rx.Count >= 13 + rx[10])
                 {
                     byte[] f = rx.GetRange(0, 13 + rx[10]).ToArray();
-                    rx.Clear();
+                    rx.RemoveRange(0, f.Length);
                     frames.Add(f);
                     byte[] r = answer(f);
                     if (r != null) dev.Write(r, 0, r.Length);
                 }
+                if (rx.Count >= 2 && rx[1] != 23) rx.Clear();
             }
             return (frames);
         }

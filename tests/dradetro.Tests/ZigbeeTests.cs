@@ -17,6 +17,7 @@ namespace dradetro.Tests
         static void Start()
         {
             Utils.File.cc100folderProjectFolder = Path.Combine(Path.GetTempPath(), "dradetro-zb-" + Guid.NewGuid().ToString("N"));
+            Modules.IsDisableWrite = false;
             new Modules();
             Modules.Load(false);
             Env.Dat.max_zones = 1;
