@@ -21,7 +21,9 @@ namespace dradetro.Tests
         public static AppBuilder BuildAvaloniaApp()
         {
             Environment.SetEnvironmentVariable("HOME", Path.Combine(Path.GetTempPath(), "dradetro-home-" + Guid.NewGuid().ToString("N")));
-            return (AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions()));
+            // the tests give the engine its seconds themselves (Modules.Exec): App's own 1 s timer is stopped
+            return (AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions())
+                .AfterSetup(_ => ((System.Threading.Timer)typeof(App).GetField("HeartBeat", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null))?.Dispose()));
         }
     }
 

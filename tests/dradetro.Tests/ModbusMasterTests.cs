@@ -69,10 +69,11 @@ namespace dradetro.Tests
             return (r);
         }
 
-        // a zone sensor's reading: type, ch1/ch2 in tenths, ch1/ch2 in degrees, set point, mode
-        static byte[] ZoneSensor(int t)
+        // a zone sensor's reading: type, ch1/ch2 in tenths, ch1/ch2 in degrees, and the set point and mode
+        // the master wrote to it (request data bytes 7 and 8), as a sensor nobody touched gives them back
+        static byte[] ZoneSensor(byte[] req, int t)
         {
-            return (new byte[] { 0, 0, (byte)((t * 10) >> 8), (byte)(t * 10), 0, 0, 0, (byte)t, 0, 0, 21, 0 });
+            return (new byte[] { 0, 0, (byte)((t * 10) >> 8), (byte)(t * 10), 0, 0, 0, (byte)t, 0, 0, req[11 + 7], req[11 + 8] });
         }
 
         // runs the engine for up to 8 s; each frame the master sends is handed to answer, which may reply
@@ -117,7 +118,7 @@ namespace dradetro.Tests
             int t = 25;
             Func<byte[], byte[]> devices = f =>
             {
-                if (f[0] == 61) return (Fc23Reply(61, ZoneSensor(t)));
+                if (f[0] == 61) return (Fc23Reply(61, ZoneSensor(f, t)));
                 if (f[0] == 31)
                 {
                     relayOn = (f[12] & 0x04) != 0;
@@ -147,7 +148,7 @@ namespace dradetro.Tests
             ModbusMaster.DeviceMonitor monitor = ModbusMaster.devices[(int)ModbusMaster.DevIdxDef.ZControl].monitor;
 
             int answered = 0;
-            Run(dev, f => answered++ == 0 ? Fc23Reply(61, ZoneSensor(20)) : null, () => answered > 0 && monitor.IsComms(0));
+            Run(dev, f => answered++ == 0 ? Fc23Reply(61, ZoneSensor(f, 20)) : null, () => answered > 0 && monitor.IsComms(0));
             Assert.True(monitor.IsComms(0));
 
             Run(dev, f => null, () => !monitor.IsComms(0));

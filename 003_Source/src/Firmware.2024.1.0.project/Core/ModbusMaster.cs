@@ -21,6 +21,7 @@ namespace Core
             module = new Core.Module(Core.Module.Id.ModbusMaster, Default, DataIO, Exec, false, true, false);
             Default();
 
+            ModbusMaster.EvXmit = null;     // one master on the line: a new engine's master replaces the last one's
             ModbusMaster.EvXmit += new Core.ModbusMaster.XmitDelegate(ModbusMaster_EvXmit);
         }
         //***************************************************************
