@@ -776,7 +776,7 @@ public class Env
                                 Relay.cfg.RelayType[m, p, 0] = Relay.RelayTypeDef.Zone;
                                 Relay.cfg.RelayFlag[m, p, 0] = 0;
                                 Relay.cfg.RelayIdx[m, p, 0] = (byte)m;
-                                Relay.cfg.RelayIdxP[m, p, 0] = (byte)p;
+                                Relay.cfg.RelayIdxP[m, p, 0] = (byte)zi;
                                 Relay.cfg.Tmr[m, p].TmrOn = (int)(0);
                                 Relay.cfg.Tmr[m, p].TmrOff = (int)(0);
                             }
@@ -798,14 +798,14 @@ public class Env
                             {
                                 // Cooling PV allocated for every Zone
                                 PV.cfg.LL[pv, pvi, 1].Ref = PV.IOPvRefDef.Zone;
-                                PV.cfg.LL[pv, pvi, 1].RefIdx = zi;
+                                PV.cfg.LL[pv, pvi, 1].RefIdx = zi - 1;
                                 PV.cfg.LL[pv, pvi, 1].RefHiType = PV.RefTypeDef.SP_DB_F3;
                                 PV.cfg.LL[pv, pvi, 1].RefLoType = PV.RefTypeDef.SP_DB;
                                 PV.cfg.LL[pv, pvi, 1].DACHi = 10;
                                 PV.cfg.LL[pv, pvi, 1].DACLo = 0;
 
                                 PV.cfg.Pv[pv, pvi].Switch = PV.SwitchDef.Cooling;
-                                PV.cfg.Pv[pv, pvi].SwitchIdx = zi;
+                                PV.cfg.Pv[pv, pvi].SwitchIdx = zi - 1;
                                 PV.cfg.Pv[pv, pvi].Enable = true;
                                 PV.cfg.Pv[pv, pvi].Label = "";
 

@@ -59,6 +59,8 @@ namespace Core
                 Utils.File.BufIO(ref buf, ref ix, dir, ref Dat.rh[z].label);
                 Utils.File.BufIO(ref buf, ref ix, dir, ref Dat.rh[z].SP);
                 Utils.File.BufIO(ref buf, ref ix, dir, ref Dat.rh[z].IsEnable);
+                Utils.File.BufIO(ref buf, ref ix, dir, ref Dat.rh[z].IsRHEnable);
+                Utils.File.BufIO(ref buf, ref ix, dir, ref Dat.rh[z].IsDewPtEnable);
             }
             var b = new byte[ix + 1];
             Array.Copy(buf, b, b.Length);

@@ -5,7 +5,6 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced
 {
     public partial class Setup : UserControl
     {
-        private Button Reset;
         private TextBlock CommissionDate;
 
         public Setup()
@@ -88,6 +87,46 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced
         private void Demo_Click(object sender, RoutedEventArgs e) 
         {
             Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Diagnostics.DiagDemo(), 0, 0);
+        }
+        private void Alarms_Click(object sender, RoutedEventArgs e)
+        {
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Configuration.Alarms.Config(), 0, 0);
+        }
+        private void DHWPriority_Click(object sender, RoutedEventArgs e)
+        {
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Configuration.DHWPriority.Config(), 0, 0);
+        }
+        private void DigitalInput_Click(object sender, RoutedEventArgs e)
+        {
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Configuration.DigitalInput.Config(), 0, 0);
+        }
+        private void ZoneDifferential_Click(object sender, RoutedEventArgs e)
+        {
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Configuration.Zone.Differential.Config(), 0, 0);
+        }
+        private void ZoneRelativeHumidity_Click(object sender, RoutedEventArgs e)
+        {
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Configuration.Zone.ZoneRelativeHumidity(), 0, 0);
+        }
+        private void ModbusSlave_Click(object sender, RoutedEventArgs e)
+        {
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Configuration.Modbus.ModbusSlave.Config(), 0, 0);
+        }
+        private void ZWave_Click(object sender, RoutedEventArgs e)
+        {
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Configuration.ZWave.ZWave(), 0, 0);
+        }
+        private void ZigbeeEditDevice_Click(object sender, RoutedEventArgs e)
+        {
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Configuration.ZigbeeEditDevice(), 0, 0);
+        }
+        private void FTP_Click(object sender, RoutedEventArgs e)
+        {
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Environment.FTP(), 0, 0);
+        }
+        private void WifiAdapter_Click(object sender, RoutedEventArgs e)
+        {
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new System.WifiAdapter(), 0, 0);
         }
         int GetConfigutationRow(TextBlock ctrl, int RowIdx)
         {

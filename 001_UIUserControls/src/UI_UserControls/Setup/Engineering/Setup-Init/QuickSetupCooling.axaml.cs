@@ -9,10 +9,6 @@ using Core;
 namespace dradetro.UI_UserControls.Setup.Engineering.Quick;
 public partial class QuickSetupCooling : UserControl
 {
-    TextBlock Req_IOs;
-    TextBlock Req_SensorPlate;
-    TextBlock Req_SensorDigital;
-
     void Refresh()
     {
         var numZones = 0;
@@ -31,10 +27,11 @@ public partial class QuickSetupCooling : UserControl
     public QuickSetupCooling()
     {
         InitializeComponent();
+        Refresh();
     }  
 
-    private void InitializeComponent()
+    void Exit_Click(object sender, RoutedEventArgs e)
     {
-        AvaloniaXamlLoader.Load(this);
+        ((Grid)Tag).Children.Remove(this);
     }
 }   

@@ -14,11 +14,6 @@ public partial class QuickSetupDetectors : UserControl
     int BlockLen = 8;   
     int BlockItemsVisible; 
     int BlockIdx; 
-    TextBlock labelMotion;
-    TextBlock labelSmoke;
-    TextBlock labelCO;
-    TextBlock labelRh;
-    TextBlock labelDewPt;
     TextBlock[] Id;
     TextBlock[] Label;
     CheckBox[] EnableMotion;
@@ -26,15 +21,58 @@ public partial class QuickSetupDetectors : UserControl
     CheckBox[] EnableCO;
     CheckBox[] EnableRh;
     CheckBox[] EnableDewPt;
-    TextBlock Message;
-    CheckBox ConfigEnable;
-    Button Config;
-    Button Next;
 
     public QuickSetupDetectors()
     {
         InitializeComponent();
+        CtrlsBuild();
+        BlockItemsVisible = System.Math.Min(BlockLen, Env.Dat.max_zones);
+        Refresh();
     }  
+
+    // the controls made in code: a button per block of zones, a row per zone of the block
+    void CtrlsBuild()
+    {
+        if (Env.Dat.max_zones > BlockLen)
+        {
+            for (int b = 0; b * BlockLen < Env.Dat.max_zones; b++)
+            {
+                var last = System.Math.Min((b + 1) * BlockLen, Env.Dat.max_zones);
+                var blk = Utils.UI.Button(4, 1 + 5 * b, BaseGrid, GridType.Setup, CtrlWidth.small, "Zones " + (b * BlockLen + 1).ToString() + "-" + last.ToString(), b);
+                blk.Click += ZnBlock_Click;
+            }
+        }
+
+        Id = new TextBlock[BlockLen];
+        Label = new TextBlock[BlockLen];
+        EnableMotion = new CheckBox[BlockLen];
+        EnableSmoke = new CheckBox[BlockLen];
+        EnableCO = new CheckBox[BlockLen];
+        EnableRh = new CheckBox[BlockLen];
+        EnableDewPt = new CheckBox[BlockLen];
+        for (int i = 0; i < BlockLen; i++)
+        {
+            int row = 9 + 2 * i;
+            Id[i] = Utils.UI.TextBlock(row, 1, BaseGrid, GridType.Setup, TxtType.paragraph, "", 2, 2, 40);
+            Label[i] = Utils.UI.TextBlock(row, 3, BaseGrid, GridType.Setup, TxtType.paragraph, "", 2, 9, 180);
+            EnableMotion[i] = Utils.UI.CheckBox(row, 13, BaseGrid, GridType.Setup, "", i);
+            EnableSmoke[i] = Utils.UI.CheckBox(row, 17, BaseGrid, GridType.Setup, "", i);
+            EnableCO[i] = Utils.UI.CheckBox(row, 21, BaseGrid, GridType.Setup, "", i);
+            EnableRh[i] = Utils.UI.CheckBox(row, 25, BaseGrid, GridType.Setup, "", i);
+            EnableDewPt[i] = Utils.UI.CheckBox(row, 29, BaseGrid, GridType.Setup, "", i);
+        }
+    }
+
+    void ZnBlock_Click(object sender, RoutedEventArgs e)
+    {
+        var b = (int)((Button)sender).Tag;
+        ZnBlock_ZoneBlockIdx(b, System.Math.Min(BlockLen, Env.Dat.max_zones - b * BlockLen));
+    }
+
+    void Next_Click(object sender, RoutedEventArgs e)
+    {
+        Utils.UI.ScreenBuild(MainWindow.BaseGrid, new QuickSetupCooling(), 0, 0);
+    }
     
     void ConfigEnable_Checked(object sender, RoutedEventArgs e)
     {
@@ -150,6 +188,8 @@ public partial class QuickSetupDetectors : UserControl
         Save();
         ModbusMaster.devices[(int)ModbusMaster.RegDeviceDef.IO_4].Build();
         ModbusMaster.module.IsfileWriteReq = true;
+        Core.Zone.module.IsfileWriteReq = true;
+        RhDewPt.module.IsfileWriteReq = true;
         Refresh();
     }
 

@@ -21,20 +21,78 @@ public partial class Setup : UserControl
     ParmRadioButton ZoneType;
     ParmRadioButton SensorType;
     ParmRadioButton VRF;
-    CheckBox IsDHW;
-    TextBlock Message;
-    Button Config;
-    Button Next;
-    CheckBox ConfigEnable;
-    Button ModbusRegisters;
-    CheckBox cooling;
-    CheckBox coolingPVStd;
-    CheckBox coolingPVAdv;
-    CheckBox coolingVRF;
 
     public Setup()
     {
         InitializeComponent();
+        CtrlsBuild();
+        Refresh();
+    }
+
+    // the controls made in code: the manifold count, a row per manifold, the zone type, sensor type and VRF pickers
+    void CtrlsBuild()
+    {
+        Manifolds = new comboBox(BaseGrid, 4, 6, Utils.UI.ListIdx(MaxManifold + 1, false), Env.Dat.init.Manifolds, GridType.Setup);
+        Manifolds.Width = 60;
+        Manifolds.selectionChanged += Manifolds_selectionChanged;
+
+        ManifoldIdx = new TextBlock[MaxManifold];
+        ManifoldZoneNumber = new comboBox[MaxManifold];
+        IsManifoldPump = new CheckBox[MaxManifold];
+        IsSystemFlag = new CheckBox[MaxManifold];
+        SystemFlag = new comboBox[MaxManifold];
+        for (int i = 0; i < MaxManifold; i++)
+        {
+            int row = 9 + 2 * i;
+            ManifoldIdx[i] = Utils.UI.TextBlock(row, 1, BaseGrid, GridType.Setup, TxtType.paragraph, "#" + (i + 1).ToString(), 2, 3);
+
+            ManifoldZoneNumber[i] = new comboBox(BaseGrid, row, 5, Utils.UI.ListIdx(MaxManifoldZones + 1, false), Env.Dat.init.ManifoldZones[i], GridType.Setup);
+            ManifoldZoneNumber[i].Width = 60;
+            ManifoldZoneNumber[i].Height = 32;
+            ManifoldZoneNumber[i].Tag = i;
+            ManifoldZoneNumber[i].selectionChanged += ManifoldZoneNumber_selectionChanged;
+
+            IsManifoldPump[i] = Utils.UI.CheckBox(row, 9, BaseGrid, GridType.Setup, "", i);
+            IsManifoldPump[i].Tapped += IsManifoldPump_Tapped;
+
+            IsSystemFlag[i] = Utils.UI.CheckBox(row, 12, BaseGrid, GridType.Setup, "", i);
+            IsSystemFlag[i].Tapped += IsSystemFlag_Tapped;
+
+            SystemFlag[i] = new comboBox(BaseGrid, row, 14, Utils.Enumeration.GetEnumList<Relay.RelayTypeSystemDef>(), (int)Env.Dat.init.SystemFlag[i], GridType.Setup);
+            SystemFlag[i].Width = 90;
+            SystemFlag[i].Height = 32;
+            SystemFlag[i].Tag = i;
+            SystemFlag[i].selectionChanged += SystemFlag_selectionChanged;
+        }
+
+        ZoneType = new ParmRadioButton("Zone Type", 4, 18, BaseGrid, Utils.Enumeration.GetEnumList<ZnTypeDef>().GetRange(0, (int)ZnTypeDef.DHW + 1), GridType.Setup, (int)Env.Dat.init.ZoneType, 0, 9, 160, Avalonia.Layout.Orientation.Vertical, 160);
+        ZoneType.SelectionChanged += ZoneType_SelectionChanged;
+
+        SensorType = new ParmRadioButton("Sensor Type", 4, 27, BaseGrid, Utils.Enumeration.GetEnumList<ZnSensorTypeDef>().GetRange(0, (int)ZnSensorTypeDef.Zigbee + 1), GridType.Setup, (int)Env.Dat.init.ZoneSensorType, 0, 10, 160);
+        SensorType.SelectionChanged += SensorType_SelectionChanged;
+
+        VRF = new ParmRadioButton("VRF", 20, 18, BaseGrid, Utils.Enumeration.GetEnumList<Core.VRF.VRFTypeDef>(), GridType.Setup, (int)Env.Dat.init.CoolingVRFType, 0, 9, 160, Avalonia.Layout.Orientation.Vertical, 180);
+
+        IsDHW.IsChecked = Env.Dat.init.IsDHW;
+        cooling.IsChecked = Core.Cooling.module.IsProductEnabled;
+        coolingPVStd.IsChecked = PV_Std.module.IsProductEnabled;
+        coolingPVAdv.IsChecked = PV_Adv.module.IsProductEnabled;
+        coolingVRF.IsChecked = Core.VRF.module.IsProductEnabled;
+    }
+
+    void Next_Click(object sender, RoutedEventArgs e)
+    {
+        Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Quick.QuickSetupDetectors(), 0, 0);
+    }
+
+    void CoolingDevices_Click(object sender, RoutedEventArgs e)
+    {
+        Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Quick.QuickSetupCooling(), 0, 0);
+    }
+
+    void ModbusRegisters_Click(object sender, RoutedEventArgs e)
+    {
+        Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Advanced.Configuration.ModbusMaster.Registers(), 0, 0);
     }
         
 
@@ -112,6 +170,9 @@ public partial class Setup : UserControl
             PV_Std.module.IsProductEnabled = coolingPVStd.IsChecked.Value;
             PV_Adv.module.IsProductEnabled = coolingPVAdv.IsChecked.Value;
             Core.VRF.module.IsProductEnabled = coolingVRF.IsChecked.Value;
+            Env.Dat.init.IsCoolingPV = coolingPVStd.IsChecked.Value;
+            Env.Dat.init.IsCoolingPVAdv = coolingPVAdv.IsChecked.Value;
+            Env.Dat.init.IsCoolingVRF = coolingVRF.IsChecked.Value;
             Env.Dat.init.CoolingVRFType = (Core.VRF.VRFTypeDef) VRF.SelectedIndex;
             Message.Text = Env.Dat.init.Build();
         }

@@ -32,7 +32,6 @@ namespace dradetro.UI_UserControls.Setup.Engineering.IO
 		private comboBox IOModuleTypeRange;
 		private ModuleTypeDefRange _IOModuleTypeRange;
 
-		Image ImageDIP;
 
 		#region Parameter
 		TextBlock[] RlyId = new TextBlock[16];
@@ -52,15 +51,6 @@ namespace dradetro.UI_UserControls.Setup.Engineering.IO
 		comboBox[] FlushStartmin = new comboBox[16];
 		comboBox[] FlushDuration = new comboBox[16];
 		TextBlock[] ProbeInput;
-		TextBlock labelTOn;
-		TextBlock labelTOff;
-		TextBlock Label_CyclingEnable;
-		TextBlock Label_CyclingInterval;
-		TextBlock Label_CyclingDuration;
-		TextBlock Label_FlushEnable;
-		TextBlock Label_FlushStartHr;
-		TextBlock Label_FlushStartMin;
-		TextBlock Label_FlushDuration;
 		#endregion
 		#region
 		int BlockIdx = 0;
@@ -69,6 +59,63 @@ namespace dradetro.UI_UserControls.Setup.Engineering.IO
 		public Setup()
 		{
 			InitializeComponent();
+			CtrlsBuild();
+			Refresh();
+		}
+
+		// the controls made in code: the I/O module pickers and a row per relay (relays 11-16 take the rows of relays 1-6: a module shows one range)
+		void CtrlsBuild()
+		{
+			IOModule = new comboBox(BaseGrid, 4, 1, ListIO(), IOIdx, GridType.Setup);
+			IOModule.Width = 100;
+			IOModule.selectionChanged += IOModule_selectionChanged;
+			IOModuleType = new comboBox(BaseGrid, 4, 7, Enumeration.GetEnumList<Id_IO>(), (int)RelayList.cfg.IOModuleType[IOIdx], GridType.Setup);
+			IOModuleType.Width = 130;
+			IOModuleType.selectionChanged += IOModuleType_selectionChanged;
+			IOModuleTypeRange = new comboBox(BaseGrid, 4, 14, Enumeration.GetEnumList<ModuleTypeDefRange>(), (int)_IOModuleTypeRange, GridType.Setup);
+			IOModuleTypeRange.Width = 110;
+			IOModuleTypeRange.selectionChanged += IOModuleTypeRange_selectionChanged;
+
+			List<string> interval = new List<string>();
+			for (int i = 0; i <= 100; i++)
+			{
+				interval.Add((i * 5).ToString());
+			}
+
+			for (int Rly = 0; Rly < 16; Rly++)
+			{
+				int row = 9 + 2 * (Rly % 10);
+				RlyId[Rly] = Utils.UI.TextBlock(row, 1, BaseGrid, GridType.Setup, TxtType.paragraph, (Rly + 1).ToString(), 2, 1, 20);
+				RelayLabel[Rly] = Utils.UI.TextBox(row, 2, BaseGrid, new[] { "IBase", "ISetup", "ISml" }, RelayList.cfg.RelayLabel[IOIdx, Rly], Rly, 32, 80);
+				RelayLabel[Rly].KeyUp += Setup_KeyUp;
+				RelayType[Rly] = Combo(row, 6, 80, Enumeration.GetEnumList<RelayTypeDef>(), Rly, RelayType_selectionChanged);
+				RelayFlagZone[Rly] = Combo(row, 10, 60, Enumeration.GetEnumList<RelayTypeZoneDef>(), Rly, RelayFlagZone_selectionChanged);
+				RelayFlagSystem[Rly] = Combo(row, 10, 60, Enumeration.GetEnumList<RelayTypeSystemDef>(), Rly, RelayFlagZone_selectionChanged);
+				RelayIdx[Rly] = Combo(row, 10, 60, ListIO(), Rly, RelayIdx_Click);
+				RelayIdxP[Rly] = Combo(row, 13, 60, Utils.UI.ListIdx(MaxZones, true, "#", ""), Rly, RelayIdxP_Click);
+				RelayTOn[Rly] = Combo(row, 16, 40, Utils.UI.ListIdx(61, false), Rly, RelayTOn_Click);
+				RelayTOff[Rly] = Combo(row, 18, 40, Utils.UI.ListIdx(61, false), Rly, RelayTOff_Click);
+				Cycling[Rly] = Utils.UI.CheckBox(row, 20, BaseGrid, GridType.Setup, "", Rly);
+				Cycling[Rly].IsCheckedChanged += CyclingFlag_Changed;
+				CyclingInterval[Rly] = Combo(row, 21, 60, interval, Rly, CyclingInterval_selectionChanged);
+				CyclingDuration[Rly] = Combo(row, 24, 40, Utils.UI.ListIdx(61, false), Rly, CyclingDuration_SelectionChanged);
+				FlushEnable[Rly] = Utils.UI.CheckBox(row, 26, BaseGrid, GridType.Setup, "", Rly);
+				FlushEnable[Rly].IsCheckedChanged += FlushFlag_Changed;
+				FlushStartHr[Rly] = Combo(row, 27, 60, new List<string>(Utils.UI.time), Rly, FlushStartHr_SelectionChanged);
+				FlushStartmin[Rly] = Combo(row, 30, 40, Utils.UI.ListIdx(60, false), Rly, FlushStartMin_SelectionChanged);
+				FlushDuration[Rly] = Combo(row, 32, 40, Utils.UI.ListIdx(61, false), Rly, FlushDuration_SelectionChanged);
+			}
+		}
+
+		// a comboBox of a relay row at (row, col), Tag = relay, with its handler
+		comboBox Combo(int row, int col, int width, List<string> items, int Rly, comboBox.SelectionChangedHandler handler)
+		{
+			comboBox cb = new comboBox(BaseGrid, row, col, items, 0, GridType.Setup);
+			cb.Width = width;
+			cb.Height = 32;
+			cb.Tag = Rly;
+			cb.selectionChanged += handler;
+			return cb;
 		}
 		private void Setup_KeyUp(object sender, KeyEventArgs e)
 		{
@@ -94,6 +141,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.IO
 			if (init)
 			{
 				RelayList.cfg.IOModuleType[IOIdx] = (Id_IO)Idx;
+				ParmChanged = true;
 				Refresh();
 			}
 		}

@@ -33,6 +33,64 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Zones
         public Setup()
         {
             InitializeComponent();
+            CtrlsBuild();
+            PageRefresh();
+        }
+
+        // the controls made in code: a button per block of zones, a row per zone of the block
+        private void CtrlsBuild()
+        {
+            Block = new Button[Core.Zone.MaxZones / BlockLen];
+            for (int b = 0; b < Block.Length; b++)
+            {
+                Block[b] = Utils.UI.Button(4, 1 + 5 * b, BaseGrid, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, "Zones " + (b * BlockLen + 1).ToString() + "-" + ((b + 1) * BlockLen).ToString(), b);
+                Block[b].Click += Block_Click;
+            }
+
+            string[] theme = new[] { "IBase", "ISetup" };
+            Id = new TextBlock[BlockLen];
+            Label = new TextBlock[BlockLen];
+            Active = new CheckBox[BlockLen];
+            Type = new ComboBox[BlockLen];
+            LS_Sched = new ComboBox[BlockLen];
+            SourceType = new ComboBox[BlockLen];
+            ZnRef = new ComboBox[BlockLen];
+            IORef = new ComboBox[BlockLen];
+            IOPortRef = new ComboBox[BlockLen];
+            EnRh = new CheckBox[BlockLen];
+            EnDP = new CheckBox[BlockLen];
+            RHSP = new ComboBox[BlockLen];
+            for (int i = 0; i < BlockLen; i++)
+            {
+                int row = 9 + 2 * i;
+                Id[i] = Utils.UI.TextBlock(row, 1, BaseGrid, Utils.UI.GridType.Setup, Utils.UI.TxtType.paragraph, "", 2, 1, 20);
+                Label[i] = Utils.UI.TextBlock(row, 2, BaseGrid, Utils.UI.GridType.Setup, Utils.UI.TxtType.paragraph, "", 2, 6, 120);
+                Active[i] = Utils.UI.CheckBox(row, 8, BaseGrid, Utils.UI.GridType.Setup, "", i);
+                Active[i].Tapped += ZoneDeactivate_Tapped;
+                Type[i] = Utils.UI.ComboBox(row, 9, BaseGrid, Utils.Enumeration.GetEnumList<Core.Zone.ZnTypeDef>(), theme, 0, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, 0, 100, i);
+                Type[i].SelectionChanged += Type_SelectionChanged;
+                LS_Sched[i] = Utils.UI.ComboBox(row, 14, BaseGrid, Utils.Enumeration.GetEnumList<Core.Zone.ZnLvSlDef>(), theme, 0, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, 0, 80, i);
+                LS_Sched[i].SelectionChanged += Schedule_SelectionChanged;
+                SourceType[i] = Utils.UI.ComboBox(row, 18, BaseGrid, Utils.Enumeration.GetEnumList<Core.Zone.ZnSensorTypeDef>(), theme, 0, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, 0, 90, i);
+                SourceType[i].SelectionChanged += SourceType_SelectionChanged;
+                ZnRef[i] = Utils.UI.ComboBox(row, 23, BaseGrid, Core.Zone.ListZones(false, true), theme, 0, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, 0, 60, i);
+                ZnRef[i].SelectionChanged += ZoneRef_SelectionChanged;
+                IORef[i] = Utils.UI.ComboBox(row, 26, BaseGrid, Core.IO.ListIO(), theme, 0, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, 0, 70, i);
+                IORef[i].SelectionChanged += IO_SelectionChanged;
+                IOPortRef[i] = Utils.UI.ComboBox(row, 30, BaseGrid, Utils.UI.ListIdx(16, true, "#", ""), theme, 0, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, 0, 50, i);
+                IOPortRef[i].SelectionChanged += IOP_SelectionChanged;
+                EnRh[i] = Utils.UI.CheckBox(row, 33, BaseGrid, Utils.UI.GridType.Setup, "", i);
+                EnRh[i].Tapped += EnRh_Tapped;
+                EnDP[i] = Utils.UI.CheckBox(row, 34, BaseGrid, Utils.UI.GridType.Setup, "", i);
+                EnDP[i].Tapped += EnDp_Tapped;
+                RHSP[i] = Utils.UI.ComboBox(row, 35, BaseGrid, Utils.UI.ListIdx(Env.BoundarySP.MaxRHSp + 1, false, "", "%"), theme, 0, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, 0, 60, i);
+                RHSP[i].SelectionChanged += RHSP_SelectionChanged;
+            }
+        }
+
+        private void Block_Click(object sender, RoutedEventArgs e)
+        {
+            ZnBlock_ZoneBlockIdx((int)((Button)sender).Tag, 0);
         }
 
         private void Exit_Click(object sender, RoutedEventArgs e)
@@ -42,6 +100,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Zones
                 ModbusMaster.devices[2].Build();
                 Core.Zone.module.IsfileWriteReq = true;
                 Env.module.IsfileWriteReq = true;
+                RhDewPt.module.IsfileWriteReq = true;
             }
 
             ZoneSchedule.module.IsfileWriteReq = ParmScheduleChanged;
