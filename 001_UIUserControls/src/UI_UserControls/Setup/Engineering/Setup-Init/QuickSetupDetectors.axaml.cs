@@ -39,6 +39,7 @@ public partial class QuickSetupDetectors : UserControl
             {
                 var last = System.Math.Min((b + 1) * BlockLen, Env.Dat.max_zones);
                 var blk = Utils.UI.Button(4, 1 + 5 * b, BaseGrid, GridType.Setup, CtrlWidth.small, "Zones " + (b * BlockLen + 1).ToString() + "-" + last.ToString(), b);
+                Grid.SetColumnSpan(blk, 5);
                 blk.Click += ZnBlock_Click;
             }
         }

@@ -46,20 +46,20 @@ public partial class Setup : UserControl
             int row = 9 + 2 * i;
             ManifoldIdx[i] = Utils.UI.TextBlock(row, 1, BaseGrid, GridType.Setup, TxtType.paragraph, "#" + (i + 1).ToString(), 2, 3);
 
-            ManifoldZoneNumber[i] = new comboBox(BaseGrid, row, 5, Utils.UI.ListIdx(MaxManifoldZones + 1, false), Env.Dat.init.ManifoldZones[i], GridType.Setup);
+            ManifoldZoneNumber[i] = new comboBox(BaseGrid, row, 6, Utils.UI.ListIdx(MaxManifoldZones + 1, false), Env.Dat.init.ManifoldZones[i], GridType.Setup);
             ManifoldZoneNumber[i].Width = 60;
             ManifoldZoneNumber[i].Height = 32;
             ManifoldZoneNumber[i].Tag = i;
             ManifoldZoneNumber[i].selectionChanged += ManifoldZoneNumber_selectionChanged;
 
-            IsManifoldPump[i] = Utils.UI.CheckBox(row, 9, BaseGrid, GridType.Setup, "", i);
+            IsManifoldPump[i] = Utils.UI.CheckBox(row, 10, BaseGrid, GridType.Setup, "", i);
             IsManifoldPump[i].Tapped += IsManifoldPump_Tapped;
 
-            IsSystemFlag[i] = Utils.UI.CheckBox(row, 12, BaseGrid, GridType.Setup, "", i);
+            IsSystemFlag[i] = Utils.UI.CheckBox(row, 13, BaseGrid, GridType.Setup, "", i);
             IsSystemFlag[i].Tapped += IsSystemFlag_Tapped;
 
             SystemFlag[i] = new comboBox(BaseGrid, row, 14, Utils.Enumeration.GetEnumList<Relay.RelayTypeSystemDef>(), (int)Env.Dat.init.SystemFlag[i], GridType.Setup);
-            SystemFlag[i].Width = 90;
+            SystemFlag[i].Width = 80;
             SystemFlag[i].Height = 32;
             SystemFlag[i].Tag = i;
             SystemFlag[i].selectionChanged += SystemFlag_selectionChanged;

@@ -68,12 +68,15 @@ namespace dradetro.UI_UserControls.Setup.Engineering.IO
 		{
 			IOModule = new comboBox(BaseGrid, 4, 1, ListIO(), IOIdx, GridType.Setup);
 			IOModule.Width = 100;
+			IOModule.Height = 32;
 			IOModule.selectionChanged += IOModule_selectionChanged;
 			IOModuleType = new comboBox(BaseGrid, 4, 7, Enumeration.GetEnumList<Id_IO>(), (int)RelayList.cfg.IOModuleType[IOIdx], GridType.Setup);
 			IOModuleType.Width = 130;
+			IOModuleType.Height = 32;
 			IOModuleType.selectionChanged += IOModuleType_selectionChanged;
 			IOModuleTypeRange = new comboBox(BaseGrid, 4, 14, Enumeration.GetEnumList<ModuleTypeDefRange>(), (int)_IOModuleTypeRange, GridType.Setup);
 			IOModuleTypeRange.Width = 110;
+			IOModuleTypeRange.Height = 32;
 			IOModuleTypeRange.selectionChanged += IOModuleTypeRange_selectionChanged;
 
 			List<string> interval = new List<string>();
@@ -84,7 +87,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.IO
 
 			for (int Rly = 0; Rly < 16; Rly++)
 			{
-				int row = 9 + 2 * (Rly % 10);
+				int row = 8 + 2 * (Rly % 10);
 				RlyId[Rly] = Utils.UI.TextBlock(row, 1, BaseGrid, GridType.Setup, TxtType.paragraph, (Rly + 1).ToString(), 2, 1, 20);
 				RelayLabel[Rly] = Utils.UI.TextBox(row, 2, BaseGrid, new[] { "IBase", "ISetup", "ISml" }, RelayList.cfg.RelayLabel[IOIdx, Rly], Rly, 32, 80);
 				RelayLabel[Rly].KeyUp += Setup_KeyUp;

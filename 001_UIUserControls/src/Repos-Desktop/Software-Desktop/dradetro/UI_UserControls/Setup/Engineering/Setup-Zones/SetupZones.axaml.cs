@@ -44,6 +44,8 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Zones
             for (int b = 0; b < Block.Length; b++)
             {
                 Block[b] = Utils.UI.Button(4, 1 + 5 * b, BaseGrid, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, "Zones " + (b * BlockLen + 1).ToString() + "-" + ((b + 1) * BlockLen).ToString(), b);
+                Block[b].Width = 95;
+                Grid.SetColumnSpan(Block[b], 5);
                 Block[b].Click += Block_Click;
             }
 
@@ -77,13 +79,13 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Zones
                 ZnRef[i].SelectionChanged += ZoneRef_SelectionChanged;
                 IORef[i] = Utils.UI.ComboBox(row, 26, BaseGrid, Core.IO.ListIO(), theme, 0, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, 0, 70, i);
                 IORef[i].SelectionChanged += IO_SelectionChanged;
-                IOPortRef[i] = Utils.UI.ComboBox(row, 30, BaseGrid, Utils.UI.ListIdx(16, true, "#", ""), theme, 0, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, 0, 50, i);
+                IOPortRef[i] = Utils.UI.ComboBox(row, 30, BaseGrid, Utils.UI.ListIdx(16, true, "#", ""), theme, 0, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, 0, 40, i);
                 IOPortRef[i].SelectionChanged += IOP_SelectionChanged;
-                EnRh[i] = Utils.UI.CheckBox(row, 33, BaseGrid, Utils.UI.GridType.Setup, "", i);
+                EnRh[i] = Utils.UI.CheckBox(row, 32, BaseGrid, Utils.UI.GridType.Setup, "", i);
                 EnRh[i].Tapped += EnRh_Tapped;
                 EnDP[i] = Utils.UI.CheckBox(row, 34, BaseGrid, Utils.UI.GridType.Setup, "", i);
                 EnDP[i].Tapped += EnDp_Tapped;
-                RHSP[i] = Utils.UI.ComboBox(row, 35, BaseGrid, Utils.UI.ListIdx(Env.BoundarySP.MaxRHSp + 1, false, "", "%"), theme, 0, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, 0, 60, i);
+                RHSP[i] = Utils.UI.ComboBox(row, 36, BaseGrid, Utils.UI.ListIdx(Env.BoundarySP.MaxRHSp + 1, false, "", "%"), theme, 0, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, 0, 60, i);
                 RHSP[i].SelectionChanged += RHSP_SelectionChanged;
             }
         }
