@@ -42,7 +42,7 @@ namespace dradetro.Tests
             return ((T)(object)MainWindow.BaseGrid.Children.Last());
         }
 
-        // leaves the screen and the Setup menu by their Exit, then the next Exec saves
+        // leaves the screen and the Setup menu by their Exit (the menu holds the file writes while open), then the next Exec saves
         static void ExitAndSave(UserControl screen)
         {
             Click(screen.FindControl<Button>("Exit"));
@@ -172,6 +172,7 @@ namespace dradetro.Tests
             Assert.Equal("Zone Not in Use", Ctrl<TextBlock[]>(zs, "Label")[1].Text);
             Assert.False(Ctrl<ComboBox[]>(zs, "SourceType")[1].IsVisible);
             Assert.True(Ctrl<ComboBox[]>(zs, "SourceType")[0].IsVisible);
+            ExitAndSave(zs);
             w.Close();
         }
 
@@ -206,7 +207,7 @@ namespace dradetro.Tests
                 MainWindow.BaseGrid.Children.Remove(top);
             }
             Assert.NotNull(adv.FindControl<Button>("Reset"));      // Reset ends the program (Modules._exit): not pressed here
-            Click(adv.FindControl<Button>("Exit"));
+            ExitAndSave(adv);
             Assert.DoesNotContain(adv, MainWindow.BaseGrid.Children);
             w.Close();
         }
