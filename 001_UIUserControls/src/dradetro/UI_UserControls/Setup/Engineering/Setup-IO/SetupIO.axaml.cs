@@ -32,7 +32,6 @@ namespace dradetro.UI_UserControls.Setup.Engineering.IO
 		private comboBox IOModuleTypeRange;
 		private ModuleTypeDefRange _IOModuleTypeRange;
 
-
 		#region Parameter
 		TextBlock[] RlyId = new TextBlock[16];
 		TextBox[] RelayLabel = new TextBox[16];
