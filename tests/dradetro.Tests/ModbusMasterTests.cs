@@ -55,7 +55,7 @@ namespace dradetro.Tests
         }
 
         // the FC23 reply of a device: address, 23, byte count, data, checksum 0xAAAA + sum (high byte first)
-        static byte[] Fc23Reply(byte addr, byte[] dat)
+        internal static byte[] Fc23Reply(byte addr, byte[] dat)
         {
             byte[] r = new byte[5 + dat.Length];
             r[0] = addr;

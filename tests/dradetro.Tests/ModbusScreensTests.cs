@@ -70,21 +70,6 @@ namespace dradetro.Tests
             return (Grid(screen).Children.OfType<T>().First(c => Avalonia.Controls.Grid.GetRow(c) == row && Avalonia.Controls.Grid.GetColumn(c) == col));
         }
 
-        // the FC23 reply of a device: address, 23, byte count, data, checksum 0xAAAA + sum (high byte first)
-        static byte[] Fc23Reply(byte addr, byte[] dat)
-        {
-            byte[] r = new byte[5 + dat.Length];
-            r[0] = addr;
-            r[1] = 23;
-            r[2] = (byte)dat.Length;
-            Array.Copy(dat, 0, r, 3, dat.Length);
-            int ck = 0xAAAA;
-            for (int i = 0; i < r.Length - 2; i++) ck += r[i];
-            r[r.Length - 2] = (byte)(ck >> 8);
-            r[r.Length - 1] = (byte)ck;
-            return (r);
-        }
-
         // a zone sensor's reading of t °C
         static byte[] ZoneSensor(int t)
         {
@@ -131,7 +116,7 @@ namespace dradetro.Tests
             Click(ButtonOf(regs, "Edit"));
             RegisterEdit edit = Top<RegisterEdit>();
             Click(ButtonOf(edit, "Test"));
-            byte[] reply = Fc23Reply(61, ZoneSensor(20));
+            byte[] reply = ModbusMasterTests.Fc23Reply(61, ZoneSensor(20));
             List<byte[]> frames = Run(dev, false, f => reply, () => At<TextBlock>(edit, 24, 2).Text != "" && At<TextBlock>(edit, 25, 2).Text != "");
 
             Assert.Single(frames);
@@ -194,7 +179,7 @@ namespace dradetro.Tests
             Assert.Equal("61", At<TextBlock>(status, 8, 5).Text);
 
             int answered = 0;
-            Run(dev, true, f => answered++ == 0 ? Fc23Reply(61, ZoneSensor(20)) : null, () => At<TextBlock>(status, 8, 12).Text == "√");
+            Run(dev, true, f => answered++ == 0 ? ModbusMasterTests.Fc23Reply(61, ZoneSensor(20)) : null, () => At<TextBlock>(status, 8, 12).Text == "√");
             Assert.Equal("√", At<TextBlock>(status, 8, 12).Text);
             Run(dev, true, f => null, () => At<TextBlock>(status, 8, 12).Text == "x");
             Assert.Equal("x", At<TextBlock>(status, 8, 12).Text);
@@ -225,7 +210,7 @@ namespace dradetro.Tests
             Button relay1 = At<Button>(diag, 11, 4);
             Click(relay1);
             List<byte[]> frames = new List<byte[]>();
-            Run(dev, true, f => { frames.Add(f); return (Fc23Reply(31, new byte[18])); }, () => frames.Count > 0);
+            Run(dev, true, f => { frames.Add(f); return (ModbusMasterTests.Fc23Reply(31, new byte[18])); }, () => frames.Count > 0);
             Modules.Exec();
             Dispatcher.UIThread.RunJobs();
 
