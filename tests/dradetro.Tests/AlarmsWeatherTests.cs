@@ -35,16 +35,23 @@ namespace dradetro.Tests
             return (port);
         }
 
-        protected void Start(string file, string args, params int[] ports)
+        readonly System.Text.StringBuilder output = new System.Text.StringBuilder(), errors = new System.Text.StringBuilder();
+
+        // ready: what the process prints once it listens (none: its ports are tried at once)
+        protected void Start(string file, string args, string ready, params int[] ports)
         {
             process = Process.Start(new ProcessStartInfo(file, args) { RedirectStandardOutput = true, RedirectStandardError = true });
-            process.OutputDataReceived += (s, e) => { };
-            process.ErrorDataReceived += (s, e) => { };
+            process.OutputDataReceived += (s, e) => { lock (output) output.Append(e.Data + "\n"); };
+            process.ErrorDataReceived += (s, e) => errors.Append(e.Data + "\n");
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
+            if (ready != null)
+            {
+                Assert.True(AlarmsWeatherTests.Until(() => { lock (output) return (output.ToString().Contains(ready)); }, 15000), file + " " + args + " does not start: " + errors);
+            }
             foreach (int port in ports)
             {
-                Assert.True(AlarmsWeatherTests.Until(() => Listens(port), 15000), file + " " + args + " does not listen on " + port);
+                Assert.True(AlarmsWeatherTests.Until(() => Listens(port), 15000), file + " " + args + " does not listen on " + port + ": " + errors);
             }
         }
 
@@ -64,8 +71,8 @@ namespace dradetro.Tests
 
         public void Dispose()
         {
-            process.Kill();
-            process.WaitForExit();
+            process.Kill(true);
+            process.WaitForExit(10000);
         }
     }
 
@@ -77,7 +84,7 @@ namespace dradetro.Tests
 
         public SmtpServer()
         {
-            Start("/usr/bin/python3", "-m aiosmtpd -n -l 127.0.0.1:" + Port + " -c aiosmtpd.handlers.Mailbox " + maildir, Port);
+            Start("/usr/bin/python3", "-m aiosmtpd -n -l 127.0.0.1:" + Port + " -c aiosmtpd.handlers.Mailbox " + maildir, null, Port);
         }
 
         // the first mail received, or null
@@ -106,7 +113,7 @@ namespace dradetro.Tests
             while (!File.Exists(Path.Combine(root.FullName, "dradetro.csproj"))) root = root.Parent;
             string dll = Path.Combine(root.FullName, "stubs", "ProviderStandIn", "bin", bin.Parent.Name, bin.Name, "ProviderStandIn.dll");
             Start("dotnet", dll + " --sms-port " + SmsPort + " --weather-port " + WeatherPort + " --account " + Account + " --token " + Token +
-                " --messages " + Messages + " --weather " + WeatherFile, SmsPort, WeatherPort);
+                " --messages " + Messages + " --weather " + WeatherFile, "stand-in on", SmsPort, WeatherPort);
         }
     }
 
@@ -129,7 +136,7 @@ namespace dradetro.Tests
         static MainWindow Open()
         {
             Utils.File.cc100folderProjectFolder = Path.Combine(Path.GetTempPath(), "dradetro-aw-" + Guid.NewGuid().ToString("N"));
-            new Modules();
+            TestEngine.Start();
             Modules.Load(false);
             MainWindow w = new MainWindow();
             w.Show();
@@ -147,7 +154,7 @@ namespace dradetro.Tests
 
         static void Heartbeat()
         {
-            Modules.Exec();
+            TestEngine.Second();
             Dispatcher.UIThread.RunJobs();
         }
 

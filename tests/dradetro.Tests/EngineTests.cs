@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Avalonia.Headless.XUnit;
 using Core;
 using Xunit;
 
@@ -16,7 +17,7 @@ namespace dradetro.Tests
             Utils.File.cc100folderProjectFolder = folder;
             Utils.RTC.Now = DateTime.Now;
             Modules.IsDisableWrite = false;
-            new Modules();
+            TestEngine.Start();
             Modules.Load(false);
         }
 
@@ -32,10 +33,10 @@ namespace dradetro.Tests
         {
             Zone.T.Ch.T[0, 0] = t;
             ModbusMaster.devices[(int)ModbusMaster.DevIdxDef.ZControl].monitor.Pat(0);
-            Modules.Exec();
+            TestEngine.Second();
         }
 
-        [Fact]
+        [AvaloniaFact]
         public void ZoneHeatDemandFollowsSetPoint()
         {
             Start();
@@ -48,7 +49,7 @@ namespace dradetro.Tests
             Assert.False(Zone.ZonePf[0].zHt);
         }
 
-        [Fact]
+        [AvaloniaFact]
         public void ScheduleSlotDrivesSetPoint()
         {
             Start();
@@ -73,7 +74,7 @@ namespace dradetro.Tests
             Assert.False(Zone.ZonePf[0].zHt);
         }
 
-        [Fact]
+        [AvaloniaFact]
         public void ZoneRelayFollowsZoneDemand()
         {
             Start();
@@ -91,21 +92,21 @@ namespace dradetro.Tests
             Assert.False(Relay.RelayState[0, 2].OutputState);
         }
 
-        [Fact]
+        [AvaloniaFact]
         public void DigitalInputSwitchesSeasonAndRestoresIt()
         {
             Start();
             ZoneSchedule.Season = ZoneSchedule.SeasonDef.Winter;
             DigIn.IOInpFn[0, 0] = DigIn.IOInpFnDef.Summer_Schedule;
-            Modules.Exec();
+            TestEngine.Second();
             Assert.Equal(ZoneSchedule.SeasonDef.Summer, ZoneSchedule.Season);
 
             DigIn.IOInpFn[0, 0] = DigIn.IOInpFnDef.Unused;
-            Modules.Exec();
+            TestEngine.Second();
             Assert.Equal(ZoneSchedule.SeasonDef.Winter, ZoneSchedule.Season);
         }
 
-        [Fact]
+        [AvaloniaFact]
         public void PvOutputFollowsLoadLine()
         {
             Start();
@@ -118,13 +119,13 @@ namespace dradetro.Tests
             PV.Emulate = true;
 
             ll.EmulRefInput = 30;
-            Modules.Exec();
+            TestEngine.Second();
             int max = PV.cfg.PortStatus[0, 0].dac;
             ll.EmulRefInput = 10;
-            Modules.Exec();
+            TestEngine.Second();
             int min = PV.cfg.PortStatus[0, 0].dac;
             ll.EmulRefInput = 20;
-            Modules.Exec();
+            TestEngine.Second();
             int mid = PV.cfg.PortStatus[0, 0].dac;
 
             Assert.True(max > min);
@@ -132,13 +133,13 @@ namespace dradetro.Tests
             PV.Emulate = false;
         }
 
-        [Fact]
+        [AvaloniaFact]
         public void ChangedDataIsSavedByExecAndLoadedBack()
         {
             Start();
             Zone.ZonePf[0].label = "Kitchen";
             Zone.module.IsfileWriteReq = true;
-            Modules.Exec();
+            TestEngine.Second();
             Assert.False(Zone.module.IsfileWriteReq);
 
             new Modules();
@@ -147,26 +148,26 @@ namespace dradetro.Tests
             Assert.Equal("Kitchen", Zone.ZonePf[0].label);
         }
 
-        [Fact]
+        [AvaloniaFact]
         public void WritesWaitWhileAScreenDisablesThem()
         {
             Start();
             Zone.ZonePf[0].label = "Hall";
             Zone.module.IsfileWriteReq = true;
             Modules.IsDisableWrite = true;
-            Modules.Exec();
+            TestEngine.Second();
             Modules.IsDisableWrite = false;
             Assert.True(Zone.module.IsfileWriteReq);
         }
 
-        [Fact]
+        [AvaloniaFact]
         public void PaymentRefusedOnceMonthReachedUnpaid()
         {
             Start();
             Assert.True(Env.PaymentRcvd());
             Env.Dat.PymtEnable = true;
             Env.Dat.PymtMonth = Utils.RTC.Now.Month - 1;
-            Modules.Exec();
+            TestEngine.Second();
             Assert.False(Env.PaymentRcvd());
         }
     }

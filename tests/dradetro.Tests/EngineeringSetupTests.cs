@@ -26,7 +26,7 @@ namespace dradetro.Tests
         {
             Utils.File.cc100folderProjectFolder = Path.Combine(Path.GetTempPath(), "dradetro-engsetup-" + Guid.NewGuid().ToString("N"));
             Utils.RTC.Now = DateTime.Now;
-            new Modules();
+            TestEngine.Start();
             Modules.Load(false);
             MainWindow w = new MainWindow();
             w.Show();
@@ -47,7 +47,7 @@ namespace dradetro.Tests
         {
             Click(screen.FindControl<Button>("Exit"));
             Call(MainWindow.BaseGrid.Children.OfType<UserSetup>().Last(), "Exit_Click");
-            Modules.Exec();
+            TestEngine.Second();
         }
 
         static void Reload()
@@ -92,7 +92,7 @@ namespace dradetro.Tests
         {
             Zone.T.Ch.T[zn, 0] = t;
             ModbusMaster.devices[(int)ModbusMaster.DevIdxDef.ZControl].monitor.Pat(zn);
-            Modules.Exec();
+            TestEngine.Second();
         }
 
         [AvaloniaFact]

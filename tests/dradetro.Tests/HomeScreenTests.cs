@@ -32,7 +32,7 @@ namespace dradetro.Tests
         // MainWindow as App creates it, on the engine App started
         static MainWindow Open()
         {
-            new Modules();
+            TestEngine.Start();
             Modules.Load(false);
             MainWindow w = new MainWindow();
             w.Show();
@@ -41,7 +41,7 @@ namespace dradetro.Tests
 
         static void Heartbeat()
         {
-            Modules.Exec();
+            TestEngine.Second();
             Dispatcher.UIThread.RunJobs();
         }
 

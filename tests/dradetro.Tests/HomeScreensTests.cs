@@ -22,7 +22,7 @@ namespace dradetro.Tests
         {
             Utils.File.cc100folderProjectFolder = Path.Combine(Path.GetTempPath(), "dradetro-home-" + Guid.NewGuid().ToString("N"));
             Utils.RTC.Now = DateTime.Now;
-            new Modules();
+            TestEngine.Start();
             Modules.Load(false);
             MainWindow w = new MainWindow();
             w.Show();
@@ -48,7 +48,7 @@ namespace dradetro.Tests
                 Zone.T.Ch.T[z, 0] = t;
                 ModbusMaster.devices[(int)ModbusMaster.DevIdxDef.ZControl].monitor.Pat(z);
             }
-            Modules.Exec();
+            TestEngine.Second();
             Dispatcher.UIThread.RunJobs();
         }
 
@@ -145,7 +145,7 @@ namespace dradetro.Tests
             Dispatcher.UIThread.RunJobs();
             Assert.True(enable.IsChecked);
             Click(vac, "Exit");
-            Modules.Exec();
+            TestEngine.Second();
 
             new Modules();
             Modules.Load(false);

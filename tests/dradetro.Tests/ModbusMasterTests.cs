@@ -5,6 +5,7 @@ using System.IO;
 using System.IO.Ports;
 using System.Threading;
 using Avalonia.Threading;
+using Avalonia.Headless.XUnit;
 using Core;
 using Xunit;
 
@@ -34,8 +35,8 @@ namespace dradetro.Tests
 
         public void Dispose()
         {
-            socat.Kill();
-            socat.WaitForExit();
+            socat.Kill(true);
+            socat.WaitForExit(10000);
         }
     }
 
@@ -45,7 +46,7 @@ namespace dradetro.Tests
         static void Start(PtyPair line)
         {
             Utils.File.cc100folderProjectFolder = Path.Combine(Path.GetTempPath(), "dradetro-mm-" + Guid.NewGuid().ToString("N"));
-            new Modules();
+            TestEngine.Start();
             Modules.Load(false);
             ModbusMaster.portName = line.A;
             ModbusMaster.serialTransport?.Refresh(ModbusMaster.baudRate, ModbusMaster.parity, ModbusMaster.databits, ModbusMaster.stopbits, line.A, true);
@@ -83,7 +84,7 @@ namespace dradetro.Tests
             List<byte> rx = new List<byte>();
             for (int i = 0; i < 150 && !done(); i++)
             {
-                Modules.Exec();
+                TestEngine.Second();
                 Thread.Sleep(100);
                 Dispatcher.UIThread.RunJobs();
                 while (dev.BytesToRead > 0) rx.Add((byte)dev.ReadByte());
@@ -100,7 +101,7 @@ namespace dradetro.Tests
             return (frames);
         }
 
-        [Fact]
+        [AvaloniaFact]
         public void ZoneSensorReadingReachesZoneAndDemandDrivesIoRelay()
         {
             using PtyPair line = new PtyPair();
@@ -138,7 +139,7 @@ namespace dradetro.Tests
             Assert.True(relayOn);
         }
 
-        [Fact]
+        [AvaloniaFact]
         public void SilentZoneSensorGoesOutOfComms()
         {
             using PtyPair line = new PtyPair();
@@ -154,7 +155,7 @@ namespace dradetro.Tests
             Run(dev, f => null, () => !monitor.IsComms(0));
             Assert.False(monitor.IsComms(0));
             Assert.True(monitor.ErrCnt(0) > 0);
-            Modules.Exec();
+            TestEngine.Second();
             Assert.False(Zone.ZonePf[0].IsValidComms);
         }
     }

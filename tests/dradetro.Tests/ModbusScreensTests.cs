@@ -24,10 +24,10 @@ namespace dradetro.Tests
         static MainWindow Start(PtyPair line)
         {
             Utils.File.cc100folderProjectFolder = Path.Combine(Path.GetTempPath(), "dradetro-ms-" + Guid.NewGuid().ToString("N"));
-            new Modules();
+            TestEngine.Start();
             Modules.Load(false);
             ModbusMaster.portName = line.A;
-            Modules.Exec();     // the master makes its transport on its first run
+            TestEngine.Second();     // the master makes its transport on its first run
             ModbusMaster.serialTransport.Refresh(ModbusMaster.baudRate, ModbusMaster.parity, ModbusMaster.databits, ModbusMaster.stopbits, line.A, true);
             Env.Dat.max_zones = 1;
             Zone.ZonePf[0].Type = Zone.ZnTypeDef.RAD;
@@ -83,7 +83,7 @@ namespace dradetro.Tests
             List<byte> rx = new List<byte>();
             for (int i = 0; i < 80 && !done(); i++)
             {
-                if (exec) Modules.Exec();
+                if (exec) TestEngine.Second();
                 Thread.Sleep(100);
                 Dispatcher.UIThread.RunJobs();
                 while (dev.BytesToRead > 0) rx.Add((byte)dev.ReadByte());
@@ -117,7 +117,7 @@ namespace dradetro.Tests
             RegisterEdit edit = Top<RegisterEdit>();
             Click(ButtonOf(edit, "Test"));
             byte[] reply = ModbusMasterTests.Fc23Reply(61, ZoneSensor(20));
-            List<byte[]> frames = Run(dev, false, f => reply, () => At<TextBlock>(edit, 24, 2).Text != "" && At<TextBlock>(edit, 25, 2).Text != "");
+            List<byte[]> frames = Run(dev, false, f => reply, () => At<TextBlock>(edit, 24, 2).Text != "" && At<TextBlock>(edit, 25, 2).Text != "" && Zone.T.Ch.T[0, 0] == 20);
 
             Assert.Single(frames);
             Assert.Equal(61, frames[0][0]);
@@ -211,7 +211,7 @@ namespace dradetro.Tests
             Click(relay1);
             List<byte[]> frames = new List<byte[]>();
             Run(dev, true, f => { frames.Add(f); return (ModbusMasterTests.Fc23Reply(31, new byte[18])); }, () => frames.Count > 0);
-            Modules.Exec();
+            TestEngine.Second();
             Dispatcher.UIThread.RunJobs();
 
             Assert.NotEmpty(frames);
@@ -227,7 +227,7 @@ namespace dradetro.Tests
         public void DiagDemoFillsTheArchiveThatTheHistoryPlots()
         {
             Utils.File.cc100folderProjectFolder = Path.Combine(Path.GetTempPath(), "dradetro-ms-" + Guid.NewGuid().ToString("N"));
-            new Modules();
+            TestEngine.Start();
             Modules.Load(false);
             Env.Dat.max_zones = 2;
             MainWindow w = new MainWindow();

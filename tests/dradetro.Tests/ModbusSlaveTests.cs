@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Ports;
 using System.Threading;
+using Avalonia.Headless.XUnit;
 using Core;
 using Xunit;
 
@@ -34,19 +35,19 @@ namespace dradetro.Tests
             List<byte> rx = new List<byte>();
             for (int i = 0; i < 15 && rx.Count < len; i++)
             {
-                Modules.Exec();
+                TestEngine.Second();
                 Thread.Sleep(100);
                 while (bms.BytesToRead > 0) rx.Add((byte)bms.ReadByte());
             }
             return (rx.Count >= len ? rx.GetRange(0, len).ToArray() : null);
         }
 
-        [Fact]
+        [AvaloniaFact]
         public void SlaveAnswersReadsRefusesBadCrcAndAppliesModeWrite()
         {
             using PtyPair line = new PtyPair();
             Utils.File.cc100folderProjectFolder = Path.Combine(Path.GetTempPath(), "dradetro-ms-" + Guid.NewGuid().ToString("N"));
-            new Modules();
+            TestEngine.Start();
             Modules.Load(false);
             ModbusSlave.portName = line.A;
             ModbusSlave.SlaAddr = 1;
@@ -57,9 +58,9 @@ namespace dradetro.Tests
             Zone.ZonePf[0].SrcType = Zone.ZnSensorTypeDef.Digital;
             Zone.T.Ch.T[0, 0] = 19;
             ZoneSchedule.MasterModeSet(ZoneSchedule.ModeDef.AllHeatingON);
-            Modules.Exec();
+            TestEngine.Second();
             Zone.ZonePf[0].sp = 22;
-            Modules.Exec();
+            TestEngine.Second();
             using SerialPort bms = line.Open();
 
             // zone 1 temperature (register 100) and set point (101)
@@ -74,7 +75,7 @@ namespace dradetro.Tests
             // master mode (register 1) written: echoed, then applied by the engine
             byte[] write = WithCrc(1, 6, 0, 1, 0, (byte)ZoneSchedule.ModeDef.AllHeatingOff);
             Assert.Equal(write, Ask(bms, write, 8));
-            Modules.Exec();
+            TestEngine.Second();
             Assert.Equal(ZoneSchedule.ModeDef.AllHeatingOff, ZoneSchedule.Mode);
         }
     }

@@ -21,7 +21,7 @@ namespace dradetro.Tests
         static MainWindow Open()
         {
             Utils.File.cc100folderProjectFolder = Path.Combine(Path.GetTempPath(), "dradetro-setup-" + Guid.NewGuid().ToString("N"));
-            new Modules();
+            TestEngine.Start();
             Modules.Load(false);
             MainWindow w = new MainWindow();
             w.Show();
@@ -122,7 +122,7 @@ namespace dradetro.Tests
             user[3].SelectedIndex = 1;
             Press(w, s.FindControl<CheckBox>("CheckBoxPwUserActive"), 8);
             Click(s, "Exit");
-            Modules.Exec();
+            TestEngine.Second();
 
             Env.Dat.UserPasswordId1 = 0;
             Env.Dat.PwUserActive = false;

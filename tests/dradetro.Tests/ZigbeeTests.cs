@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using Avalonia.Threading;
+using Avalonia.Headless.XUnit;
 using Core;
 using MQTTnet;
 using Xunit;
@@ -18,7 +19,7 @@ namespace dradetro.Tests
         {
             Utils.File.cc100folderProjectFolder = Path.Combine(Path.GetTempPath(), "dradetro-zb-" + Guid.NewGuid().ToString("N"));
             Modules.IsDisableWrite = false;
-            new Modules();
+            TestEngine.Start();
             Modules.Load(false);
             Env.Dat.max_zones = 1;
             Zone.ZonePf[0].Type = Zone.ZnTypeDef.RAD;
@@ -29,7 +30,7 @@ namespace dradetro.Tests
         // one engine second, with the UI thread's queue run as the program's dispatcher would
         static void Tick()
         {
-            Modules.Exec();
+            TestEngine.Second();
             Thread.Sleep(50);
             Dispatcher.UIThread.RunJobs();
         }
@@ -58,7 +59,7 @@ namespace dradetro.Tests
             c.PublishAsync(new MqttApplicationMessageBuilder().WithTopic(topic).WithPayload(json).Build()).Wait();
         }
 
-        [Fact]
+        [AvaloniaFact]
         public void TrvReportsTemperatureAndIsDrivenByZoneDemand()
         {
             Start();
@@ -89,7 +90,7 @@ namespace dradetro.Tests
             z2m.DisconnectAsync().Wait();
         }
 
-        [Fact]
+        [AvaloniaFact]
         public void BridgeLeaveRemovesDevice()
         {
             Start();

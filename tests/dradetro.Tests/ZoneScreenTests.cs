@@ -19,7 +19,7 @@ namespace dradetro.Tests
         static MainWindow Open()
         {
             Utils.File.cc100folderProjectFolder = Path.Combine(Path.GetTempPath(), "dradetro-zone-" + Guid.NewGuid().ToString("N"));
-            new Modules();
+            TestEngine.Start();
             Modules.Load(false);
             Env.Dat.max_zones = 2;
             for (int z = 0; z < 2; z++)
