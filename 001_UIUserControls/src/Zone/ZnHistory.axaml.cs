@@ -12,6 +12,32 @@ namespace dradetro.UI_UserControls.Zone
         public ZnHistory()
         {
             InitializeComponent();
+
+            // start day and duration (left), the chart's choices (middle, right); PageRefresh fills Duration and shows the choices that apply
+            StartDay = new Utils.UI.comboBox(BaseGrid, 4, 2, Core.Zone.ArchiveStartDay(), 0, Utils.UI.GridType.IUser);
+            StartDay.Width = 300;
+            StartDay.selectionChanged += StartDay_SelectionChanged;
+            Duration = new Utils.UI.comboBox(BaseGrid, 7, 2, new List<string>(), 0, Utils.UI.GridType.IUser);
+            Duration.Width = 200;
+            Duration.selectionChanged += Duration_SelectionChanged;
+            ChartType = RadioButtonAdd("Data Type", 10, 2, new List<string> { "Heating, Cooling", "Temp, Set-Point" });
+            Zone = RadioButtonAdd("Zone Selection", 4, 19, new List<string> { "Zone", "All Zones" });
+            Format = RadioButtonAdd("Format", 10, 19, new List<string> { "Percentage", "On Time (hours)" });
+            State = RadioButtonAdd("Data", 4, 29, new List<string> { "Heating ON", "Off", "Cooling ON" });
+
+            ZoneSelect.ZoneSelectionChanged += ZoneSelect_ZoneSelectionChanged;
+            ZoneControls.EvClosing += ZoneControls_EvClosing;
+            ZoneControls.EvHelp += ZoneControls_EvHelp;
+            isStartDateChanged = true;
+            PageRefresh();
+        }
+
+        // a column of choices at (row, col), in the order of the Core.Zone enum it is cast to
+        private ParmRadioButton RadioButtonAdd(string label, int row, int col, List<string> list)
+        {
+            ParmRadioButton p = new ParmRadioButton(label, row, col, BaseGrid, list, Utils.UI.GridType.User, 0, 0, 10, 160, Avalonia.Layout.Orientation.Vertical, 160);
+            p.SelectionChanged += SelectionChanged;
+            return p;
         }
 
         Utils.UI.comboBox StartDay, Duration;

@@ -16,7 +16,7 @@ namespace dradetro.UI_UserControls {
             SetPoint, Schedule, History, Adv,
         }
 
-        private Ctrls thisCtrl;
+        public Ctrls thisCtrl { get; set; }
 
 
         public delegate void Click ();

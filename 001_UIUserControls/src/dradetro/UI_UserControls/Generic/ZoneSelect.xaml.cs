@@ -28,7 +28,7 @@ namespace dradetro.UI_UserControls
             AvaloniaXamlLoader.Load(this);
             ZnLeft = this.FindControl<Button>("ZnLeft");
             ZnRight = this.FindControl<Button>("ZnRight");
-            ZnSelection = this.FindControl<comboBox>("ZnSelection");
+            ZnSelection = new comboBox(this.FindControl<Grid>("BaseGrid"), 1, 5, Core.Zone.GetLabels(), Core.Zone.ZnIdx, GridType.IUser);
             ZnSelectionType = this.FindControl<TextBlock>("ZnSelectionType");
             ZoneSelectionChanged += new ZoneSelectionChangedDelegate(this.ZoneSelect_ZoneSelectionChanged);
             ZnSelection.selectionChanged += ZnSelection_selectionChanged;

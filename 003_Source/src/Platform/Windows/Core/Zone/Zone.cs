@@ -293,6 +293,7 @@ namespace Core
                 {
                     int HtTicks = 0;
                     int ClTicks = 0;
+                    int TotalTicks = 0;
                     DateTime Day = ArchiveStartDate;
                     for (int DayCnt = 0; DayCnt < ArchiveDuration; DayCnt++)
                     {
@@ -302,6 +303,7 @@ namespace Core
                         {
                             Ticks = NowTick;
                         }
+                        TotalTicks += Ticks;
                         for (int Tick = 0; Tick < Ticks; Tick++)
                         {
                             if (Archive[DayIdx].Point[Idx, Tick].Ht)
@@ -320,7 +322,7 @@ namespace Core
                     else if (ArchivePieZoneState == ArchivePieZoneStateDef.CoolingON)
                         x[Idx] = TicksToHrs(ClTicks);
                     else
-                        x[Idx] = TicksToHrs(HtTicks + ClTicks);
+                        x[Idx] = TicksToHrs(TotalTicks - (HtTicks + ClTicks));
                     if (x[Idx] == 0d) x[Idx] = 0.01;
                     y[Idx] = 0.06;
                 }
