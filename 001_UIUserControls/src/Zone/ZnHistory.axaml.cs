@@ -15,7 +15,7 @@ namespace dradetro.UI_UserControls.Zone
 
             // start day and duration (left), the chart's choices (middle, right); PageRefresh fills Duration and shows the choices that apply
             StartDay = new Utils.UI.comboBox(BaseGrid, 4, 2, Core.Zone.ArchiveStartDay(), 0, Utils.UI.GridType.IUser);
-            StartDay.Width = 300;
+            StartDay.Width = 360;
             StartDay.selectionChanged += StartDay_SelectionChanged;
             Duration = new Utils.UI.comboBox(BaseGrid, 7, 2, new List<string>(), 0, Utils.UI.GridType.IUser);
             Duration.Width = 200;
