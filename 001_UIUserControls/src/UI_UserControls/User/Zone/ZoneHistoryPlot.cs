@@ -71,7 +71,8 @@ public partial class ZnHistoryPlotPieZones : UserControl
     // one state's share across the zones in the archive, the days up to startDate
     public ZnHistoryPlotPieZones(Core.Zone.ArchivePieZoneStateDef state, Core.Zone.ArchiveUnitTypeDef unit, System.DateTime startDate, int days) : this()
     {
-        ZnHeader.Text = "All Zones " + state.ToString();
+        ZnHeader.Text = ZoneHistoryPlot.Header();
+        Plot.Title("All Zones: " + state.ToString());
         double[] x = null, y = null;
         string[] label = null;
         // the archive counts the days from the first one on
