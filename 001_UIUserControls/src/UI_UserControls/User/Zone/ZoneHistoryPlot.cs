@@ -72,7 +72,6 @@ public partial class ZnHistoryPlotPieZones : UserControl
     public ZnHistoryPlotPieZones(Core.Zone.ArchivePieZoneStateDef state, Core.Zone.ArchiveUnitTypeDef unit, System.DateTime startDate, int days) : this()
     {
         ZnHeader.Text = ZoneHistoryPlot.Header();
-        Plot.Title("All Zones: " + state.ToString());
         double[] x = null, y = null;
         string[] label = null;
         // the archive counts the days from the first one on
@@ -85,6 +84,7 @@ public partial class ZnHistoryPlotPieZones : UserControl
             }
             ZoneHistoryPlot.Pie(Plot, x, label, unit, colors);
         }
+        Plot.Title("All Zones: " + state.ToString());
         ZoneHistoryPlot.Draw(Plot, ScottPlotIMage);
     }
 
