@@ -29,6 +29,7 @@ namespace dradetro.Tests
                 client.DisconnectAsync();
             }
             Modules.IsDisableWrite = false;
+            Utils.RTC.Now = DateTime.Now;           // the clock a test set
             ModbusMaster.SchIdxLock = false;
             Zone.ZonePf = null;                     // zones made anew, as at the program's start        // the master's poll, held by a Modbus screen left open
             new Modules();
