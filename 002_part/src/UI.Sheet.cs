@@ -1,4 +1,4 @@
-// Utils.UI.Sheet and Utils.UI.Info: the frame of the project's document sheets (dradetro.SheetsPdf): a page of square cells with a header and a title block, shown on screen as an editable form (closing is raised when it is closed) or written as an A4 landscape PDF page (pdfGenerate).
+// Utils.UI.Sheet and Utils.UI.Info: the frame of the project's document sheets (dradetro.SheetsPdf): a page of square cells with a header and a title block, shown as a window of its own while edited (closing is raised when it is closed) or written as an A4 landscape PDF page (pdfGenerate).
 using System;
 using System.IO;
 using Avalonia;
@@ -8,7 +8,6 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Threading;
-using Avalonia.VisualTree;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
 
@@ -37,34 +36,46 @@ namespace Utils
         /// <summary>
         /// A document sheet: grid is a page of square cells (wCell pixels, 20 if 0) the caller fills, at least PageCols x PageRows cells,
         /// the last TitleRows rows carry the title block. Header (rows 0-1) starts with the sheet name.
-        /// Made, it is put on MainWindow.BaseGrid as a form with a Close button; Close raises closing and removes it.
-        /// pdfGenerate writes the page to {Utils.File.cc100folderProjectFolder}/Pdf/{_info.SheetName}.pdf, removes the sheet from the screen
+        /// Made, it shows as a window of its own (owned by the main window) with a Close button once the caller's constructor has returned;
+        /// closing the window raises closing.
+        /// pdfGenerate instead writes the page to {Folder}/{_info.SheetName}.pdf, never shows the window,
         /// and raises PDFGenerationComplete later (on the UI thread, after the callers' constructors have returned).
         /// </summary>
-        public class Sheet : UserControl
+        public class Sheet : Window
         {
             /// <summary>Page size in cells: 72 x 50 cells of 20 px (1440 x 1000 px) is about A4 landscape and holds every sheet.</summary>
             public const int PageCols = 72;
             public const int PageRows = 50;
             public const int TitleRows = 4;
 
-            /// <summary>Resolution of the PDF image: 2 renders the 96 dpi page at 192 dpi (about 260 dpi on the A4 page).</summary>
-            private const double PdfScale = 2;
+            /// <summary>The project's documents folder: the sheets' PDF files (Utils.File.RootTypeDef.SheetImages, PrintTargetDef.Pdf).</summary>
+            public static string Folder
+            {
+                get
+                {
+                    return (Path.Combine(File.cc100folderProjectFolder ?? "", File.RootTypeDef.SheetImages.ToString()));
+                }
+            }
+
+            /// <summary>Resolution of the PDF image: 1.5 renders the 96 dpi page at 144 dpi (about 200 dpi on the A4 page).</summary>
+            private const double PdfScale = 1.5;
 
             public Grid grid;
             public TextBlock Header;
             public Info _info;
 
-            /// <summary>The on-screen form was closed (save here).</summary>
+            /// <summary>The sheet's window was closed (save here).</summary>
             public event Action closing;
             /// <summary>pdfGenerate has ended, raised also when writing the PDF failed (see the console).</summary>
             public event Action PDFGenerationComplete;
 
             private readonly Border page;
+            private readonly DockPanel dock;
             private readonly TextBlock titleSession;
             private readonly TextBlock titleReference;
             private readonly TextBlock titleSheet;
             private readonly TextBlock titleDate;
+            private bool isPdf;
 
             /// <summary>
             /// cols, hCell: least number of columns and of rows above the title block (the page is never smaller than PageCols x PageRows).
@@ -146,35 +157,42 @@ namespace Utils
                 scroll.VerticalScrollBarVisibility = Avalonia.Controls.Primitives.ScrollBarVisibility.Auto;
                 scroll.Content = page;
 
-                DockPanel dock = new DockPanel();
+                dock = new DockPanel();
                 dock.Background = Brushes.LightGray;
                 dock.Children.Add(close);
                 dock.Children.Add(scroll);
                 Content = dock;
 
-                if (dradetro.MainWindow.BaseGrid != null)
-                {
-                    ScreenBuild(dradetro.MainWindow.BaseGrid, this, 0, 0);
-                }
+                Title = sheetInfo.SheetName;
+                Width = Math.Min(page.Width + 40, 1280);
+                Height = Math.Min(page.Height + 80, 800);
+                Closed += Sheet_Closed;
+
+                // the caller fills the grid, then subscribes closing (edit) or calls pdfGenerate
+                Dispatcher.UIThread.Post(ShowForEdit);
             }
 
-            /// <summary>Writes the page as one A4 landscape page to {ProjectFolder}/Pdf/{_info.SheetName}.pdf; the sheet leaves the screen.</summary>
+            /// <summary>Writes the page as one A4 landscape page to {Folder}/{_info.SheetName}.pdf; the sheet's window is not shown.</summary>
             public void pdfGenerate()
             {
+                isPdf = true;
+                Grid host = dradetro.MainWindow.BaseGrid;
                 try
                 {
                     TitleRefresh();
+                    // a window not shown has no visual tree (templates half made, no layout): the page is laid out on the main
+                    // window's grid for the moment it is drawn (never shown there: it leaves before the next frame)
                     Size size = new Size(page.Width, page.Height);
-                    if (this.GetVisualRoot() == null)
+                    if (host != null)
                     {
-                        // not on a screen: lay the page out alone (controls without the app's theme draw nothing)
-                        page.Measure(size);
-                        page.Arrange(new Rect(size));
+                        Content = null;
+                        ScreenBuild(host, dock);
+                        dock.UpdateLayout();
                     }
                     else
                     {
-                        // on MainWindow.BaseGrid: a layout pass of the window applies the templates and lays the page out
-                        UpdateLayout();
+                        page.Measure(size);
+                        page.Arrange(new Rect(size));
                     }
 
                     using (MemoryStream png = new MemoryStream())
@@ -187,7 +205,7 @@ namespace Utils
                         }
                         png.Position = 0;
 
-                        string folder = Path.Combine(File.cc100folderProjectFolder ?? "", "Pdf");
+                        string folder = Folder;
                         Directory.CreateDirectory(folder);
                         string name = _info.SheetName;
                         foreach (char c in Path.GetInvalidFileNameChars())
@@ -221,28 +239,38 @@ namespace Utils
                 }
                 finally
                 {
-                    Remove();
+                    host?.Children.Remove(dock);
+                    Close();
                     Dispatcher.UIThread.Post(() => PDFGenerationComplete?.Invoke());
+                }
+            }
+
+            private void ShowForEdit()
+            {
+                if (!isPdf)
+                {
+                    Window owner = dradetro.MainWindow.mainWindow;
+                    if (owner != null && owner.IsVisible)
+                    {
+                        Show(owner);
+                    }
+                    else
+                    {
+                        Show();
+                    }
                 }
             }
 
             private void Close_Click(object sender, RoutedEventArgs e)
             {
-                try
-                {
-                    closing?.Invoke();
-                }
-                finally
-                {
-                    Remove();
-                }
+                Close();
             }
 
-            private void Remove()
+            private void Sheet_Closed(object sender, EventArgs e)
             {
-                if (Parent is Panel p)
+                if (!isPdf)
                 {
-                    p.Children.Remove(this);
+                    closing?.Invoke();
                 }
             }
 

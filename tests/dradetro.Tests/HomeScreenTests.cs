@@ -21,7 +21,8 @@ namespace dradetro.Tests
         public static AppBuilder BuildAvaloniaApp()
         {
             Environment.SetEnvironmentVariable("HOME", Path.Combine(Path.GetTempPath(), "dradetro-home-" + Guid.NewGuid().ToString("N")));
-            return (AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions()));
+            // Skia draws (the sheets render to PDF pages with RenderTargetBitmap)
+            return (AppBuilder.Configure<App>().UseSkia().UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false }));
         }
     }
 

@@ -215,13 +215,13 @@ public partial class SheetIO: Window
             }
         }
 
+        ModuleIdx = InitIOIdx;
+        RelayBlockIdx = InitBlockIdx;
+
         if (!IsPdf) {
             Refresh();
             sheet.closing += Sheet_closing;
         } else {
-            ModuleIdx = InitIOIdx;
-            RelayBlockIdx = InitBlockIdx;
-
             Refresh();
             sheet._info.SheetName = sheet.Header.Text;
             sheet.pdfGenerate();

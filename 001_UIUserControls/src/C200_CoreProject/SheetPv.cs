@@ -34,7 +34,7 @@ public class SheetPV: Window
 
         Utils.UI.ScreenBuild(
             grid: this.sheet.grid,
-            user_control: new dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV.Config(ModuleId, true, false, PvIdx, PvChIdx, LLIdx),
+            user_control: new dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV.Config(ModuleId, true, IsPdf, PvIdx, PvChIdx, LLIdx),
             indent: 6,
             marginY: 10
         );

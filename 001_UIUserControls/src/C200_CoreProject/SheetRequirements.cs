@@ -17,6 +17,7 @@ public class SheetRequirements : Window
     public event requirementsPDFGenerated RequirementsPDFGenerated;
     public SheetRequirements(bool IsPdf = false, int InitIOIdx = 0, int InitBlockIdx = 0, int sheetId = 0xff) {
         SheetId = sheetId;
+        requirements.Load();
 
         int WidthSheet = 25;
         int HeightSheet = 36;

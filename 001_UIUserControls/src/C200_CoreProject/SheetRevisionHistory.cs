@@ -13,6 +13,7 @@ public class SheetRevisionHistory: Window
 
     public static History history = new();
     public SheetRevisionHistory(bool IsPdf = false, int InitIOIdx = 0, int InitBlockIdx = 0) {
+        history.Load();
         int WidthSheet = 25;
         int HeightSheet = 36;
 

@@ -34,7 +34,7 @@ namespace dradetro.SheetsPdf
             Utils.UI.TextBlock(row += 3, clmin, sheet.grid, new string[] { "IBase", "ISetup", "IHdr" }, "Company");
             Company = Utils.UI.TextBox(row, offset, sheet.grid, new string[] { "IBase", "ISetup", "IStd" }, profile.dat.Company);
 
-            Utils.UI.TextBlock(row += 3, clmin, sheet.grid, new string[] { "IBase", "ISetup", "IHdr" }, "Addres Line 1");
+            Utils.UI.TextBlock(row += 3, clmin, sheet.grid, new string[] { "IBase", "ISetup", "IHdr" }, "Address Line 1");
             AddressLine1 = Utils.UI.TextBox(row, offset, sheet.grid, new string[] { "IBase", "ISetup", "IStd" }, profile.dat.AddressLine1);
 
             Utils.UI.TextBlock(row += 3, clmin, sheet.grid, new string[] { "IBase", "ISetup", "IHdr" }, "Address Line 2");
@@ -43,7 +43,7 @@ namespace dradetro.SheetsPdf
             Utils.UI.TextBlock(row += 3, clmin, sheet.grid, new string[] { "IBase", "ISetup", "IHdr" }, "Address Line 3");
             AddressLine3 = Utils.UI.TextBox(row, offset, sheet.grid, new string[] { "IBase", "ISetup", "IStd" }, profile.dat.AddressLine3);
 
-            Utils.UI.TextBlock(row += 3, clmin, sheet.grid, new string[] { "IBase", "ISetup", "IHdr" }, "Contact Fist Name");
+            Utils.UI.TextBlock(row += 3, clmin, sheet.grid, new string[] { "IBase", "ISetup", "IHdr" }, "Contact First Name");
             ContactFirstName = Utils.UI.TextBox(row, offset, sheet.grid, new string[] { "IBase", "ISetup", "IStd" }, profile.dat.ContactFirstName);
 
             Utils.UI.TextBlock(row += 3, clmin, sheet.grid, new string[] { "IBase", "ISetup", "IHdr" }, "Contact Last Name");

@@ -103,7 +103,7 @@ namespace dradetro.SheetsPdf
 
             if(Cfg.dat.DrawingsFolder == "Undef")
             {
-                string p = Cfg.dat.ProjectFolder + "\\Kicad\\" + SysEnv.Dat.ProjectName + "\\" + SysEnv.Dat.ProjectName;
+                string p = Path.Combine(Cfg.dat.ProjectFolder, "Kicad", SysEnv.Dat.ProjectName, SysEnv.Dat.ProjectName);
                 if (Directory.Exists(p) == true)
                 {
                     Cfg.dat.DrawingsFolder = p;
@@ -221,7 +221,7 @@ namespace dradetro.SheetsPdf
                     CheckBox c = (CheckBox)StackPanelSchFile.Children.ElementAt(i);
                     if (c.IsChecked == true)
                     {
-                        string fName = Cfg.dat.DrawingsFolder + "\\" + c.Content?.ToString();
+                        string fName = Path.Combine(Cfg.dat.DrawingsFolder, c.Content?.ToString());
 
                         buf = FileMgr.GetFileBuf(fName);
 
@@ -258,7 +258,7 @@ namespace dradetro.SheetsPdf
                                             d.type = (Device.Type)j;
                                             int idx1 = NextLine2.IndexOf(DeviceNames[j] + "_");
                                             d.device = NextLine2.Substring(idx1);
-                                            d.device = d.device.Substring(0, d.device.Length - 3);
+                                            d.device = d.device.Substring(0, d.device.Length - 2);
 
                                             bool foundDevice = false;
                                             do
@@ -403,7 +403,7 @@ namespace dradetro.SheetsPdf
                 bool xBMS = BMConfigure(BMdevices);
                 bool xI = IOConfigure();
 
-                if (xI || xC || xB )
+                if (xI || xC || xB || xH || xBMS)
                 {
                     Relay.module.Save();
                     ModbusMaster.devices[(int)ModbusMaster.RegDeviceDef.eRelay].Build();
@@ -423,7 +423,7 @@ namespace dradetro.SheetsPdf
                 for (int i = 0; i < IOdevices.Count; i++)
                 {
                     Relay.cfg.IOLabel[i] = IOdevices[i].label;
-                    Relay.cfg.IOModuleType[i] = (Device.Id_IO)Utils.Enumeration.Idx<Device.Id_IO>(IOdevices[i].device);
+                    Relay.cfg.IOModuleType[i] = (Device.Id_IO)Utils.Enumeration.Idx<Device.Id_IO>(IOdevices[i].device.Substring(IOdevices[i].device.IndexOf('_') + 1));
                 }
 
                 for(int j = 0; j < IO.MaxModule; j++)
@@ -620,7 +620,6 @@ namespace dradetro.SheetsPdf
                     Module.Id id = Module.Id.IOModule;
                     PV.SwitchDef sw = PV.SwitchDef.Undef;
                     PV.IOPvRefDef pvref = PV.IOPvRefDef.SrcZnTemp;
-                    PV.cfg.Pv[m, cn].Label = Devices[num].label;
 
                     for (tx = 0; tx < Devices[num].configuration.Count; tx++)
                     {
@@ -660,6 +659,8 @@ namespace dradetro.SheetsPdf
                         }
                     }
 
+                    PV.cfg.Pv[m, cn].Label = Devices[num].label;
+
                     if (sw == PV.SwitchDef.Switch)
                     {
                         PV.cfg.Pv[m, cn].Enable = true;
@@ -680,7 +681,7 @@ namespace dradetro.SheetsPdf
                     }
                     else
                     {
-                        Status.Text = "Invalid Control : Fan Coil Device " + (num + 1).ToString() + " Control " + Devices[num].configuration[tx];
+                        Status.Text = "Invalid Control : Fan Coil Device " + (num + 1).ToString() + " - no switch (X)";
                         PV.cfg.Pv[m, cn].Enable = false;
                         PV_Adv.module.IsProductEnabled = false;     //requires licensing
                     }
@@ -704,7 +705,7 @@ namespace dradetro.SheetsPdf
                 for (int i = 0; i < PVdevices.Count; i++)
                 {
                     idx = Devices[i].idx - 1;
-                    PV.cfg.ModuleType[idx] = (Device.Id_PV)Utils.Enumeration.Idx<Device.Id_PV>(Devices[i].device);
+                    PV.cfg.ModuleType[idx] = (Device.Id_PV)Utils.Enumeration.Idx<Device.Id_PV>(Devices[i].device.Substring(Devices[i].device.IndexOf('_') + 1));
                     changes = true;
                 }
             }
@@ -790,7 +791,7 @@ namespace dradetro.SheetsPdf
                         }
                         else if (Devices[num].configuration[tx].Substring(0, 2) == "ZF")
                         {
-                            Relay.cfg.RelayType[m, p, 0] = Relay.RelayTypeDef.Zone;
+                            r = Relay.RelayTypeDef.Zone;
                             string param = Devices[num].configuration[tx].Substring(2);
 
                             if ((param == "HT") || (param == "0"))
@@ -810,7 +811,7 @@ namespace dradetro.SheetsPdf
                             else if ((param == "CH1") || (param == "7"))
                                 t = Relay.RelayTypeZoneDef.Chrg1;
                             else if ((param == "CH2") || (param == "8"))
-                                t = Relay.RelayTypeZoneDef.Chrg1;
+                                t = Relay.RelayTypeZoneDef.Ch2;
                             else if ((param == "DIFF") || (param == "9"))
                                 t = Relay.RelayTypeZoneDef.Diff;
                             else
@@ -844,7 +845,7 @@ namespace dradetro.SheetsPdf
                         }
                         if (tf < 60)
                         {
-                            Relay.cfg.Tmr[m, p].TmrOn = tf;
+                            Relay.cfg.Tmr[m, p].TmrOff = tf;
                         }
                         changes = true;
                     }
@@ -911,7 +912,7 @@ namespace dradetro.SheetsPdf
                         }
                         if (tf < 60)
                         {
-                            Relay.cfg.Tmr[m, p].TmrOn = tf;
+                            Relay.cfg.Tmr[m, p].TmrOff = tf;
                         }
 
                         if ((Relay.cfg.RelayType[m, p, 0] == Relay.RelayTypeDef.System) && ((p < 8) || (p > 9)))
@@ -1167,7 +1168,7 @@ namespace dradetro.SheetsPdf
                         body = body + Environment.NewLine;
                         headerFound = true;
                     }
-                    body = body + "ZD #" + (Zone.ZonePf[i].SrcZnRef + 1).ToString("D2") + " - " + Utils.Enumeration.Label<Device.Id_ZN_D>(Zone.ZonePf[i].device).ToString() + " - " + Zone.ZonePf[i].label + Environment.NewLine;
+                    body = body + "ZD #" + (i + 1).ToString("D2") + " - " + Utils.Enumeration.Label<Device.Id_ZN_D>(Zone.ZonePf[i].device).ToString() + " - " + Zone.ZonePf[i].label + Environment.NewLine;
                 }
             }
 
@@ -1182,7 +1183,7 @@ namespace dradetro.SheetsPdf
                         body = body + Environment.NewLine;
                         headerFound = true;
                     }
-                    body = body + "ZP #" + (Zone.ZonePf[i].SrcZnRef + 1).ToString("D2") + " - IO" + (Zone.ZonePf[i].SrcZnIORef + 1) + "/P" + (Zone.ZonePf[i].SrcZnIOPortRef + 1) + " - " + Utils.Enumeration.Label<Device.Id_ZN_P>(Zone.ZonePf[i].device).ToString() + " - " + Zone.ZonePf[i].label + Environment.NewLine;
+                    body = body + "ZP #" + (i + 1).ToString("D2") + " - IO" + (Zone.ZonePf[i].SrcZnIORef + 1) + "/P" + (Zone.ZonePf[i].SrcZnIOPortRef + 1) + " - " + Utils.Enumeration.Label<Device.Id_ZN_P>(Zone.ZonePf[i].device).ToString() + " - " + Zone.ZonePf[i].label + Environment.NewLine;
                 }
             }
 
@@ -1225,7 +1226,8 @@ namespace dradetro.SheetsPdf
             string str = "";
             while (BufIdx < buf.Length && buf[BufIdx] != '\n')
             {
-                str += ((Char)buf[BufIdx]).ToString();
+                if (buf[BufIdx] != '\r')       // Windows line ends
+                    str += ((Char)buf[BufIdx]).ToString();
                 BufIdx++;
             }
             BufIdx++;
@@ -1282,7 +1284,7 @@ namespace dradetro.SheetsPdf
                         result = s.Substring(loc);
                         if ((s.Length > 2) )
                         {
-                            result = result.Substring(0, result.Length - 2);
+                            result = result.Substring(0, result.Length - 1);
                             int comma = result.IndexOf(",");
                             if (comma > 0)
                             {
@@ -1348,7 +1350,7 @@ namespace dradetro.SheetsPdf
 
             for (int i = 0; i < schDevice1.Count; i++)
             {
-                if (IsAssigned[schDevice1[i].idx] == false)
+                if (schDevice1[i].idx <= max && IsAssigned[schDevice1[i].idx] == false)
                 {
                     IsAssigned[schDevice1[i].idx] = true;
                 }
@@ -1364,7 +1366,7 @@ namespace dradetro.SheetsPdf
             {
                 for (int i = 0; i < schDevice2.Count; i++)
                 {
-                    if (IsAssigned[schDevice2[i].idx] == false)
+                    if (schDevice2[i].idx <= max && IsAssigned[schDevice2[i].idx] == false)
                     {
                         IsAssigned[schDevice2[i].idx] = true;
                     }
@@ -1400,7 +1402,7 @@ namespace dradetro.SheetsPdf
 
         void Sheet_closing()
         {
-            SheetRequirements.requirements.Save();
+            // the import saves what it configures; the requirements this sheet never loaded are not saved here (that wiped them)
         }
     }
 }

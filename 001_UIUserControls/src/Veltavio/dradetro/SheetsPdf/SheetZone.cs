@@ -200,7 +200,7 @@ public SheetZone(bool IsPdf = false, int BankIdx = 0)
    ZoneBlk.Add("Zones #1-16");
    ZoneBlk.Add("Zones #17-32");
 
-   Block blk = new Block(ZoneBlk, false, false,550,0,8, (!IsPdf));
+   Block blk = new Block(ZoneBlk, false, false,550,0,8, (!IsPdf), BlockIdx);
               
    Utils.UI.Block(blk, 40, sheet.grid);
 
@@ -233,7 +233,7 @@ private void Sheet_closing()
 {
    Core.ModbusMaster.devices[2].Build();    // rebuild Zone setpoint ModBus translations
    Core.Zone.module.Save();                 // Zone Program Parms
-   Core.Env.module.Save();                  // Environment Parms
+   Core.RhDewPt.module.Save();              // Rel Humidity Parms
 }
 private void ZoneDeactivate_Tapped(object? sender, RoutedEventArgs e)
 {

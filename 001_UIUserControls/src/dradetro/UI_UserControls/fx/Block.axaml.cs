@@ -79,6 +79,14 @@ namespace dradetro.UI_UserControls
             if (!IsVisible || ItemsLen > 0 && ItemsLen <= ItemsLenBlock)
                 this.IsVisible = false;
             InitializeComponent();
+            // one button per block, on one line (two when IsTwoLines), Tag = block index
+            int perLine = IsTwoLines ? (MaxIdx + 1) / 2 : MaxIdx;
+            for (int i = 0; i < MaxIdx; i++)
+            {
+                BlkIdx[i] = Utils.UI.Button((i / perLine) * 3, (i % perLine) * 7, BaseGrid, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, list[i], i);
+                BlkIdx[i].Width = 115;     // 7 columns of 17
+                BlkIdx[i].Click += IO_Click;
+            }
             ButtonHighlightSelection(SelIdx);           
         }
         // Implementation of the Button Click Event
