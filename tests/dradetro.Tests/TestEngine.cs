@@ -31,7 +31,8 @@ namespace dradetro.Tests
             Modules.IsDisableWrite = false;
             Utils.RTC.Now = DateTime.Now;           // the clock a test set
             ModbusMaster.SchIdxLock = false;
-            Zone.ZonePf = null;                     // zones made anew, as at the program's start        // the master's poll, held by a Modbus screen left open
+            Zone.ZonePf = null;                     // zones made anew, as at the program's start, zone 1 chosen
+            Zone.ZnIdx = 0;        // the master's poll, held by a Modbus screen left open
             new Modules();
         }
 
