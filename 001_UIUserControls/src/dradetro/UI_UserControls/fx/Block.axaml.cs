@@ -79,6 +79,23 @@ namespace dradetro.UI_UserControls
             if (!IsVisible || ItemsLen > 0 && ItemsLen <= ItemsLenBlock)
                 this.IsVisible = false;
             InitializeComponent();
+            // the index buttons, on one line (two if IsTwoLines), each raising BlockIdxIdxChanged
+            WrapPanel panel = new WrapPanel();
+            panel.Width = CtrlWidth;
+            Grid.SetColumnSpan(panel, 48);
+            Grid.SetRowSpan(panel, 7);
+            int perLine = IsTwoLines ? (MaxIdx + 1) / 2 : MaxIdx;
+            for (int i = 0; i < MaxIdx; i++)
+            {
+                BlkIdx[i] = new Button();
+                BlkIdx[i].Content = list[i];
+                BlkIdx[i].Tag = i;
+                BlkIdx[i].Width = CtrlWidth / perLine;
+                BlkIdx[i].Classes.AddRange(new[] { "IBase", "ISetup" });
+                BlkIdx[i].Click += IO_Click;
+                panel.Children.Add(BlkIdx[i]);
+            }
+            BaseGrid.Children.Add(panel);
             ButtonHighlightSelection(SelIdx);           
         }
         // Implementation of the Button Click Event
