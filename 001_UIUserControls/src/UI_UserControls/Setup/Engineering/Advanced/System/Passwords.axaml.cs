@@ -27,13 +27,30 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Environment
         private ComboBox[] PwEng;
         private ComboBox[] PwInstaller;
         private ComboBox[] PwPayment;
-        private CheckBox PwEngEnable;
-        private CheckBox PwPaymentEnable;
-        private ComboBox PaymentMonth;
-        private CheckBox PwUserEnable;
         public Passwords()
         {
             this.InitializeComponent();
+            PwEng = CodeComboBoxes(4, new[] { Core.Env.Dat.EngPw1, Core.Env.Dat.EngPw2, Core.Env.Dat.EngPw3, Core.Env.Dat.EngPw4 });
+            PwInstaller = CodeComboBoxes(12, new[] { Core.SysEnv.Dat.InstallerId1, Core.SysEnv.Dat.InstallerId2, Core.SysEnv.Dat.InstallerId3, Core.SysEnv.Dat.InstallerId4 });
+            PwPayment = CodeComboBoxes(16, new[] { Core.Env.Dat.PymtPw1, Core.Env.Dat.PymtPw2, Core.Env.Dat.PymtPw3, Core.Env.Dat.PymtPw4 });
+            PwEngEnable.IsChecked = Core.Env.Dat.PwEngEnable;
+            PwUserEnable.IsChecked = Core.Env.Dat.PwUserEnable;
+            PwPaymentEnable.IsChecked = Core.Env.Dat.PymtEnable;
+            PaymentMonth.ItemsSource = Utils.Enumeration.GetEnumList<MonthName>();
+            PaymentMonth.SelectedIndex = Core.Env.Dat.PymtMonth;
+            initialized = true;
+        }
+
+        // MaxPw digit pickers 0-9 on row, digits selected
+        private ComboBox[] CodeComboBoxes(int row, int[] digits)
+        {
+            ComboBox[] cb = new ComboBox[MaxPw];
+            for (int i = 0; i < MaxPw; i++)
+            {
+                cb[i] = Utils.UI.ComboBox(row, 18 + i * 4, BaseGrid, Utils.UI.ListIdx(10, false), new[] { "IBase", "ISetup" }, digits[i], Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, 0, 60, i);
+                cb[i].SelectionChanged += SelectionChanged;
+            }
+            return cb;
         }
         private void Exit_Click(object sender, RoutedEventArgs e)
         {

@@ -6,11 +6,14 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Environment
     public partial class ProjectName : UserControl
     {
         private KeyPad keypad;
-        private TextBlock projectName;
         private bool init = false;
         public ProjectName()
         {
             this.InitializeComponent();
+            projectName.Text = Core.SysEnv.Dat.ProjectName;
+            keypad = new KeyPad(Core.SysEnv.Dat.ProjectName, 0, false, false, BaseGrid, 11, 0);
+            keypad.Changed += Keypad_Changed;
+            init = true;
         }
         private void Exit_Click(object sender, RoutedEventArgs e)
         {

@@ -10,5 +10,10 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.System
         {
             InitializeComponent();
         }
+
+        private void Exit_Click(object sender, RoutedEventArgs e)
+        {
+            ((Grid)Tag).Children.Remove(this);
+        }
     }
 }

@@ -23,6 +23,38 @@ public partial class Config : UserControl
     public Config()
     {
         InitializeComponent();
+        Id = new TextBlock[BlockLen];
+        DisplayType = new ComboBox[BlockLen];
+        DisplayChannel = new ComboBox[BlockLen];
+        Enable = new CheckBox[BlockLen];
+        ChT = new TextBlock[BlockLen, ExSensor.MaxAuxSensorChannels];
+        ChSp = new ComboBox[BlockLen, ExSensor.MaxAuxSensorChannels, ExSensor.MaxAuxSensorSp];
+        string[] setup = { "IBase", "ISetup" };
+        for (int i = 0; i < BlockLen; i++)
+        {
+            int row = 9 + i * 2;
+            Id[i] = Utils.UI.TextBlock(row, 2, BaseGrid, new[] { "IBase", "ISetup", "IStd" });
+            DisplayType[i] = Utils.UI.ComboBox(row, 4, BaseGrid, Utils.Enumeration.GetEnumList<ExSensor.DisplayTypeDef>(), setup, 0, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, 0, 90, i);
+            DisplayType[i].SelectionChanged += DisplayType_SelectionChanged;
+            DisplayChannel[i] = Utils.UI.ComboBox(row, 10, BaseGrid, Utils.Enumeration.GetEnumList<ExSensor.DisplayChannelDef>(), setup, 0, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, 0, 90, i);
+            DisplayChannel[i].SelectionChanged += DisplayChannel_SelectionChanged;
+            Enable[i] = Utils.UI.CheckBox(row, 16, BaseGrid, Utils.UI.GridType.Setup, "", i);
+            Enable[i].Tapped += Enable_Tapped;
+            for (int j = 0; j < ExSensor.MaxAuxSensorChannels; j++)
+            {
+                ChT[i, j] = Utils.UI.TextBlock(row, 18 + j * 11, BaseGrid, new[] { "IBase", "ISetup", "IStd" });
+                for (int k = 0; k < ExSensor.MaxAuxSensorSp; k++)
+                {
+                    // Tag: row << 16 | channel << 8 | set point, as ChSp_SelectionChanged reads it
+                    ChSp[i, j, k] = Utils.UI.ComboBox(row, 21 + j * 11 + k * 4, BaseGrid, Utils.UI.ListIdx(ExSensor.MaxAuxSp + 1, false), setup, 0, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, 0, 60, (i << 16) | (j << 8) | k);
+                    ChSp[i, j, k].SelectionChanged += ChSp_SelectionChanged;
+                }
+            }
+        }
+        Block SrBlock = new Block(null, false, true, 550, ExSensor.MaxAuxSensor, BlockLen);
+        Utils.UI.Block(SrBlock, 26, 2, BaseGrid);
+        SrBlock.BlockIdxIdxChanged += ZnBlock_ZoneBlockIdx;
+        PageRefresh();
         Core.Modules.EvHeartbeat += App_Heartbeat;
     }
     //--------------------------------
@@ -120,7 +152,7 @@ public partial class Config : UserControl
                 Enable[i].IsChecked = ExSensor.cfg.Enable[pa];
                 for (int j = 0; j < 2; j++)
                 {
-                    ChT[i, j].Text = ExSensor.T.Ch.T[i, j].ToString() + "°C";
+                    ChT[i, j].Text = ExSensor.T.Ch.T[pa, j].ToString() + "°C";
                     for (int k = 0; k < 2; k++)
                     {
                         ChSp[i, j, k].SelectedIndex = (int)ExSensor.cfg.sp[pa, j, k];

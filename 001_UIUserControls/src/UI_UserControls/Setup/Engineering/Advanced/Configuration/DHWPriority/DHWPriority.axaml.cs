@@ -5,21 +5,21 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.DHWP
 
 public partial class Config : UserControl
 {
-    #region Local Data Declarations  
-    private CheckBox DHWPriorityEnable;
-    private CheckBox DHWSourceZone;
-    private CheckBox DHWSourceInput;
-    private ComboBox InputModule;
-    private ComboBox InputPort;
-    private CheckBox DHWZoneTypeUFH;
-    private CheckBox DHWZoneTypeUProbe;
-    private CheckBox DHWZoneTypeRAD;
-    private CheckBox DHWZoneTypeProbe;
-    private CheckBox DHWZoneTypeE_UFH;
-    #endregion
     public Config()
     {
         InitializeComponent();
+        DHWPriorityEnable.IsChecked = Core.DHWPriority.Dat.Enable;
+        DHWSourceZone.IsChecked = Core.DHWPriority.Dat.Src_Zone_Enable;
+        DHWSourceInput.IsChecked = Core.DHWPriority.Dat.Src_Input_Enable;
+        DHWZoneTypeUFH.IsChecked = Core.DHWPriority.Dat.OverrideUFH;
+        DHWZoneTypeUProbe.IsChecked = Core.DHWPriority.Dat.OverrideUProbe;
+        DHWZoneTypeRAD.IsChecked = Core.DHWPriority.Dat.OverrideRAD;
+        DHWZoneTypeProbe.IsChecked = Core.DHWPriority.Dat.OverrideProbe;
+        DHWZoneTypeE_UFH.IsChecked = Core.DHWPriority.Dat.OverrideE_UFH;
+        InputModule.ItemsSource = Core.IO.ListIO();
+        InputModule.SelectedIndex = Core.DHWPriority.Dat.Src_Input_Module_Idx;
+        InputPort.ItemsSource = Core.DigIn.ListDigialInput();
+        InputPort.SelectedIndex = Core.DHWPriority.Dat.Src_Input_Module_Input_Idx;
     }
 
     private void Exit_Click(object sender, RoutedEventArgs e)

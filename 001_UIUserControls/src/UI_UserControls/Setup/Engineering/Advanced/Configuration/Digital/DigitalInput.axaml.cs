@@ -17,6 +17,19 @@ public partial class Config : UserControl
     public Config()
     {
         InitializeComponent();
+        Block IOBlk = new Block(Core.IO.ListIO(), false, false, 550);
+        Utils.UI.Block(IOBlk, 5, 2, BaseGrid);
+        IOBlk.BlockIdxIdxChanged += IO_BlockIdxIdxChanged;
+        Id = new TextBlock[DigIn.MaxInput];
+        Function = new ComboBox[DigIn.MaxInput];
+        for (int i = 0; i < DigIn.MaxInput; i++)
+        {
+            int row = 10 + i * 2;
+            Id[i] = Utils.UI.TextBlock(row, 2, BaseGrid, new[] { "IBase", "ISetup", "IStd" }, (i + 1).ToString());
+            Function[i] = Utils.UI.ComboBox(row, 8, BaseGrid, Utils.Enumeration.GetEnumList<DigIn.IOInpFnDef>(), new[] { "IBase", "ISetup" }, 0, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, 0, 180, i);
+            Function[i].SelectionChanged += DigitalInput_SelectionChanged;
+        }
+        PageRefresh();
     }
     //--------------------------------    
     private void Exit_Click(object sender, RoutedEventArgs e)

@@ -8,6 +8,7 @@ using Avalonia.Media;
 using Avalonia.Platform;
 using Avalonia.Threading;
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;
 
@@ -40,13 +41,76 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Rela
         private bool _IsSheet = false;
         private bool _IsPdf = false;
 
-        public Config() { }
+        public Config() : this(false, false) { }
 
         public Config(bool IsSheet = false, bool IsPdf = false)
         {
             _IsSheet = IsSheet;
             _IsPdf = IsPdf;
             InitializeComponent();
+
+            Block IOBlk = new Block(Core.IO.ListIO(), false, false, 700);
+            Utils.UI.Block(IOBlk, 24, 2, BaseGrid);
+            IOBlk.BlockIdxIdxChanged += IO_BlockIdxIdxChanged;
+            Block RlyBlk = new Block(new List<string> { "Rlys #1-4", "Rlys #5-8", "Rlys #9-12", "Rlys #13-16" }, false, false, 500);
+            Utils.UI.Block(RlyBlk, 25, 2, BaseGrid);
+            RlyBlk.BlockIdxIdxChanged += RlyBlk_BlockIdxIdxChanged;
+            Block CtrlBlk = new Block(Utils.Enumeration.GetEnumList<RelayTypeIdxDef>(), false, false, 500);
+            Utils.UI.Block(CtrlBlk, 26, 2, BaseGrid);
+            CtrlBlk.BlockIdxIdxChanged += CtrlBlk_BlockIdxIdxChanged;
+            Virtual = Utils.UI.CheckBox(22, 2, BaseGrid, Utils.UI.GridType.Setup, "Virtual");
+            Virtual.Tapped += Virtual_Tapped;
+
+            // relay ctl: rows 4 + ctl * 4 (type), + 1 (flag or IO module), + 2 (zone, relay or input); action act: columns 3 + act * 6
+            // Tag: act << 8 | ctl, as IO_ConfigGetRlyActIdx reads it
+            Id = new TextBlock[RelayBlockLen];
+            RelayType = new ComboBox[RelayBlockLen, CtrlMax];
+            RelayFlag = new ComboBox[RelayBlockLen, CtrlMax];
+            RelayIdx = new ComboBox[RelayBlockLen, CtrlMax];
+            RelayIdxP = new ComboBox[RelayBlockLen, CtrlMax];
+            for (int ctl = 0; ctl < RelayBlockLen; ctl++)
+            {
+                int row = 4 + ctl * 4;
+                Id[ctl] = Utils.UI.TextBlock(row, 1, BaseGrid, new[] { "IBase", "ISetup", "IHdr" });
+                for (int act = 0; act < CtrlMax; act++)
+                {
+                    int col = 3 + act * 6;
+                    int tag = (act << 8) | ctl;
+                    RelayType[ctl, act] = ActComboBox(row, col, Utils.Enumeration.GetEnumList<Core.Relay.RelayTypeDef>(), tag);
+                    RelayType[ctl, act].SelectionChanged += RelayType_Click;
+                    RelayFlag[ctl, act] = ActComboBox(row + 1, col, Utils.Enumeration.GetEnumList<Core.Relay.RelayTypeZoneDef>(), tag);
+                    RelayFlag[ctl, act].SelectionChanged += RelayFlag_Click;
+                    RelayIdx[ctl, act] = ActComboBox(row + 1, col, Core.IO.ListIO(), tag);
+                    RelayIdx[ctl, act].SelectionChanged += RelayIdx_Click;
+                    RelayIdxP[ctl, act] = ActComboBox(row + 2, col, Core.Relay.ListRelay(), tag);
+                    RelayIdxP[ctl, act].SelectionChanged += RelayIdxP_Click;
+                }
+            }
+            Refresh();
+            Core.Modules.EvHeartbeat += App_HeartbeatAsync;
+        }
+
+        private ComboBox ActComboBox(int row, int col, List<string> items, int tag)
+        {
+            return Utils.UI.ComboBox(row, col, BaseGrid, items, new[] { "IBase", "ISetup" }, 0, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, 0, 125, tag);
+        }
+
+        // shows action ActIdx of relay Rly in the controls at screen relay ScrnRly, column iActIdx, as its type reads it (Relay.ExecuteRelayCtrl):
+        // Zone: flag + zone (IdxP); System: flag; Relay / Input / AuxSr: IO module or sensor (Idx) + relay, input or channel (IdxP)
+        private void RefreshCtrl(int Rly, int ActIdx, int ScrnRly, int iActIdx)
+        {
+            init = false;
+            Core.Relay.RelayTypeDef t = Core.Relay.cfg.RelayType[ModuleIdx, Rly, ActIdx];
+            RelayType[ScrnRly, iActIdx].IsVisible = true;
+            RelayFlag[ScrnRly, iActIdx].IsVisible = t == Core.Relay.RelayTypeDef.Zone || t == Core.Relay.RelayTypeDef.System;
+            RelayFlag[ScrnRly, iActIdx].ItemsSource = t == Core.Relay.RelayTypeDef.System ? Utils.Enumeration.GetEnumList<Core.Relay.RelayTypeSystemDef>() : Utils.Enumeration.GetEnumList<Core.Relay.RelayTypeZoneDef>();
+            RelayFlag[ScrnRly, iActIdx].SelectedIndex = Core.Relay.cfg.RelayFlag[ModuleIdx, Rly, ActIdx];
+            RelayIdx[ScrnRly, iActIdx].IsVisible = t == Core.Relay.RelayTypeDef.Relay || t == Core.Relay.RelayTypeDef.Input || t == Core.Relay.RelayTypeDef.AuxSr;
+            RelayIdx[ScrnRly, iActIdx].SelectedIndex = Core.Relay.cfg.RelayIdx[ModuleIdx, Rly, ActIdx];
+            RelayIdxP[ScrnRly, iActIdx].IsVisible = RelayIdx[ScrnRly, iActIdx].IsVisible || t == Core.Relay.RelayTypeDef.Zone;
+            RelayIdxP[ScrnRly, iActIdx].ItemsSource = t == Core.Relay.RelayTypeDef.Zone ? Core.Zone.ListZones() : t == Core.Relay.RelayTypeDef.Input ? Core.DigIn.ListDigialInput() : Core.Relay.ListRelay();
+            RelayIdxP[ScrnRly, iActIdx].SelectedIndex = Core.Relay.cfg.RelayIdxP[ModuleIdx, Rly, ActIdx];
+            IO_RefreshProfile(ScrnRly, Rly, ActIdx);
         }
 
         private void App_HeartbeatAsync()
@@ -94,7 +158,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Rela
                     {
                         Core.Relay.cfg.RelayType[ModuleIdx, Rly, ActIdx] = (Core.Relay.RelayTypeDef)(byte)cb.SelectedIndex;
                         int ScrnRly = Rly - ((RelayBlockIdx) * RelayBlockLen);
-                        IO_RefreshProfile(ScrnRly, Rly, ActIdx);
+                        RefreshCtrl(Rly, ActIdx, ScrnRly, iActIdx);
                         ParmChanged = true;
                     }
                 }
@@ -118,7 +182,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Rela
                     {
                         Core.Relay.cfg.RelayFlag[ModuleIdx, Rly, ActIdx] = (byte)cb.SelectedIndex;
                         int ScrnRly = Rly - ((RelayBlockIdx) * RelayBlockLen);
-                        IO_RefreshProfile(ScrnRly, Rly, ActIdx);
+                        RefreshCtrl(Rly, ActIdx, ScrnRly, iActIdx);
                         ParmChanged = true;
                     }
                 }
@@ -356,7 +420,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Rela
                     else
                     {
                         int iAct = Offset + act;
-                        IO_RefreshProfile(ctl, Idx, iAct);
+                        RefreshCtrl(Idx, iAct, ctl, act);
                     }
                 }
             }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 
@@ -18,14 +19,66 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Rela
         private ComboBox[] FlushStartHr;
         private ComboBox[] FlushStartmin;
         private ComboBox[] FlushDuration;
-        private TextBlock BasicInstallMsg;
-        private int BlockRlyLen;
+        private int BlockRlyLen = 8;
 
         public event ScreenClosing EvScreenClosing;
 
         public Config()
         {
             InitializeComponent();
+            Block IOBlk = new Block(Core.IO.ListIO(), false, false, 500);
+            Utils.UI.Block(IOBlk, 24, 2, BaseGrid);
+            IOBlk.BlockIdxIdxChanged += IO_BlockIdxIdxChanged;
+            Block RlyBlk = new Block(new List<string> { "Rlys #1-8", "Rlys #9-16" }, false, false, 250);
+            Utils.UI.Block(RlyBlk, 26, 2, BaseGrid);
+            RlyBlk.BlockIdxIdxChanged += RlyBlk_BlockIdxIdxChanged;
+
+            Id = new TextBlock[BlockRlyLen];
+            TOn = new ComboBox[BlockRlyLen];
+            TOff = new ComboBox[BlockRlyLen];
+            Cycling = new CheckBox[BlockRlyLen];
+            CyclingInterval = new ComboBox[BlockRlyLen];
+            CyclingDuration = new ComboBox[BlockRlyLen];
+            FlushEnable = new CheckBox[BlockRlyLen];
+            FlushStartHr = new ComboBox[BlockRlyLen];
+            FlushStartmin = new ComboBox[BlockRlyLen];
+            FlushDuration = new ComboBox[BlockRlyLen];
+            // CyclingInterval_SelectionChanged: index * 5
+            List<string> interval = new List<string>();
+            for (int v = 0; v <= Core.Relay.MaxCycleInterval; v += 5)
+            {
+                interval.Add(v.ToString());
+            }
+            for (int i = 0; i < BlockRlyLen; i++)
+            {
+                int row = 8 + i * 2;
+                Id[i] = Utils.UI.TextBlock(row, 2, BaseGrid, new[] { "IBase", "ISetup", "IStd" });
+                TOn[i] = RowComboBox(row, 4, Utils.UI.ListIdx(Core.Relay.MaxTimerOnOff + 1, false), 60, i);
+                TOn[i].SelectionChanged += TOn_SelectionChanged;
+                TOff[i] = RowComboBox(row, 8, Utils.UI.ListIdx(Core.Relay.MaxTimerOnOff + 1, false), 60, i);
+                TOff[i].SelectionChanged += TOff_SelectionChanged;
+                Cycling[i] = Utils.UI.CheckBox(row, 13, BaseGrid, Utils.UI.GridType.Setup, "", i);
+                Cycling[i].IsCheckedChanged += CyclingFlag_Changed;
+                CyclingInterval[i] = RowComboBox(row, 15, interval, 70, i);
+                CyclingInterval[i].SelectionChanged += CyclingInterval_SelectionChanged;
+                CyclingDuration[i] = RowComboBox(row, 20, Utils.UI.ListIdx(Core.Relay.MaxCycleDuration + 1, false), 60, i);
+                CyclingDuration[i].SelectionChanged += CyclingDuration_SelectionChanged;
+                FlushEnable[i] = Utils.UI.CheckBox(row, 25, BaseGrid, Utils.UI.GridType.Setup, "", i);
+                FlushEnable[i].IsCheckedChanged += FlushFlag_Changed;
+                FlushStartHr[i] = RowComboBox(row, 27, new List<string>(Utils.UI.time), 80, i);
+                FlushStartHr[i].SelectionChanged += FlushStartHr_SelectionChanged;
+                FlushStartmin[i] = RowComboBox(row, 33, Utils.UI.ListIdx(60, false), 60, i);
+                FlushStartmin[i].SelectionChanged += FlushStartMin_SelectionChanged;
+                FlushDuration[i] = RowComboBox(row, 38, Utils.UI.ListIdx(Core.Relay.MaxFlushDuration + 1, false), 60, i);
+                FlushDuration[i].SelectionChanged += FlushDuration_SelectionChanged;
+            }
+            PageRefresh();
+        }
+
+        // a combo of relay row i (Tag = i)
+        private ComboBox RowComboBox(int row, int col, List<string> items, int width, int i)
+        {
+            return Utils.UI.ComboBox(row, col, BaseGrid, items, new[] { "IBase", "ISetup" }, 0, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, 0, width, i);
         }
         private void Exit_Click(object sender, RoutedEventArgs e)
         {

@@ -17,17 +17,46 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Zone
     {
         int MaxBlock;
         int BlockLen = 8;
-        Button Exit;
-        Button Help;
         bool ParmChanged, init;
         int BlockIdx;
-        Image DivLine;
         TextBlock[] Id, Label;
         ComboBox[] DiffSrcType, DiffSrcRef, DiffSrcPortRef, DiffHi, DiffLo, DiffAlgorithm;
 
         public Config()
         {
             InitializeComponent();
+            Id = new TextBlock[BlockLen];
+            Label = new TextBlock[BlockLen];
+            DiffSrcType = new ComboBox[BlockLen];
+            DiffSrcRef = new ComboBox[BlockLen];
+            DiffSrcPortRef = new ComboBox[BlockLen];
+            DiffHi = new ComboBox[BlockLen];
+            DiffLo = new ComboBox[BlockLen];
+            DiffAlgorithm = new ComboBox[BlockLen];
+            for (int i = 0; i < BlockLen; i++)
+            {
+                int row = 8 + i * 2;
+                Id[i] = Utils.UI.TextBlock(row, 2, BaseGrid, new[] { "IBase", "ISetup", "IStd" });
+                Label[i] = Utils.UI.TextBlock(row, 4, BaseGrid, new[] { "IBase", "ISetup", "IStd" });
+                DiffSrcType[i] = RowComboBox(row, 14, Enumeration.GetEnumList<Zone.ZnDiffSrcTypeDef>(), 90, i);
+                DiffSrcRef[i] = RowComboBox(row, 21, new List<string>(), 60, i);
+                DiffSrcPortRef[i] = RowComboBox(row, 25, new List<string>(), 60, i);
+                DiffHi[i] = RowComboBox(row, 30, Utils.UI.ListIdx(11, false), 60, i);
+                DiffLo[i] = RowComboBox(row, 34, Utils.UI.ListIdx(11, false), 60, i);
+                DiffAlgorithm[i] = RowComboBox(row, 39, Enumeration.GetEnumList<Zone.DiffAlgorithmDef>(), 90, i);
+            }
+            Block ZnBlock = new Block(null, false, true, 550, Env.Dat.max_zones, BlockLen);
+            Utils.UI.Block(ZnBlock, 25, 2, BaseGrid);
+            ZnBlock.BlockIdxIdxChanged += ZnBlock_ZoneBlockIdx;
+            PageRefresh();
+        }
+
+        // a combo of zone row i (Tag = i)
+        private ComboBox RowComboBox(int row, int col, List<string> items, int width, int i)
+        {
+            ComboBox cb = Utils.UI.ComboBox(row, col, BaseGrid, items, new[] { "IBase", "ISetup" }, 0, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, 0, width, i);
+            cb.SelectionChanged += ParmChanged_SelectionChanged;
+            return cb;
         }
 
         private void Exit_Click(object sender, RoutedEventArgs e)

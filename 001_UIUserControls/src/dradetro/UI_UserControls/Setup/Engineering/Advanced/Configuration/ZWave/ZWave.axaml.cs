@@ -11,6 +11,11 @@ public partial class ZWave : UserControl
         InitializeComponent();
     }
 
+    private void Exit_Click(object sender, RoutedEventArgs e)
+    {
+        ((Grid)Tag).Children.Remove(this);
+    }
+
     private async void Discover_Click(object sender, RoutedEventArgs e)
     {
         

@@ -29,6 +29,37 @@ public partial class ZoneRelativeHumidity : UserControl
     public ZoneRelativeHumidity()
     {
         InitializeComponent();
+        Id = new TextBlock[BlockLen];
+        Label = new TextBlock[BlockLen];
+        EnRHDisp = new CheckBox[BlockLen];
+        SP = new ComboBox[BlockLen];
+        Rh = new TextBlock[BlockLen];
+        RhT = new TextBlock[BlockLen];
+        RhSlaAddr = new TextBlock[BlockLen];
+        EnDPDisp = new CheckBox[BlockLen];
+        DewPt = new TextBlock[BlockLen];
+        string[] std = { "IBase", "ISetup", "IStd" };
+        for (int i = 0; i < BlockLen; i++)
+        {
+            int row = 8 + i * 3;
+            Id[i] = Utils.UI.TextBlock(row, 2, BaseGrid, std);
+            Label[i] = Utils.UI.TextBlock(row, 4, BaseGrid, std);
+            EnRHDisp[i] = Utils.UI.CheckBox(row, 13, BaseGrid, Utils.UI.GridType.Setup, "", i);
+            EnRHDisp[i].Tapped += ZoneRelativeHumidity_Tapped;
+            SP[i] = Utils.UI.ComboBox(row, 16, BaseGrid, Utils.UI.ListIdx(Env.BoundarySP.MaxRHSp + 1, false, "", "%"), new[] { "IBase", "ISetup" }, 0, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, 0, 80, i);
+            SP[i].SelectionChanged += ZoneRelativeHumidity_SelectionChanged;
+            Rh[i] = Utils.UI.TextBlock(row, 21, BaseGrid, std);
+            RhT[i] = Utils.UI.TextBlock(row, 25, BaseGrid, std);
+            RhSlaAddr[i] = Utils.UI.TextBlock(row, 29, BaseGrid, std);
+            EnDPDisp[i] = Utils.UI.CheckBox(row, 32, BaseGrid, Utils.UI.GridType.Setup, "", i);
+            EnDPDisp[i].Tapped += ZoneDewPoint_Tapped;
+            DewPt[i] = Utils.UI.TextBlock(row, 36, BaseGrid, std);
+        }
+        Block ZnBlock = new Block(null, false, true, 550, Env.Dat.max_zones, BlockLen);
+        Utils.UI.Block(ZnBlock, 24, 2, BaseGrid);
+        ZnBlock.BlockIdxIdxChanged += ZnBlock_ZoneBlockIdx;
+        Refresh();
+        Core.Modules.EvHeartbeat += Heartbeat;
     }
 
     private void ZoneDewPoint_Tapped(object? sender, RoutedEventArgs e)
@@ -86,7 +117,7 @@ public partial class ZoneRelativeHumidity : UserControl
                     var Idx = BlockIdx * BlockLen + i;
                     if (RhDewPt.Dat.rh[Idx].IsRhValid)
                     {
-                        Rh[i].Text = '%' + RhDewPt.Dat.rh[Idx].Rh.ToString();
+                        Rh[i].Text = RhDewPt.Dat.rh[Idx].Rh.ToString() + '%';
                     }
                     else
                     {
@@ -146,7 +177,7 @@ public partial class ZoneRelativeHumidity : UserControl
         Core.Modules.EvHeartbeat -= Heartbeat;
         if (ParmChanged)
         {
-            Core.Zone.module.IsfileWriteReq = true;
+            RhDewPt.module.IsfileWriteReq = true;
         }
         ((Grid)Tag!).Children.Remove(this);
     }

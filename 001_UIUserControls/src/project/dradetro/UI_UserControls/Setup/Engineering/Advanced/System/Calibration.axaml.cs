@@ -36,6 +36,64 @@ public partial class Calibration : UserControl
     public Calibration()
     {
         InitializeComponent();
+        string[] std = { "IBase", "ISetup", "IStd" };
+        string[] hdr = { "IBase", "ISetup", "IHdr" };
+        Cc200Device = new Button[MaxCC200DeviceTypes];
+        string[] devices = { "Zones", "Aux", "IO" };
+        RegDeviceDef[] deviceIds = { RegDeviceDef.ZoneZrDef, RegDeviceDef.ExSensorDef, RegDeviceDef.IoDef };
+        for (int d = 0; d < MaxCC200DeviceTypes; d++)
+        {
+            Cc200Device[d] = Utils.UI.Button(1, 2 + d * 6, BaseGrid, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, devices[d]);
+            Cc200Device[d].Tag = deviceIds[d];
+            Cc200Device[d].Click += DeviceSelection_Click;
+        }
+        ZoneZrBlk = new Block(null, false, true, 500, Core.Env.Dat.max_zones, BlockLen);
+        Utils.UI.Block(ZoneZrBlk, 4, 2, BaseGrid);
+        ZoneZrBlk.BlockIdxIdxChanged += BlockIdxIdxChanged;
+        IOBlks = new Block(Core.IO.ListIO(), false, false, 500);
+        Utils.UI.Block(IOBlks, 4, 2, BaseGrid);
+        IOBlks.BlockIdxIdxChanged += BlockIdxIdxChanged;
+
+        HdrChannel = new TextBlock[MaxCh];
+        HdrId = new TextBlock[MaxCh];
+        HdrT = new TextBlock[MaxCh];
+        HdrTr = new TextBlock[MaxCh];
+        HdrCalOffset = new TextBlock[MaxCh];
+        CalibrateSelection = new RadioButton[BlockLen, MaxCh];
+        Id = new TextBlock[BlockLen, MaxCh];
+        T = new TextBlock[BlockLen, MaxCh];
+        Tr = new TextBlock[BlockLen, MaxCh];
+        CalOffset = new TextBlock[BlockLen, MaxCh];
+        for (int Ch = 0; Ch < MaxCh; Ch++)
+        {
+            int col = 2 + Ch * 15;
+            HdrChannel[Ch] = Utils.UI.TextBlock(7, col, BaseGrid, hdr, "Ch " + (Ch + 1).ToString());
+            HdrId[Ch] = Utils.UI.TextBlock(8, col + 2, BaseGrid, std, "Id");
+            HdrT[Ch] = Utils.UI.TextBlock(8, col + 5, BaseGrid, std, "T");
+            HdrTr[Ch] = Utils.UI.TextBlock(8, col + 8, BaseGrid, std, "Tr");
+            HdrCalOffset[Ch] = Utils.UI.TextBlock(8, col + 11, BaseGrid, std, "Cal");
+            for (int i = 0; i < BlockLen; i++)
+            {
+                int row = 10 + i * 2;
+                // Tag: row << 8 | channel, as Calibration_Tapped reads it
+                CalibrateSelection[i, Ch] = Utils.UI.RadioButton((i << 8) | Ch, BaseGrid, new[] { "IBase", "ISetup" }, "");
+                CalibrateSelection[i, Ch].GroupName = "Calibrate";
+                CalibrateSelection[i, Ch].Width = 30;
+                Grid.SetRow(CalibrateSelection[i, Ch], row);
+                Grid.SetColumn(CalibrateSelection[i, Ch], col);
+                CalibrateSelection[i, Ch].Tapped += Calibration_Tapped;
+                Id[i, Ch] = Utils.UI.TextBlock(row, col + 2, BaseGrid, std);
+                T[i, Ch] = Utils.UI.TextBlock(row, col + 5, BaseGrid, std);
+                Tr[i, Ch] = Utils.UI.TextBlock(row, col + 8, BaseGrid, std);
+                CalOffset[i, Ch] = Utils.UI.TextBlock(row, col + 11, BaseGrid, std);
+            }
+        }
+        CalibrateSelection[0, 0].IsChecked = true;
+        TenthUP.Click += CalTweak_Click;
+        TenthDown.Click += CalTweak_Click;
+        HalfUP.Click += CalTweak_Click;
+        HalfDown.Click += CalTweak_Click;
+        Modules.EvHeartbeat += App_Heartbeat;
     }
 
     private async void App_Heartbeat()

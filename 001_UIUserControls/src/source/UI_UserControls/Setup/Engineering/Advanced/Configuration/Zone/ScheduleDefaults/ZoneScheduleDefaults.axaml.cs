@@ -17,8 +17,6 @@ public partial class Config : UserControl
     // Axaml Defs
     #region INIT
 
-    private Image DivLine = null!;
-
     private ComboBox Ts = null!;
 
     private ParmComboBox[] Sp = null!;
@@ -26,8 +24,6 @@ public partial class Config : UserControl
     private ComboBox[] EndHour = null!;
 
     private ComboBox[] StartHour = null!;
-
-    private ComboBox TimeSlots = null!;
     #endregion
 
     private int SnIdx = 0;
@@ -36,6 +32,28 @@ public partial class Config : UserControl
     public Config()
     {
         InitializeComponent();
+        Block SnBlk = new Block(Utils.Enumeration.GetEnumList<ZoneSchedule.SeasonDef>(), false, false, 550);
+        Utils.UI.Block(SnBlk, 5, 2, BaseGrid);
+        SnBlk.BlockIdxIdxChanged += SnBlk_Changed;
+        Block LSD_TypeBlk = new Block(Utils.Enumeration.GetEnumList<ZnInitSchDef>(), false, false, 300);
+        Utils.UI.Block(LSD_TypeBlk, 7, 2, BaseGrid);
+        LSD_TypeBlk.BlockIdxIdxChanged += LSD_TypeBlk_BlockIdxIdxChanged;
+
+        TimeSlots.ItemsSource = Utils.UI.ListIdx(Core.ZoneSchedule.MaxTmSlots + 1, false);
+        Sp = new ParmComboBox[Core.ZoneSchedule.MaxTmSlots];
+        StartHour = new ComboBox[Core.ZoneSchedule.MaxTmSlots];
+        EndHour = new ComboBox[Core.ZoneSchedule.MaxTmSlots];
+        for (var c = 0; c < Core.ZoneSchedule.MaxTmSlots; c++)
+        {
+            var row = 15 + c * 2;
+            Sp[c] = new ParmComboBox("", row, 6, BaseGrid, "", "", Utils.UI.GridType.Setup);
+            Sp[c].SelectionChanged += Config_SelectionChanged;
+            StartHour[c] = Utils.UI.ComboBox(row, 12, BaseGrid, new List<string>(Utils.UI.time), new[] { "IBase", "ISetup" }, 0, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, 0, 90, c);
+            StartHour[c].SelectionChanged += ParmChanged_SelectionChanged;
+            EndHour[c] = Utils.UI.ComboBox(row, 18, BaseGrid, new List<string>(Utils.UI.time), new[] { "IBase", "ISetup" }, 0, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, 0, 90, c);
+            EndHour[c].SelectionChanged += ParmChanged_SelectionChanged;
+        }
+        PageRefresh();
     }
 
     // Block has changed

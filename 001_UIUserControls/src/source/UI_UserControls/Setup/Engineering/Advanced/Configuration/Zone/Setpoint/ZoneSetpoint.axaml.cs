@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
@@ -6,15 +7,11 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Zone
 
 public partial class Config : UserControl
 {
-    private Button Exit = null!;
     private bool ParmChanged;
     private bool init;
     private int BlockIdx = 0;
 
     #region AxamlInitDecl
-
-    private Image DivLine = null!;
-    private TextBlock Message = null!;
 
     private TextBlock[] Id = null!;
     private TextBlock[] Label = null!;
@@ -31,6 +28,44 @@ public partial class Config : UserControl
     public Config()
     {
         InitializeComponent();
+        Id = new TextBlock[BlockLen];
+        Label = new TextBlock[BlockLen];
+        SP_DB = new ComboBox[BlockLen];
+        SP_F1 = new ComboBox[BlockLen];
+        SP_F2 = new ComboBox[BlockLen];
+        SP_F3 = new ComboBox[BlockLen];
+        SP_ScreedMax = new ComboBox[BlockLen];
+        SP_ScreedMin = new ComboBox[BlockLen];
+        // dead band items from -1 (PageRefresh selects db + 1)
+        List<string> db = new List<string>();
+        for (var v = -1; v <= 10; v++)
+        {
+            db.Add(v.ToString());
+        }
+        for (var c = 0; c < BlockLen; c++)
+        {
+            var row = 8 + c * 2;
+            Id[c] = Utils.UI.TextBlock(row, 2, BaseGrid, new[] { "IBase", "ISetup", "IStd" });
+            Label[c] = Utils.UI.TextBlock(row, 4, BaseGrid, new[] { "IBase", "ISetup", "IStd" });
+            SP_DB[c] = RowComboBox(row, 14, db, c);
+            SP_F1[c] = RowComboBox(row, 18, Utils.UI.ListIdx(11, false), c);
+            SP_F2[c] = RowComboBox(row, 22, Utils.UI.ListIdx(11, false), c);
+            SP_F3[c] = RowComboBox(row, 26, Utils.UI.ListIdx(11, false), c);
+            SP_ScreedMax[c] = RowComboBox(row, 30, Utils.UI.ListIdx(Core.Env.BoundarySP.MaxSp + 1, false), c);
+            SP_ScreedMin[c] = RowComboBox(row, 35, Utils.UI.ListIdx(Core.Env.BoundarySP.MaxSp + 1, false), c);
+        }
+        Block ZnBlock = new Block(null, false, true, 550, Core.Env.Dat.max_zones, BlockLen);
+        Utils.UI.Block(ZnBlock, 25, 2, BaseGrid);
+        ZnBlock.BlockIdxIdxChanged += ZnBlock_ZoneBlockIdx;
+        PageRefresh();
+    }
+
+    // a combo of zone row c (Tag = c)
+    private ComboBox RowComboBox(int row, int col, List<string> items, int c)
+    {
+        ComboBox cb = Utils.UI.ComboBox(row, col, BaseGrid, items, new[] { "IBase", "ISetup" }, 0, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, 0, 60, c);
+        cb.SelectionChanged += Parm_SelectionChanged;
+        return cb;
     }
 
     // Exit, Save, Cancel buttons
@@ -38,7 +73,7 @@ public partial class Config : UserControl
     {
         if (ParmChanged)
         {
-            Core.ZoneSchedule.module.IsfileWriteReq = true;
+            Core.Zone.module.IsfileWriteReq = true;
             Core.Env.module.IsfileWriteReq = true;
         }
         ((Grid)Tag!).Children.Remove(this);

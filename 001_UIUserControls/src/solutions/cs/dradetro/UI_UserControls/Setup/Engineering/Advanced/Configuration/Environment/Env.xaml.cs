@@ -17,32 +17,8 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Envi
 
         private bool init = false;
 
-        private ComboBox SpMax;
-        private ComboBox SpMin;
-
-        private ComboBox SBMax;
-        private ComboBox SBMin;
-
-        private ComboBox ProbeSpMax;
-        private ComboBox ProbeSpMin;
-
-
         private Utils.UI.comboBox CoolingMin;
-        private ComboBox FrostProtect;
 
-
-        private ComboBox DHWSPMax;
-        private ComboBox DHWSPMin;
-
-        private ComboBox DHWHys;
-
-        private ComboBox DHWLegionellaDay;
-        private ComboBox DHWLegionellaHour;
-        private ComboBox DHWLegionellaDuration;
-
-        private ComboBox ServiceDue;
-
-        TextBlock LabelCooling;
 
 
         CheckBox LabelScheduleCoolingEnable;
@@ -51,7 +27,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Envi
 
         private Utils.UI.GridBuildRet _grid;
 
-        public Config()
+        public Config() : this(false)
         {
         }
 
@@ -59,7 +35,56 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Envi
         {
             _IsSheet = IsSheet;
             InitializeComponent();
+            PageRefresh();
+        }
 
+        // shows Env.Dat: a combo's index is its value, as Exit_Click reads it back
+        private void PageRefresh()
+        {
+            init = false;
+            Fill(SpMax, Env.BoundarySP.MaxSp, Env.Dat.MaxSp);
+            Fill(SpMin, Env.BoundarySP.MaxSp, Env.Dat.MinSp);
+            Fill(SBMax, Env.BoundarySP.MaxUFHSB, Env.Dat.MaxUFHSB);
+            Fill(SBMin, Env.BoundarySP.MaxUFHSB, Env.Dat.MinUFHSB);
+            Fill(ProbeSpMax, Env.BoundarySP.MaxProbeSp, Env.Dat.MaxProbeSp);
+            Fill(ProbeSpMin, Env.BoundarySP.MaxProbeSp, Env.Dat.MinProbeSp);
+            Fill(FrostProtect, Env.BoundarySP.MaxFP, Env.Dat.MaxFP);
+            Fill(DHWSPMax, Env.BoundarySP.MaxDHWSp, Env.Dat.MaxDHWSp);
+            Fill(DHWSPMin, Env.BoundarySP.MaxDHWSp, Env.Dat.MinDHWSp);
+            Fill(DHWHys, 10, Env.Dat.DHWHyst);
+            DHWLegionellaDay.ItemsSource = Utils.Enumeration.GetEnumList<DayOfWeek>();
+            DHWLegionellaDay.SelectedIndex = Env.Dat.DHWLegionellaDay;
+            DHWLegionellaHour.ItemsSource = Utils.UI.time;
+            DHWLegionellaHour.SelectedIndex = Env.Dat.DHWLegionellaHour;
+            // Zone.Exec: duration index 0 = 1 hour, 1 = 2 hours, 2 = no legionella cycle
+            DHWLegionellaDuration.ItemsSource = new List<string> { "1 Hr", "2 Hr", "Off" };
+            DHWLegionellaDuration.SelectedIndex = Env.Dat.DHWLegionellaDuration;
+            ServiceDue.ItemsSource = new List<string>(global::System.Globalization.CultureInfo.InvariantCulture.DateTimeFormat.AbbreviatedMonthNames).GetRange(0, 12);
+            ServiceDue.SelectedIndex = Env.Dat.ServiceDueMonth;
+            CoolingMin = new Utils.UI.comboBox(BaseGrid, 5, 31, Utils.UI.ListIdx(Env.BoundarySP.MaxSp + 1, false), Env.Dat.max_ac, Utils.UI.GridType.Setup);
+            CoolingMin.Width = 65;
+            CoolingMin.selectionChanged += CoolingMin_selectionChanged;
+
+            LabelSchedulesingleSP.IsChecked = Env.Dat.ScheduleSingleSetPoint;
+            LabelFloorTempEnable.IsChecked = Env.Dat.FloorTempProgEnable;
+            SensorHCForceOff.IsChecked = Env.Dat.HeatingOffLineState == Env.OffLineStateDef.ForceOff;
+            SensorHCForceReqState.IsChecked = Env.Dat.HeatingOffLineState != Env.OffLineStateDef.ForceOff;
+            SensorDHWForceOff.IsChecked = Env.Dat.DHWOffLineState == Env.OffLineStateDef.ForceOff;
+            SensorDHWForceReqState.IsChecked = Env.Dat.DHWOffLineState != Env.OffLineStateDef.ForceOff;
+            Schedule7Day.IsChecked = Env.Dat.Schedule == Env.ScheduleDef.s7Day;
+            Schedule52.IsChecked = Env.Dat.Schedule == Env.ScheduleDef.s52Day;
+            Schedule24Hr.IsChecked = Env.Dat.Schedule == Env.ScheduleDef.s24Hr;
+            CheckBoxIsServiceDueEnable.IsChecked = Env.Dat.ServiceDueEnable;
+            CheckBoxIsServiceDueUnserviced.IsChecked = Env.Dat.ServiceDueUnserviced;
+            CheckBoxIsDateTimeRemote.IsChecked = Env.Dat.IsDateTimeRemote;
+            init = true;
+        }
+
+        // items "0" ... max, value selected
+        private static void Fill(ComboBox cb, int max, int value)
+        {
+            cb.ItemsSource = Utils.UI.ListIdx(max + 1, false);
+            cb.SelectedIndex = value;
         }
 
         private void CoolingMin_selectionChanged(ComboBox sender, int Idx, string item)
