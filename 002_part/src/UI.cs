@@ -389,12 +389,12 @@ namespace Utils
             Block(block, row, 0, grid);
         }
 
-        /// <summary>Puts a Block (dradetro.UI_UserControls.Block) at (row, col), left/top aligned over the rest of the grid's columns.</summary>
+        /// <summary>Puts a Block (dradetro.UI_UserControls.Block) at (row, col), left/top aligned over two rows (its buttons' height) and the rest of the grid's columns.</summary>
         public static void Block(Control block, int row, int col, Grid grid)
         {
             block.HorizontalAlignment = HorizontalAlignment.Left;
             block.VerticalAlignment = VerticalAlignment.Top;
-            Place(grid, block, row, col, 1, Math.Max(1, grid.ColumnDefinitions.Count - col));
+            Place(grid, block, row, col, 2, Math.Max(1, grid.ColumnDefinitions.Count - col));
         }
         #endregion
 

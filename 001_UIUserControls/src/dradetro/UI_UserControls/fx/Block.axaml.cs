@@ -80,8 +80,12 @@ namespace dradetro.UI_UserControls
                 this.IsVisible = false;
             InitializeComponent();
             // the index buttons, on one line (two if IsTwoLines), each raising BlockIdxIdxChanged
+            BaseGrid.HorizontalAlignment = HorizontalAlignment.Left;
+            BaseGrid.VerticalAlignment = VerticalAlignment.Top;
             WrapPanel panel = new WrapPanel();
             panel.Width = CtrlWidth;
+            panel.HorizontalAlignment = HorizontalAlignment.Left;
+            panel.VerticalAlignment = VerticalAlignment.Top;
             Grid.SetColumnSpan(panel, 48);
             Grid.SetRowSpan(panel, 7);
             int perLine = IsTwoLines ? (MaxIdx + 1) / 2 : MaxIdx;
