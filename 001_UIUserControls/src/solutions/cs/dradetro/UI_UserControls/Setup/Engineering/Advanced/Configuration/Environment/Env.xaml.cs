@@ -52,7 +52,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Envi
             Fill(DHWSPMax, Env.BoundarySP.MaxDHWSp, Env.Dat.MaxDHWSp);
             Fill(DHWSPMin, Env.BoundarySP.MaxDHWSp, Env.Dat.MinDHWSp);
             Fill(DHWHys, 10, Env.Dat.DHWHyst);
-            DHWLegionellaDay.ItemsSource = Utils.Enumeration.GetEnumList<DayOfWeek>();
+            DHWLegionellaDay.ItemsSource = global::System.Globalization.CultureInfo.InvariantCulture.DateTimeFormat.AbbreviatedDayNames;
             DHWLegionellaDay.SelectedIndex = Env.Dat.DHWLegionellaDay;
             DHWLegionellaHour.ItemsSource = Utils.UI.time;
             DHWLegionellaHour.SelectedIndex = Env.Dat.DHWLegionellaHour;
