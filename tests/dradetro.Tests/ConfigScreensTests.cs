@@ -124,7 +124,7 @@ namespace dradetro.Tests
             DigIn.InputActive[0, 0] = false;
             var inputs = Open(new Adv.Configuration.DigitalInput.Config());
 
-            Pick(At<ComboBox>(inputs, 10, 8), (int)DigIn.IOInpFnDef.Summer_Schedule);   // module 1, input 1
+            Pick(At<ComboBox>(inputs, 11, 8), (int)DigIn.IOInpFnDef.Summer_Schedule);   // module 1, input 1
             Exit(inputs);
             Assert.True(DigIn.module.IsfileWriteReq);
             Modules.Exec();
@@ -146,7 +146,7 @@ namespace dradetro.Tests
             ModbusMaster.devices[(int)ModbusMaster.DevIdxDef.ZControl].monitor.Pat(0);
             var cal = Open(new Adv.System.Calibration());
             Heartbeat();
-            TextBlock t = At<TextBlock>(cal, 10, 7);     // zone 1, channel 1: calibrated temperature
+            TextBlock t = At<TextBlock>(cal, 12, 7);     // zone 1, channel 1: calibrated temperature
             Assert.Equal("20", t.Text);
 
             Press(cal.FindControl<Button>("HalfUP"));

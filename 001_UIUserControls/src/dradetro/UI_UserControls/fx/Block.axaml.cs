@@ -79,27 +79,14 @@ namespace dradetro.UI_UserControls
             if (!IsVisible || ItemsLen > 0 && ItemsLen <= ItemsLenBlock)
                 this.IsVisible = false;
             InitializeComponent();
-            // the index buttons, on one line (two if IsTwoLines), each raising BlockIdxIdxChanged
-            BaseGrid.HorizontalAlignment = HorizontalAlignment.Left;
-            BaseGrid.VerticalAlignment = VerticalAlignment.Top;
-            WrapPanel panel = new WrapPanel();
-            panel.Width = CtrlWidth;
-            panel.HorizontalAlignment = HorizontalAlignment.Left;
-            panel.VerticalAlignment = VerticalAlignment.Top;
-            Grid.SetColumnSpan(panel, 48);
-            Grid.SetRowSpan(panel, 7);
+            // one button per block, on one line (two when IsTwoLines), Tag = block index
             int perLine = IsTwoLines ? (MaxIdx + 1) / 2 : MaxIdx;
             for (int i = 0; i < MaxIdx; i++)
             {
-                BlkIdx[i] = new Button();
-                BlkIdx[i].Content = list[i];
-                BlkIdx[i].Tag = i;
-                BlkIdx[i].Width = CtrlWidth / perLine;
-                BlkIdx[i].Classes.AddRange(new[] { "IBase", "ISetup" });
+                BlkIdx[i] = Utils.UI.Button((i / perLine) * 3, (i % perLine) * 7, BaseGrid, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, list[i], i);
+                BlkIdx[i].Width = 115;     // 7 columns of 17
                 BlkIdx[i].Click += IO_Click;
-                panel.Children.Add(BlkIdx[i]);
             }
-            BaseGrid.Children.Add(panel);
             ButtonHighlightSelection(SelIdx);           
         }
         // Implementation of the Button Click Event

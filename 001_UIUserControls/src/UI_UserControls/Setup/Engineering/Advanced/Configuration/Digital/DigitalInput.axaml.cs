@@ -17,14 +17,15 @@ public partial class Config : UserControl
     public Config()
     {
         InitializeComponent();
-        Block IOBlk = new Block(Core.IO.ListIO(), false, false, 550);
-        Utils.UI.Block(IOBlk, 5, 2, BaseGrid);
+        Block IOBlk = new Block(Core.IO.ListIO(), true, false, 480);
+        Utils.UI.Block(IOBlk, 4, 2, BaseGrid);
+        Grid.SetRowSpan(IOBlk, 5);
         IOBlk.BlockIdxIdxChanged += IO_BlockIdxIdxChanged;
         Id = new TextBlock[DigIn.MaxInput];
         Function = new ComboBox[DigIn.MaxInput];
         for (int i = 0; i < DigIn.MaxInput; i++)
         {
-            int row = 10 + i * 2;
+            int row = 11 + i * 2;
             Id[i] = Utils.UI.TextBlock(row, 2, BaseGrid, new[] { "IBase", "ISetup", "IStd" }, (i + 1).ToString());
             Function[i] = Utils.UI.ComboBox(row, 8, BaseGrid, Utils.Enumeration.GetEnumList<DigIn.IOInpFnDef>(), new[] { "IBase", "ISetup" }, 0, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, 0, 180, i);
             Function[i].SelectionChanged += DigitalInput_SelectionChanged;

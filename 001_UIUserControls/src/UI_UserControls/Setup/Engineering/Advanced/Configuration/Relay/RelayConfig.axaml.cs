@@ -49,13 +49,13 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Rela
             _IsPdf = IsPdf;
             InitializeComponent();
 
-            Block IOBlk = new Block(Core.IO.ListIO(), false, false, 700);
+            Block IOBlk = new Block(Core.IO.ListIO(), false, false, 960);
             Utils.UI.Block(IOBlk, 24, 2, BaseGrid);
             IOBlk.BlockIdxIdxChanged += IO_BlockIdxIdxChanged;
-            Block RlyBlk = new Block(new List<string> { "Rlys #1-4", "Rlys #5-8", "Rlys #9-12", "Rlys #13-16" }, false, false, 500);
+            Block RlyBlk = new Block(new List<string> { "Rlys #1-4", "Rlys #5-8", "Rlys #9-12", "Rlys #13-16" }, false, false, 480);
             Utils.UI.Block(RlyBlk, 25, 2, BaseGrid);
             RlyBlk.BlockIdxIdxChanged += RlyBlk_BlockIdxIdxChanged;
-            Block CtrlBlk = new Block(Utils.Enumeration.GetEnumList<RelayTypeIdxDef>(), false, false, 500);
+            Block CtrlBlk = new Block(Utils.Enumeration.GetEnumList<RelayTypeIdxDef>(), false, false, 480);
             Utils.UI.Block(CtrlBlk, 26, 2, BaseGrid);
             CtrlBlk.BlockIdxIdxChanged += CtrlBlk_BlockIdxIdxChanged;
             Virtual = Utils.UI.CheckBox(22, 2, BaseGrid, Utils.UI.GridType.Setup, "Virtual");

@@ -26,11 +26,12 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Rela
         public Config()
         {
             InitializeComponent();
-            Block IOBlk = new Block(Core.IO.ListIO(), false, false, 500);
+            Block IOBlk = new Block(Core.IO.ListIO(), true, false, 480);
             Utils.UI.Block(IOBlk, 24, 2, BaseGrid);
+            Grid.SetRowSpan(IOBlk, 5);
             IOBlk.BlockIdxIdxChanged += IO_BlockIdxIdxChanged;
-            Block RlyBlk = new Block(new List<string> { "Rlys #1-8", "Rlys #9-16" }, false, false, 250);
-            Utils.UI.Block(RlyBlk, 26, 2, BaseGrid);
+            Block RlyBlk = new Block(new List<string> { "Rlys #1-8", "Rlys #9-16" }, false, false, 240);
+            Utils.UI.Block(RlyBlk, 24, 33, BaseGrid);
             RlyBlk.BlockIdxIdxChanged += RlyBlk_BlockIdxIdxChanged;
 
             Id = new TextBlock[BlockRlyLen];

@@ -55,8 +55,9 @@ public partial class ZoneRelativeHumidity : UserControl
             EnDPDisp[i].Tapped += ZoneDewPoint_Tapped;
             DewPt[i] = Utils.UI.TextBlock(row, 36, BaseGrid, std);
         }
-        Block ZnBlock = new Block(null, false, true, 550, Env.Dat.max_zones, BlockLen);
-        Utils.UI.Block(ZnBlock, 24, 2, BaseGrid);
+        Block ZnBlock = new Block(null, true, true, 480, Env.Dat.max_zones, BlockLen);
+        Utils.UI.Block(ZnBlock, 23, 2, BaseGrid);
+        Grid.SetRowSpan(ZnBlock, 5);
         ZnBlock.BlockIdxIdxChanged += ZnBlock_ZoneBlockIdx;
         Refresh();
         Core.Modules.EvHeartbeat += Heartbeat;

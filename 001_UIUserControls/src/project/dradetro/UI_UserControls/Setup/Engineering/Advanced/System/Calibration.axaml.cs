@@ -50,8 +50,9 @@ public partial class Calibration : UserControl
         ZoneZrBlk = new Block(null, false, true, 500, Core.Env.Dat.max_zones, BlockLen);
         Utils.UI.Block(ZoneZrBlk, 4, 2, BaseGrid);
         ZoneZrBlk.BlockIdxIdxChanged += BlockIdxIdxChanged;
-        IOBlks = new Block(Core.IO.ListIO(), false, false, 500);
+        IOBlks = new Block(Core.IO.ListIO(), true, false, 480);
         Utils.UI.Block(IOBlks, 4, 2, BaseGrid);
+        Grid.SetRowSpan(IOBlks, 5);
         IOBlks.BlockIdxIdxChanged += BlockIdxIdxChanged;
 
         HdrChannel = new TextBlock[MaxCh];
@@ -67,14 +68,14 @@ public partial class Calibration : UserControl
         for (int Ch = 0; Ch < MaxCh; Ch++)
         {
             int col = 2 + Ch * 15;
-            HdrChannel[Ch] = Utils.UI.TextBlock(7, col, BaseGrid, hdr, "Ch " + (Ch + 1).ToString());
-            HdrId[Ch] = Utils.UI.TextBlock(8, col + 2, BaseGrid, std, "Id");
-            HdrT[Ch] = Utils.UI.TextBlock(8, col + 5, BaseGrid, std, "T");
-            HdrTr[Ch] = Utils.UI.TextBlock(8, col + 8, BaseGrid, std, "Tr");
-            HdrCalOffset[Ch] = Utils.UI.TextBlock(8, col + 11, BaseGrid, std, "Cal");
+            HdrChannel[Ch] = Utils.UI.TextBlock(9, col, BaseGrid, hdr, "Ch " + (Ch + 1).ToString());
+            HdrId[Ch] = Utils.UI.TextBlock(10, col + 2, BaseGrid, std, "Id");
+            HdrT[Ch] = Utils.UI.TextBlock(10, col + 5, BaseGrid, std, "T");
+            HdrTr[Ch] = Utils.UI.TextBlock(10, col + 8, BaseGrid, std, "Tr");
+            HdrCalOffset[Ch] = Utils.UI.TextBlock(10, col + 11, BaseGrid, std, "Cal");
             for (int i = 0; i < BlockLen; i++)
             {
-                int row = 10 + i * 2;
+                int row = 12 + i * 2;
                 // Tag: row << 8 | channel, as Calibration_Tapped reads it
                 CalibrateSelection[i, Ch] = Utils.UI.RadioButton((i << 8) | Ch, BaseGrid, new[] { "IBase", "ISetup" }, "");
                 CalibrateSelection[i, Ch].GroupName = "Calibrate";

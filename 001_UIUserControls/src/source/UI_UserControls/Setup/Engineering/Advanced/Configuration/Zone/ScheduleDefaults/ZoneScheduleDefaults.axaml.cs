@@ -32,10 +32,10 @@ public partial class Config : UserControl
     public Config()
     {
         InitializeComponent();
-        Block SnBlk = new Block(Utils.Enumeration.GetEnumList<ZoneSchedule.SeasonDef>(), false, false, 550);
+        Block SnBlk = new Block(Utils.Enumeration.GetEnumList<ZoneSchedule.SeasonDef>(), false, false, 720);
         Utils.UI.Block(SnBlk, 5, 2, BaseGrid);
         SnBlk.BlockIdxIdxChanged += SnBlk_Changed;
-        Block LSD_TypeBlk = new Block(Utils.Enumeration.GetEnumList<ZnInitSchDef>(), false, false, 300);
+        Block LSD_TypeBlk = new Block(Utils.Enumeration.GetEnumList<ZnInitSchDef>(), false, false, 360);
         Utils.UI.Block(LSD_TypeBlk, 7, 2, BaseGrid);
         LSD_TypeBlk.BlockIdxIdxChanged += LSD_TypeBlk_BlockIdxIdxChanged;
 
