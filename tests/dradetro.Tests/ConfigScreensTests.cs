@@ -131,6 +131,10 @@ namespace dradetro.Tests
             DigIn.InputActive[0, 0] = true;
             Modules.Exec();
             Assert.Equal(ZoneSchedule.SeasonDef.Summer, ZoneSchedule.Season);
+
+            DigIn.InputActive[0, 0] = false;      // and back (DigIn keeps its asserted state in statics a new Modules does not reset)
+            Modules.Exec();
+            Assert.Equal(ZoneSchedule.SeasonDef.Winter, ZoneSchedule.Season);
             w.Close();
         }
 
