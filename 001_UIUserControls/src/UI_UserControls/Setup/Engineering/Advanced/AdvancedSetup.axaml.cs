@@ -128,6 +128,10 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced
         {
             Utils.UI.ScreenBuild(MainWindow.BaseGrid, new System.WifiAdapter(), 0, 0);
         }
+        private void PV_Click(object sender, RoutedEventArgs e)
+        {
+            Utils.UI.ScreenBuild(MainWindow.BaseGrid, new Configuration.PV.Config(Core.Module.Id.PV), 0, 0);
+        }
         int GetConfigutationRow(TextBlock ctrl, int RowIdx)
         {
             return Grid.GetRow(ctrl) + 2 + (RowIdx * 2);

@@ -1,8 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using Avalonia.Markup.Xaml;
 using static Core.Device;
-using Avalonia.Media;
 using static Core.PV;
 
 namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV
@@ -200,6 +198,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV
                 if (s.SelectedIndex != (int)cfg.ModuleType[PVModuleIdx])
                 {
                     cfg.ModuleType[PVModuleIdx] = (Id_PV)s.SelectedIndex;
+                    ParameterChanged = true;
                     PageRefresh();
                 }
             }
@@ -211,6 +210,8 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV
         }
         private void HtUpSeq_Click(object sender, RoutedEventArgs e)
         {
+            PVModuleIdxHt = PVModuleIdx;
+            PVChannelIdxHt = PVChannelIdx;
             Utils.UI.ScreenBuild(MainWindow.BaseGrid, new ScreedHtUp.Config());
         }
         private int _Row(string label)

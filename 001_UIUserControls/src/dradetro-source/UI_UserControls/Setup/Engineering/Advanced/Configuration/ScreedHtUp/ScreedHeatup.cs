@@ -18,6 +18,22 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Scre
         public Config()
         {
             InitializeComponent();
+
+            // the port's heat-up days and temperatures, and the button that starts or cancels it
+            string[] theme = new string[] { "IBase", "ISetup", "IStd" };
+            PVInitialDays = Utils.UI.ComboBox(10, 2, BaseGrid, Utils.UI.ListIdx(Core.PV.MaxInitialHeatupInitialDays, false), theme, Core.PV.cfg.PortInitHt[Core.PV.PVModuleIdxHt, Core.PV.PVChannelIdxHt].InitialDays);
+            PVInitialT = Utils.UI.ComboBox(10, 15, BaseGrid, Utils.UI.ListIdx(Core.PV.MaxInitialHeatupInitialT, false), theme, Core.PV.cfg.PortInitHt[Core.PV.PVModuleIdxHt, Core.PV.PVChannelIdxHt].InitialT);
+            PVFinalDays = Utils.UI.ComboBox(13, 2, BaseGrid, Utils.UI.ListIdx(Core.PV.MaxInitialHeatupFinalDays, false), theme, Core.PV.cfg.PortInitHt[Core.PV.PVModuleIdxHt, Core.PV.PVChannelIdxHt].FinalDays);
+            PVFinalT = Utils.UI.ComboBox(13, 15, BaseGrid, Utils.UI.ListIdx(Core.PV.MaxInitialHeatupFinalT, false), theme, Core.PV.cfg.PortInitHt[Core.PV.PVModuleIdxHt, Core.PV.PVChannelIdxHt].FinalT);
+            PVTotalDays = Utils.UI.ComboBox(16, 2, BaseGrid, Utils.UI.ListIdx(Core.PV.MaxInitialHeatupTotalDays, false), theme, Core.PV.cfg.PortInitHt[Core.PV.PVModuleIdxHt, Core.PV.PVChannelIdxHt].TotalDays);
+            foreach (ComboBox cb in new[] { PVInitialDays, PVInitialT, PVFinalDays, PVFinalT, PVTotalDays })
+            {
+                cb.SelectionChanged += SelectionChanged;
+            }
+            InitButton = Utils.UI.Button(16, 15, BaseGrid, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, "Initialize");
+            InitButton.Click += InitButton_Click;
+            initialized = true;
+            RefreshPage();
         }
         private void Exit_Click(object sender, RoutedEventArgs e)
         {

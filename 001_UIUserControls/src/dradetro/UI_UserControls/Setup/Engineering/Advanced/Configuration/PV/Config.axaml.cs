@@ -22,6 +22,7 @@ public partial class Config : UserControl
 	int PvLLIdx;
 	public Config()
 	{
+		InitializeComponent();
 	}
 	public Config(Core.Module.Id _ModuleId, bool IsSheet = false, bool IsPdf = false, int PvIdx = 0, int PvChIdx = 0, int LLIdx = 0)
 	{
@@ -90,6 +91,7 @@ public partial class Config : UserControl
 	{
 		Dispatcher.UIThread.InvokeAsync(delegate
 		{
+			UpdateStatus();
 		}, DispatcherPriority.Normal);
 	}
 	private void CheckBox_Enable_Tapped(object sender, RoutedEventArgs e)

@@ -1,14 +1,18 @@
 namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV
 {
     using Avalonia.Controls;
-    using Avalonia.Markup.Xaml;
-    using Avalonia.Data;
 
     public partial class Config : UserControl
     {
         private void InitializeComponent()
         {
-            AvaloniaXamlLoader.Load(this);
+            BuildLayout();
+            Core.PV.SetEmulationIdx(PVModuleIdx, PVChannelIdx);
+            PageRefresh();
+            if (!_IsSheet)
+            {
+                Core.Modules.EvHeartbeat += Heartbeat;
+            }
         }
     }
 }

@@ -17,6 +17,24 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV
         public Status()
         {
             this.InitializeComponent();
+
+            // module pick, then one row per port: port, DAC, timer, enable; the heartbeat fills them and the modules' comms
+            string[] theme = new string[] { "IBase", "ISetup", "IStd" };
+            PVModule = new Block(Utils.UI.ListIdx(PV.MaxModule, true, "PV #"), false, false, 600);
+            PVModule.BlockIdxIdxChanged += PVModule_BlockIdxIdxChanged;
+            Utils.UI.Block(PVModule, 3, 2, BaseGrid);
+            PVId = new TextBlock[PV.MaxPvChPerModule];
+            PVDAC = new TextBlock[PV.MaxPvChPerModule];
+            PVTmr = new TextBlock[PV.MaxPvChPerModule];
+            PVEnabel = new TextBlock[PV.MaxPvChPerModule];
+            for (int i = 0; i < PV.MaxPvChPerModule; i++)
+            {
+                PVId[i] = Utils.UI.TextBlock(8 + i, 2, BaseGrid, theme, "Ch#" + (i + 1), 0, 3);
+                PVDAC[i] = Utils.UI.TextBlock(8 + i, 5, BaseGrid, theme, "", 0, 5);
+                PVTmr[i] = Utils.UI.TextBlock(8 + i, 10, BaseGrid, theme, "", 0, 5);
+                PVEnabel[i] = Utils.UI.TextBlock(8 + i, 15, BaseGrid, theme, "", 0, 5);
+            }
+            Modules.EvHeartbeat += App_Heartbeat;
         }
         private void PVModule_BlockIdxIdxChanged(int Idx, int BlockItems)
         {
