@@ -32,7 +32,7 @@ namespace dradetro.UI_UserControls.Generic
 
         private void Btn_Click(object sender, RoutedEventArgs e)
         {
-            EvClick?.Invoke((int)((Button)sender).Tag!);
+            EvClick?.Invoke((int)Tag!);
         }
     }
 }

@@ -34,7 +34,37 @@ namespace dradetro.UI_UserControls.Zone
 			this.ZoneControls.EvHelp += this.ZoneControls_EvHelp;
 			Core.Modules.EvHeartbeat += new Core.Modules.HeartbeatEventHandler(this.App_Heartbeat);
 			this.ResetPageTimer();
+			this.LightsBuild();
 			this.PageRefresh();
+		}
+		// an image button per AduroSmart light of the zone, Tag = the light's index in the Zigbee device list
+		private void LightsBuild()
+		{
+			if (this.Lights != null)
+			{
+				foreach (dradetro.UI_UserControls.Generic.ImageButton light in this.Lights)
+				{
+					this.BaseGrid.Children.Remove(light);
+				}
+			}
+			this.Lights = new List<dradetro.UI_UserControls.Generic.ImageButton>();
+			for (int devIdx = 0; devIdx < Core.Zigbee.devices.database.Count; devIdx++)
+			{
+				if (Core.Zigbee.devices.database[devIdx] is Core.Zigbee.Light_AduroSmart81809 && Core.Zigbee.devices.database[devIdx].device.znIdx == Core.Zone.ZnIdx)
+				{
+					dradetro.UI_UserControls.Generic.ImageButton light = new dradetro.UI_UserControls.Generic.ImageButton();
+					light.Tag = devIdx;
+					light.Label1 = Core.Zigbee.devices.database[devIdx].device.FriendlyName;
+					light.Label2 = "Light";
+					light.EvClick += this.Light_EvClick;
+					Grid.SetRow(light, 1);
+					Grid.SetColumn(light, 30 + this.Lights.Count * 5);
+					Grid.SetRowSpan(light, 6);
+					Grid.SetColumnSpan(light, 5);
+					this.BaseGrid.Children.Add(light);
+					this.Lights.Add(light);
+				}
+			}
 		}
 		private async void Light_EvClick(int devIdx)
 		{
@@ -80,6 +110,7 @@ namespace dradetro.UI_UserControls.Zone
 			this.ModeSelectionsGet(out this.ModeSelections, out itmSelIdx);
 			this.ZnMode.ItemsSource = this.ModeSelections;
 			this.ZnMode.SelectedIndex = itmSelIdx;
+			this.LightsBuild();
 			this.PageRefresh();
 		}
 		private void ZoneControls_EvClosing()
