@@ -181,8 +181,8 @@ namespace dradetro.Tests
             TextBlock[] names = Ctrl<TextBlock[]>(list, "DeviceFriendlyName");
             Assert.Equal(3, names.Count(n => n.IsVisible));
 
-            Block filter = list.FindControl<Grid>("BaseGrid").Children.OfType<Block>().First();
-            Click(filter.FindControl<Grid>("BaseGrid").Children.OfType<Button>().Single(b => (b.Content as string) == "Filter_By_Zone"));
+            list.FindControl<Grid>("BaseGrid").Children.OfType<Utils.UI.comboBox>().First().SelectedIndex = (int)ZigbeeEditDevice.FilterTypeDef.Filter_By_Zone;
+            Dispatcher.UIThread.RunJobs();
             Ctrl<Utils.UI.comboBox>(list, "FilterItem").SelectedIndex = 1;
             Dispatcher.UIThread.RunJobs();
             Assert.Equal(new[] { "B1", "B2" }, names.Where(n => n.IsVisible).Select(n => n.Text));

@@ -43,7 +43,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Retrofit.Zone
             string[] hdr = new string[] { "IBase", "ISetup", "IHdr" };
             string[] theme = new string[] { "IBase", "ISetup", "IStd" };
             Utils.UI.TextBlock(8, 1, BaseGrid, hdr, "Type", 0, 0, 120);
-            Utils.UI.TextBlock(8, 8, BaseGrid, hdr, "Name", 0, 0, 120);
+            Utils.UI.TextBlock(8, 9, BaseGrid, hdr, "Name", 0, 0, 120);
             Utils.UI.TextBlock(8, 15, BaseGrid, hdr, "Pair", 0, 0, 50);
             Utils.UI.TextBlock(8, 18, BaseGrid, hdr, "Resp", 0, 0, 50);
             Utils.UI.TextBlock(8, 21, BaseGrid, hdr, "Batt", 0, 0, 50);
@@ -66,8 +66,8 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Retrofit.Zone
             for (int i = 0; i < MaxLines; i++)
             {
                 int row = 10 + i * 2;
-                DevType[i] = Utils.UI.TextBlock(row, 1, BaseGrid, theme, "", 0, 0, 140);
-                DevName[i] = Utils.UI.TextBlock(row, 8, BaseGrid, theme, "", 0, 0, 140);
+                DevType[i] = Utils.UI.TextBlock(row, 1, BaseGrid, theme, "", 0, 0, 160);
+                DevName[i] = Utils.UI.TextBlock(row, 9, BaseGrid, theme, "", 0, 0, 120);
                 Paired[i] = Utils.UI.TextBlock(row, 15, BaseGrid, theme, "", 0, 0, 50);
                 Responding[i] = Utils.UI.TextBlock(row, 18, BaseGrid, theme, "", 0, 0, 50);
                 BattLow[i] = Utils.UI.TextBlock(row, 21, BaseGrid, theme, "", 0, 0, 50);
@@ -96,6 +96,14 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Retrofit.Zone
             b.HorizontalAlignment = HorizontalAlignment.Left;
             Grid.SetColumnSpan(b, width / 20 + 1);
             return b;
+        }
+
+        // a screen of its own over this one, with its Exit
+        private Utils.UI.WinUserControl Win(string header)
+        {
+            Utils.UI.WinUserControl win = new Utils.UI.WinUserControl((Grid)Tag, header, gridType);
+            win.Background = Avalonia.Media.Brushes.White;
+            return win;
         }
 
         private void App_Heartbeat()
@@ -168,7 +176,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Retrofit.Zone
         // how to pair a device of the chosen type
         private void Manual_Click(object sender, RoutedEventArgs e)
         {
-            Utils.UI.WinUserControl win = new Utils.UI.WinUserControl((Grid)Tag, "Manual", gridType);
+            Utils.UI.WinUserControl win = Win("Manual");
             switch ((Core.Zigbee.IDevice.DeviceType)AddType.SelectedIndex)
             {
                 case Core.Zigbee.IDevice.DeviceType.Radiator_Actuator: Core.Zigbee.TRV_BRT100_ZT.manualContentFill(win.BaseGrid); break;
@@ -187,7 +195,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Retrofit.Zone
             Grid grid = null;
             if (device.FList[f].IsScreen)
             {
-                grid = new Utils.UI.WinUserControl((Grid)Tag, device.FriendlyName + " " + device.FList[f].label, gridType).BaseGrid;
+                grid = Win(device.FriendlyName + " " + device.FList[f].label).BaseGrid;
             }
             Status.Text = await device.FList[f].deviceFunction.Invoke(devIdx, f, grid);
             PageRefresh();
@@ -197,7 +205,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Retrofit.Zone
         private void Info_Click(object sender, RoutedEventArgs e)
         {
             Core.Zigbee.Device device = Core.Zigbee.devices.database[DevList[(int)((Button)sender).Tag]].device;
-            Utils.UI.WinUserControl win = new Utils.UI.WinUserControl((Grid)Tag, device.FriendlyName, gridType);
+            Utils.UI.WinUserControl win = Win(device.FriendlyName);
             List<Core.DataPt> dataPts = device.criticalParms();
             for (int p = 0; p < dataPts.Count; p++)
             {

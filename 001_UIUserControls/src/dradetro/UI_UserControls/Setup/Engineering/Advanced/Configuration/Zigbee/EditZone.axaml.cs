@@ -38,10 +38,10 @@ public partial class ZigbeeEditDevice : UserControl
     {
         InitializeComponent();
         // the filter (all, by device type, by zone) and the device type or zone it filters on
-        Block filter = new Block(Utils.Enumeration.GetEnumList<FilterTypeDef>(), false, false, 400);
-        filter.BlockIdxIdxChanged += (idx, items) => FilterType_IdxSelectionChanged(idx);
-        Utils.UI.Block(filter, 4, 1, BaseGrid);
-        FilterItem = new Utils.UI.comboBox(BaseGrid, 4, 22, new List<string>(), 0, Utils.UI.GridType.Setup);
+        Utils.UI.comboBox filter = new Utils.UI.comboBox(BaseGrid, 4, 1, Utils.Enumeration.GetEnumList<FilterTypeDef>(), 0, Utils.UI.GridType.Setup);
+        filter.Width = 170;
+        filter.selectionChanged += (sender, idx, item) => FilterType_IdxSelectionChanged(idx);
+        FilterItem = new Utils.UI.comboBox(BaseGrid, 4, 12, new List<string>(), 0, Utils.UI.GridType.Setup);
         FilterItem.IsVisible = false;
         FilterItem.selectionChanged += FilterItem_selectionChanged;
 
@@ -163,7 +163,9 @@ public partial class ZigbeeEditDevice : UserControl
             PageBlock = new Block(labels, false, false, 550, DevList.Count, ScreenLines);
             PageBlock.Tag = pages;
             PageBlock.BlockIdxIdxChanged += PageBlock_BlockIdxIdxChanged;
-            Utils.UI.Block(PageBlock, 27, 1, BaseGrid);
+            Utils.UI.Block(PageBlock, 26, 1, BaseGrid);
+            Grid.SetRowSpan(PageBlock, 2);
+            PageBlock.Margin = new Avalonia.Thickness(50, 0, 0, 0);    // the Block centres its buttons on its 17 px columns
         }
         if (PageIdx >= pages)
         {
