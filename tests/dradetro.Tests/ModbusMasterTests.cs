@@ -78,7 +78,7 @@ namespace dradetro.Tests
         }
 
         // runs the engine for up to 8 s; each frame the master sends is handed to answer, which may reply
-        static List<byte[]> Run(SerialPort dev, Func<byte[], byte[]> answer, Func<bool> done)
+        internal static List<byte[]> Run(SerialPort dev, Func<byte[], byte[]> answer, Func<bool> done)
         {
             List<byte[]> frames = new List<byte[]>();
             List<byte> rx = new List<byte>();

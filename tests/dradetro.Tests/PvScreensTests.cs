@@ -75,30 +75,6 @@ namespace dradetro.Tests
             return (cfg.FindControl<Grid>("BaseGrid").Children.OfType<Button>().Single(b => (b.Content as string) == text));
         }
 
-        // for up to 8 s: an engine second every 100 ms and the UI; each FC23 frame on the line goes to answer, which may reply
-        static List<byte[]> Run(SerialPort dev, Func<byte[], byte[]> answer, Func<bool> done)
-        {
-            List<byte[]> frames = new List<byte[]>();
-            List<byte> rx = new List<byte>();
-            for (int i = 0; i < 80 && !done(); i++)
-            {
-                TestEngine.Second();
-                Thread.Sleep(100);
-                Dispatcher.UIThread.RunJobs();
-                while (dev.BytesToRead > 0) rx.Add((byte)dev.ReadByte());
-                while (rx.Count >= 13 && rx[1] == 23 && rx.Count >= 13 + rx[10])
-                {
-                    byte[] f = rx.GetRange(0, 13 + rx[10]).ToArray();
-                    rx.RemoveRange(0, f.Length);
-                    frames.Add(f);
-                    byte[] r = answer(f);
-                    if (r != null) dev.Write(r, 0, r.Length);
-                }
-                if (rx.Count >= 2 && rx[1] != 23) rx.Clear();
-            }
-            return (frames);
-        }
-
         [AvaloniaFact]
         public void InvertedLoadLineEmulatedMidwayShowsMidScaleAndTheModuleIsSentIt()
         {
@@ -129,7 +105,7 @@ namespace dradetro.Tests
             TextBlock output = cfg.FindControl<TextBlock>("OutputMsg");
             string shown = "DAC: 128 V: " + PV.DACToV(128).ToString("0.##");
             int sent = -1;
-            Run(dev, f =>
+            ModbusMasterTests.Run(dev, f =>
             {
                 if (f[0] != 41) return (null);
                 sent = f[12];       // channel 1's DAC (data byte 1)
@@ -183,9 +159,9 @@ namespace dradetro.Tests
             PvStatus status = (PvStatus)MainWindow.BaseGrid.Children.Last();
             Button pv1 = BlockButton(status.FindControl<Grid>("BaseGrid").Children.OfType<Block>().Single(), 0);
 
-            Run(dev, f => f[0] == 41 ? ModbusMasterTests.Fc23Reply(41, new byte[18]) : null, () => (pv1.Content as string).StartsWith("PV #1 √"));
+            ModbusMasterTests.Run(dev, f => f[0] == 41 ? ModbusMasterTests.Fc23Reply(41, new byte[18]) : null, () => (pv1.Content as string).StartsWith("PV #1 √"));
             Assert.StartsWith("PV #1 √", pv1.Content as string);
-            Run(dev, f => null, () => (pv1.Content as string).StartsWith("PV #1 x"));
+            ModbusMasterTests.Run(dev, f => null, () => (pv1.Content as string).StartsWith("PV #1 x"));
             Assert.StartsWith("PV #1 x", pv1.Content as string);
 
             Click(status.FindControl<Button>("Exit"));
