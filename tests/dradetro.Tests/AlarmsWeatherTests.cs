@@ -135,11 +135,7 @@ namespace dradetro.Tests
         // the engine and MainWindow as App starts them, on a fresh project folder
         static MainWindow Open()
         {
-            Utils.File.cc100folderProjectFolder = Path.Combine(Path.GetTempPath(), "dradetro-aw-" + Guid.NewGuid().ToString("N"));
-            TestEngine.Start();
-            Modules.Load(false);
-            MainWindow w = new MainWindow();
-            w.Show();
+            MainWindow w = TestEngine.Window();
             Dispatcher.UIThread.RunJobs();
             return (w);
         }

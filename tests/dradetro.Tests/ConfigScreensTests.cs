@@ -19,17 +19,6 @@ namespace dradetro.Tests
     // (the program's own 1 s heartbeat, App's timer, runs Modules.Exec beside the tests: it may save or tick first)
     public class ConfigScreensTests
     {
-        static MainWindow Start()
-        {
-            Utils.File.cc100folderProjectFolder = Path.Combine(Path.GetTempPath(), "dradetro-cfg-" + Guid.NewGuid().ToString("N"));
-            Utils.RTC.Now = DateTime.Now;
-            TestEngine.Start();
-            Modules.Load(false);
-            MainWindow w = new MainWindow();
-            w.Show();
-            return (w);
-        }
-
         // as the Advanced menu's handlers do
         static T Open<T>(T screen) where T : UserControl
         {
@@ -78,7 +67,7 @@ namespace dradetro.Tests
         [AvaloniaFact]
         public void EnvironmentLimitIsSavedOnExit()
         {
-            MainWindow w = Start();
+            MainWindow w = TestEngine.Window();
             Env.Dat.Schedule = Env.ScheduleDef.s52Day;
             Env.Dat.HeatingOffLineState = Env.OffLineStateDef.ForceOff;
             var env = Open(new Adv.Configuration.Environment.Config());
@@ -101,7 +90,7 @@ namespace dradetro.Tests
         [AvaloniaFact]
         public void LivingScheduleDefaultBecomesANewZonesSchedule()
         {
-            MainWindow w = Start();
+            MainWindow w = TestEngine.Window();
             var defaults = Open(new Adv.Configuration.Zone.ScheduleDefaults.Config());
 
             Pick(At<ComboBox>(defaults, 15, 12), 6);    // winter, living, slot 1 starts at 6am
@@ -118,7 +107,7 @@ namespace dradetro.Tests
         [AvaloniaFact]
         public void SummerScheduleInputSwitchesTheSeasonWhenActive()
         {
-            MainWindow w = Start();
+            MainWindow w = TestEngine.Window();
             ZoneSchedule.Season = ZoneSchedule.SeasonDef.Winter;
             DigIn.InputActive[0, 0] = false;
             var inputs = Open(new Adv.Configuration.DigitalInput.Config());
@@ -141,7 +130,7 @@ namespace dradetro.Tests
         [AvaloniaFact]
         public void CalibrationHalfUpRaisesTheZoneTemperature()
         {
-            MainWindow w = Start();
+            MainWindow w = TestEngine.Window();
             Env.Dat.max_zones = 1;
             Zone.ZonePf[0].SrcType = Zone.ZnSensorTypeDef.CA200;
             Zone.T.Ch.ChT10Deg[0, 0] = 200;
@@ -164,7 +153,7 @@ namespace dradetro.Tests
         [AvaloniaFact]
         public void RelayOnDelayHoldsTheRelayOffForItsMinutes()
         {
-            MainWindow w = Start();
+            MainWindow w = TestEngine.Window();
             Env.Dat.max_zones = 1;
             Zone.ZonePf[0].Type = Zone.ZnTypeDef.RAD;
             Zone.ZonePf[0].SrcType = Zone.ZnSensorTypeDef.Digital;
@@ -201,7 +190,7 @@ namespace dradetro.Tests
         [AvaloniaFact]
         public void PasswordsSavesTheEngineerCode()
         {
-            MainWindow w = Start();
+            MainWindow w = TestEngine.Window();
             var pw = Open(new Adv.Environment.Passwords());
 
             Tap(w, pw.FindControl<CheckBox>("PwEngEnable"));
@@ -223,7 +212,7 @@ namespace dradetro.Tests
         [AvaloniaFact]
         public void EachScreenOpensAndItsExitClosesIt()
         {
-            MainWindow w = Start();
+            MainWindow w = TestEngine.Window();
             UserControl[] screens =
             {
                 new Adv.Configuration.Zone.Differential.Config(),

@@ -13,12 +13,7 @@ namespace dradetro.Tests
 
         static void Start()
         {
-            folder = Path.Combine(Path.GetTempPath(), "dradetro-eng-" + Guid.NewGuid().ToString("N"));
-            Utils.File.cc100folderProjectFolder = folder;
-            Utils.RTC.Now = DateTime.Now;
-            Modules.IsDisableWrite = false;
-            TestEngine.Start();
-            Modules.Load(false);
+            folder = TestEngine.Start();
         }
 
         // one zone, a RAD zone with a digital sensor whose replies keep coming

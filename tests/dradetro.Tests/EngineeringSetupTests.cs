@@ -22,17 +22,6 @@ namespace dradetro.Tests
     // the engineering setup screens, opened from the home screen's Setup button and the Setup menu's engineering handlers
     public class EngineeringSetupTests
     {
-        static MainWindow Open()
-        {
-            Utils.File.cc100folderProjectFolder = Path.Combine(Path.GetTempPath(), "dradetro-engsetup-" + Guid.NewGuid().ToString("N"));
-            Utils.RTC.Now = DateTime.Now;
-            TestEngine.Start();
-            Modules.Load(false);
-            MainWindow w = new MainWindow();
-            w.Show();
-            return (w);
-        }
-
         // the home screen's Setup button, then the menu's handler (IconSetupInit_Click ...): the menu's buttons are step 11's, the engineer pass code is off
         static T OpenFromSetupMenu<T>(MainWindow w, string handler)
         {
@@ -98,7 +87,7 @@ namespace dradetro.Tests
         [AvaloniaFact]
         public void QuickBuildOfTwoManifoldsOfThreeZonesLinksRelaysToTheirZones()
         {
-            MainWindow w = Open();
+            MainWindow w = TestEngine.Window();
             InitSetup init = OpenFromSetupMenu<InitSetup>(w, "IconSetupInit_Click");
             Select(Ctrl<ComboBox>(init, "Manifolds"), 2);
             ComboBox[] zones = Ctrl<ComboBox[]>(init, "ManifoldZoneNumber");
@@ -128,7 +117,7 @@ namespace dradetro.Tests
         [AvaloniaFact]
         public void RelaySetOnIOSetupIsSavedAndFollowsItsZone()
         {
-            MainWindow w = Open();
+            MainWindow w = TestEngine.Window();
             IOSetup io = OpenFromSetupMenu<IOSetup>(w, "IconSetupIO_Click");
             Select(Ctrl<ComboBox[]>(io, "RelayType")[2], (int)Relay.RelayTypeDef.Zone);
             Assert.True(Ctrl<ComboBox[]>(io, "RelayIdxP")[2].IsVisible);
@@ -155,7 +144,7 @@ namespace dradetro.Tests
         [AvaloniaFact]
         public void ZoneSetNotInUseOnZonesSetupIsSavedAndHidden()
         {
-            MainWindow w = Open();
+            MainWindow w = TestEngine.Window();
             Env.Dat.max_zones = 2;
             Zone.ZonePf[0].Type = Zone.ZnTypeDef.UFH;
             Zone.ZonePf[1].Type = Zone.ZnTypeDef.UFH;
@@ -179,7 +168,7 @@ namespace dradetro.Tests
         [AvaloniaFact]
         public void EachAdvancedMenuButtonOpensItsScreen()
         {
-            MainWindow w = Open();
+            MainWindow w = TestEngine.Window();
             AdvancedSetup adv = OpenFromSetupMenu<AdvancedSetup>(w, "IconSetupAdv_Click");
             string[,] screens =
             {

@@ -30,16 +30,6 @@ namespace dradetro.Tests
 
     public class HomeScreenTests
     {
-        // MainWindow as App creates it, on the engine App started
-        static MainWindow Open()
-        {
-            TestEngine.Start();
-            Modules.Load(false);
-            MainWindow w = new MainWindow();
-            w.Show();
-            return (w);
-        }
-
         static void Heartbeat()
         {
             TestEngine.Second();
@@ -55,7 +45,7 @@ namespace dradetro.Tests
         [AvaloniaFact]
         public void ShowsMasterModeAndSeasonAndFollowsChanges()
         {
-            MainWindow w = Open();
+            MainWindow w = TestEngine.Window();
             ZoneSchedule.MasterModeSet(ZoneSchedule.ModeDef.Schedule);
             ZoneSchedule.Season = ZoneSchedule.SeasonDef.Winter;
             Heartbeat();
@@ -73,7 +63,7 @@ namespace dradetro.Tests
         [AvaloniaFact]
         public void DhwTapTogglesTheDhwZone()
         {
-            MainWindow w = Open();
+            MainWindow w = TestEngine.Window();
             Env.Dat.max_zones = 1;
             Zone.ZonePf[0].Type = Zone.ZnTypeDef.DHW;
             Zone.ZonePf[0].NrmlMode = Zone.ZnNrmlModeDef.Schedule;
@@ -98,7 +88,7 @@ namespace dradetro.Tests
         [AvaloniaFact]
         public void UnpaidScreenButtonOpensNothing()
         {
-            MainWindow w = Open();
+            MainWindow w = TestEngine.Window();
             Env.Dat.PymtEnable = true;
             Env.Dat.PymtMonth = Utils.RTC.Now.Month - 1;
             Heartbeat();
@@ -112,7 +102,7 @@ namespace dradetro.Tests
         [AvaloniaFact]
         public void ActivePassCodeOpensThePasswordScreenFirst()
         {
-            MainWindow w = Open();
+            MainWindow w = TestEngine.Window();
             Env.Dat.PwUserEnable = true;
             Env.Dat.PwUserActive = true;
             Env.Dat.UserPasswordTimer = 0;

@@ -17,18 +17,6 @@ namespace dradetro.Tests
     // the screens the home screen's buttons open: master mode, master schedule, vacation, alarm status, system status, user pass code
     public class HomeScreensTests
     {
-        // engine started as App starts it, on a fresh project folder, and MainWindow shown
-        static MainWindow Open()
-        {
-            Utils.File.cc100folderProjectFolder = Path.Combine(Path.GetTempPath(), "dradetro-home-" + Guid.NewGuid().ToString("N"));
-            Utils.RTC.Now = DateTime.Now;
-            TestEngine.Start();
-            Modules.Load(false);
-            MainWindow w = new MainWindow();
-            w.Show();
-            return (w);
-        }
-
         // zones 1..n: RAD zones with a digital sensor
         static void Zones(int n)
         {
@@ -71,7 +59,7 @@ namespace dradetro.Tests
         [AvaloniaFact]
         public void AllHeatingOffOnModeTurnsEveryZoneDemandOff()
         {
-            MainWindow w = Open();
+            MainWindow w = TestEngine.Window();
             Zones(2);
             ZoneSchedule.MasterModeSet(ZoneSchedule.ModeDef.AllHeatingON);
             Tick(18);
@@ -93,7 +81,7 @@ namespace dradetro.Tests
         [AvaloniaFact]
         public void SummerOnMasterScheduleChangesSeasonAndHomeText()
         {
-            MainWindow w = Open();
+            MainWindow w = TestEngine.Window();
             ZoneSchedule.Season = ZoneSchedule.SeasonDef.Winter;
             ZoneSchedule.Boost[(int)ZoneSchedule.SeasonDef.Party] = true;
 
@@ -113,7 +101,7 @@ namespace dradetro.Tests
         [AvaloniaFact]
         public void VacationEndBeforeStartIsRefusedAndAValidOneIsSaved()
         {
-            MainWindow w = Open();
+            MainWindow w = TestEngine.Window();
             DateTime today = Utils.RTC.Now.Date;
             int endDay = ZoneSchedule.VacationEndDay;
 
@@ -158,7 +146,7 @@ namespace dradetro.Tests
         [AvaloniaFact]
         public void AlarmStatusListsAnAlarmAndClearsIt()
         {
-            MainWindow w = Open();
+            MainWindow w = TestEngine.Window();
             Alarms.Enable[0] = true;
             Alarms.Msg[0] = "Boiler fault";
             Alarms.TrigDateTime[0] = "07/12/2026 10:00";
@@ -178,7 +166,7 @@ namespace dradetro.Tests
         [AvaloniaFact]
         public void SystemShowsZoneTemperatureAndSetPoint()
         {
-            MainWindow w = Open();
+            MainWindow w = TestEngine.Window();
             Zones(1);
             ZoneSchedule.MasterModeSet(ZoneSchedule.ModeDef.AllHeatingON);
             Tick(17);
@@ -198,7 +186,7 @@ namespace dradetro.Tests
         [AvaloniaFact]
         public void WrongPassCodeKeepsTheScreenClosedAndTheRightOneOpensIt()
         {
-            MainWindow w = Open();
+            MainWindow w = TestEngine.Window();
             Env.Dat.PwUserEnable = true;
             Env.Dat.PwUserActive = true;
             Env.Dat.UserPasswordTimer = 0;
@@ -229,7 +217,7 @@ namespace dradetro.Tests
         [AvaloniaFact]
         public void SetupButtonOpensTheSetupMenuAfterTheRightPassCode()
         {
-            MainWindow w = Open();
+            MainWindow w = TestEngine.Window();
             Env.Dat.PwUserEnable = true;
             Env.Dat.PwUserActive = true;
             Env.Dat.UserPasswordTimer = 0;

@@ -45,9 +45,7 @@ namespace dradetro.Tests
     {
         static void Start(PtyPair line)
         {
-            Utils.File.cc100folderProjectFolder = Path.Combine(Path.GetTempPath(), "dradetro-mm-" + Guid.NewGuid().ToString("N"));
             TestEngine.Start();
-            Modules.Load(false);
             ModbusMaster.portName = line.A;
             ModbusMaster.serialTransport?.Refresh(ModbusMaster.baudRate, ModbusMaster.parity, ModbusMaster.databits, ModbusMaster.stopbits, line.A, true);
             Env.Dat.max_zones = 1;

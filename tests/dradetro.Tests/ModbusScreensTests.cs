@@ -23,9 +23,7 @@ namespace dradetro.Tests
         // the engine as App starts it, the master on one end of the line, the home screen shown; zone 1 has a zone sensor
         static MainWindow Start(PtyPair line)
         {
-            Utils.File.cc100folderProjectFolder = Path.Combine(Path.GetTempPath(), "dradetro-ms-" + Guid.NewGuid().ToString("N"));
             TestEngine.Start();
-            Modules.Load(false);
             ModbusMaster.portName = line.A;
             TestEngine.Second();     // the master makes its transport on its first run
             ModbusMaster.serialTransport.Refresh(ModbusMaster.baudRate, ModbusMaster.parity, ModbusMaster.databits, ModbusMaster.stopbits, line.A, true);
@@ -226,9 +224,7 @@ namespace dradetro.Tests
         [AvaloniaFact]
         public void DiagDemoFillsTheArchiveThatTheHistoryPlots()
         {
-            Utils.File.cc100folderProjectFolder = Path.Combine(Path.GetTempPath(), "dradetro-ms-" + Guid.NewGuid().ToString("N"));
             TestEngine.Start();
-            Modules.Load(false);
             Env.Dat.max_zones = 2;
             MainWindow w = new MainWindow();
             w.Show();

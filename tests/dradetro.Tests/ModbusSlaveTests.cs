@@ -46,9 +46,7 @@ namespace dradetro.Tests
         public void SlaveAnswersReadsRefusesBadCrcAndAppliesModeWrite()
         {
             using PtyPair line = new PtyPair();
-            Utils.File.cc100folderProjectFolder = Path.Combine(Path.GetTempPath(), "dradetro-ms-" + Guid.NewGuid().ToString("N"));
             TestEngine.Start();
-            Modules.Load(false);
             ModbusSlave.portName = line.A;
             ModbusSlave.SlaAddr = 1;
             ModbusSlave.EnableCRC = true;

@@ -23,13 +23,9 @@ namespace dradetro.Tests
         // the engine and MainWindow as App starts them, on a fresh project folder, and ProjectDocs opened as IconProjectDocs_Click does
         static MainWindow Open(out UI_UserControls.Setup.Engineering.Advanced.ProjectDocs docs)
         {
-            folder = Path.Combine(Path.GetTempPath(), "dradetro-docs-" + Guid.NewGuid().ToString("N"));
-            Utils.File.cc100folderProjectFolder = folder;
+            MainWindow w = TestEngine.Window();
+            folder = Utils.File.cc100folderProjectFolder;
             Desktop.Cfg.dat.ProjectFolder = folder;
-            TestEngine.Start();
-            Modules.Load(false);
-            MainWindow w = new MainWindow();
-            w.Show();
             docs = new UI_UserControls.Setup.Engineering.Advanced.ProjectDocs();
             Utils.UI.ScreenBuild(MainWindow.BaseGrid, docs, 0, 0);
             Dispatcher.UIThread.RunJobs();

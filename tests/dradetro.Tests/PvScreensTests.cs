@@ -26,10 +26,7 @@ namespace dradetro.Tests
         // the engine as App starts it, the master on one end of the line (if any), the home screen shown
         static MainWindow Start(PtyPair line)
         {
-            Utils.File.cc100folderProjectFolder = Path.Combine(Path.GetTempPath(), "dradetro-pv-" + Guid.NewGuid().ToString("N"));
-            Utils.RTC.Now = DateTime.Now;
             TestEngine.Start();
-            Modules.Load(false);
             if (line != null)
             {
                 ModbusMaster.portName = line.A;

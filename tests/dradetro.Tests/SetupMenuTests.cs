@@ -18,16 +18,6 @@ namespace dradetro.Tests
     // the user Setup menu opened by the home screen's Setup button, and the screens it opens
     public class SetupMenuTests
     {
-        static MainWindow Open()
-        {
-            Utils.File.cc100folderProjectFolder = Path.Combine(Path.GetTempPath(), "dradetro-setup-" + Guid.NewGuid().ToString("N"));
-            TestEngine.Start();
-            Modules.Load(false);
-            MainWindow w = new MainWindow();
-            w.Show();
-            return (w);
-        }
-
         static Control Top()
         {
             return (MainWindow.BaseGrid.Children.Last());
@@ -63,7 +53,7 @@ namespace dradetro.Tests
         [AvaloniaFact]
         public void ZoneLabelTypedOnEditZoneLabelIsKeptAfterExit()
         {
-            MainWindow w = Open();
+            MainWindow w = TestEngine.Window();
             Env.Dat.max_zones = 2;
             Setup s = OpenSetup(w);
             Click(s, "IconEditLabels");
@@ -87,7 +77,7 @@ namespace dradetro.Tests
         [AvaloniaFact]
         public void EngineerCodeKeepsIOSetupClosedUntilRight()
         {
-            MainWindow w = Open();
+            MainWindow w = TestEngine.Window();
             Env.Dat.PwEngEnable = true;
             Env.Dat.EngPw1 = 1;
             Env.Dat.EngPw2 = 2;
@@ -112,7 +102,7 @@ namespace dradetro.Tests
         [AvaloniaFact]
         public void UserPassCodeSetOnTheMenuIsSavedAndThenRequired()
         {
-            MainWindow w = Open();
+            MainWindow w = TestEngine.Window();
             Env.Dat.PwUserEnable = true;        // the installer's switch (Passwords screen)
             Setup s = OpenSetup(w);
             Utils.UI.comboBox[] user = Pickers(s, 11);
@@ -138,7 +128,7 @@ namespace dradetro.Tests
         [AvaloniaFact]
         public void ServiceRecordCreatedIsListedAfterReopening()
         {
-            MainWindow w = Open();
+            MainWindow w = TestEngine.Window();
             SysEnv.Dat.CommissionDate = "01/03/2026";
             Setup s = OpenSetup(w);
             Click(s, "IconSetupServiceRecord");
@@ -162,7 +152,7 @@ namespace dradetro.Tests
         [AvaloniaFact]
         public void DatFileMgmtCopiesTheModuleFilesOutAndBack()
         {
-            MainWindow w = Open();
+            MainWindow w = TestEngine.Window();
             string backup = Path.Combine(Path.GetTempPath(), "dradetro-backup-" + Guid.NewGuid().ToString("N"));
             Zone.ZonePf[0].label = "Before";
             Zone.module.Save();
@@ -184,7 +174,7 @@ namespace dradetro.Tests
         [AvaloniaFact]
         public void ModulesScreenDisablesALicensedProductAndShowsAnUnlicensedOne()
         {
-            MainWindow w = Open();
+            MainWindow w = TestEngine.Window();
             Module unlicensed = new Module(Module.Id.SMS, () => true, (b, d) => b, null, false, false, false, "Test Product");
             Setup s = OpenSetup(w);
             Click(s, "IconModules");

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -12,7 +13,8 @@ namespace dradetro.Tests
     // no longer hearing the engine's events and the file writes they may have held back freed
     static class TestEngine
     {
-        public static void Start()
+        // returns the fresh project folder the modules' files go to
+        public static string Start()
         {
             foreach ((Type type, string ev) in new[] { (typeof(Modules), "EvHeartbeat"), (typeof(ModbusMaster), "MasterXmitEv"), (typeof(ModbusMaster), "MasterRcvdEv"),
                 (typeof(ModbusSlave), "SlaveXmitEv"), (typeof(ModbusSlave), "SlaveRcvdEv"), (typeof(SMTP), "EvSMPT") })
@@ -30,10 +32,23 @@ namespace dradetro.Tests
             }
             Modules.IsDisableWrite = false;
             Utils.RTC.Now = DateTime.Now;           // the clock a test set
-            ModbusMaster.SchIdxLock = false;
+            ModbusMaster.SchIdxLock = false;        // the master's poll, held by a Modbus screen left open
             Zone.ZonePf = null;                     // zones made anew, as at the program's start, zone 1 chosen
-            Zone.ZnIdx = 0;        // the master's poll, held by a Modbus screen left open
+            Zone.ZnIdx = 0;
+            string folder = Path.Combine(Path.GetTempPath(), "dradetro-test-" + Guid.NewGuid().ToString("N"));
+            Utils.File.cc100folderProjectFolder = folder;
             new Modules();
+            Modules.Load(false);
+            return (folder);
+        }
+
+        // the engine started and MainWindow shown, as App does
+        public static MainWindow Window()
+        {
+            Start();
+            MainWindow w = new MainWindow();
+            w.Show();
+            return (w);
         }
 
         // one second of the engine as App's timer gives it: Modules.Exec on a pool thread, the UI thread's queue run meanwhile

@@ -29,9 +29,7 @@ namespace dradetro.Tests
         // the engine as App starts it with three RAD zones, and the home screen
         static MainWindow Open()
         {
-            Utils.File.cc100folderProjectFolder = Path.Combine(Path.GetTempPath(), "dradetro-zbscr-" + Guid.NewGuid().ToString("N"));
             TestEngine.Start();
-            Modules.Load(false);
             Env.Dat.max_zones = 3;
             for (int z = 0; z < 3; z++)
             {

@@ -17,10 +17,7 @@ namespace dradetro.Tests
     {
         static void Start()
         {
-            Utils.File.cc100folderProjectFolder = Path.Combine(Path.GetTempPath(), "dradetro-zb-" + Guid.NewGuid().ToString("N"));
-            Modules.IsDisableWrite = false;
             TestEngine.Start();
-            Modules.Load(false);
             Env.Dat.max_zones = 1;
             Zone.ZonePf[0].Type = Zone.ZnTypeDef.RAD;
             Zone.ZonePf[0].SrcType = Zone.ZnSensorTypeDef.Zigbee;

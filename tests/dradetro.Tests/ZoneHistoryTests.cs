@@ -25,9 +25,7 @@ namespace dradetro.Tests
         // the engine as App starts it (an empty archive, no record asked for), two RAD zones with digital sensors, the home screen
         static MainWindow Open(DateTime now)
         {
-            Utils.File.cc100folderProjectFolder = Path.Combine(Path.GetTempPath(), "dradetro-hist-" + Guid.NewGuid().ToString("N"));
             TestEngine.Start();
-            Modules.Load(false);
             Zone.ArchiveInit();
             Zone.ArchiveRequest = false;
             Zone.ArchiveRequestMinute = -1;

@@ -18,9 +18,7 @@ namespace dradetro.Tests
         // the engine as App starts it, two RAD zones with digital sensors, and the home screen
         static MainWindow Open()
         {
-            Utils.File.cc100folderProjectFolder = Path.Combine(Path.GetTempPath(), "dradetro-zone-" + Guid.NewGuid().ToString("N"));
             TestEngine.Start();
-            Modules.Load(false);
             Env.Dat.max_zones = 2;
             for (int z = 0; z < 2; z++)
             {
