@@ -109,7 +109,6 @@ namespace dradetro.Tests
             Click(w, "MasterMode");
             Control top = MainWindow.BaseGrid.Children.Last();
             Assert.IsType<dradetro.UI_UserControls.Home.UserPassword>(top);
-            Modules.IsDisableWrite = false;     // the password screen left open holds the file writes: free them for the tests after this one
             w.Close();
         }
     }

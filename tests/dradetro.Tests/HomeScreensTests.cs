@@ -183,17 +183,23 @@ namespace dradetro.Tests
             w.Close();
         }
 
+        // the user pass code enabled and asked for (its time since the last entry run out)
+        static void PassCodeActive(int d1, int d2, int d3, int d4)
+        {
+            Env.Dat.PwUserEnable = true;
+            Env.Dat.PwUserActive = true;
+            Env.Dat.UserPasswordTimer = 0;
+            Env.Dat.UserPasswordId1 = d1;
+            Env.Dat.UserPasswordId2 = d2;
+            Env.Dat.UserPasswordId3 = d3;
+            Env.Dat.UserPasswordId4 = d4;
+        }
+
         [AvaloniaFact]
         public void WrongPassCodeKeepsTheScreenClosedAndTheRightOneOpensIt()
         {
             MainWindow w = TestEngine.Window();
-            Env.Dat.PwUserEnable = true;
-            Env.Dat.PwUserActive = true;
-            Env.Dat.UserPasswordTimer = 0;
-            Env.Dat.UserPasswordId1 = 1;
-            Env.Dat.UserPasswordId2 = 2;
-            Env.Dat.UserPasswordId3 = 3;
-            Env.Dat.UserPasswordId4 = 4;
+            PassCodeActive(1, 2, 3, 4);
 
             Click(w, "Vacation");
             var pw = Assert.IsType<dradetro.UI_UserControls.Home.UserPassword>(Top());
@@ -218,13 +224,7 @@ namespace dradetro.Tests
         public void SetupButtonOpensTheSetupMenuAfterTheRightPassCode()
         {
             MainWindow w = TestEngine.Window();
-            Env.Dat.PwUserEnable = true;
-            Env.Dat.PwUserActive = true;
-            Env.Dat.UserPasswordTimer = 0;
-            Env.Dat.UserPasswordId1 = 0;
-            Env.Dat.UserPasswordId2 = 0;
-            Env.Dat.UserPasswordId3 = 0;
-            Env.Dat.UserPasswordId4 = 7;
+            PassCodeActive(0, 0, 0, 7);
 
             Click(w, "Setup");
             var pw = Assert.IsType<dradetro.UI_UserControls.Home.UserPassword>(Top());
