@@ -275,10 +275,20 @@ namespace dradetro.Tests
             {
                 Click(screen, button);
                 KeyPadPage kp = (KeyPadPage)MainWindow.BaseGrid.Children.Last();
-                kp.GetLogicalDescendants().OfType<TextBox>().First().Text = text;
-                kp.GetLogicalDescendants().OfType<Button>().First(b => (b.Content as string) == "Exit").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+                Button[] keys = kp.GetLogicalDescendants().OfType<Button>().ToArray();
+                Tap(w, keys.First(b => (b.Content as string) == "Clear"));
+                foreach (char c in text)
+                {
+                    Tap(w, keys.First(b => b.Content?.ToString() == c.ToString()));
+                }
+                foreach (Button enter in keys.Where(b => (b.Content as string) == "Enter" && b.IsVisible))
+                {
+                    Tap(w, enter);      // a user's "done", where the page offers it
+                }
+                keys.First(b => (b.Content as string) == "Exit").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
                 Dispatcher.UIThread.RunJobs();
             }
+            Assert.Equal(("52.52", "13.41"), (ApiClient.Dat.Latitude, ApiClient.Dat.Longitude));
             ParmComboBox[] combos = screen.GetLogicalDescendants().OfType<ParmComboBox>().ToArray();
             combos[0].SelectedIndex = 4;        // reference 20 °C
             combos[1].SelectedIndex = 1;        // 1 °C more for every 2 °C below it

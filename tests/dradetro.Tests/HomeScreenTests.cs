@@ -75,13 +75,13 @@ namespace dradetro.Tests
             w.MouseDown(p, MouseButton.Left);
             w.MouseUp(p, MouseButton.Left);
             Dispatcher.UIThread.RunJobs();
-            Assert.Equal(Zone.ZnNrmlModeDef.DHW, Zone.ZonePf[0].NrmlMode);
+            Assert.Equal(Zone.ZnNrmlModeDef.Boost, Zone.ZonePf[0].NrmlMode);
 
             System.Threading.Thread.Sleep(600);     // a second tap, not a double tap
             w.MouseDown(p, MouseButton.Left);
             w.MouseUp(p, MouseButton.Left);
             Dispatcher.UIThread.RunJobs();
-            Assert.NotEqual(Zone.ZnNrmlModeDef.DHW, Zone.ZonePf[0].NrmlMode);
+            Assert.NotEqual(Zone.ZnNrmlModeDef.Boost, Zone.ZonePf[0].NrmlMode);
             w.Close();
         }
 

@@ -150,9 +150,11 @@ namespace dradetro.Tests
         public void NextZoneButtonMovesTheSetPointScreenToZone2()
         {
             MainWindow w = Open();
+            ZoneSchedule.MasterModeSet(ZoneSchedule.ModeDef.AllHeatingON);      // the zones' Constant_On offered too
             Click(w, "ZoneSP");
             ZnSetpoint sp = Top<ZnSetpoint>();
             Assert.Equal(0, Zone.ZnIdx);
+            Assert.Equal(new[] { "Schedule", "SchHt_AutoCl", "Off_for_Today", "Boost", "On_for_2Hr", "On_for_3Hr", "Disable", "Constant_On" }, ComboAt(sp, 7, 3).Items.Cast<string>());   // the modes under the engine's names
 
             Click(sp.FindControl<ZoneSelect>("ZoneSelect"), "ZnRight");
             Dispatcher.UIThread.RunJobs();

@@ -340,13 +340,13 @@ namespace dradetro
             {
                 Core.Zone.ZonePf[zidx].IsModified = true;
 
-                if (Core.Zone.ZonePf[zidx].NrmlMode == Core.Zone.ZnNrmlModeDef.DHW)
+                if (Core.Zone.ZonePf[zidx].NrmlMode == Core.Zone.ZnNrmlModeDef.Boost)
                 {
                     Core.Zone.RestoreZoneModeToMasterMode(zidx);
                 }
                 else
                 {
-                    Core.Zone.ModeSet(zidx, Core.Zone.ZnNrmlModeDef.DHW);
+                    Core.Zone.ModeSet(zidx, Core.Zone.ZnNrmlModeDef.Boost);
                 }
             }
         }

@@ -23,8 +23,8 @@ namespace dradetro.UI_UserControls.Generic
         {
             InitializeComponent();
             _tag = tag;
-            keypadText = Utils.UI.TextBox(0, 0, BaseGrid, new string[] { "IBase", "ISetup", "IStd" }, text ?? "");
-            keypad = new KeyPad(text, tag, false, true);
+            keypadText = Utils.UI.TextBox(0, 0, BaseGrid, new string[] { "IBase", "IUser", "IStd" }, text ?? "");
+            keypad = new KeyPad(text, tag, false, false);
             Grid.SetRow(keypad, 1);
             BaseGrid.Children.Add(keypad);
             keypad.Changed += Kp_Changed;

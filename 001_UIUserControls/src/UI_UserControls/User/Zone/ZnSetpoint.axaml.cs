@@ -247,7 +247,7 @@ namespace dradetro.UI_UserControls.Zone
 				}
 				this.LabelRH.Text = text9;
 				this.LabelButtonOverride = this.FindControl<TextBlock>("LabelButtonOverride");
-				if (Core.Zone.ZonePf[Core.Zone.ZnIdx].NrmlMode == Core.Zone.ZnNrmlModeDef.Off || (Core.Zone.ZonePf[Core.Zone.ZnIdx].NrmlMode == Core.Zone.ZnNrmlModeDef.Summer && Core.Zone.ZonePf[Core.Zone.ZnIdx].Type != Core.Zone.ZnTypeDef.ScheduleTypeZone))
+				if (Core.Zone.ZonePf[Core.Zone.ZnIdx].NrmlMode == Core.Zone.ZnNrmlModeDef.Schedule || (Core.Zone.ZonePf[Core.Zone.ZnIdx].NrmlMode == Core.Zone.ZnNrmlModeDef.SchHt_AutoCl && Core.Zone.ZonePf[Core.Zone.ZnIdx].Type != Core.Zone.ZnTypeDef.ScheduleTypeZone))
 				{
 					this.Override.IsVisible = true;
 					bool flag = false;
@@ -270,7 +270,7 @@ namespace dradetro.UI_UserControls.Zone
 					this.Override.IsVisible = false;
 					this.OverrideMsg.Text = "";
 				}
-				if (Core.Zone.ZonePf[Core.Zone.ZnIdx].NrmlMode == Core.Zone.ZnNrmlModeDef.DHWBoost)
+				if (Core.Zone.ZonePf[Core.Zone.ZnIdx].NrmlMode == Core.Zone.ZnNrmlModeDef.Boost)
 				{
 					this.BoostDuration.IsVisible = true;
 				}
@@ -307,14 +307,14 @@ namespace dradetro.UI_UserControls.Zone
 			ModeSelections = new List<string>();
 			int num = 0;
 			thisSelIdx = 0;
-			ModeSelections.Add(Core.Zone.ZnNrmlModeDef.Off.ToString());
+			ModeSelections.Add(Core.Zone.ZnNrmlModeDef.Schedule.ToString());
 			num++;
 			if (Core.Zone.ZonePf[Core.Zone.ZnIdx].Type == Core.Zone.ZnTypeDef.HeatingCoolingZone || Core.Zone.ZonePf[Core.Zone.ZnIdx].Type == Core.Zone.ZnTypeDef.HeatingOnlyZone || Core.Zone.ZonePf[Core.Zone.ZnIdx].Type == Core.Zone.ZnTypeDef.RoomOnlyZone || Core.Zone.ZonePf[Core.Zone.ZnIdx].Type == Core.Zone.ZnTypeDef.VirtualZone || Core.Zone.ZonePf[Core.Zone.ZnIdx].Type == Core.Zone.ZnTypeDef.CoolingOnlyZone)
 			{
 				if (Core.Zone.IsCoolingValid(Core.Zone.ZnIdx))
 				{
-					ModeSelections.Add(Core.Zone.ZnNrmlModeDef.Summer.ToString());
-					if (Core.Zone.ZonePf[Core.Zone.ZnIdx].NrmlMode == Core.Zone.ZnNrmlModeDef.Summer)
+					ModeSelections.Add(Core.Zone.ZnNrmlModeDef.SchHt_AutoCl.ToString());
+					if (Core.Zone.ZonePf[Core.Zone.ZnIdx].NrmlMode == Core.Zone.ZnNrmlModeDef.SchHt_AutoCl)
 					{
 						thisSelIdx = num;
 					}
@@ -323,8 +323,8 @@ namespace dradetro.UI_UserControls.Zone
 			}
 			if (Core.Zone.ZonePf[Core.Zone.ZnIdx].Type == Core.Zone.ZnTypeDef.HeatingCoolingZone || Core.Zone.ZonePf[Core.Zone.ZnIdx].Type == Core.Zone.ZnTypeDef.HeatingOnlyZone)
 			{
-				ModeSelections.Add(Core.Zone.ZnNrmlModeDef.Winter.ToString());
-				if (Core.Zone.ZonePf[Core.Zone.ZnIdx].NrmlMode == Core.Zone.ZnNrmlModeDef.Winter)
+				ModeSelections.Add(Core.Zone.ZnNrmlModeDef.Stop.ToString());
+				if (Core.Zone.ZonePf[Core.Zone.ZnIdx].NrmlMode == Core.Zone.ZnNrmlModeDef.Stop)
 				{
 					thisSelIdx = num;
 				}
@@ -332,8 +332,8 @@ namespace dradetro.UI_UserControls.Zone
 			}
 			if (Core.Zone.ZonePf[Core.Zone.ZnIdx].Type == Core.Zone.ZnTypeDef.RoomOnlyZone || Core.Zone.ZonePf[Core.Zone.ZnIdx].Type == Core.Zone.ZnTypeDef.DHW || Core.Zone.ZonePf[Core.Zone.ZnIdx].Type == Core.Zone.ZnTypeDef.VirtualZone || Core.Zone.ZonePf[Core.Zone.ZnIdx].Type == Core.Zone.ZnTypeDef.ScheduleTypeZone || Core.Zone.ZonePf[Core.Zone.ZnIdx].Type == Core.Zone.ZnTypeDef.CoolingOnlyZone)
 			{
-				ModeSelections.Add(Core.Zone.ZnNrmlModeDef.Demand.ToString());
-				if (Core.Zone.ZonePf[Core.Zone.ZnIdx].NrmlMode == Core.Zone.ZnNrmlModeDef.Demand)
+				ModeSelections.Add(Core.Zone.ZnNrmlModeDef.Off_for_Today.ToString());
+				if (Core.Zone.ZonePf[Core.Zone.ZnIdx].NrmlMode == Core.Zone.ZnNrmlModeDef.Off_for_Today)
 				{
 					thisSelIdx = num;
 				}
@@ -344,14 +344,14 @@ namespace dradetro.UI_UserControls.Zone
 					thisSelIdx = num;
 				}
 				num++;
-				ModeSelections.Add(Core.Zone.ZnNrmlModeDef.Advance.ToString());
-				if (Core.Zone.ZonePf[Core.Zone.ZnIdx].NrmlMode == Core.Zone.ZnNrmlModeDef.Advance)
+				ModeSelections.Add(Core.Zone.ZnNrmlModeDef.On_for_2Hr.ToString());
+				if (Core.Zone.ZonePf[Core.Zone.ZnIdx].NrmlMode == Core.Zone.ZnNrmlModeDef.On_for_2Hr)
 				{
 					thisSelIdx = num;
 				}
 				num++;
-				ModeSelections.Add(Core.Zone.ZnNrmlModeDef.Timer.ToString());
-				if (Core.Zone.ZonePf[Core.Zone.ZnIdx].NrmlMode == Core.Zone.ZnNrmlModeDef.Timer)
+				ModeSelections.Add(Core.Zone.ZnNrmlModeDef.On_for_3Hr.ToString());
+				if (Core.Zone.ZonePf[Core.Zone.ZnIdx].NrmlMode == Core.Zone.ZnNrmlModeDef.On_for_3Hr)
 				{
 					thisSelIdx = num;
 				}
@@ -359,23 +359,23 @@ namespace dradetro.UI_UserControls.Zone
 			}
 			if (Core.Zone.ZonePf[Core.Zone.ZnIdx].Type == Core.Zone.ZnTypeDef.DHW)
 			{
-				ModeSelections.Add(Core.Zone.ZnNrmlModeDef.DHWBoost.ToString());
-				if (Core.Zone.ZonePf[Core.Zone.ZnIdx].NrmlMode == Core.Zone.ZnNrmlModeDef.DHWBoost)
+				ModeSelections.Add(Core.Zone.ZnNrmlModeDef.Boost.ToString());
+				if (Core.Zone.ZonePf[Core.Zone.ZnIdx].NrmlMode == Core.Zone.ZnNrmlModeDef.Boost)
 				{
 					thisSelIdx = num;
 				}
 				num++;
 			}
-			ModeSelections.Add(Core.Zone.ZnNrmlModeDef.NiteDef.ToString());
-			if (Core.Zone.ZonePf[Core.Zone.ZnIdx].NrmlMode == Core.Zone.ZnNrmlModeDef.NiteDef)
+			ModeSelections.Add(Core.Zone.ZnNrmlModeDef.Disable.ToString());
+			if (Core.Zone.ZonePf[Core.Zone.ZnIdx].NrmlMode == Core.Zone.ZnNrmlModeDef.Disable)
 			{
 				thisSelIdx = num;
 			}
 			num++;
 			if (Core.ZoneSchedule.Mode == Core.ZoneSchedule.ModeDef.Event)
 			{
-				ModeSelections.Add(Core.Zone.ZnNrmlModeDef.Party.ToString());
-				if (Core.Zone.ZonePf[Core.Zone.ZnIdx].NrmlMode == Core.Zone.ZnNrmlModeDef.Party)
+				ModeSelections.Add(Core.Zone.ZnNrmlModeDef.Constant_On.ToString());
+				if (Core.Zone.ZonePf[Core.Zone.ZnIdx].NrmlMode == Core.Zone.ZnNrmlModeDef.Constant_On)
 				{
 					thisSelIdx = num;
 				}
@@ -383,8 +383,8 @@ namespace dradetro.UI_UserControls.Zone
 			}
 			if (Core.ZoneSchedule.Mode == Core.ZoneSchedule.ModeDef.MultipleNite || (Core.ZoneSchedule.Mode == Core.ZoneSchedule.ModeDef.SingleNite && Core.Zone.ZonePf[Core.Zone.ZnIdx].Type != Core.Zone.ZnTypeDef.DHW))
 			{
-				ModeSelections.Add(Core.Zone.ZnNrmlModeDef.Lwnites.ToString());
-				if (Core.Zone.ZonePf[Core.Zone.ZnIdx].NrmlMode == Core.Zone.ZnNrmlModeDef.Lwnites)
+				ModeSelections.Add(Core.Zone.ZnNrmlModeDef.Constant_Off.ToString());
+				if (Core.Zone.ZonePf[Core.Zone.ZnIdx].NrmlMode == Core.Zone.ZnNrmlModeDef.Constant_Off)
 				{
 					thisSelIdx = num;
 				}

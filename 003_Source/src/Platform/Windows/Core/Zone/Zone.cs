@@ -2331,18 +2331,7 @@ namespace Core
             On_for_3Hr,
             Boost,
             Constant_On,
-            Constant_Off,
-            Off = Schedule,
-            Summer = SchHt_AutoCl,
-            Winter = Stop,
-            Demand = Off_for_Today,
-            Advance = On_for_2Hr,
-            Timer = On_for_3Hr,
-            DHW = Boost,
-            DHWBoost = Boost,
-            NiteDef = Disable,
-            Party = Constant_On,
-            Lwnites = Constant_Off,
+            Constant_Off
         };
 
         public enum ZnBoostStateDef : byte
