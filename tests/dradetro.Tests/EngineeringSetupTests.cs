@@ -23,7 +23,7 @@ namespace dradetro.Tests
     public class EngineeringSetupTests
     {
         // the home screen's Setup button, then the menu's handler (IconSetupInit_Click ...): the menu's buttons are step 11's, the engineer pass code is off
-        static T OpenFromSetupMenu<T>(MainWindow w, string handler)
+        internal static T OpenFromSetupMenu<T>(MainWindow w, string handler)
         {
             w.FindControl<Button>("Setup").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
             Dispatcher.UIThread.RunJobs();
@@ -32,7 +32,7 @@ namespace dradetro.Tests
         }
 
         // leaves the screen and the Setup menu by their Exit (the menu holds the file writes while open), then the next Exec saves
-        static void ExitAndSave(UserControl screen)
+        internal static void ExitAndSave(UserControl screen)
         {
             Click(screen.FindControl<Button>("Exit"));
             Call(MainWindow.BaseGrid.Children.OfType<UserSetup>().Last(), "Exit_Click");

@@ -17,6 +17,7 @@ using AdvancedSetup = dradetro.UI_UserControls.Setup.Engineering.Advanced.Setup;
 using PvConfig = dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV.Config;
 using PvStatus = dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV.Status;
 using ScreedConfig = dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.ScreedHtUp.Config;
+using InitSetup = dradetro.UI_UserControls.Setup.Engineering.Init.Setup;
 
 namespace dradetro.Tests
 {
@@ -114,6 +115,28 @@ namespace dradetro.Tests
             Assert.Equal(128, sent);
             Click(cfg.FindControl<Button>("Exit"));
             Assert.False(PV.Emulate);
+            w.Close();
+        }
+
+        [AvaloniaFact]
+        public void ChannelsTheQuickBuildEnablesForCoolingAreEditedOnThePvScreen()
+        {
+            MainWindow w = Start(null);
+            InitSetup init = EngineeringSetupTests.OpenFromSetupMenu<InitSetup>(w, "IconSetupInit_Click");
+            init.FindControl<CheckBox>("coolingPVStd").IsChecked = true;
+            init.FindControl<CheckBox>("ConfigEnable").IsChecked = true;
+            Click(init.FindControl<Button>("Config"));
+            Assert.Equal("Success", init.FindControl<TextBlock>("Message").Text);
+            EngineeringSetupTests.ExitAndSave(init);
+
+            PvConfig cfg = OpenPv(w);
+            Button ch2 = BlockButton(Ctl<Block>(cfg, "PvChBlk"), 1);
+            Assert.True(ch2.IsEnabled);
+            Click(ch2);
+            Assert.False(Ctl<Image>(cfg, "CtrlsCover").IsVisible);
+            Ctl<ComboBox>(cfg, "NumericUpDown_DACHi").SelectedIndex = 8;
+            Click(cfg.FindControl<Button>("Exit"));
+            Assert.Equal(8, PV.cfg.LL[0, 1, 0].DACHi);
             w.Close();
         }
 

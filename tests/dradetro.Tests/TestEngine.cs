@@ -33,6 +33,7 @@ namespace dradetro.Tests
             Modules.IsDisableWrite = false;
             Utils.RTC.Now = DateTime.Now;           // the clock a test set
             ModbusMaster.SchIdxLock = false;        // the master's poll, held by a Modbus screen left open
+            PV.SetEmulationIdx(0, 0);               // the channel a PV screen chose last
             Zone.ZonePf = null;                     // zones made anew, as at the program's start, zone 1 chosen
             Zone.ZnIdx = 0;
             string folder = Path.Combine(Path.GetTempPath(), "dradetro-test-" + Guid.NewGuid().ToString("N"));

@@ -807,6 +807,7 @@ public class Env
                                 PV.cfg.Pv[pv, pvi].Switch = PV.SwitchDef.Cooling;
                                 PV.cfg.Pv[pv, pvi].SwitchIdx = zi - 1;
                                 PV.cfg.Pv[pv, pvi].Enable = true;
+                                PV.cfg.Pv[pv, pvi].ModuleId = Module.Id.PV;
                                 PV.cfg.Pv[pv, pvi].Label = "";
 
                                 PV.module.IsfileWriteReq = true;
