@@ -32,11 +32,20 @@ namespace dradetro.Tests
         }
 
         // leaves the screen and the Setup menu by their Exit (the menu holds the file writes while open), then the next Exec saves
-        internal static void ExitAndSave(UserControl screen)
+        static void ExitAndSave(UserControl screen)
         {
             Click(screen.FindControl<Button>("Exit"));
             Call(MainWindow.BaseGrid.Children.OfType<UserSetup>().Last(), "Exit_Click");
             TestEngine.Second();
+        }
+
+        // the System Build's Configure, enabled as the screen asks, then its exit and the save
+        internal static void ConfigureAndSave(InitSetup init)
+        {
+            init.FindControl<CheckBox>("ConfigEnable").IsChecked = true;
+            Click(init.FindControl<Button>("Config"));
+            Assert.Equal("Success", init.FindControl<TextBlock>("Message").Text);
+            ExitAndSave(init);
         }
 
         static void Reload()
@@ -93,10 +102,7 @@ namespace dradetro.Tests
             ComboBox[] zones = Ctrl<ComboBox[]>(init, "ManifoldZoneNumber");
             Select(zones[0], 3);
             Select(zones[1], 3);
-            init.FindControl<CheckBox>("ConfigEnable").IsChecked = true;
-            Click(init.FindControl<Button>("Config"));
-            Assert.Equal("Success", init.FindControl<TextBlock>("Message").Text);
-            ExitAndSave(init);
+            ConfigureAndSave(init);
 
             Reload();
             Assert.Equal(6, Env.Dat.max_zones);

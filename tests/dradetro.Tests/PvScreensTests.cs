@@ -124,10 +124,7 @@ namespace dradetro.Tests
             MainWindow w = Start(null);
             InitSetup init = EngineeringSetupTests.OpenFromSetupMenu<InitSetup>(w, "IconSetupInit_Click");
             init.FindControl<CheckBox>("coolingPVStd").IsChecked = true;
-            init.FindControl<CheckBox>("ConfigEnable").IsChecked = true;
-            Click(init.FindControl<Button>("Config"));
-            Assert.Equal("Success", init.FindControl<TextBlock>("Message").Text);
-            EngineeringSetupTests.ExitAndSave(init);
+            EngineeringSetupTests.ConfigureAndSave(init);
 
             PvConfig cfg = OpenPv(w);
             Button ch2 = BlockButton(Ctl<Block>(cfg, "PvChBlk"), 1);
