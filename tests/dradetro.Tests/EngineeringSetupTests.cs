@@ -66,7 +66,8 @@ namespace dradetro.Tests
             Dispatcher.UIThread.RunJobs();
         }
 
-        static void Tap(Window w, Control c)
+        // a click at the control's centre, as a finger on the screen gives it
+        internal static void Tap(Window w, Control c)
         {
             Point p = c.TranslatePoint(new Point(c.Bounds.Width / 2, c.Bounds.Height / 2), w).Value;
             w.MouseDown(p, MouseButton.Left);

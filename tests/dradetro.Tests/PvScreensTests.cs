@@ -16,6 +16,7 @@ using UserSetup = dradetro.UI_UserControls.User.Setup.Setup;
 using AdvancedSetup = dradetro.UI_UserControls.Setup.Engineering.Advanced.Setup;
 using PvConfig = dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV.Config;
 using PvStatus = dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV.Status;
+using DiagIO = dradetro.UI_UserControls.Setup.Engineering.Advanced.Diagnostics.DiagIO;
 using ScreedConfig = dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.ScreedHtUp.Config;
 using InitSetup = dradetro.UI_UserControls.Setup.Engineering.Init.Setup;
 
@@ -115,6 +116,24 @@ namespace dradetro.Tests
             Assert.Equal(128, sent);
             Click(cfg.FindControl<Button>("Exit"));
             Assert.False(PV.Emulate);
+            w.Close();
+        }
+
+        [AvaloniaFact]
+        public void TheLastTabOfTheChannelAndIoModuleRowsIsChosenWhereItShows()
+        {
+            MainWindow w = Start(null);
+            PvConfig cfg = OpenPv(w);
+            EngineeringSetupTests.Tap(w, BlockButton(Ctl<Block>(cfg, "PvChBlk"), 7));
+            Assert.Equal(7, Ctl<int>(cfg, "PVChannelIdx"));
+            Click(cfg.FindControl<Button>("Exit"));
+
+            // the Advanced menu's I/O button: module 8, the last of one line of tabs
+            AdvancedSetup adv = MainWindow.BaseGrid.Children.OfType<AdvancedSetup>().Last();
+            Click(adv.FindControl<Grid>("BaseGrid").Children.OfType<Button>().Single(b => (b.Content as string) == "I/O"));
+            DiagIO io = (DiagIO)MainWindow.BaseGrid.Children.Last();
+            EngineeringSetupTests.Tap(w, BlockButton(Ctl<Block>(io, "IO"), 7));
+            Assert.Equal(7, Ctl<int>(io, "ModuleIdx"));
             w.Close();
         }
 

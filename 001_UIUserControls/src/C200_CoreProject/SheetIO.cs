@@ -62,7 +62,7 @@ public partial class SheetIO: Window
         Block BlockRlyBlk = new Block(
             items,
             false, false,
-            550,
+            240,
             0, 8,
             true, InitBlockIdx
         );

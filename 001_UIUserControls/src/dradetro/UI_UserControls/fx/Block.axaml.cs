@@ -4,7 +4,9 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
+using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace dradetro.UI_UserControls
 {
@@ -80,11 +82,12 @@ namespace dradetro.UI_UserControls
                 this.IsVisible = false;
             InitializeComponent();
             // one button per block, on one line (two when IsTwoLines), Tag = block index
-            int perLine = IsTwoLines ? (MaxIdx + 1) / 2 : MaxIdx;
+            int perLine = Math.Max(1, IsTwoLines ? (MaxIdx + 1) / 2 : MaxIdx);
+            BaseGrid.ColumnDefinitions = new ColumnDefinitions(string.Join(",", Enumerable.Repeat(CtrlWidth / perLine, perLine)));    // the buttons on a line share the Block's width
             for (int i = 0; i < MaxIdx; i++)
             {
-                BlkIdx[i] = Utils.UI.Button((i / perLine) * 3, (i % perLine) * 7, BaseGrid, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, list[i], i);
-                BlkIdx[i].Width = 115;     // 7 columns of 17
+                BlkIdx[i] = Utils.UI.Button((i / perLine) * 3, i % perLine, BaseGrid, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, list[i], i);
+                BlkIdx[i].Width = CtrlWidth / perLine - 4;
                 BlkIdx[i].Click += IO_Click;
             }
             ButtonHighlightSelection(SelIdx);           

@@ -39,6 +39,7 @@ public partial class DiagIO : UserControl
             IO_RelayIdx[r] = Utils.UI.TextBlock(11 + (r % 8) * 2, 2 + (r / 8) * 14, BaseGrid, theme, "R" + (r + 1).ToString(), 2, 2, 40);
             IO_RelayOuput[r] = Utils.UI.Button(11 + (r % 8) * 2, 4 + (r / 8) * 14, BaseGrid, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, "", r);
             IO_RelayOuput[r].Width = 170;
+            Grid.SetColumnSpan(IO_RelayOuput[r], 9);     // centred right of its label
             IO_RelayOuput[r].Click += DiagIO_Click;
         }
         IO_ProbeInput = new Avalonia.Controls.TextBlock[Core.IO.MaxProbeInput];

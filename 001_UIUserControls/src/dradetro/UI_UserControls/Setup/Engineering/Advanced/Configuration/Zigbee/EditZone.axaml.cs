@@ -165,7 +165,6 @@ public partial class ZigbeeEditDevice : UserControl
             PageBlock.BlockIdxIdxChanged += PageBlock_BlockIdxIdxChanged;
             Utils.UI.Block(PageBlock, 26, 1, BaseGrid);
             Grid.SetRowSpan(PageBlock, 2);
-            PageBlock.Margin = new Avalonia.Thickness(50, 0, 0, 0);    // the Block centres its buttons on its 17 px columns
         }
         if (PageIdx >= pages)
         {

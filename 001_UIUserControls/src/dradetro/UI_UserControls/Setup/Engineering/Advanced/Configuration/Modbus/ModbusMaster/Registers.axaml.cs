@@ -63,6 +63,7 @@ public partial class Registers : UserControl
         Block pageBlock = new Block(pages, true, false, 450);
         pageBlock.BlockIdxIdxChanged += IO_BlockIdxIdxChanged;
         Utils.UI.Block(pageBlock, 22, 2, BaseGrid);
+        Grid.SetRowSpan(pageBlock, 5);
         Refresh();
     }
 

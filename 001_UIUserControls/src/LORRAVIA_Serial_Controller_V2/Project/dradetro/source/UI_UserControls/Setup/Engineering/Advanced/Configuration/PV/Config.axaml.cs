@@ -146,7 +146,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV
 			var labelLoadLine = Label_PV_LoadLine = AddText(baseGrid, nameScope, "Label_PV_LoadLine", "Load Line", 26, 2, "IBase", "ISetup", "IMin");
 			labelLoadLine.Margin = new Thickness(0, -4, 0, 0);
 
-			var labelSwitch = AddText(baseGrid, nameScope, "Label_PV_Switch", "Switch", 26, 8, "IBase", "ISetup", "IMin");
+			var labelSwitch = AddText(baseGrid, nameScope, "Label_PV_Switch", "Switch", 26, 10, "IBase", "ISetup", "IMin");
 			labelSwitch.Margin = new Thickness(0, -4, 0, 0);
 
 			var errMsg = ErrMsg = AddText(baseGrid, nameScope, "ErrMsg", "ErrMsg", 18, 2, "IBase", "ISetup", "IErr");
@@ -158,9 +158,9 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV
 
 			// module and channel, the load line's combo boxes and check boxes, the channel's label and enable; each with its handler
 			string[] theme = new string[] { "IBase", "ISetup", "IStd" };
-			var pvModule = new Block(Utils.UI.ListIdx(Core.PV.MaxModule, true, "PV #"), false, false, 600, 0, 8, true, PVModuleIdx);
+			var pvModule = new Block(Utils.UI.ListIdx(Core.PV.MaxModule, true, "PV #"), false, false, 455, 0, 8, true, PVModuleIdx);
 			pvModule.BlockIdxIdxChanged += PVModule_BlockIdxIdxChanged;
-			Utils.UI.Block(pvModule, 2, 2, baseGrid);
+			Utils.UI.Block(pvModule, 2, 11, baseGrid);
 			PlaceCombo(comboBoxModuleTypeSelection, 2, 38, Utils.Enumeration.GetEnumList<Core.Device.Id_PV>(), comboBoxModuleTypeSelection_SelectionChanged);
 			comboBoxModuleTypeSelection.SelectedIndex = (int)Core.PV.cfg.ModuleType[PVModuleIdx];
 			PlaceCombo(ComboBox_FlowSource, 8, 2, Utils.Enumeration.GetEnumList<Core.PV.IOPvOutputDef>(), ComboBox_FlowSource_SelectionChanged);
@@ -193,9 +193,9 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV
 			PlaceCombo(ComboBox_RefSourceIdx, 19, 28, new List<string>(), ComboBox_RefSourceIdx_SelectionChanged);
 			PlaceCombo(ComboBox_RefSourcePort, 21, 28, new List<string>(), ComboBox_RefSourcePort_SelectionChanged);
 			PlaceCombo(comboBoxSwitchPriSecSelection, 27, 2, Utils.Enumeration.GetEnumList<Core.PV.LoadLineDef>(), ComboBoxSwitchPriSecSelection_SelectionChanged);
-			PlaceCombo(ComboBox_PV_Switch, 27, 8, Utils.Enumeration.GetEnumList<Core.PV.SwitchDef>(), ComboBox_PV_Switch_SelectionChanged);
-			PlaceCombo(ComboBox_Switch_Idx, 27, 16, new List<string>(), ComboBox_Switch_Idx_SelectionChanged);
-			PlaceCombo(ComboBox_Switch_IdxIdx, 27, 24, new List<string>(), ComboBox_Switch_IdxIdx_SelectionChanged);
+			PlaceCombo(ComboBox_PV_Switch, 27, 10, Utils.Enumeration.GetEnumList<Core.PV.SwitchDef>(), ComboBox_PV_Switch_SelectionChanged);
+			PlaceCombo(ComboBox_Switch_Idx, 27, 18, new List<string>(), ComboBox_Switch_Idx_SelectionChanged);
+			PlaceCombo(ComboBox_Switch_IdxIdx, 27, 26, new List<string>(), ComboBox_Switch_IdxIdx_SelectionChanged);
 			PlaceCheck(CheckBox_EnablFlow, 3, 47, "Enable Flow", CheckBox_EnablFlowTapped);
 			PlaceCheck(CheckBox_OutputDP, 5, 47, "Output DP", CheckBox_OutputDPTapped);
 			PlaceCheck(CheckBox_NtLowLimit, 7, 47, "Nt Lo Limit", CheckBox_NtLowLimitTapped);
@@ -210,9 +210,10 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV
 			PlaceCheck(CheckBox_Emulate, 24, 30, "Emulate", CheckBox_EmulateTapped);
 			CtrlsCover = Utils.UI.Image(3, 1, 27, 62, baseGrid, Utils.UI.AssetSource("BaseScreen.png"), Stretch.Fill);
 			CtrlsCover.IsVisible = false;
-			PvChBlk = new Block(Utils.UI.ListIdx(Core.PV.MaxPvChPerModule, true, "Ch#"), true, false, 480, 0, 8, true, PVChannelIdx);
+			PvChBlk = new Block(Utils.UI.ListIdx(Core.PV.MaxPvChPerModule, true, "Ch#"), true, false, 470, 0, 8, true, PVChannelIdx);
 			PvChBlk.BlockIdxIdxChanged += PvChBlk_BlockIdxIdxChanged;
 			Utils.UI.Block(PvChBlk, 31, 2, baseGrid);
+			Grid.SetRowSpan(PvChBlk, 5);
 			PVChLabel = Utils.UI.TextBox(31, 30, baseGrid, theme, "", 0, 0, 150, 0, 2, 9);
 			PVChLabel.KeyUp += PVChLabel_KeyUp;
 			PlaceCheck(CheckBox_Enable, 33, 30, "Enable", CheckBox_Enable_Tapped);
