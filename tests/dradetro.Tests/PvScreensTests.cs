@@ -12,8 +12,6 @@ using Avalonia.Threading;
 using Core;
 using dradetro.UI_UserControls;
 using Xunit;
-using UserSetup = dradetro.UI_UserControls.User.Setup.Setup;
-using AdvancedSetup = dradetro.UI_UserControls.Setup.Engineering.Advanced.Setup;
 using PvConfig = dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV.Config;
 using PvStatus = dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV.Status;
 using DiagIO = dradetro.UI_UserControls.Setup.Engineering.Advanced.Diagnostics.DiagIO;
@@ -40,16 +38,10 @@ namespace dradetro.Tests
             return (w);
         }
 
-        // home Setup button, the Setup menu's Advanced handler, then the Advanced menu's PV button
+        // home Setup button, the Setup menu's Advanced button, then the Advanced menu's PV button
         static PvConfig OpenPv(MainWindow w)
         {
-            Click(w.FindControl<Button>("Setup"));
-            UserSetup menu = MainWindow.BaseGrid.Children.OfType<UserSetup>().Last();
-            menu.GetType().GetMethod("IconSetupAdv_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(menu, new object[] { null, new RoutedEventArgs() });
-            Dispatcher.UIThread.RunJobs();
-            AdvancedSetup adv = MainWindow.BaseGrid.Children.OfType<AdvancedSetup>().Last();
-            Click(adv.FindControl<Grid>("BaseGrid").Children.OfType<Button>().Single(b => (b.Content as string) == "PV"));
-            return ((PvConfig)MainWindow.BaseGrid.Children.Last());
+            return (ZigbeeScreensTests.OpenFromAdvanced<PvConfig>(w, "PV"));
         }
 
         static void Click(Button b)
@@ -126,12 +118,10 @@ namespace dradetro.Tests
             PvConfig cfg = OpenPv(w);
             EngineeringSetupTests.Tap(w, BlockButton(Ctl<Block>(cfg, "PvChBlk"), 7));
             Assert.Equal(7, Ctl<int>(cfg, "PVChannelIdx"));
-            Click(cfg.FindControl<Button>("Exit"));
+            ZigbeeScreensTests.ExitAdvanced(cfg);
 
             // the Advanced menu's I/O button: module 8, the last of one line of tabs
-            AdvancedSetup adv = MainWindow.BaseGrid.Children.OfType<AdvancedSetup>().Last();
-            Click(adv.FindControl<Grid>("BaseGrid").Children.OfType<Button>().Single(b => (b.Content as string) == "I/O"));
-            DiagIO io = (DiagIO)MainWindow.BaseGrid.Children.Last();
+            DiagIO io = ZigbeeScreensTests.OpenFromAdvanced<DiagIO>(w, "I/O");
             EngineeringSetupTests.Tap(w, BlockButton(Ctl<Block>(io, "IO"), 7));
             Assert.Equal(7, Ctl<int>(io, "ModuleIdx"));
             w.Close();

@@ -94,7 +94,7 @@ namespace dradetro.Tests
         }
 
         // home screen Setup -> Advanced -> the menu button with that text
-        static T OpenFromAdvanced<T>(MainWindow w, string button) where T : Control
+        internal static T OpenFromAdvanced<T>(MainWindow w, string button) where T : Control
         {
             Click(w, "Setup");
             Click(Top<UserSetup>(), "IconSetupAdv");
@@ -104,7 +104,7 @@ namespace dradetro.Tests
         }
 
         // leaves the screen, the Advanced menu and the Setup menu by their Exit
-        static void ExitAdvanced(Control screen)
+        internal static void ExitAdvanced(Control screen)
         {
             Click(screen, "Exit");
             Click(Top<AdvancedSetup>(), "Exit");
