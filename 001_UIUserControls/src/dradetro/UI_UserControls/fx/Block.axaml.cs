@@ -83,11 +83,12 @@ namespace dradetro.UI_UserControls
             InitializeComponent();
             // one button per block, on one line (two when IsTwoLines), Tag = block index
             int perLine = Math.Max(1, IsTwoLines ? (MaxIdx + 1) / 2 : MaxIdx);
-            BaseGrid.ColumnDefinitions = new ColumnDefinitions(string.Join(",", Enumerable.Repeat(CtrlWidth / perLine, perLine)));    // the buttons on a line share the Block's width
+            int width = CtrlWidth / perLine;      // the buttons on a line share the Block's width, a column each
+            BaseGrid.ColumnDefinitions = new ColumnDefinitions(string.Join(",", Enumerable.Repeat(width, perLine)));
             for (int i = 0; i < MaxIdx; i++)
             {
                 BlkIdx[i] = Utils.UI.Button((i / perLine) * 3, i % perLine, BaseGrid, Utils.UI.GridType.Setup, Utils.UI.CtrlWidth.small, list[i], i);
-                BlkIdx[i].Width = CtrlWidth / perLine - 4;
+                BlkIdx[i].Width = width - 4;
                 BlkIdx[i].Click += IO_Click;
             }
             ButtonHighlightSelection(SelIdx);           
