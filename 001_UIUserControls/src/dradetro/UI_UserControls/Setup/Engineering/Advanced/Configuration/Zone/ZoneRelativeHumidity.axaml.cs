@@ -55,7 +55,7 @@ public partial class ZoneRelativeHumidity : UserControl
             EnDPDisp[i].Tapped += ZoneDewPoint_Tapped;
             DewPt[i] = Utils.UI.TextBlock(row, 36, BaseGrid, std);
         }
-        Block ZnBlock = new Block(null, true, true, 480, Env.Dat.max_zones, BlockLen);
+        Block ZnBlock = new Block(null, true, true, 550, Env.Dat.max_zones, BlockLen);
         Utils.UI.Block(ZnBlock, 23, 2, BaseGrid);
         Grid.SetRowSpan(ZnBlock, 5);
         ZnBlock.BlockIdxIdxChanged += ZnBlock_ZoneBlockIdx;

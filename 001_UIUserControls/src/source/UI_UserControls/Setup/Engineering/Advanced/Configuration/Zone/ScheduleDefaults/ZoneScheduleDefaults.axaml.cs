@@ -32,7 +32,7 @@ public partial class Config : UserControl
     public Config()
     {
         InitializeComponent();
-        Block SnBlk = new Block(Utils.Enumeration.GetEnumList<ZoneSchedule.SeasonDef>(), false, false, 720);
+        Block SnBlk = new Block(Utils.Enumeration.GetEnumList<ZoneSchedule.SeasonDef>(), false, false, 600);
         Utils.UI.Block(SnBlk, 5, 2, BaseGrid);
         SnBlk.BlockIdxIdxChanged += SnBlk_Changed;
         Block LSD_TypeBlk = new Block(Utils.Enumeration.GetEnumList<ZnInitSchDef>(), false, false, 360);
