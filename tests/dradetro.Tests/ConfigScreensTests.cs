@@ -16,7 +16,6 @@ using Adv = dradetro.UI_UserControls.Setup.Engineering.Advanced;
 namespace dradetro.Tests
 {
     // the configuration and system screens of the Advanced setup menu, opened as its buttons open them, over the running program
-    // (the program's own 1 s heartbeat, App's timer, runs Modules.Exec beside the tests: it may save or tick first)
     public class ConfigScreensTests
     {
         // as the Advanced menu's handlers do

@@ -21,10 +21,8 @@ namespace dradetro.Tests
         public static AppBuilder BuildAvaloniaApp()
         {
             Environment.SetEnvironmentVariable("HOME", Path.Combine(Path.GetTempPath(), "dradetro-home-" + Guid.NewGuid().ToString("N")));
-            // the tests give the engine its seconds themselves (Modules.Exec): App's own 1 s timer is stopped;
             // Skia draws (the sheets render to PDF pages with RenderTargetBitmap)
-            return (AppBuilder.Configure<App>().UseSkia().UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false })
-                .AfterSetup(_ => ((System.Threading.Timer)typeof(App).GetField("HeartBeat", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null))?.Dispose()));
+            return (AppBuilder.Configure<App>().UseSkia().UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false }));
         }
     }
 

@@ -30,6 +30,8 @@ namespace dradetro.Tests
                 client.DisconnectedAsync -= (Func<MqttClientDisconnectedEventArgs, Task>)Delegate.CreateDelegate(typeof(Func<MqttClientDisconnectedEventArgs, Task>), mqtt, "Client_DisconnectedAsync");
                 client.DisconnectAsync();
             }
+            // the tests give the engine its seconds themselves: App's own 1 s timer, started after any AfterSetup, is stopped
+            ((Timer)typeof(App).GetField("HeartBeat", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))?.Dispose();
             Modules.IsDisableWrite = false;
             Utils.RTC.Now = DateTime.Now;           // the clock a test set
             ModbusMaster.SchIdxLock = false;        // the master's poll, held by a Modbus screen left open

@@ -25,6 +25,7 @@ namespace dradetro.Tests
                 Zone.ZonePf[z].Type = Zone.ZnTypeDef.RAD;
                 Zone.ZonePf[z].SrcType = Zone.ZnSensorTypeDef.Digital;
             }
+            TestEngine.Second();        // the engine's first second, given at once by App's timer (the zone screens read its schedule state)
             MainWindow w = new MainWindow();
             w.Show();
             return (w);
