@@ -77,7 +77,7 @@ namespace dradetro.Tests
             Zone.ZonePf[0].sp = max - 1;
             Click(w, "ZoneSP");
             ZnSetpoint sp = Top<ZnSetpoint>();
-            Assert.True(AlarmsWeatherTests.Until(() => sp.FindControl<TextBlock>("ZnSP").Text == (max - 1).ToString()));     // the screen has shown its zone
+            Assert.Equal((max - 1).ToString(), sp.FindControl<TextBlock>("ZnSP").Text);     // the screen has shown its zone
 
             Click(sp, "SpInc");
             Assert.Equal(max, Zone.ZonePf[0].sp);
