@@ -212,6 +212,7 @@ namespace dradetro.SheetsPdf
 
             VRdevices.Clear(); 
 
+            bool importError = false;
             try
             {
                 for (int i = 0; i < StackPanelSchFile.Children.Count; i++)
@@ -330,6 +331,7 @@ namespace dradetro.SheetsPdf
             catch
             {
                 Status.Text = "Issue importing devices.";
+                importError = true;
             }
           
             Importbody = "";
@@ -349,7 +351,8 @@ namespace dradetro.SheetsPdf
             SortandOutputDevice(VRdevices);
 
             TextBlockDeviceImported.Text = Importbody;
-            Status.Text = "Successful import of devices.";
+            if (!importError)
+                Status.Text = "Successful import of devices.";
         }
 
         void ConfigFromImportDevices()
@@ -422,8 +425,8 @@ namespace dradetro.SheetsPdf
             {
                 for (int i = 0; i < IOdevices.Count; i++)
                 {
-                    Relay.cfg.IOLabel[i] = IOdevices[i].label;
-                    Relay.cfg.IOModuleType[i] = (Device.Id_IO)Utils.Enumeration.Idx<Device.Id_IO>(IOdevices[i].device.Substring(IOdevices[i].device.IndexOf('_') + 1));
+                    Relay.cfg.IOLabel[IOdevices[i].idx - 1] = IOdevices[i].label;
+                    Relay.cfg.IOModuleType[IOdevices[i].idx - 1] = (Device.Id_IO)Utils.Enumeration.Idx<Device.Id_IO>(IOdevices[i].device.Substring(IOdevices[i].device.IndexOf('_') + 1));
                 }
 
                 for(int j = 0; j < IO.MaxModule; j++)
@@ -689,7 +692,7 @@ namespace dradetro.SheetsPdf
             }
             catch
             {
-                Status.Text = "Error: Fan Coil Device " + (num + 1).ToString() + " Control " + Devices[num].configuration[tx];
+                Status.Text = "Error: Fan Coil Device " + (num + 1).ToString() + " Control " + Devices[num].configuration.ElementAtOrDefault(tx);
             }
 
             return changes;
