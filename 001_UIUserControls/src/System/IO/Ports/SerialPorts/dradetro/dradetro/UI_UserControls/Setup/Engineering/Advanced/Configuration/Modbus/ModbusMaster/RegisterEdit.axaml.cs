@@ -308,7 +308,10 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Modb
             if (ModbusMaster.Cmd[CmdIdx].ParmIdx < ParmIdx.ItemCount)
                 ParmIdx.SelectedIndex = ModbusMaster.Cmd[CmdIdx].ParmIdx;
             else
+            {
                 ParmIdx.SelectedIndex = 0;
+                ModbusMaster.Cmd[CmdIdx].ParmIdx = 0;
+            }
 
             if (Device.SelectedIndex == (int)ModbusMaster.RegDeviceDef.STH01RH)
             {
@@ -346,6 +349,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Modb
 
             ModbusMaster.Cmd[CmdIdx].FC = (FC_CmdDef)FC.SelectedIndex;
             ModbusMaster.Cmd[CmdIdx].ParmData = ParmData.SelectedIndex;
+            ModbusMaster.Cmd[CmdIdx].ParmDelay = ParmDelay.SelectedIndex;
             ModbusMaster.Cmd[CmdIdx].Enable = Enable.IsChecked.Value;
             if (EvCmdChanged != null)
                 EvCmdChanged();
