@@ -50,7 +50,6 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Alar
             status.Text = "";
             int port = 0;
             int.TryParse(Port.Text, out port);
-            Email.Text = "test.user@mail.example";
             SMTP.Xmit(Server.Text, port, ssl.IsChecked.Value, Username.Text, Password.Text, Email.Text, CC.Text, "SMTP Test", "This is a Test");
         }
 
