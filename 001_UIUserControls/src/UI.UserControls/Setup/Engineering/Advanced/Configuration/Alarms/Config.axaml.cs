@@ -28,6 +28,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Alar
 
         private void AlarmMessage_KeyUp(object sender, KeyEventArgs e) {
             Core.Alarms.Msg[AlmIdx] = ((TextBox)sender).Text;
+            ParameterChanged = true;
         }
 
         private void SetupEmail_Click(object sender, RoutedEventArgs e) {
