@@ -20,6 +20,7 @@ namespace dradetro.UI_UserControls
         private int Col;
         private Grid? ParentGrid;
         private int Max = 0;
+        private int Max2 = 0;
         private int Min = 0;
         public new int Width
         {
@@ -60,7 +61,7 @@ namespace dradetro.UI_UserControls
             {
                 if (_IsDualCombobox)
                 {
-                    if ((value >= Min) && (value <= Max))
+                    if ((value >= Min) && (value <= Max2))
                     {
                         Numeric2!.SelectedIndex = value - Min;
                     }
@@ -78,7 +79,7 @@ namespace dradetro.UI_UserControls
             {
                 if (_IsDualCombobox)
                 {
-                    if (value < (Max - Min))
+                    if (value < (Max2 - Min))
                     {
                         Numeric2!.SelectedIndex = value;
                     }
@@ -207,7 +208,7 @@ namespace dradetro.UI_UserControls
             if (_IsDualCombobox)
             {
                 Numeric2!.ItemsSource = parmSelections2;
-                Max = parmSelections2!.Count;
+                Max2 = parmSelections2!.Count;
                 Min = 0;
                 SelectedIndex2 = index2;
             }
