@@ -78,8 +78,8 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Environment
             try
             {
                 Utils.File.DeleteFilesInDirectory(Utils.File.Path());
-                Utils.File.Copy(Folder.Text, Utils.File.Path());
-                Status.Text = "Data files copied from " + Folder.Text;
+                Utils.File.StateDef st = Utils.File.Copy(Folder.Text, Utils.File.Path());
+                Status.Text = (st == Utils.File.StateDef.None) ? "Data files copied from " + Folder.Text : "Unable to copy: " + st;
             }
             catch
             {
