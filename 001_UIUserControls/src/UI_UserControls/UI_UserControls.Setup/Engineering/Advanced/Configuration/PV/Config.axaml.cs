@@ -143,7 +143,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.PV
                 ComboBox_RefSourceIdx.IsVisible = true;
                 Utils.UI.ComboBoxRefresh(ref ComboBox_RefSourceIdx, Core.IO.ListIO(), ref Core.PV.cfg.LL[PVModuleIdx, PVChannelIdx, PvLLIdx].RefIdx);
                 ComboBox_RefSourcePort.IsVisible = true;
-                Utils.UI.ComboBoxRefresh(ref ComboBox_RefSourcePort, ExSensor.ListAuxSrCh(), ref Core.PV.cfg.LL[PVModuleIdx, PVChannelIdx, PvLLIdx].RefIdxPort);
+                Utils.UI.ComboBoxRefresh(ref ComboBox_RefSourcePort, AnaIn.ListAnaInput(), ref Core.PV.cfg.LL[PVModuleIdx, PVChannelIdx, PvLLIdx].RefIdxPort);
             }
 
             else
