@@ -52,6 +52,8 @@ namespace dradetro.UI_UserControls.User.Home
 
             Core.Alarms.TrigDateTime[k] = "";
             Event[k].Text = "No Alarm Event";
+            State[k].Text = "Inactive";
+            Activaton[k].Text = "";
         }
 
         private void Exit_Click(object sender, RoutedEventArgs e)
