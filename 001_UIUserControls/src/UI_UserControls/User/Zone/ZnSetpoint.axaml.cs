@@ -110,6 +110,9 @@ namespace dradetro.UI_UserControls.Zone
 			this.ModeSelectionsGet(out this.ModeSelections, out itmSelIdx);
 			this.ZnMode.ItemsSource = this.ModeSelections;
 			this.ZnMode.SelectedIndex = itmSelIdx;
+			this.BoostDuration.SelectionChanged -= this.Duration_SelectionChanged;
+			this.BoostDuration.SelectedIndex = Core.Zone.ZonePf[Core.Zone.ZnIdx].DHWBoostTSelIdx;
+			this.BoostDuration.SelectionChanged += this.Duration_SelectionChanged;
 			this.LightsBuild();
 			this.PageRefresh();
 		}
