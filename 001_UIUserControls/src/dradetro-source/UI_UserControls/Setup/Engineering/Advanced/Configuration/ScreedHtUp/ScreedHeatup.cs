@@ -60,6 +60,11 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Scre
 
             if (Core.PV.cfg.PortInitHt[Core.PV.PVModuleIdxHt, Core.PV.PVChannelIdxHt].Enable == false)
             {
+                if (PVInitialDays.SelectedIndex + PVFinalDays.SelectedIndex >= PVTotalDays.SelectedIndex)
+                {
+                    RefreshPage();
+                    return;
+                }
                 Core.PV.cfg.PortInitHt[Core.PV.PVModuleIdxHt, Core.PV.PVChannelIdxHt].Year = date.Year;
                 Core.PV.cfg.PortInitHt[Core.PV.PVModuleIdxHt, Core.PV.PVChannelIdxHt].Month = date.Month;
                 Core.PV.cfg.PortInitHt[Core.PV.PVModuleIdxHt, Core.PV.PVChannelIdxHt].Day = date.Day;
