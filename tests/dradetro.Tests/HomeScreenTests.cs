@@ -104,6 +104,19 @@ namespace dradetro.Tests
             Env.Dat.PwUserEnable = true;
             Env.Dat.PwUserActive = true;
             Env.Dat.UserPasswordTimer = 0;
+
+            // the DHW boost, which opens no screen, waits for the pass code too
+            Env.Dat.max_zones = 1;
+            Zone.ZonePf[0].Type = Zone.ZnTypeDef.DHW;
+            Zone.ZonePf[0].NrmlMode = Zone.ZnNrmlModeDef.Schedule;
+            Heartbeat();
+            Button dhw = w.FindControl<Button>("DHW");
+            Point p = dhw.TranslatePoint(new Point(5, 5), w).Value;
+            w.MouseDown(p, MouseButton.Left);
+            w.MouseUp(p, MouseButton.Left);
+            Dispatcher.UIThread.RunJobs();
+            Assert.Equal(Zone.ZnNrmlModeDef.Schedule, Zone.ZonePf[0].NrmlMode);
+
             Click(w, "MasterMode");
             Control top = MainWindow.BaseGrid.Children.Last();
             Assert.IsType<dradetro.UI_UserControls.Home.UserPassword>(top);

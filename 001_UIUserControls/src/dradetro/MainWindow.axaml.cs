@@ -274,7 +274,7 @@ namespace dradetro
                         Utils.UI.ScreenBuild(BaseGrid, new UI_UserControls.Home.UserPassword(screen));
                     }
                     else
-                        tmp = true;
+                        tmp = false;
                     return (tmp);
                 }
                 else
