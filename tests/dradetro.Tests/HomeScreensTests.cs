@@ -140,6 +140,18 @@ namespace dradetro.Tests
             Assert.True(ZoneSchedule.vacationEnable);
             Assert.Equal(today.AddDays(2).Day, ZoneSchedule.VacationStartDay);
             Assert.Equal(today.AddDays(9).Month, ZoneSchedule.VacationEndMonth);
+
+            // once the vacation has started, unticking Enable ends it
+            Utils.RTC.Now = today.AddDays(4);
+            Click(w, "Vacation");
+            vac = Top();
+            p = vac.FindControl<CheckBox>("VacationCheckbox").TranslatePoint(new Point(5, 5), w).Value;
+            System.Threading.Thread.Sleep(600);     // a tap of its own, not a double tap with the one before
+            w.MouseDown(p, MouseButton.Left);
+            w.MouseUp(p, MouseButton.Left);
+            Dispatcher.UIThread.RunJobs();
+            Click(vac, "Exit");
+            Assert.False(ZoneSchedule.vacationEnable);
             w.Close();
         }
 

@@ -70,6 +70,12 @@ public partial class Vacation : UserControl
             
             ZoneSchedule.module.IsfileWriteReq = true;
         }
+        else if(prameterChanged && VacationCheckbox.IsChecked != true)
+        {
+            ZoneSchedule.vacationEnable = false;
+            
+            ZoneSchedule.module.IsfileWriteReq = true;
+        }
      
         Modules.IsDisableWrite = false;
         ((Grid)Tag!).Children.Remove(this);
