@@ -312,6 +312,8 @@ namespace dradetro.UI_UserControls.Home
                                     }
                                     else
                                     {
+                                        RH[i].IsVisible = true;
+                                        DP[i].IsVisible = true;
                                         if (Core.RhDewPt.Dat.rh![ZnIdx].IsRhValid && Core.RhDewPt.Dat.rh[ZnIdx].IsRHEnable)
                                         {
                                             RH[i].Text = Core.RhDewPt.Dat.rh[ZnIdx].T.ToString() + "°C";
