@@ -316,6 +316,7 @@ public partial class Calibration : UserControl
         Device = (RegDeviceDef)((Button)sender).Tag!;
         BlockIdx = 0;
         CalibrateSelection[0, 0].IsChecked = true;
+        CalibrateSelectionIdx = CalibrateSelectionChIdx = 0;
     }
     private void DisplayChannelError(int Idx, int ChIdx, string err)
     {
@@ -329,6 +330,7 @@ public partial class Calibration : UserControl
     {
         BlockIdx = Idx;
         CalibrateSelection[0, 0].IsChecked = true;
+        CalibrateSelectionIdx = CalibrateSelectionChIdx = 0;
     }
 
     private void Exit_Click(object sender, RoutedEventArgs e)
