@@ -221,13 +221,16 @@ namespace Utils
                     }
                     finally
                     {
-                        System.IO.FileStream fileStr = new System.IO.FileStream(path, System.IO.FileMode.Create, System.IO.FileAccess.Write);
-                        System.IO.BinaryWriter writer = new System.IO.BinaryWriter(fileStr);
+                        if (state != StateDef.ErrUnableToWriteFile)
+                        {
+                            System.IO.FileStream fileStr = new System.IO.FileStream(path, System.IO.FileMode.Create, System.IO.FileAccess.Write);
+                            System.IO.BinaryWriter writer = new System.IO.BinaryWriter(fileStr);
 
-                        writer.Write(ioBuf, 0, ioBuf.Length);
+                            writer.Write(ioBuf, 0, ioBuf.Length);
 
-                        writer.Close();
-                        fileStr.Close();
+                            writer.Close();
+                            fileStr.Close();
+                        }
                     }
                 }
             }
@@ -308,7 +311,7 @@ namespace Utils
                 }
                 if (System.IO.Directory.Exists(path))
                 {
-                    System.IO.File.Delete(path + @"\" + filename);
+                    System.IO.File.Delete(path + filename);
                 }
             }
             catch
@@ -443,7 +446,7 @@ namespace Utils
                 }
                 else
                 {
-                    source = "rsync -zaP root@" + VPS_Server + ":~/cc200Project/" + " ~/cc200hv5/Project/" + fileName + ".Dat";
+                    source = "rsync -zaP root@" + VPS_Server + ":~/cc200Project/" + fileName + ".Dat" + " ~/cc200hv5/Project";
                 }
 
                 string errstr = "";

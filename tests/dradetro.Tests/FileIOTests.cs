@@ -58,6 +58,13 @@ namespace dradetro.Tests
             Assert.True(flag);
             Assert.Equal(1234, count);
             Assert.Equal(new[] { 7, -8, 9 }, arr);
+
+            // a write that fails (a name longer than the buffer) leaves the file as it was
+            name = new string('x', 300);
+            st = new Utils.File().IOAsync("99999999", DatIODirDef.WRITEtoFile, Default, DataIO, "T1");
+            Assert.Equal(Utils.File.StateDef.ErrUnableToWriteFile, st);
+            new Utils.File().IOAsync("99999999", DatIODirDef.READfmFILE, Default, DataIO, "T1");
+            Assert.Equal("Kitchen", name);
         }
 
         [Fact]
