@@ -246,6 +246,7 @@ namespace Core
             {
                 device.payload_str = payload_str;
                 Payload JsonPayload = JsonConvert.DeserializeObject<Payload>(payload_str);
+                payload = JsonPayload;
                 device.IsBattLow = JsonPayload.battery_low;
                 device.LinkQuality = JsonPayload.linkquality;
             }
