@@ -68,6 +68,10 @@ namespace dradetro.Tests
 
             Publish(z2m, "zigbee2mqtt/TRV1", "{\"local_temperature\":18.5,\"linkquality\":90}");
             Assert.True(Until(() => Zone.T.Ch.T[0, 0] == 19));
+            // a report without the temperature leaves the zone's as it was
+            Publish(z2m, "zigbee2mqtt/TRV1", "{\"linkquality\":80}");
+            Assert.True(Until(() => Zigbee.devices.database[0].device.LinkQuality == 80));
+            Assert.Equal(19, Zone.T.Ch.T[0, 0]);
             Assert.True(Until(() => heard.Contains("{\"force\":\"open\"}")));
             Assert.True(Zone.ZonePf[0].IsValidComms);
             Assert.False(Zigbee.devices.IsComms(1, Zigbee.IDevice.DeviceType.Radiator_Actuator));

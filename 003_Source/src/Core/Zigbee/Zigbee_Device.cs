@@ -1005,18 +1005,18 @@ namespace Core
                 public string away_mode { get; set; }
                 public int away_preset_days { get; set; }
                 public decimal away_preset_temperature { get; set; }
-                public bool battery_low { get; set; }
+                public bool? battery_low { get; set; }
                 public decimal boost_time { get; set; }
                 public string child_lock { get; set; }
                 public decimal comfort_temperature { get; set; }
-                public decimal current_heating_setpoint { get; set; }
+                public decimal? current_heating_setpoint { get; set; }
                 public decimal eco_temperature { get; set; }
                 public string force { get; set; }
                 public Day_Parms[] holidays { get; set; }
                 public string holidays_schedule { get; set; }
                 public int linkquality { get; set; }
-                public decimal local_temperature { get; set; }
-                public decimal local_temperature_calibration { get; set; }
+                public decimal? local_temperature { get; set; }
+                public decimal? local_temperature_calibration { get; set; }
                 public decimal max_temperature { get; set; }
                 public decimal min_temperature { get; set; }
                 public decimal position { get; set; }
@@ -1085,15 +1085,15 @@ namespace Core
                 {
                     if (payload.battery_low != null)
                     {
-                        battery_low = payload.battery_low;
+                        battery_low = payload.battery_low.Value;
                     }
                     if (payload.local_temperature != null)
                     {
-                        local_temperature = payload.local_temperature;
+                        local_temperature = payload.local_temperature.Value;
                     }
                     if (payload.local_temperature_calibration != null)
                     {
-                        local_temperature_calibration = payload.local_temperature_calibration;
+                        local_temperature_calibration = payload.local_temperature_calibration.Value;
                     }
                     if (payload.auto_lock != null)
                     {
@@ -1141,7 +1141,7 @@ namespace Core
                     }
                     if (payload.current_heating_setpoint != null)
                     {
-                        current_heating_setpoint = payload.current_heating_setpoint;
+                        current_heating_setpoint = payload.current_heating_setpoint.Value;
                     }
                     if (payload.eco_temperature != null)
                     {
