@@ -420,8 +420,10 @@ namespace Core
                             {
                                 if (RelayState[m, r].TmrCycle == 0)
                                 {
-                                    RelayState[m, r].TmrCycle = cfg.Tmr[m, r].CycleInterval;
-                                    RelayState[m, r].TmrCycleDuration = 0;
+                                    if (RelayState[m, r].TmrCycleDuration == 0)
+                                    {
+                                        RelayState[m, r].TmrCycle = cfg.Tmr[m, r].CycleInterval;
+                                    }
                                 }
                                 else
                                 {
