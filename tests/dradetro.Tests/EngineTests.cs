@@ -125,6 +125,13 @@ namespace dradetro.Tests
 
             Assert.True(max > min);
             Assert.InRange(mid, (max + min) / 2 - 1, (max + min) / 2 + 1);
+
+            // a high output raised by its deadpoint past 10 V stays at full scale
+            ll.OutputDP = true;
+            ll.DACHiDP = 5;
+            ll.EmulRefInput = 30;
+            TestEngine.Second();
+            Assert.Equal(max, PV.cfg.PortStatus[0, 0].dac);
             PV.Emulate = false;
         }
 

@@ -616,7 +616,8 @@ namespace Core
                         //
                         PvIdxLL = GetActiveLL(PV._PVModuleIdx, PV._PVChannelIdx);
                         PV.cfg.PortStatus[PV._PVModuleIdx, PV._PVChannelIdx].PvIdxLL = PvIdxLL;
-                        PV.GetRefInput(PV._PVModuleIdx, PV._PVChannelIdx, PvIdxLL, out PV.cfg.PortStatus[PV._PVModuleIdx, PV._PVChannelIdx].RefInput);
+                        PV.cfg.PortStatus[PV._PVModuleIdx, PV._PVChannelIdx].error =
+                            PV.GetRefInput(PV._PVModuleIdx, PV._PVChannelIdx, PvIdxLL, out PV.cfg.PortStatus[PV._PVModuleIdx, PV._PVChannelIdx].RefInput);
                     }
 
                     //
@@ -1430,6 +1431,10 @@ namespace Core
                 if (v <= 100)
                 {
                     dac = (PV.MaxDAC * v) / 100;
+                }
+                else
+                {
+                    dac = PV.MaxDAC;
                 }
             }
             catch
