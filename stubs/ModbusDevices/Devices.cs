@@ -12,12 +12,12 @@ namespace ModbusDevices
     public enum Kind
     {
         None,       // address 0 (broadcast)
-        Rh,         // RH_STH01, base 0 -> 1..30 (cc200hv5 also polls 1..5: its driver's SlaAddrBase is 0)
+        Rh,         // RH_STH01, base 0 -> 1..30
         Io,         // i_IO_R16_R10i8, base 30 -> 31..40
         Pv,         // i_PV8, base 40 -> 41..50
         Aux,        // i_AuxSr_cc764, base 50 -> 51..60
         Zone,       // i_ZnSr_cc764_cc765, base 60 -> 61..100
-        Other,      // 101..247: cc200hv5 (enum base 100), VRF gateways (base 110): plain register store
+        Other,      // 101..247: cc200hv5 (base 100), VRF gateways (base 110): plain register store
     }
 
     ///////////////////////////////////////////////////////////////////////////////////////////////////////

@@ -431,7 +431,7 @@ namespace Core
         public class DeviceCC200hv5 : IDevice
         {
             public const int _MaxDevices = 5;
-            public const int _SlaAddrBase = 0;
+            public const int _SlaAddrBase = (int)DeviceSlaAddrBase.cc200Hv5;
 
             private DeviceParm DeviceParm = new DeviceParm();
             public DeviceParm deviceParm { get { return DeviceParm; } }
@@ -974,7 +974,7 @@ namespace Core
 
                     int Flags = 0;
 
-                    if (Zone.IsCoolingValid(Zone.ZnIdx)) Flags |= 0x01;
+                    if (Zone.IsCoolingValid(ZnIdx)) Flags |= 0x01;
                     if (Zone.ZonePf[ZnIdx].LkOut) Flags |= 0x02;
                     if (Zone.ZonePf[ZnIdx].zHt) Flags |= 0x04;
                     if (Zone.ZonePf[ZnIdx].Req) Flags |= 0x08;
@@ -2073,13 +2073,14 @@ namespace Core
                                     MRcvbuf[idx] = rcvBuf[idx];
                                 }
                                 byte[] Dat = new byte[2];
+                                Dat[0] = rcvBuf[4];
+                                Dat[1] = rcvBuf[5];
                                 if (MasterRcvdEv != null)
                                 {
-                                    Dat[0] = rcvBuf[4];
-                                    Dat[1] = rcvBuf[5];
                                     MasterRcvdEv?.Invoke(MRcvbuf, Dat, ActiveCmdIdx);
                                     ModbusMaster.RcvPending = false;
                                 }
+                                await devices[(int)Cmd[ActiveCmdIdx].Device].Rcv(ActiveCmdIdx, Dat);
                             }
                         }
                     }
