@@ -140,9 +140,14 @@ namespace dradetro.Tests
         {
             Start();
             Zone.ZonePf[0].label = "Kitchen";
+            Zone.ModeSet(0, Zone.ZnNrmlModeDef.Boost);
+            Zone.ZonePf[0].AdvanceTimerSecs = 100;
             Zone.module.IsfileWriteReq = true;
             TestEngine.Second();
             Assert.False(Zone.module.IsfileWriteReq);
+            // saving leaves the zone's running boost as it was
+            Assert.Equal(Zone.ZnNrmlModeDef.Boost, Zone.ZonePf[0].NrmlMode);
+            Assert.InRange(Zone.ZonePf[0].AdvanceTimerSecs, 1, 100);
 
             new Modules();
             Assert.Equal("Zone 1", Zone.ZonePf[0].label);

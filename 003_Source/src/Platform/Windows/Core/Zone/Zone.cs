@@ -489,7 +489,7 @@ namespace Core
                 Utils.File.BufIO(ref buf, ref Pos, dir, ref ZonePf[Idx].DiffHysLo);
                 ZonePf[Idx].DiffAlgorithm = (DiffAlgorithmDef)Utils.File.BufIO(ref buf, ref Pos, dir, (byte)ZonePf[Idx].DiffAlgorithm);
                 ZonePf[Idx].NrmlMode = (ZnNrmlModeDef)Utils.File.BufIO(ref buf, ref Pos, dir, (byte)ZonePf[Idx].NrmlMode);
-                ModeSet(Idx, ZonePf[Idx].NrmlMode);
+                if (dir != DatIODirDef.Write) ModeSet(Idx, ZonePf[Idx].NrmlMode);
                 ZonePf[Idx].Opt = (ZnOptDef)Utils.File.BufIO(ref buf, ref Pos, dir, (byte)ZonePf[Idx].Opt);
                 Utils.File.BufIO(ref buf, ref Pos, dir, ref ZonePf[Idx].LkOut);
                 Utils.File.BufIO(ref buf, ref Pos, dir, ref ZonePf[Idx].IsDeActivate);
