@@ -16,6 +16,7 @@ namespace Core
         }
         static public bool Default()
         {
+            Dat.CentralControlEnable = false;
             Dat.CentralControlName = "undefined";
             Dat.ClusterName = "undefined";
             return true;
