@@ -22,7 +22,7 @@ namespace dradetro.Tests
     // the engineering setup screens, opened from the home screen's Setup button and the Setup menu's engineering handlers
     public class EngineeringSetupTests
     {
-        // the home screen's Setup button, then the menu's handler (IconSetupInit_Click ...): the menu's buttons are step 11's, the engineer pass code is off
+        // the home screen's Setup button, then the menu's handler (IconSetupInit_Click ...), as the menu's buttons call it; the engineer pass code is off
         internal static T OpenFromSetupMenu<T>(MainWindow w, string handler)
         {
             w.FindControl<Button>("Setup").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
