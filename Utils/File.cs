@@ -416,10 +416,10 @@ namespace Utils
 
         public static byte[] ReadAllBytes(Stream stream)
         {
-            using (var memoryStext = new MemoryStream())
+            using (var memoryStream = new MemoryStream())
             {
-                stream.CopyTo(memoryStext);
-                return memoryStext.ToArray();
+                stream.CopyTo(memoryStream);
+                return memoryStream.ToArray();
             }
         }
 
