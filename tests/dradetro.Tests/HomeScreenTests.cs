@@ -110,11 +110,7 @@ namespace dradetro.Tests
             Zone.ZonePf[0].Type = Zone.ZnTypeDef.DHW;
             Zone.ZonePf[0].NrmlMode = Zone.ZnNrmlModeDef.Schedule;
             Heartbeat();
-            Button dhw = w.FindControl<Button>("DHW");
-            Point p = dhw.TranslatePoint(new Point(5, 5), w).Value;
-            w.MouseDown(p, MouseButton.Left);
-            w.MouseUp(p, MouseButton.Left);
-            Dispatcher.UIThread.RunJobs();
+            EngineeringSetupTests.Tap(w, w.FindControl<Button>("DHW"));
             Assert.Equal(Zone.ZnNrmlModeDef.Schedule, Zone.ZonePf[0].NrmlMode);
 
             Click(w, "MasterMode");

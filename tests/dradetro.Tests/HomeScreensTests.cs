@@ -145,11 +145,8 @@ namespace dradetro.Tests
             Utils.RTC.Now = today.AddDays(4);
             Click(w, "Vacation");
             vac = Top();
-            p = vac.FindControl<CheckBox>("VacationCheckbox").TranslatePoint(new Point(5, 5), w).Value;
             System.Threading.Thread.Sleep(600);     // a tap of its own, not a double tap with the one before
-            w.MouseDown(p, MouseButton.Left);
-            w.MouseUp(p, MouseButton.Left);
-            Dispatcher.UIThread.RunJobs();
+            EngineeringSetupTests.Tap(w, vac.FindControl<CheckBox>("VacationCheckbox"));
             Click(vac, "Exit");
             Assert.False(ZoneSchedule.vacationEnable);
             w.Close();
