@@ -835,14 +835,14 @@ public class Env
             ModbusMaster.devices[(int)ModbusMaster.DeviceDef.Modbus1].Build();
             ModbusMaster.devices[(int)ModbusMaster.DeviceDef.Modbus2].Build();
 
+            if ((IsCoolingPV) || (IsCoolingPVAdv))
+            {
+                ModbusMaster.devices[(int)ModbusMaster.DeviceDef.FloorSensorPV].Build();
+            }
+
             if (IsCoolingVRF)
             {
                 Env.Dat.max_ac = 7;
-
-                if ((IsCoolingPV) || (IsCoolingPVAdv))
-                {
-                    ModbusMaster.devices[(int)ModbusMaster.DeviceDef.FloorSensorPV].Build();
-                }
 
                 if (IsCoolingVRF)
                 {

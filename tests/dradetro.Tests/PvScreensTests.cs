@@ -133,7 +133,10 @@ namespace dradetro.Tests
             MainWindow w = Start(null);
             InitSetup init = EngineeringSetupTests.OpenFromSetupMenu<InitSetup>(w, "IconSetupInit_Click");
             init.FindControl<CheckBox>("coolingPVStd").IsChecked = true;
+            init.FindControl<CheckBox>("coolingVRF").IsChecked = false;
+            PV.cfg.ModuleType[0] = Device.Id_PV.PV_CC780_PV8_12V;
             EngineeringSetupTests.ConfigureAndSave(init);
+            Assert.Contains(ModbusMaster.Cmd, c => c.Device == ModbusMaster.RegDeviceDef.i_PV8);
 
             PvConfig cfg = OpenPv(w);
             Button ch2 = BlockButton(Ctl<Block>(cfg, "PvChBlk"), 1);
