@@ -143,6 +143,7 @@ namespace dradetro.Tests
             ComboBox parity = Grid(ports).Children.OfType<ComboBox>().First(c => ((IEnumerable<string>)c.ItemsSource).Contains("Even"));
             baud.SelectedItem = "9600";
             parity.SelectedItem = "Even";
+            Grid(ports).Children.OfType<CheckBox>().First(c => (c.Content as string) == "Data Direction Control").IsChecked = true;
             Click(ports.FindControl<Button>("Exit"));
 
             Assert.Equal((int)SerialTransport.Rs.BAUD9600, ModbusMaster.baudRate);
@@ -157,6 +158,9 @@ namespace dradetro.Tests
             stty.WaitForExit();
             Assert.Contains("speed 9600 baud", settings);
             Assert.True(ModbusMaster.module.IsfileWriteReq);
+            Assert.True(ModbusMaster.DataDirCtrlEnable);
+            Assert.True(ModbusMaster.serialTransport.DataDirCtrlEnable);
+            ModbusMaster.serialTransport.DataDirCtrlEnable = false;     // the transport outlives the test
             w.Close();
         }
 

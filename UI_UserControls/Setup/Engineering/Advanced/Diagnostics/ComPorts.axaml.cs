@@ -26,7 +26,7 @@ public partial class ComPorts : UserControl
     private ComboBox PortSelections;
     private TextBlock PortSelectionsErr;
     public event ModifyPort? EvModifyPort;
-    public delegate void ModifyPort(int baudRate, int parity, int databits, int stopbits, string portName, bool enable);
+    public delegate void ModifyPort(int baudRate, int parity, int databits, int stopbits, string portName, bool dataDirCtrlEnable, bool enable);
     public ComPorts()
     {
     }
@@ -82,6 +82,7 @@ public partial class ComPorts : UserControl
               DataBits.SelectedIndex,
               StopBits.SelectedIndex,
               Port.Text,
+              DataDir.IsChecked!.Value,
               Enable.IsChecked!.Value
               );
         }

@@ -94,7 +94,7 @@ public partial class Registers : UserControl
         Utils.UI.ScreenBuild(MainWindow.BaseGrid, ctrl);
         ctrl.EvModifyPort += ComPort_EvModifyPort;
     }
-    private void ComPort_EvModifyPort(int baudRate, int parity, int databits, int stopbits, string portName, bool enable)
+    private void ComPort_EvModifyPort(int baudRate, int parity, int databits, int stopbits, string portName, bool dataDirCtrlEnable, bool enable)
     {
         Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(() =>
         {
@@ -103,10 +103,11 @@ public partial class Registers : UserControl
             Core.ModbusMaster.databits = databits;
             Core.ModbusMaster.stopbits = stopbits;
             Core.ModbusMaster.portName = portName;
-            DataDirCtrlEnable = false;
+            DataDirCtrlEnable = dataDirCtrlEnable;
             Core.ModbusMaster.enable = enable;
 
             module.IsfileWriteReq = true;
+            serialTransport.DataDirCtrlEnable = dataDirCtrlEnable;
             serialTransport.Refresh(baudRate, parity, databits, stopbits, portName, enable);
         }, Avalonia.Threading.DispatcherPriority.Normal);
     }

@@ -39,7 +39,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Modb
             UI.ScreenBuild(MainWindow.BaseGrid, x, 0, 0);
             x.EvModifyPort += ComPort_EvModifyPort;
         }
-        private void ComPort_EvModifyPort(int baudRate, int parity, int databits, int stopbits, string portName, bool enable)
+        private void ComPort_EvModifyPort(int baudRate, int parity, int databits, int stopbits, string portName, bool dataDirCtrlEnable, bool enable)
         {
             Dispatcher.UIThread.InvokeAsync(() => 
             {
@@ -48,7 +48,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Modb
                 ModbusSlave.databits = databits;
                 ModbusSlave.stopbits = stopbits;
                 ModbusSlave.portName = portName;
-                ModbusSlave.DataDirCtrlEnable = false;
+                ModbusSlave.DataDirCtrlEnable = dataDirCtrlEnable;
                 ModbusSlave.enable = enable;
                 ModbusSlave.module.IsfileWriteReq = true;
                 if (ModbusSlave.transport == null)
@@ -64,6 +64,7 @@ namespace dradetro.UI_UserControls.Setup.Engineering.Advanced.Configuration.Modb
                 }
                 else
                 {
+                    ModbusSlave.serialTransport.DataDirCtrlEnable = dataDirCtrlEnable;
                     ModbusSlave.serialTransport.Refresh(baudRate, parity, databits, stopbits, portName, enable);
                 }
             }, 
