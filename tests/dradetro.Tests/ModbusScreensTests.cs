@@ -160,7 +160,6 @@ namespace dradetro.Tests
             Assert.True(ModbusMaster.module.IsfileWriteReq);
             Assert.True(ModbusMaster.DataDirCtrlEnable);
             Assert.True(ModbusMaster.serialTransport.DataDirCtrlEnable);
-            ModbusMaster.serialTransport.DataDirCtrlEnable = false;     // the transport outlives the test
             w.Close();
         }
 

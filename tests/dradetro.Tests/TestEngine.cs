@@ -35,6 +35,10 @@ namespace dradetro.Tests
             Modules.IsDisableWrite = false;
             Utils.RTC.Now = DateTime.Now;           // the clock a test set
             ModbusMaster.SchIdxLock = false;        // the master's poll, held by a Modbus screen left open
+            if (ModbusMaster.serialTransport != null)
+            {
+                ModbusMaster.serialTransport.DataDirCtrlEnable = false;     // the master's port outlives the engine: the RTS turn-round a port screen gave it
+            }
             PV.SetEmulationIdx(0, 0);               // the channel a PV screen chose last
             Zone.ZonePf = null;                     // zones made anew, as at the program's start, zone 1 chosen
             Zone.ZnIdx = 0;
